@@ -1,0 +1,7 @@
+public class Ibrahim:DortefenCharacter
+{
+	public override void Substart ()
+	{
+		characterName = "Ibrahim";
+	}
+}

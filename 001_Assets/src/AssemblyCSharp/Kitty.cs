@@ -1,0 +1,7 @@
+public class Kitty:DortefenCharacter
+{
+	public override void Substart ()
+	{
+		characterName = "Kitty";
+	}
+}

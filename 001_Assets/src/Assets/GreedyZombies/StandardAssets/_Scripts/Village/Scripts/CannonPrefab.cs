@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CannonPrefab : RotatingPrefab
+{
+    public override void SubStart()
+    {
+        this.multiplySpeed = 0.002f;
+    }
+}

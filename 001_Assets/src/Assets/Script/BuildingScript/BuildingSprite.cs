@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BuildingSprite : MonoBehaviour {
+	public bool isVisible = true;
+
+}

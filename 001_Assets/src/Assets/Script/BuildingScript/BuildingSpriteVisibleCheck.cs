@@ -1,0 +1,11 @@
+using UnityEngine; 
+
+public class BuildingSpriteVisibleCheck : BuildingSprite {
+	void OnBecameInvisible() {
+        isVisible = false;
+    }
+
+    void OnBecameVisible() {
+        isVisible = true;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Mohammed : DortefenCharacter
+{
+	public override void Substart()
+	{
+		characterName = "Mohammed";
+	}
+}

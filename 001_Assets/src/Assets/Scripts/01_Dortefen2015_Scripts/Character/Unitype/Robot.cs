@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Robot : DortefenCharacter
+{
+	public override void Substart()
+	{
+		characterName = "Robot";
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class RobotSmall : DortefenCharacter
+{
+	public override void Substart()
+	{
+		characterName = "RobotSmall";
+	}
+}

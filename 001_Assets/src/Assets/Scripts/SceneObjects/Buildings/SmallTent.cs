@@ -1,0 +1,12 @@
+using UnityEngine;
+using Boomlagoon.JSON;
+
+public class SmallTent : BuildingAnimation
+{
+    public override void Awake()
+    {
+		spriteScale = new Vector3(1f, 1f, 1f);
+        spriteOffset = new Vector3(0f, 0f, 18f);
+		base.Awake();
+    }
+}

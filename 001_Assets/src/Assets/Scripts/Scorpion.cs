@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Scorpion : DortefenCharacter
+{
+    public override void Substart()
+    {
+        this.characterName = "Scorpion";
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SoldierCharacter : DortefenCharacter
+{
+    public override void Substart()
+    {
+        this.characterName = "Hadifeen";
+    }
+}

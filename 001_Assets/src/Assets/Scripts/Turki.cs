@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Turki : DortefenCharacter
+{
+    public override void Substart()
+    {
+        characterName = "Turki";
+    }
+}

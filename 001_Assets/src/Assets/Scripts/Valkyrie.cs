@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Valkyrie : DortefenCharacter
+{
+    public override void Substart()
+    {
+        characterName = "Valkyrie";
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using UnityEngine;
+
+public class VaultPrefab : BuildingPrefab
+{
+	private ResourceSpriteAnimator resourceSprite;
+
+	private int resourceLevel;
+
+	public override void SetLevel(int buildingLevel, bool isCampaign = false, TileObject.Type type = TileObject.Type.NULL, bool isFirstInit = false, bool hideShadow = false)
+	{
+		base.SetLevel(buildingLevel, isCampaign, type, isFirstInit, hideShadow);
+		SetResource(resourceLevel);
+	}
+
+	public override void EmitResource(int size)
+	{
+		UnityEngine.Debug.Log("EmitResource " + size);
+	}
+
+	public override void SetResource(int resourceValue, bool playAnimation = true)
+	{
+		resourceSprite = base.gameObject.GetComponentInChildren<ResourceSpriteAnimator>();
+		if (resourceSprite != null)
+		{
+			resourceSprite.SetFrame("Cash_" + resourceValue);
+		}
+		else
+		{
+			resourceLevel = resourceValue;
+		}
+	}
+
+	public override void LoadPrefab()
+	{
+		int num = level;
+		texname = buildingName + "/lvl" + num + "/atlas0";
+		tex = (Texture2D)BundleManager.Load(texname, typeof(Texture2D));
+		if (tex == null)
+		{
+			UnityEngine.Debug.Log($"Texture is not found {texname}");
+		}
+		if (reUseObject)
+		{
+			buildingAssets = MyPoolManager.SpawnPrefab(prefabName, "lvl" + level, buildingName + "/lvl" + level, objectPreload, objectCullAbove).gameObject;
+		}
+		buildingPrefabData = buildingAssets.GetComponent<BuildingPrefabData>();
+		buildingSprite = buildingPrefabData.buildingSprite;
+		buildingAssetsTransform = buildingAssets.transform;
+		buildingAssetsTransform.parent = thisTransform;
+		buildingAssetsTransform.localPosition = Vector3.zero;
+		if (tex != null)
+		{
+			buildingSprite.GetComponent<Renderer>().sharedMaterial.mainTexture = tex;
+		}
+		AddToMaterialManager(buildingSprite.GetComponent<Renderer>().sharedMaterial);
+		SubInit();
+		Manager.materialManager.SetShader(buildingAssets, MaterialManager.ShaderType.TRANSPARENT);
+		currentColor = Manager.materialManager.GetCurrentColor();
+		if (buildingAssets != null)
+		{
+			SpriteManager.SetColor(buildingAssets, new Color(currentColor.r, currentColor.g, currentColor.b, 0f));
+		}
+		DestroyWeapon();
+		SetWeapon();
+		SetZdepth();
+		if (buildingObject != null && isFirstInit)
+		{
+			StartCoroutine(Fadein(0.5f, 0f));
+			buildingObject.InitAfterLoadBuildingPrefab();
+		}
+		else if (buildingObject == null)
+		{
+			StartCoroutine(Fadein(0.5f, 0f));
+		}
+		shadowClients = base.gameObject.GetComponentsInChildren<ShadowClient>();
+		if (hideShadow)
+		{
+			HideAllShadow();
+		}
+	}
+}

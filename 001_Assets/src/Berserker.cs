@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Berserker : DortefenCharacter
+{
+	public override void Substart()
+    {
+        characterName = "Berserker";
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BerserkerSmall : DortefenCharacter
+{
+	public override void Substart()
+    {
+        characterName = "BerserkerSmall";
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class BlackArmyMinion : DortefenCharacter
+{
+	public override void Substart()
+    {
+        this.characterName = "Darbawi";
+    }
+
+    public override string GetAttackAnimation()
+    {
+        return "Attack";
+    }
+}

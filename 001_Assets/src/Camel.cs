@@ -1,0 +1,31 @@
+using UnityEngine;
+using System.Collections;
+
+public class Camel : DortefenCharacter
+{
+    private Vector3 targetPos;
+
+	public override void Substart()
+    {
+        characterName = "Knight";
+    }
+
+    public override void AttackPrepare(Vector3 tPos, float hitDamage, SoldierBaseObject tObject, TileObject bObject, bool isUpdatePos = false)
+    {
+        targetPos = tPos;
+    }
+
+    public override void RepeatAttackAnimation()
+    {
+        StartCoroutine(AttackEffect());
+
+        base.RepeatAttackAnimation();
+    }
+
+    public IEnumerator AttackEffect()
+    {
+        yield return new WaitForSeconds(0.65f);
+
+        EffectManager.Instance.AddAndLimit(EffectReference.Type.KnightAttack, targetPos, 0.5f);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Fahad : DortefenCharacter
+{
+	public override void Substart()
+    {
+        characterName = "Fahad";
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class CharacterScript : MonoBehaviour {
+
+	public UISprite sprite;
+	
+	public void SetActive()
+	{
+		sprite.enabled = true;
+	}
+
+}

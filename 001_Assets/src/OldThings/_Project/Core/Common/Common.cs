@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Common : MonoBehaviour {
+
+	private void Awake()
+	{
+		DontDestroyOnLoad(gameObject);
+	}
+}

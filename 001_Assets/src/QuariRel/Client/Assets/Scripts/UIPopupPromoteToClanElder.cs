@@ -1,0 +1,41 @@
+using UnityEngine;
+using Sfs2X.Entities.Data;
+
+public class UIPopupPromoteToClanElder : UIPopupConfirm
+{
+    public override void Open()
+    {
+        base.Open();
+        if (Localization.instance.currentLanguage == "English")
+        {
+            normalBox.Find("Text").GetComponent<UILabel>().alreadyPatch = true;
+        }
+        normalBox.Find("Text").GetComponent<UILabel>().text = StringProcessor.GetProcessString("UIPopupConfirm_PromoteToClanElder", new string[] { "name" }, new string[] { popupData.GetUtfString("name") });
+        ShowNormalBox();
+        HideUnusedObjects();
+    }
+
+    public override void EventConfirm()
+    {
+        SFSConnector.Self.ChangeClanRole(AccountManager.clanId, popupData.GetUtfString("userId"), (int)RoleManager.CLAN_ROLE.ELDER, popupData.GetInt("league"), gameObject, "PromoteToClanElderSucceeded", "PromoteToClanElderFailed");
+    }
+
+    public void PromoteToClanElderSucceeded(ISFSObject roleData)
+    {
+        Clan.UpdateClanUsers(roleData.GetUtfString("memberId"), roleData.GetInt("memberNewRole"));
+        ClosePopup();
+    }
+
+    public void PromoteToClanElderFailed(int error)
+    {
+        HUDRoot.Instance.AddFlyText(Vector3.zero, ServerError.ToString(error), Color.red, 0f, 2f, false, 1f, 0f, 0.5f, 0f, true);
+        ClosePopup();
+    }
+
+    private void HideUnusedObjects()
+    {
+        lblTitle.gameObject.SetActive(false);
+        NGUITools.SetActive(lblClanName.gameObject, false);
+        NGUITools.SetActive(clanIcon.gameObject, false);
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class CacheAllPrefabs : MonoBehaviour {
+	public GameObject go;
+	public GameObject[] listPrefabs;
+	public GameObject[] listBuildings;
+    public GameObject[] listUnits;
+	void Awake(){
+	}
+}
