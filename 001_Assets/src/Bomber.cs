@@ -49,7 +49,7 @@ public class Bomber : Archer
 
     public override void DoUpdate()
     {
-        if (!isStopFire && state == State.ATTACK && Time.time > lastShotFired)
+        if (!isStopFire && state == UnitBaseObject.State.ATTACK && Time.time > lastShotFired)
         {
             lastShotFired = Time.time + attackAnimationDuration;
 

@@ -33,7 +33,7 @@ public class DartBlower : Archer
         if (!gameObject.activeSelf)
             return;
 
-        if (!isStopFire && state == State.ATTACK && Time.time > lastShotFired)
+        if (!isStopFire && state == UnitBaseObject.State.ATTACK && Time.time > lastShotFired)
         {
             lastShotFired = Time.time + attackAnimationDuration;
 

@@ -109,7 +109,7 @@ public class Falcon : DortefenCharacter
                 clipFps = animator.CurrentClip.fps;
             }
 
-            if (state == State.IDLE || state == State.WORK || state == State.ATTACK)
+            if (state == UnitBaseObject.State.IDLE || state == UnitBaseObject.State.WORK || state == UnitBaseObject.State.ATTACK)
                 character.SetActive(true);
             else
                 character.SetActive(false);
@@ -135,7 +135,7 @@ public class Falcon : DortefenCharacter
 
     public override void DoUpdate()
     {
-        if (!isStopFire && state == State.ATTACK && Time.time > lastShotFired)
+        if (!isStopFire && state == UnitBaseObject.State.ATTACK && Time.time > lastShotFired)
         {
             StartCoroutine(Attack());
         }

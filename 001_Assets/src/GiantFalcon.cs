@@ -60,7 +60,7 @@ public class GiantFalcon : DortefenCharacter
 
     public override void DoUpdate()
     {
-        if (!isStopFire && state == State.ATTACK && Time.time > lastShotFired)
+        if (!isStopFire && state == UnitBaseObject.State.ATTACK && Time.time > lastShotFired)
         {
             StartCoroutine(Attack());
         }

@@ -27,7 +27,7 @@ public class NotificationManager : MonoBehaviour {
 
 	public List<NotificationData> listNotifications = new List<NotificationData>();
 
-	public void AddNotification (int type, int timeSeconds, string buildingName){
+	public void AddNotification (int type, int timeSeconds, string buildingName = null){
 		listNotifications.Add (new NotificationData(type,timeSeconds,buildingName));
 	}
 

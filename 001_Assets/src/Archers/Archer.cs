@@ -107,7 +107,7 @@ public class Archer : DortefenCharacter
 
     public override void DoUpdate()
     {
-        if (!isStopFire && state == State.ATTACK && Time.time > lastShotFired)
+        if (!isStopFire && state == UnitBaseObject.State.ATTACK && Time.time > lastShotFired)
         {
             lastShotFired = Time.time + attackAnimationDuration;
 

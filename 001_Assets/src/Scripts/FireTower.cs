@@ -10,7 +10,8 @@ public class FireTower : DefensiveBuilding
 	public enum AttackState
 	{
 		SINGLE = 0,
-		MULTI = 1
+		MULTI = 1,
+		SINGLE_MODE = SINGLE
 	};
 	public AttackState attackState;
 

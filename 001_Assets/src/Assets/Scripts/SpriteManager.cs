@@ -68,7 +68,7 @@ public class SpriteManager : MonoBehaviour
         }
     }
 
-    public static void ColorTo(GameObject obj, Color color, float duration, GameObject onCompleteTarget = null, string onComplete = "", bool isBSprite = false)
+    public static void ColorTo(GameObject obj, Color color, float duration = 0f, GameObject onCompleteTarget = null, string onComplete = "", bool isBSprite = false)
     {
         if (obj == null) return;
 

@@ -121,17 +121,17 @@ public class Teacher : Archer
                 clipFps = animator.CurrentClip.fps;
             }
 
-            if (state == State.VICTORY)
+            if (state == UnitBaseObject.State.VICTORY)
             {
                 tankBase.SetActive(true);
             }
 
-            if (state == State.STUN)
+            if (state == UnitBaseObject.State.STUN)
             {
                 tankDaze.SetActive(true);
             }
 
-            if (state == State.SLEEP)
+            if (state == UnitBaseObject.State.SLEEP)
             {
                 sleepingZ.SetActive(true);
             }
@@ -150,7 +150,7 @@ public class Teacher : Archer
         {
             this.SubstartAfterSetLevel();
 
-            if (state == State.SLEEP)
+            if (state == UnitBaseObject.State.SLEEP)
             {
                 sleepingZ.SetActive(true);
             }

@@ -41,7 +41,7 @@ public class UnitManager : MonoBehaviour
 	public virtual void SubStart()
 	{}
 
-	public virtual SoldierBaseObject AddSkeleton(int unitType, int unitLevel, Vector3 spawnPos, int parentId)
+	public virtual SoldierBaseObject AddSkeleton(int unitType, int unitLevel, Vector3 spawnPos, int parentId = -1)
 	{
 		return null;
 	}
@@ -437,7 +437,7 @@ public class UnitManager : MonoBehaviour
 		}
 	}
 	
-	public void AreaDamage(float hitPerShot, Vector3 attackPos, int damageRadius, int unitGroup, SoldierBaseObject targetObj, bool isUnitGetHit, bool isGolemExplode = false, bool isRiflemanAttack = false)
+	public void AreaDamage(float hitPerShot, Vector3 attackPos, int damageRadius, int unitGroup, SoldierBaseObject targetObj = null, bool isUnitGetHit = false, bool isGolemExplode = false, bool isRiflemanAttack = false)
 	{
 		Tile centerTile = floor.WorldToTile(attackPos.x, attackPos.z);
 		Tile tempTile;

@@ -271,7 +271,7 @@ public class BuildingPrefab : MonoBehaviour {
 		}
 	}
 
-	public virtual IEnumerator Fadein(float fadeoutSeconds, float delaySecond)
+	public virtual IEnumerator Fadein(float fadeoutSeconds, float delaySecond = 0f)
 	{
 		yield return new WaitForSeconds(delaySecond);
 

@@ -45,7 +45,7 @@ public class CurrentPath {
 
     public bool ReloadPath(Vector3 unitStartPos, UnitBaseObject unitScript) {
         
-        if (IsValid() && unitScript.unitType == (int)ConstValue.UnitType.WALLBREAKER && !buildingScript.IsWall()
+        if (IsValid() && unitScript.unitType == (int)SoldierReference.UnitType.WALL_BREAKER && !buildingScript.IsWall()
             || isWallEffect != unitScript.IsWallEffect()) {
             return false;
         }

@@ -106,6 +106,7 @@ public class FightScreen : BaseScreen
 	private static int mCampLootableDarkWater;
 
 	public static int campType = 0;
+	public static class CampaignType { public const int CAPITAL = 1; }
 
 	private static int mOpponentGold;
 

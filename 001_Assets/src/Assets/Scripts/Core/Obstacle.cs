@@ -351,7 +351,7 @@ public class Obstacle : TileObject
 			}
 			HUDUser.Instance.DeductResource(HUDUser.UseResource.WATER, currentReference.removalCostElixir);
 		}
-		currentObj.StartBuildTime(commited: false, currentTime: SFSConnector.GetCurrentServerTime());
+		currentObj.StartBuildTime(false, SFSConnector.GetCurrentServerTime());
 		
 		UIObjectInfo.Instance.Show(currentObj);
 
@@ -468,7 +468,7 @@ public class Obstacle : TileObject
 			canProcedure = true;
 			if (startProcedureTime == null)
 				startProcedureTime = GetProcedureTime();
-			FinishBuilding();
+			FinishBuilding(false);
 		}
 	}
 

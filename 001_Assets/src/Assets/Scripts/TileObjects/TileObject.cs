@@ -11,7 +11,7 @@ public class TileObject : TouchableObject
     #region Enum
     public enum State
     {
-        PLACED, SELECTING, MOVING, FINISH_MOVING
+        PLACED, SELECTING, MOVING, FINISH_MOVING, NONE, NULL
     };
     public enum GrassType
     {
@@ -38,6 +38,7 @@ public class TileObject : TouchableObject
         SMALL_TENT,
         COLONIAL_TENT,
         INFERNO_TOWER,
+        TESLA, BARBARIAN_ALTAR, ARCHER_ALTAR, WARDEN_ALTAR, MAJLIS, BARBARIAN_ALTAR_FUNCTION, ARCHER_ALTAR_FUNCTION, INFERNO_TOWER_MULTI, JAVELIN_CANNON,
         
         STATUE = 1000, FLOWER = 1001, FLAG = 1002, TORCH = 1003,
         FLOWER_BED1 = 1004, FLOWER_BED2 = 1005, FLOWER_BED3 = 1006, PALM_TREE = 1007,
@@ -686,9 +687,9 @@ public class TileObject : TouchableObject
         fitRect = new TileRect();
     }
     
-    public void MoveOutOfViewForEditMode(bool isMovingSingleBuilding, bool isInit, bool isLastBuilding = false, bool isRemoveMultiples = false)
+    public void MoveOutOfViewForEditMode(bool repositionNow, bool isInit, bool isAllPlaced = false, bool isRemoveMultiples = false)
     {
-        if (!Global.isTakingScreenhot && isMovingSingleBuilding && SettedInEditMode)
+        if (!Global.isTakingScreenhot && repositionNow && SettedInEditMode)
         {
             if (IsWall())
             {
@@ -699,7 +700,7 @@ public class TileObject : TouchableObject
             {
                 if (addToTileBlock)
                 {
-                    ObjectManager.Instance.RemoveFromBlockPath(this, !isLastBuilding);
+                    ObjectManager.Instance.RemoveFromBlockPath(this, !isAllPlaced);
                 }
             }
         }

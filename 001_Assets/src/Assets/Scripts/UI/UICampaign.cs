@@ -675,10 +675,10 @@ public class UICampaign : MonoBehaviour{
 		
 		UIPopup.Instance.CloseAllNoAnimation();
 		switch (error) {
-		case (int)API._Error.ATTACK_NOT_AVAILABLE:
+		case ServerError.ATTACK_NOT_AVAILABLE:
 			UIManager.Instance.OpenPopupError(Localization.instance.Get("Error_ATTACK_NOT_AVAILABLE"));
 			break;
-		case (int)API._Error.BLOCK_ATTACK_BEFORE_KICK:
+		case ServerError.BLOCK_ATTACK_BEFORE_KICK:
 				HUDRoot.Instance.AddFlyText(UIManager.Instance.gameScreenCamera.ViewportToWorldPoint(new Vector3(0, 0.8f, 140)), StringProcessor.GetProcessString("Error_ONLINE_CONSTANTLY", true), Color.red, 1f, 3f, false, 0.0f, 1.0f, 0.55f, 0f, true);
 				HUDRoot.Instance.AddFlyText(UIManager.Instance.gameScreenCamera.ViewportToWorldPoint(new Vector3(0.5f, 0.8f, 0.0f)), StringProcessor.GetProcessString("Error_BLOCK_ATTACK_BEFORE_KICK", true), Color.red, 1f, 3f, false, 0.0f, 1.0f, 0.55f, 0f, true);
 			break;

@@ -471,7 +471,7 @@ public class UIInbox : Popup {
 		                        currentRevengeInfo.GetObject("clanUnits"),
 		                        currentRevengeInfo.GetIntArray("battleTrophies"),
 		                        currentRevengeInfo.GetString("battleId"));
-		Director.Instance.SetScreen(Screen.FightScreen);
+		Director.Instance.SetScreen(Director.SCREEN.FIGHT_SCREEN);
 		UIPopup.Instance.CloseAllNoAnimation();
 	}
 	
@@ -520,7 +520,7 @@ public class UIInbox : Popup {
 			FightScreen.replayEventData = response.GetByteArray("bEvent").Bytes;
 			FightScreen.SetReplayData(FightScreen.replayBuildingData, FightScreen.replayEventData);
 		}
-		Director.Instance.SetScreen(Screen.FightScreen);
+		Director.Instance.SetScreen(Director.SCREEN.FIGHT_SCREEN);
 	}
 	
 	private void ShowTipbox(UIButtonMessage button) {

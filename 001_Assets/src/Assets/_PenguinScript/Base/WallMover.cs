@@ -950,7 +950,7 @@ public class WallMover : TileObject
 
     public override void AddDirectionArrows(bool forceAdd = false)
     {
-        if (Director.Instance.currentScreenId != Screens.SCREEN_LOAD_GAME)
+        if (Director.Instance.currentScreenId != (int) Director.ScreenType.GAME)
         {
             return;
         }

@@ -48,8 +48,8 @@ public class GameConstants
 	public static bool SEND_LOG_TO_WEBSERVICE = true;
 	public static int MAX_LOG = 100;
 	public static int MAX_LOG_STRING_LENGTH = 100;
-	public static string WEBSERVICE_IP = "http://203.0.113.10:3000/error_log/getdata";
-	public static string WEBSERVICE_PING_IP = "http://203.0.113.10:3001/error_log/ping";
+	public static string WEBSERVICE_IP = ServerConfig.GetSetting("webServiceUrl", "http://localhost:3000/error_log/getdata");
+	public static string WEBSERVICE_PING_IP = ServerConfig.GetSetting("webServicePingUrl", "http://localhost:3001/error_log/ping");
 	public static float CHAT_INTERVAL = 1f; // second
 	public static int SAVE_HISTORY_MINUTES = 60; // in 60 minutes
 	public static int SEND_TROOP_SECONDS = 10;

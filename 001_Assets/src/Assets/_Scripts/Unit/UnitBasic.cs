@@ -21,7 +21,7 @@ public class UnitBasic : UnitBaseObject
     {
         thisTransform = this.transform;
         characterControl = dortefenCharacter;
-        unitType = SoldierReference.Type.BUILDER;
+        unitType = (int)SoldierReference.UnitType.BUILDER;
         moveSpeed = SoldierReference.GetUnitMoveSpeed(unitType);
         isDespawn = false;
         snapOffset = positionOffset + new Vector3(0, ZDepthMap.Get(ZDepthMap.Type.CHARACTERS) * SoldierReference.atlasType[unitType], 0f);

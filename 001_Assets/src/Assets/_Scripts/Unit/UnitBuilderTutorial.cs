@@ -14,7 +14,7 @@ public class UnitBuilderTutorial : UnitBasic
         pathFinder = Director.Instance.CurrentScreen.GetFinder();
         movePath = new List<Vector3>();
         wallPath = new List<Vector3>();
-        unitType = SoldierReference.Type.BUILDER;
+        unitType = (int)SoldierReference.UnitType.BUILDER;
         snapOffset = new Vector3(0f, ZDepthMap.Get(ZDepthMap.Type.CHARACTERS) * SoldierReference.atlasType[unitType], 0f);
         thisTransform.position = addPos + snapOffset;
         lastMovePos = thisTransform.position - snapOffset;

@@ -139,7 +139,7 @@ public class EditVillageUI: MonoBehaviour
         
         if (ObjectManager.Instance.currentObject != null)
         {
-            ObjectManager.Instance.currentObject.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: false);
+            ObjectManager.Instance.currentObject.UnSelect(isForce: false, isInEditMode: true);
             ObjectManager.Instance.currentObject = null;
         }
         
@@ -381,7 +381,7 @@ public class EditVillageUI: MonoBehaviour
         
         if (ObjectManager.Instance.currentObject != null && ObjectManager.Instance.currentObject == building)
         {
-            ObjectManager.Instance.currentObject.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: true);
+            ObjectManager.Instance.currentObject.UnSelect(isForce: true, isInEditMode: true);
             
             if (isFromUI && selectedBuilding != null && selectedBuilding == ObjectManager.Instance.currentObject) 
             {
@@ -393,7 +393,7 @@ public class EditVillageUI: MonoBehaviour
 
         if (isFromUI && selectedBuilding != null)
         {
-            selectedBuilding.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: true);
+            selectedBuilding.UnSelect(isForce: true, isInEditMode: true);
             selectedBuilding = null;
         }
         
@@ -544,7 +544,7 @@ public class EditVillageUI: MonoBehaviour
     {
         if (ObjectManager.Instance.currentObject != null)
         {
-            ObjectManager.Instance.currentObject.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: false);
+            ObjectManager.Instance.currentObject.UnSelect(isForce: false, isInEditMode: true);
             ObjectManager.Instance.ResetCurrentObject();
         }
         
@@ -651,7 +651,7 @@ public class EditVillageUI: MonoBehaviour
             {
                 if (selectedBuilding.IsWall())
                 {
-                    WallManager.Add(selectedBuilding as Wall);
+                    WallManager.Add(selectedBuilding as Wall, false);
                 }
 
                 if (selectedBuilding.addToTileBlock)
@@ -722,21 +722,21 @@ public class EditVillageUI: MonoBehaviour
             (selectedBuilding != null && !currentObjectPlaced))
         {
             HUDRoot.Instance.AddFlyText(Vector3.zero,
-                                Localization.instance.Get("EditVillageUI_ActiveVillageCantFinishLater"), Color.red, 0, 3, speed: 1);
+                                Localization.instance.Get("EditVillageUI_ActiveVillageCantFinishLater"), Color.red, 0, 3);
             return;
         }
         
         if (ObjectManager.Instance.currentObject != null)
         {
             ObjectManager.Instance.currentObject.HideNameAndRangerCircleImmediate();
-            ObjectManager.Instance.currentObject.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: false);
+            ObjectManager.Instance.currentObject.UnSelect(isForce: false, isInEditMode: true);
             ObjectManager.Instance.currentObject = null;
         }
         
         if (selectedBuilding != null)
         {
             selectedBuilding.HideNameAndRangerCircleImmediate();
-            selectedBuilding.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: false);
+            selectedBuilding.UnSelect(isForce: false, isInEditMode: true);
             selectedBuilding = null;
             selectedBuildingHolder = null;
         }
@@ -782,7 +782,7 @@ public class EditVillageUI: MonoBehaviour
             if (isFinishLater || !IsAllBuildingInCorrectPos() && IsActiveLayout())
             {
                 HUDRoot.Instance.AddFlyText(Vector3.zero,
-                                Localization.instance.Get("EditVillage_ActiveVillageCantFinishLater"), Color.red, 0, 3, speed: 1);
+                                Localization.instance.Get("EditVillage_ActiveVillageCantFinishLater"), Color.red, 0, 3);
                 return;
             }    
         }
@@ -800,7 +800,7 @@ public class EditVillageUI: MonoBehaviour
         }
         
         HUDRoot.Instance.AddFlyText(Vector3.zero,
-                                Localization.instance.Get("EditVillageUI_SavedMessage"), Color.white, 0, 3, speed: 1);
+                                Localization.instance.Get("EditVillageUI_SavedMessage"), Color.white, 0, 3);
         
         UIPopupEditVillage.Instance.ShowPopup(layoutIndex, isEmpty);    
         
@@ -981,13 +981,13 @@ public class EditVillageUI: MonoBehaviour
     {
         if (ObjectManager.Instance.currentObject != null)
         {
-            ObjectManager.Instance.currentObject.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: false);
+            ObjectManager.Instance.currentObject.UnSelect(isForce: false, isInEditMode: true);
             ObjectManager.Instance.currentObject = null;
         }
         
         if (selectedBuilding != null)
         {
-            selectedBuilding.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: false);
+            selectedBuilding.UnSelect(isForce: false, isInEditMode: true);
             selectedBuilding = null;
             selectedBuildingHolder = null;
         }
@@ -1076,7 +1076,7 @@ public class EditVillageUI: MonoBehaviour
     {
         if (ObjectManager.Instance.currentObject != null)
         {
-            ObjectManager.Instance.currentObject.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: false);
+            ObjectManager.Instance.currentObject.UnSelect(isForce: false, isInEditMode: true);
             ObjectManager.Instance.currentObject = null;
         }
         
@@ -1129,7 +1129,7 @@ public class EditVillageUI: MonoBehaviour
     {
         if (isEraseMode && ObjectManager.Instance.currentObject != null)
         {
-            ObjectManager.Instance.currentObject.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: false);
+            ObjectManager.Instance.currentObject.UnSelect(isForce: false, isInEditMode: true);
             ObjectManager.Instance.currentObject = null;
         }
         
@@ -1177,13 +1177,13 @@ public class EditVillageUI: MonoBehaviour
         
         if (ObjectManager.Instance.currentObject != null)
         {
-            ObjectManager.Instance.currentObject.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: false);
+            ObjectManager.Instance.currentObject.UnSelect(isForce: false, isInEditMode: true);
             ObjectManager.Instance.currentObject = null;    
         }
         
         if (selectedBuilding != null)
         {
-            selectedBuilding.UnSelect(hideArrow: false, hideClickSprite: false, deselectedByAnother: false);
+            selectedBuilding.UnSelect(isForce: false, isInEditMode: true);
             selectedBuilding = null;
             selectedBuildingHolder = null;
         }

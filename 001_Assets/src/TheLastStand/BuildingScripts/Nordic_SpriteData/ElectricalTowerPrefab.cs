@@ -46,7 +46,7 @@ public class ElectricalTowerPrefab : SniperTowerPrefab
 				poppedUp = false;
 				currentFrame = 1;
 				unitOffset = new Vector3 (0, 5, 12f);
-				unitType = (int)Unit.UnitType.TESLA;
+				unitType = (int)SoldierReference.UnitType.DART_BLOWER;
 				if (!Director.Instance.IsFightScreen ()) {
 						SetFrame6 ();
 				}

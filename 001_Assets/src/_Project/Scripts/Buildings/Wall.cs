@@ -166,7 +166,7 @@ public class Wall : BuildingAnimation
     }
     public override void AddDestroyAchievement()
     {
-        UIAchievements.UpdateAchievement(Achievements.Id.WALLS_REMOVED, 1);
+        UIAchievements.UpdateAchievement((int)AchievementReference.AchievementType.DESTROY_WALLS, 1);
     }
 
     #endregion
@@ -276,7 +276,7 @@ public class Wall : BuildingAnimation
         {
             if (EditingWallManager.Instance.numWallAvailable <= 2)
                 return;
-			if (Director.Instance.currentScreenId != (int) Screens.Id.EDIT)
+			if (Director.Instance.currentScreenId != (int) Director.ScreenType.GAME)
 				return;
             if (directionArrows != null)
             {

@@ -153,7 +153,7 @@ public sealed partial class ChapterManager : MonoBehaviour
         ShowHighlightArrow(null, false);
     }
 
-    private void ShowHighlightArrow(string name, bool state, GameObject goparent = null, bool showingPopupNotEnough = true)
+    private void ShowHighlightArrow(string name, bool state = true, GameObject goparent = null, bool showingPopupNotEnough = true)
     {
         lock (this)
         {

@@ -49,10 +49,10 @@ public class DefendUnitHero : DefendUnit {
     /// </summary>
     public override void SearchPath() {
         if(pathFinder != null) {
-            pathFinder.GetPath(thisTransform.position - snapOffset, this);
+            pathFinder.GetPath(thisTransform.position - snapOffset, this, preferredTarget, false);
         } else {
             pathFinder = Director.Instance.CurrentScreen.GetFinder();
-            pathFinder.GetPath(thisTransform.position - snapOffset, this);
+            pathFinder.GetPath(thisTransform.position - snapOffset, this, preferredTarget, false);
         }
 	}
 

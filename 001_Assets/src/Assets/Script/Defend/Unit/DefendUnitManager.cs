@@ -38,7 +38,7 @@ public class DefendUnitManager : UnitManager {
     /// Archievement: add a type of unit to the battle
     /// </summary>
     /// <param name="addPos"></param>
-    public void AddUnit(Vector3 addPos, int unitType, int unitLevel, SoldierBaseObject opponent) {
+    public void AddUnit(Vector3 addPos, int unitType, int unitLevel, SoldierBaseObject opponent = null) {
         bool isFlying = false;
         combatUnit = MyPoolManager.Spawn(SoldierReference.prefabNames[unitType],false, true);
         dortefenCharacter = combatUnit.GetComponent<DortefenCharacter>();

@@ -566,7 +566,7 @@ public class DortefenCharacter : MonoBehaviour
 		animator.Play(animator.CurrentClip, 0f, clipFps * BattleReplay.playSpeed);
 	}
 	
-	public void SetAttackSpeed(float attackSpeed, float attackHit)
+	public void SetAttackSpeed(float attackSpeed, float attackHit = 1f)
 	{
 		this.attackAnimationDuration = attackSpeed;
 		this.attackHitTime = attackHit;
@@ -635,7 +635,7 @@ public class DortefenCharacter : MonoBehaviour
 	public virtual void SetBulletProperties(UnitManager uManager, SoldierBaseObject manager, int dType, float dRadius, int unitType){}
 
 	public virtual void SetBuildingPrefab(BuildingPrefab bPrefab){}
-	public virtual void AttackPrepare(Vector3 targetPos, float hitDamage, SoldierBaseObject tObject, TileObject bObject, bool isUpdatePos = false){}
+	public virtual void AttackPrepare(Vector3 targetPos, float hitDamage = 0f, SoldierBaseObject tObject = null, TileObject bObject = null, bool isUpdatePos = false){}
 
 	public virtual void UpdateAttackDamage(float hitDamage){}
 	public virtual void SetReplayTarget(BattleUnit bUnit){}

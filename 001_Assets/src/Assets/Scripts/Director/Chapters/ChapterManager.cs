@@ -139,7 +139,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 
 							trans = CurrentTextPage.Find("BottomPanel/Text/Label");
 							if (trans != null) {
-								TweenAlpha.Begin(trans.gameObject, 1, 0.5f).to = 0;
+								global::TweenAlpha.Begin(trans.gameObject, 1, 0.5f).to = 0;
 							}
 
 							trans = CurrentTextPage.Find("BottomPanel/Head");
@@ -164,13 +164,13 @@ public sealed partial class ChapterManager : MonoBehaviour {
 							if (MainCamera != null && MainCamera.GetComponent<Camera>() != null) {
 								MainCamera.GetComponent<Camera>().enabled = true;
 							}
-							TweenAlpha.Begin(ComicProgressBar.gameObject, 1, 0.5f).to = 0f;
+							global::TweenAlpha.Begin(ComicProgressBar.gameObject, 1, 0.5f).to = 0f;
 
 							LeanTween.moveX(ComicProgressBar.transform.parent.Find("Background").gameObject, ComicProgressBar.transform.parent.Find("Background").position.x, ComicTimes);
 							if (MainCamera != null && MainCamera.GetComponent<Camera>() != null) {
 								MainCamera.GetComponent<Camera>().enabled = true;
 							}
-							TweenAlpha.Begin(ComicProgressBar.transform.parent.Find("Background").gameObject, 1, 0.5f).to = 0f;
+							global::TweenAlpha.Begin(ComicProgressBar.transform.parent.Find("Background").gameObject, 1, 0.5f).to = 0f;
 						}
 
 						if (btnSkip != null) {
@@ -183,7 +183,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 								buttonMessage.enabled = false;
 
 							if (CurrentChapter.ComicIndex != 1)
-								TweenAlpha.Begin(btnSkip, 1, 0.5f).to = 0f;
+								global::TweenAlpha.Begin(btnSkip, 1, 0.5f).to = 0f;
 						}
 					}
 				}
@@ -234,7 +234,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 
 		if (forcedStopMusic)
 			this.chapterSoundResults.Clear();
-		else if (this.IsRunning)
+		else if (IsRunning)
 			this.Invoke("StopMusic", 1f);
 	}
 

@@ -135,7 +135,7 @@ public class ObstacleManager : MonoBehaviour
 					tileInfo.Add("ti", position);
 
 					(((GameScreen) Director.Instance.currentScreen).objectManager).Add(tileInfo,
-						State.PLACED, ObjectManager.Instance.gameObject);
+						TileObject.State.PLACED, ObjectManager.Instance.gameObject);
 					startRespawnTime = ((DateTime) startRespawnTime).AddSeconds(respawnTimeSeconds);
 					hasAdd = true;
 				}

@@ -80,6 +80,7 @@ public class SoldierBaseObject : UnitBaseObject
     private float fireTowerEffectTime;
 
     protected bool isSkeletonJumping;
+    protected bool aam;
     protected UnitBaseObject.State oldState;
 
     public DortefenCharacter CharacterControl
@@ -591,11 +592,11 @@ public class SoldierBaseObject : UnitBaseObject
             JSONObject objectJson = new JSONObject();
             if (IsTutorialUnit() || IsDarkBarrackUnit())
             {
-                objectJson.Add("ty", (int)BuildingType.Type.BAD_GRAVE);
+                objectJson.Add("ty", (int)TileObject.Type.DARK_TOMB_STONE);
             }
             else
             {
-                objectJson.Add("ty", (int)BuildingType.Type.GRAVE);
+                objectJson.Add("ty", (int)TileObject.Type.TOMB_STONE);
             }
 
             JSONArray infoJson = new JSONArray();

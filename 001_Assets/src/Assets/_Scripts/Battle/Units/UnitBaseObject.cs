@@ -8,6 +8,7 @@ public class UnitBaseObject : MonoBehaviour
 {
 	public enum State
 	{
+		NONE = -1,
 		IDLE = 0,
 		RUN = 1,
 		WORK = 2,
@@ -89,6 +90,7 @@ public class UnitBaseObject : MonoBehaviour
 	private float standAngle;
 	protected Transform effectTrans;
 	protected Vector3 tileOffset = Vector3.zero;
+	protected Vector3 aal = Vector3.zero;
 	private Vector3 skeletonJumpPos = Vector3.zero;
 	private Vector3 skeletonSpawnPos = Vector3.zero;
 	private int skeletonParentId = -1;
@@ -409,7 +411,7 @@ public class UnitBaseObject : MonoBehaviour
 		                                           targetIndex, isShowAttackCircle, movePath, wallPath);
 	}
 
-	public void UnitUpdateMoveEvent(bool isShowAttackCircle, int targetIndex)
+	public void UnitUpdateMoveEvent(bool isShowAttackCircle, int targetIndex = -1)
 	{
 		if (IsFlyUnit()) {
 			return;

@@ -149,6 +149,9 @@ public class EffectReference
 		AchievementCollect = 98,
 
         Total = 99,
+
+		CannonBulletHitLightning1 = 100,
+		CannonBulletHitLightning2 = 101,
     }
 	
 	public Type type;

@@ -72,7 +72,7 @@ public class Rifleman : Archer
 
 		bullet.transform.parent = thisTransform;
 		bullet.isOnTower = false;
-		bullet.AttackProperties(this.targetUnitPos, this.zj, tObject, bObject, bulletName);
+		bullet.AttackProperties(this.targetUnitPos, this.hitDamage, tObject, bObject, bulletName);
 		if (this.bUnit != null)
 		{
 			this.bullet.SetReplayUnit(this.bUnit);
@@ -86,7 +86,7 @@ public class Rifleman : Archer
 		{
 			bullet.SetBulletTime(ShootSpeed(), multiplySpeed);
 			bullet.SetShootCurve(bulletCurve, multiplySpeed, BulletPrefab.DefensiveType.TOTAL);
-			bullet.SetVariables(this.zj, this.dType, this.dRadius, this.pTarget, this.pBonus, this.mortalBullet);
+			bullet.SetVariables(this.hitDamage, this.dType, this.dRadius, this.pTarget, this.pBonus, this.mortalBullet);
 			bullet.SetParentUnitType(6);
 			bullet.MarkAsUnitOnTower();
 		}

@@ -6,7 +6,8 @@ public class XBow : DefensiveBuilding
 	public enum AttackState
 	{
 		GROUND,
-		AIR
+		AIR,
+		SINGLE_MODE = GROUND
 	}
 
 	public AttackState attackState;

@@ -6,7 +6,8 @@ public class CampaignReference {
 	public enum TownHallType
 	{
 		ColonialBarracks = 0,
-		LargeTent = 1
+		LargeTent = 1,
+		Land = 2
 	}
 	
 	public const string CampaignPath = "Datafiles/Campaign/";

@@ -23,7 +23,7 @@ public class CurveBulletPrefab : BulletPrefab
 
     private Vector3 nextPos;
 
-    public void UnitShootCurve(float bulletSpeed)
+    public void UnitShootCurve(float bulletSpeed = 1f)
     {
         Reset(targetPos, targetObj, bulletSpeed, bulletPrefabName);
         InvokeRepeating("TrackTarget", 0f, 0.1f);

@@ -24,7 +24,9 @@ public class SoldierReference
 	{
 		AIR = 0,
 		GROUND,
-		TOTAL
+		TOTAL,
+		AIR_ATTACK = AIR,
+		GROUND_ATTACK = GROUND
 	}
 
 	public enum UnitType
@@ -65,6 +67,11 @@ public class SoldierReference
 		VILLAGER_4,
 		VILLAGER_5
 	}
+
+	// troop-bar slots of the clan castle troops (the rally point) and the heroes
+	public const int RALLY_POINT_INDEX = (int)UnitType.CASTLE_CLAN;
+	public const int KING_INDEX = (int)UnitType.BARBARIAN_KING;
+	public const int QUEEN_INDEX = (int)UnitType.ARCHER_QUEEN;
 
 	public static UnitType[] barrackUnits = new UnitType[]
 	{

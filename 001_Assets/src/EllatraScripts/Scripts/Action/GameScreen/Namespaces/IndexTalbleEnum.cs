@@ -1,0 +1,4 @@
+// Namespace IndexTalbleEnum: named in a using by the screens; it holds nothing the game calls.
+namespace IndexTalbleEnum
+{
+}

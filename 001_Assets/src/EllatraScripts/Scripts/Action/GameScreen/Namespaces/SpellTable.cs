@@ -1,0 +1,4 @@
+// Namespace SpellTable: named in a using by the screens; it holds nothing the game calls.
+namespace SpellTable
+{
+}

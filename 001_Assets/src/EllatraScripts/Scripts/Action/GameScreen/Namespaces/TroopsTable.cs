@@ -1,0 +1,4 @@
+// Namespace TroopsTable: named in a using by the screens; it holds nothing the game calls.
+namespace TroopsTable
+{
+}

@@ -1,0 +1,52 @@
+// Replacement for NGUI's UICamera: the camera that UI events come through, and the host's way to click and type.
+using UnityEngine;
+
+// Click and Type are the host's entries (launcher and tests): they deliver an event as NGUI would after a touch.
+public class UICamera : MonoBehaviour
+{
+	// The camera of the last UI event.
+	public static Camera currentCamera;
+
+	// Screen position of the last touch or click.
+	public static Vector2 lastTouchPosition = Vector2.zero;
+
+	// The object that the last event went to.
+	public static GameObject hoveredObject;
+	public static GameObject selectedObject;
+
+	// Delivers a click to go as NGUI does: OnPress(true), OnPress(false) and OnClick to its components.
+	// Nothing happens when go is inactive or a UIButton on it is disabled; the answer says whether the click was delivered.
+	public static bool Click(GameObject go)
+	{
+		if (go == null || !go.activeInHierarchy) return false;
+		UIButton button = go.GetComponent<UIButton>();
+		if (button != null && !button.isEnabled) return false;
+
+		Camera cam = Camera.main;
+		if (cam != null)
+		{
+			currentCamera = cam;
+			Vector3 sp = cam.WorldToScreenPoint(go.transform.position);
+			lastTouchPosition = new Vector2(sp.x, sp.y);
+		}
+		hoveredObject = go;
+		selectedObject = go;
+		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		return true;
+	}
+
+	// Types text into the UIInput on go (or under it) and submits it, as a player does with the keyboard.
+	public static bool Type(GameObject go, string text)
+	{
+		if (go == null || !go.activeInHierarchy) return false;
+		UIInput input = go.GetComponent<UIInput>();
+		if (input == null) input = go.GetComponentInChildren<UIInput>();
+		if (input == null) return false;
+		selectedObject = input.gameObject;
+		input.value = text;
+		input.Submit();
+		return true;
+	}
+}

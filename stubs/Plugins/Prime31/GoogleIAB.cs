@@ -1,0 +1,118 @@
+// Stand-in for Prime31's Google Play in-app billing: no purchase is paid, unless a test's own call makes it so.
+using System;
+using System.Collections.Generic;
+
+public class GooglePurchase
+{
+	public enum GooglePurchaseState { Purchased, Canceled, Refunded }
+
+	public string packageName;
+	public string orderId;
+	public string productId;
+	public string developerPayload;
+	public string type;
+	public long purchaseTime;
+	public GooglePurchaseState purchaseState;
+	public string purchaseToken;
+	public string signature;
+	public string originalJson;
+}
+
+public class GoogleSkuInfo
+{
+	public string title;
+	public string price;
+	public string type;
+	public string description;
+	public string productId;
+	public string priceCurrencyCode;
+	public long priceAmountMicros;
+}
+
+public static class GoogleIABManager
+{
+	public static event Action billingSupportedEvent;
+	public static event Action<string> billingNotSupportedEvent;
+	public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
+	public static event Action<string> queryInventoryFailedEvent;
+	public static event Action<GooglePurchase> purchaseSucceededEvent;
+	public static event Action<string, int> purchaseFailedEvent;
+	public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
+	public static event Action<string> consumePurchaseFailedEvent;
+
+	internal static void BillingSupported() { if (billingSupportedEvent != null) billingSupportedEvent(); }
+	internal static void InventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus) { if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(purchases, skus); }
+	internal static void PurchaseSucceeded(GooglePurchase purchase) { if (purchaseSucceededEvent != null) purchaseSucceededEvent(purchase); }
+	internal static void PurchaseFailed(string error, int response) { if (purchaseFailedEvent != null) purchaseFailedEvent(error, response); }
+	internal static void ConsumeSucceeded(GooglePurchase purchase) { if (consumePurchaseSucceededEvent != null) consumePurchaseSucceededEvent(purchase); }
+	internal static void ConsumeFailed(string error) { if (consumePurchaseFailedEvent != null) consumePurchaseFailedEvent(error); }
+}
+
+public static class GoogleIAB
+{
+	// Billing response code for a purchase the user did not complete.
+	public const int BILLING_RESPONSE_RESULT_USER_CANCELED = 1;
+
+	static readonly List<GoogleSkuInfo> testSkus = new List<GoogleSkuInfo>();
+	static readonly List<GooglePurchase> owned = new List<GooglePurchase>();
+	static bool testPaid;
+	static int orderCount;
+
+	// For tests only: the store's product list and whether purchases get paid from now on.
+	public static void SetTestStore(List<GoogleSkuInfo> skus, bool purchasesPaid)
+	{
+		testSkus.Clear();
+		if (skus != null) testSkus.AddRange(skus);
+		testPaid = purchasesPaid;
+	}
+
+	public static void init(string publicKey)
+	{
+		GoogleIABManager.BillingSupported();
+	}
+
+	// Answers with the owned purchases and the products the store knows of those asked for.
+	public static void queryInventory(string[] skus)
+	{
+		List<GoogleSkuInfo> found = testSkus.FindAll(s => Array.IndexOf(skus, s.productId) >= 0);
+		GoogleIABManager.InventorySucceeded(new List<GooglePurchase>(owned), found);
+	}
+
+	public static void purchaseProduct(string sku)
+	{
+		purchaseProduct(sku, "");
+	}
+
+	public static void purchaseProduct(string sku, string developerPayload)
+	{
+		if (!testPaid)
+		{
+			GoogleIABManager.PurchaseFailed("User canceled.", BILLING_RESPONSE_RESULT_USER_CANCELED);
+			return;
+		}
+		orderCount++;
+		GooglePurchase p = new GooglePurchase();
+		p.orderId = "TEST." + orderCount;
+		p.productId = sku;
+		p.developerPayload = developerPayload;
+		p.type = "inapp";
+		p.purchaseState = GooglePurchase.GooglePurchaseState.Purchased;
+		p.purchaseToken = "token." + orderCount;
+		p.signature = "";
+		p.originalJson = "{\"orderId\":\"" + p.orderId + "\",\"productId\":\"" + sku + "\",\"purchaseState\":0,\"purchaseToken\":\"" + p.purchaseToken + "\",\"developerPayload\":\"" + developerPayload + "\"}";
+		owned.Add(p);
+		GoogleIABManager.PurchaseSucceeded(p);
+	}
+
+	public static void consumeProduct(string sku)
+	{
+		GooglePurchase p = owned.Find(o => o.productId == sku);
+		if (p == null)
+		{
+			GoogleIABManager.ConsumeFailed("Item not owned: " + sku);
+			return;
+		}
+		owned.Remove(p);
+		GoogleIABManager.ConsumeSucceeded(p);
+	}
+}

@@ -1,0 +1,249 @@
+// Stand-in for the SmartFox client: no server; connection and login are answered locally, room joins and public messages kept locally, extension requests recorded and answered only from the replies folder.
+using System.Collections.Generic;
+using System.IO;
+using Sfs2X.Core;
+using Sfs2X.Entities;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using Sfs2X.Util;
+
+namespace Sfs2X
+{
+	public class SmartFox
+	{
+		// The folder that answers for the server: login.json is the LOGIN event's "data"; <extension command>.<commandId>.json
+		// (for example user_service.1.json) the EXTENSION_RESPONSE's "params". Set by whoever runs the game.
+		public static string RepliesFolder { get; set; }
+
+		// Every request sent while connected, oldest first, by any client.
+		public static readonly List<IRequest> SentRequests = new List<IRequest>();
+
+		private readonly Dictionary<string, List<EventListenerDelegate>> listeners = new Dictionary<string, List<EventListenerDelegate>>();
+		private readonly List<BaseEvent> eventsQueue = new List<BaseEvent>();
+		private readonly List<Room> joinedRooms = new List<Room>();
+		private int nextRoomId = 1;
+
+		public SmartFox()
+		{
+			ThreadSafeMode = true;
+		}
+
+		public bool ThreadSafeMode { get; set; }
+
+		public bool UseBlueBox { get; set; }
+
+		public bool IsConnected { get; private set; }
+
+		public string ConnectionMode
+		{
+			get { return "socket"; }
+		}
+
+		public User MySelf { get; private set; }
+
+		public Room LastJoinedRoom { get; private set; }
+
+		public void AddEventListener(string eventType, EventListenerDelegate listener)
+		{
+			List<EventListenerDelegate> list;
+			if (!listeners.TryGetValue(eventType, out list))
+			{
+				list = new List<EventListenerDelegate>();
+				listeners[eventType] = list;
+			}
+			if (!list.Contains(listener))
+			{
+				list.Add(listener);
+			}
+		}
+
+		public void RemoveEventListener(string eventType, EventListenerDelegate listener)
+		{
+			List<EventListenerDelegate> list;
+			if (listeners.TryGetValue(eventType, out list))
+			{
+				list.Remove(listener);
+			}
+		}
+
+		public void Connect(string host, int port)
+		{
+			Connect();
+		}
+
+		public void Connect()
+		{
+			if (IsConnected)
+			{
+				return;
+			}
+			IsConnected = true;
+			Raise(SFSEvent.CONNECTION, "success", true);
+		}
+
+		public void Disconnect()
+		{
+			if (!IsConnected)
+			{
+				return;
+			}
+			IsConnected = false;
+			MySelf = null;
+			LastJoinedRoom = null;
+			joinedRooms.Clear();
+			Raise(SFSEvent.CONNECTION_LOST, "reason", ClientDisconnectionReason.MANUAL);
+		}
+
+		// Dispatches the events that waited for it (ThreadSafeMode); events raised meanwhile wait for the next call.
+		public void ProcessEvents()
+		{
+			if (eventsQueue.Count == 0)
+			{
+				return;
+			}
+			BaseEvent[] events = eventsQueue.ToArray();
+			eventsQueue.Clear();
+			foreach (BaseEvent evt in events)
+			{
+				Dispatch(evt);
+			}
+		}
+
+		public void Send(IRequest request)
+		{
+			if (!IsConnected || request == null)
+			{
+				return;
+			}
+			SentRequests.Add(request);
+
+			if (request is LoginRequest)
+			{
+				HandleLogin((LoginRequest)request);
+			}
+			else if (request is JoinRoomRequest)
+			{
+				HandleJoinRoom((JoinRoomRequest)request);
+			}
+			else if (request is PublicMessageRequest)
+			{
+				HandlePublicMessage((PublicMessageRequest)request);
+			}
+			else if (request is ExtensionRequest)
+			{
+				HandleExtension((ExtensionRequest)request);
+			}
+		}
+
+		private void HandleLogin(LoginRequest request)
+		{
+			string text = ReadReply("login.json");
+			if (text == null)
+			{
+				Raise(SFSEvent.LOGIN_ERROR, "errorMessage", "Login failed: no reply for login", "errorCode", (short)2);
+				return;
+			}
+			string userName = string.IsNullOrEmpty(request.UserName) ? "Guest#1" : request.UserName;
+			MySelf = new SFSUser(1, userName, true);
+			Raise(SFSEvent.LOGIN, "user", MySelf, "data", SFSObject.NewFromJsonData(text));
+		}
+
+		private void HandleJoinRoom(JoinRoomRequest request)
+		{
+			Room room = null;
+			if (request.Id is int)
+			{
+				room = joinedRooms.Find(r => r.Id == (int)request.Id);
+				if (room == null)
+				{
+					Raise(SFSEvent.ROOM_JOIN_ERROR, "errorMessage", "Room not found: " + request.Id, "errorCode", (short)19);
+					return;
+				}
+			}
+			else
+			{
+				string name = request.Id == null ? null : request.Id.ToString();
+				room = joinedRooms.Find(r => r.Name == name);
+				if (room == null)
+				{
+					SFSRoom newRoom = new SFSRoom(nextRoomId++, name);
+					newRoom.IsJoined = true;
+					room = newRoom;
+					joinedRooms.Add(room);
+				}
+			}
+			LastJoinedRoom = room;
+			Raise(SFSEvent.ROOM_JOIN, "room", room);
+		}
+
+		private void HandlePublicMessage(PublicMessageRequest request)
+		{
+			Room room = request.Room ?? LastJoinedRoom;
+			if (room == null || !joinedRooms.Exists(r => r.Id == room.Id))
+			{
+				return;
+			}
+			ISFSObject data = request.Params ?? new SFSObject();
+			Raise(SFSEvent.PUBLIC_MESSAGE, "room", room, "sender", MySelf, "message", request.Message, "data", data);
+		}
+
+		private void HandleExtension(ExtensionRequest request)
+		{
+			if (!request.Params.ContainsKey("commandId"))
+			{
+				return;
+			}
+			int commandId = request.Params.GetInt("commandId");
+			string text = ReadReply(request.ExtCmd + "." + commandId + ".json");
+			if (text == null)
+			{
+				return;
+			}
+			ISFSObject reply = SFSObject.NewFromJsonData(text);
+			reply.PutInt("commandId", commandId);
+			Raise(SFSEvent.EXTENSION_RESPONSE, "cmd", request.ExtCmd, "params", reply);
+		}
+
+		private static string ReadReply(string fileName)
+		{
+			if (string.IsNullOrEmpty(RepliesFolder))
+			{
+				return null;
+			}
+			string path = Path.Combine(RepliesFolder, fileName);
+			return File.Exists(path) ? File.ReadAllText(path) : null;
+		}
+
+		private void Raise(string type, params object[] keysAndValues)
+		{
+			Dictionary<string, object> args = new Dictionary<string, object>();
+			for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
+			{
+				args[(string)keysAndValues[i]] = keysAndValues[i + 1];
+			}
+			SFSEvent evt = new SFSEvent(type, args);
+			evt.Target = this;
+			if (ThreadSafeMode)
+			{
+				eventsQueue.Add(evt);
+			}
+			else
+			{
+				Dispatch(evt);
+			}
+		}
+
+		private void Dispatch(BaseEvent evt)
+		{
+			List<EventListenerDelegate> list;
+			if (!listeners.TryGetValue(evt.Type, out list))
+			{
+				return;
+			}
+			foreach (EventListenerDelegate listener in list.ToArray())
+			{
+				listener(evt);
+			}
+		}
+	}
+}

@@ -1,0 +1,90 @@
+// Stand-in for the Unity engine's Component and Behaviour: a part of a GameObject, with the GameObject's lookups and messages, and enabled state.
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+
+	public class Component : Object
+	{
+		internal GameObject m_GameObject;
+
+		internal static Component Create(Type type)
+		{
+			try { return (Component)Activator.CreateInstance(type, true); }
+			catch (MissingMethodException) { return (Component)RuntimeHelpers.GetUninitializedObject(type); }
+		}
+
+		public GameObject gameObject { get { return m_GameObject; } }
+		public Transform transform { get { return m_GameObject == null ? null : m_GameObject.transform; } }
+		public override string name { get { return m_GameObject == null ? base.name : m_GameObject.name; } set { if (m_GameObject != null) m_GameObject.name = value; else base.name = value; } }
+		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
+
+		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
+		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
+		public Component GetComponent(string type) { return m_GameObject.GetComponent(type); }
+		public Component GetComponentInChildren(Type t) { return m_GameObject.GetComponentInChildren(t); }
+		public Component GetComponentInChildren(Type t, bool includeInactive) { return m_GameObject.GetComponentInChildren(t, includeInactive); }
+		public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
+		public Component GetComponentInParent(Type t) { return m_GameObject.GetComponentInParent(t); }
+		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
+		public Component[] GetComponents(Type type) { return m_GameObject.GetComponents(type); }
+		public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
+		public void GetComponents<T>(List<T> results) { m_GameObject.GetComponents<T>(results); }
+		public Component[] GetComponentsInChildren(Type t) { return m_GameObject.GetComponentsInChildren(t); }
+		public Component[] GetComponentsInChildren(Type t, bool includeInactive) { return m_GameObject.GetComponentsInChildren(t, includeInactive); }
+		public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { m_GameObject.GetComponentsInChildren<T>(includeInactive, result); }
+		public Component[] GetComponentsInParent(Type t) { return m_GameObject.GetComponentsInParent(t); }
+		public Component[] GetComponentsInParent(Type t, bool includeInactive) { return m_GameObject.GetComponentsInParent(t, includeInactive); }
+		public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(); }
+		public T[] GetComponentsInParent<T>(bool includeInactive) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
+		public bool CompareTag(string tag) { return m_GameObject.CompareTag(tag); }
+
+		public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName); }
+		public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessage(methodName, value, options); }
+		public void SendMessage(string methodName, SendMessageOptions options) { m_GameObject.SendMessage(methodName, options); }
+		public void SendMessageUpwards(string methodName) { m_GameObject.SendMessageUpwards(methodName); }
+		public void SendMessageUpwards(string methodName, object value) { m_GameObject.SendMessageUpwards(methodName, value); }
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessageUpwards(methodName, value, options); }
+		public void SendMessageUpwards(string methodName, SendMessageOptions options) { m_GameObject.SendMessageUpwards(methodName, options); }
+		public void BroadcastMessage(string methodName) { m_GameObject.BroadcastMessage(methodName); }
+		public void BroadcastMessage(string methodName, object parameter) { m_GameObject.BroadcastMessage(methodName, parameter); }
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_GameObject.BroadcastMessage(methodName, parameter, options); }
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { m_GameObject.BroadcastMessage(methodName, options); }
+
+		// Unity's old shortcuts to sibling components.
+		public Renderer renderer { get { return GetComponent<Renderer>(); } }
+		public Camera camera { get { return GetComponent<Camera>(); } }
+		public Animation animation { get { return GetComponent<Animation>(); } }
+		public Collider collider { get { return GetComponent<Collider>(); } }
+		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
+		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
+		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
+		public Light light { get { return GetComponent<Light>(); } }
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool m_Enabled = true;
+
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set
+			{
+				if (m_Enabled == value) return;
+				m_Enabled = value;
+				MonoBehaviour mb = this as MonoBehaviour;
+				if (mb != null) EngineHost.EnabledChanged(mb);
+			}
+		}
+
+		public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy; } }
+	}
+}

@@ -1,0 +1,121 @@
+// Stand-in for the Unity engine's WWW: a real HTTP GET (or POST with form data) through HttpClient, or a file:// read; isDone turns true when the answer is in, and a coroutine may yield it.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+	public sealed class WWWForm
+	{
+		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+		public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
+		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
+		public void AddBinaryData(string fieldName, byte[] contents) { AddField(fieldName, Convert.ToBase64String(contents)); }
+		public byte[] data { get { return Encoding.UTF8.GetBytes(Encode()); } }
+		public Dictionary<string, string> headers { get { Dictionary<string, string> h = new Dictionary<string, string>(); h["Content-Type"] = "application/x-www-form-urlencoded"; return h; } }
+		internal string Encode()
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (KeyValuePair<string, string> f in fields)
+			{
+				if (sb.Length > 0) sb.Append('&');
+				sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value ?? ""));
+			}
+			return sb.ToString();
+		}
+	}
+
+	public sealed class WWW : IDisposable
+	{
+		static readonly HttpClient client = new HttpClient();
+		readonly Task task;
+		byte[] m_Bytes = new byte[0];
+		string m_Error;
+		Dictionary<string, string> m_Headers = new Dictionary<string, string>();
+
+		public WWW(string url) : this(url, (byte[])null, null) { }
+		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
+		public WWW(string url, byte[] postData) : this(url, postData, null) { }
+
+		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		{
+			this.url = url;
+			if (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+				task = Task.Run(() => ReadFile(url));
+			else
+				task = Send(url, postData, headers);
+		}
+
+		void ReadFile(string fileUrl)
+		{
+			string path = Uri.UnescapeDataString(fileUrl.Substring("file://".Length));
+			try { m_Bytes = File.ReadAllBytes(path); }
+			catch (Exception e) { m_Error = "Couldn't open file " + path + ": " + e.Message; }
+		}
+
+		async Task Send(string requestUrl, byte[] postData, Dictionary<string, string> headers)
+		{
+			try
+			{
+				HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, requestUrl);
+				if (postData != null)
+				{
+					request.Content = new ByteArrayContent(postData);
+					string type;
+					if (headers != null && headers.TryGetValue("Content-Type", out type)) request.Content.Headers.TryAddWithoutValidation("Content-Type", type);
+				}
+				if (headers != null)
+					foreach (KeyValuePair<string, string> h in headers)
+						if (h.Key != "Content-Type") request.Headers.TryAddWithoutValidation(h.Key, h.Value);
+				using (HttpResponseMessage response = await client.SendAsync(request).ConfigureAwait(false))
+				{
+					m_Bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+					foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers) m_Headers[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
+					foreach (KeyValuePair<string, IEnumerable<string>> h in response.Content.Headers) m_Headers[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
+					if (!response.IsSuccessStatusCode) m_Error = (int)response.StatusCode + " " + response.ReasonPhrase;
+				}
+			}
+			catch (Exception e)
+			{
+				m_Error = e.InnerException != null ? e.InnerException.Message : e.Message;
+			}
+		}
+
+		public string url { get; private set; }
+		public bool isDone { get { return task.IsCompleted; } }
+		public float progress { get { return isDone ? 1f : 0f; } }
+		public float uploadProgress { get { return isDone ? 1f : 0f; } }
+		public int bytesDownloaded { get { return isDone ? m_Bytes.Length : 0; } }
+		public string error { get { return isDone ? m_Error : null; } }
+		public byte[] bytes { get { return isDone ? m_Bytes : new byte[0]; } }
+		public int size { get { return bytes.Length; } }
+		public string text { get { return isDone ? Encoding.UTF8.GetString(m_Bytes) : ""; } }
+		public Dictionary<string, string> responseHeaders { get { return m_Headers; } }
+		public ThreadPriority threadPriority { get; set; }
+		public AssetBundle assetBundle { get { return null; } }
+		public AudioClip audioClip { get { return null; } }
+
+		public Texture2D texture
+		{
+			get { Texture2D t = new Texture2D(2, 2); t.LoadImage(bytes); return t; }
+		}
+
+		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
+
+		// Blocks until the answer is in; used by the host, which waits in step with the frames.
+		internal void Wait() { try { task.Wait(); } catch (AggregateException) { } }
+
+		public void Dispose() { }
+
+		public static string EscapeURL(string s) { return EscapeURL(s, Encoding.UTF8); }
+		public static string EscapeURL(string s, Encoding e) { return s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+"); }
+		public static string UnEscapeURL(string s) { return UnEscapeURL(s, Encoding.UTF8); }
+		public static string UnEscapeURL(string s, Encoding e) { return s == null ? null : Uri.UnescapeDataString(s.Replace("+", " ")); }
+
+		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
+		public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url); }
+	}
+}
