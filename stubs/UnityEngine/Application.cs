@@ -121,7 +121,7 @@ namespace UnityEngine
 		public static int width { get { return EngineHost.ScreenWidth; } }
 		public static int height { get { return EngineHost.ScreenHeight; } }
 		public static float dpi { get { return 320f; } }
-		public static int sleepTimeout { get; set; }
+		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 		public static ScreenOrientation orientation { get; set; }
 		public static bool fullScreen { get; set; }
 		public static bool autorotateToPortrait { get; set; }

@@ -7,8 +7,6 @@ namespace UnityEngine
 
 	public sealed class Debug
 	{
-		// When true, Debug.Log prints nothing (warnings and errors still print).
-		public static bool quiet;
 		public static bool isDebugBuild { get { return true; } }
 
 		public static void Log(object message) { Write(LogType.Log, message, null); }
@@ -36,7 +34,7 @@ namespace UnityEngine
 			Application.CallLogCallback(text, trace, type);
 			if (type == LogType.Log)
 			{
-				if (!quiet) Console.Out.WriteLine(text);
+				if (!EngineHost.QuietLog) Console.Out.WriteLine(text);
 			}
 			else
 				Console.Error.WriteLine((type == LogType.Warning ? "Warning: " : type == LogType.Exception ? "Exception: " : "Error: ") + text);

@@ -5,11 +5,12 @@
 //   ScreenWidth/Height     Screen.width and Screen.height (default 1280 x 720).
 //   Platform               Application.platform (default RuntimePlatform.Android).
 //   SystemLanguage         Application.systemLanguage (default English).
+//   QuietLog               when true, Debug.Log prints nothing (warnings and errors still print).
 //   FrameStep              seconds that Time advances each frame (default 1/30).
 //   RegisterScene(n, b)    the builder that Application.LoadLevel(Async)(n) calls to make the scene's root objects.
 //   Frame()                runs one frame: level load, Start, FixedUpdate, Invoke, Update, coroutines, LateUpdate, end of frame, Destroy.
 //   RunFrames(n)           runs n frames.
-//   Reset()                destroys every object and clears the engine's static state (settings and Debug.quiet are kept).
+//   Reset()                destroys every object and clears the engine's static state (settings are kept).
 //   Roots()                the root objects of the scene, in order.
 //   MousePosition          Input.mousePosition.
 //   SetMouseButton(b, p)   presses or releases mouse button b; GetMouseButtonDown/Up answer for the next frame.
@@ -54,6 +55,7 @@ namespace UnityEngine
 		public static int ScreenHeight = 720;
 		public static RuntimePlatform Platform = RuntimePlatform.Android;
 		public static SystemLanguage SystemLanguage = SystemLanguage.English;
+		public static bool QuietLog;
 		public static float FrameStep { get { return Time.step; } set { Time.step = value; } }
 
 		public static readonly List<Exception> Exceptions = new List<Exception>();

@@ -71,19 +71,14 @@ namespace UnityEngine
 			if (was != now) EngineHost.ActiveChanged(this, now);
 		}
 
-		[Obsolete("gameObject.SetActiveRecursively() is obsolete. Use GameObject.SetActive(), which is now inherited by children.")]
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform child in m_Transform.m_Children.ToArray()) child.gameObject.SetActiveRecursively(state);
-			SetActive(state);
-		}
-
 		public string tag { get { return m_Tag; } set { m_Tag = value; } }
 		public bool CompareTag(string tag) { return m_Tag == tag; }
 
 		public Component AddComponent(Type componentType)
 		{
 			if (componentType == typeof(Transform)) return m_Transform;
+			foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+				if (r.m_Type0 != null && GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
 			Component c = Component.Create(componentType);
 			c.m_GameObject = this;
 			m_Components.Add(c);
@@ -247,15 +242,6 @@ namespace UnityEngine
 			foreach (Transform child in go.transform.m_Children) CollectTagged(child.gameObject, tag, list);
 		}
 
-		public static GameObject CreatePrimitive(PrimitiveType type)
-		{
-			GameObject go = new GameObject(type.ToString());
-			go.AddComponent<MeshFilter>();
-			go.AddComponent<MeshRenderer>();
-			go.AddComponent<BoxCollider>();
-			return go;
-		}
-
 		// Messages: to methods of this object's MonoBehaviours found by name, private ones included, taking no argument or one.
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
@@ -322,6 +308,4 @@ namespace UnityEngine
 			return received;
 		}
 	}
-
-	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
 }

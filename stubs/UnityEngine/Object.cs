@@ -190,7 +190,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsNotSerialized || f.IsInitOnly) continue;
+					if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly) continue;
 					object v = CopyValue(f.GetValue(src), map, 0);
 					if (v != Skip) f.SetValue(dst, v);
 				}
@@ -245,7 +245,7 @@ namespace UnityEngine
 				return list;
 			}
 			if (typeof(Delegate).IsAssignableFrom(t)) return Skip;
-			if (t.IsSerializable && (t.Namespace == null || !t.Namespace.StartsWith("System")))
+			if (t.IsDefined(typeof(SerializableAttribute), false) && (t.Namespace == null || !t.Namespace.StartsWith("System")))
 			{
 				object copy = RuntimeHelpers.GetUninitializedObject(t);
 				for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
@@ -274,9 +274,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ExecuteInEditMode : Attribute { }
 
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class DisallowMultipleComponent : Attribute { }
-
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
@@ -291,40 +288,5 @@ namespace UnityEngine
 		public AddComponentMenu(string menuName, int order) { componentMenu = menuName; componentOrder = order; }
 		public string componentMenu { get; private set; }
 		public int componentOrder { get; private set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class TooltipAttribute : Attribute
-	{
-		public readonly string tooltip;
-		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class RangeAttribute : Attribute
-	{
-		public readonly float min;
-		public readonly float max;
-		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class HeaderAttribute : Attribute
-	{
-		public readonly string header;
-		public HeaderAttribute(string header) { this.header = header; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class SpaceAttribute : Attribute
-	{
-		public SpaceAttribute() { }
-		public SpaceAttribute(float height) { }
-	}
-
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field)]
-	public sealed class ContextMenu : Attribute
-	{
-		public ContextMenu(string itemName) { }
 	}
 }

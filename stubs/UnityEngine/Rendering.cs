@@ -152,16 +152,6 @@ namespace UnityEngine
 
 	public class MeshRenderer : Renderer { }
 
-	public class SkinnedMeshRenderer : Renderer { }
-
-	public class SpriteRenderer : Renderer
-	{
-		public Sprite sprite;
-		public Color color = Color.white;
-		public bool flipX;
-		public bool flipY;
-	}
-
 	public class TrailRenderer : Renderer
 	{
 		public float time = 5f;
@@ -169,16 +159,6 @@ namespace UnityEngine
 		public float endWidth = 1f;
 		public bool autodestruct;
 		public void Clear() { }
-	}
-
-	public class LineRenderer : Renderer
-	{
-		readonly List<Vector3> positions = new List<Vector3>();
-		public bool useWorldSpace = true;
-		public void SetVertexCount(int count) { while (positions.Count < count) positions.Add(Vector3.zero); while (positions.Count > count) positions.RemoveAt(positions.Count - 1); }
-		public void SetPosition(int index, Vector3 position) { positions[index] = position; }
-		public void SetWidth(float start, float end) { }
-		public void SetColors(Color start, Color end) { }
 	}
 
 	public sealed class MeshFilter : Component

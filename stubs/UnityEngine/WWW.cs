@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's WWW: a real HTTP GET (or POST with form data) through HttpClient, or a file:// read; isDone turns true when the answer is in, and a coroutine may yield it.
+// Stand-in for the Unity engine's WWW: a real HTTP GET (POST when given data) through HttpClient, or a file:// read; isDone turns true when the answer is in, and a coroutine may yield it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,26 +8,6 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public sealed class WWWForm
-	{
-		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-		public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-		public void AddBinaryData(string fieldName, byte[] contents) { AddField(fieldName, Convert.ToBase64String(contents)); }
-		public byte[] data { get { return Encoding.UTF8.GetBytes(Encode()); } }
-		public Dictionary<string, string> headers { get { Dictionary<string, string> h = new Dictionary<string, string>(); h["Content-Type"] = "application/x-www-form-urlencoded"; return h; } }
-		internal string Encode()
-		{
-			StringBuilder sb = new StringBuilder();
-			foreach (KeyValuePair<string, string> f in fields)
-			{
-				if (sb.Length > 0) sb.Append('&');
-				sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value ?? ""));
-			}
-			return sb.ToString();
-		}
-	}
-
 	public sealed class WWW : IDisposable
 	{
 		static readonly HttpClient client = new HttpClient();
@@ -37,7 +17,6 @@ namespace UnityEngine
 		Dictionary<string, string> m_Headers = new Dictionary<string, string>();
 
 		public WWW(string url) : this(url, (byte[])null, null) { }
-		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
 		public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)

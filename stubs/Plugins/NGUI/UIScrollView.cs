@@ -10,7 +10,7 @@ public class UIScrollView : MonoBehaviour
 		Unrestricted,
 	}
 
-	// The game's own: which way the list was last moved to.
+	// The game's own: which way the list is being moved (set by the game).
 	public enum MoveDirection
 	{
 		UP,
@@ -126,7 +126,6 @@ public class UIScrollView : MonoBehaviour
 		if (movement != Movement.Vertical) offset.x = delta.x;
 		if (movement != Movement.Horizontal) offset.y = delta.y;
 		MoveRelative(offset);
-		direction = delta.y > 0f ? MoveDirection.UP : MoveDirection.DOWN;
 	}
 
 	// The game's own: moves the content by relative, keeps it inside the panel, then sends callback to target.

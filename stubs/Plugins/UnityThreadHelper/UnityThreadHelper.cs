@@ -58,14 +58,15 @@ namespace UnityThreading
 public class UnityThreadHelper : MonoBehaviour
 {
 	static UnityThreadHelper instance;
-	static readonly UnityThreading.Dispatcher dispatcher = new UnityThreading.Dispatcher();
+	readonly UnityThreading.Dispatcher dispatcher = new UnityThreading.Dispatcher();
 
+	// The helper's dispatcher: its work goes with the helper's object.
 	public static UnityThreading.Dispatcher Dispatcher
 	{
 		get
 		{
 			EnsureHelper();
-			return dispatcher;
+			return instance.dispatcher;
 		}
 	}
 

@@ -81,3 +81,29 @@ public class tk2dScaleAnimator : MonoBehaviour
 		}
 	}	
 }
+
+// Keeps the colour (and so the alpha) of its sprite at the animated value.
+[ExecuteInEditMode]
+public class tk2dAlphaAnimator : MonoBehaviour
+{
+	public Color color = Color.white;
+
+	tk2dBaseSprite sprite;
+
+	void Start()
+	{
+		sprite = GetComponent<tk2dBaseSprite>();
+		if (sprite != null)
+		{
+			color = sprite.color;
+		}
+	}
+
+	void Update()
+	{
+		if (sprite != null && sprite.color != color)
+		{
+			sprite.color = color;
+		}
+	}
+}
