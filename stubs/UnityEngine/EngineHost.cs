@@ -313,8 +313,6 @@ namespace UnityEngine
 				Debug.LogError("Destroying assets is not permitted to avoid data loss.");
 				return;
 			}
-			if (obj.m_DestroyPending && t <= 0f) return;
-			obj.m_DestroyPending = true;
 			destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + Mathf.Max(0f, t)));
 		}
 

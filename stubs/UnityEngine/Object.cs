@@ -15,7 +15,6 @@ namespace UnityEngine
 		int instanceId;
 		string m_Name = "";
 		internal bool m_Destroyed;
-		internal bool m_DestroyPending;
 
 		public Object() { instanceId = nextInstanceId++; }
 

@@ -49,7 +49,9 @@ namespace UnityEngine
 			string dir = Path.GetDirectoryName(basePath);
 			string file = Path.GetFileName(basePath);
 			if (!Directory.Exists(dir)) return null;
-			foreach (string candidate in Directory.GetFiles(dir, file + ".*"))
+			string[] candidates = Directory.GetFiles(dir, file + ".*");
+			Array.Sort(candidates, StringComparer.Ordinal);
+			foreach (string candidate in candidates)
 			{
 				if (Path.GetFileNameWithoutExtension(candidate) != file) continue;
 				string ext = Path.GetExtension(candidate).ToLowerInvariant();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's WWW: a real HTTP GET (POST when given data) through HttpClient, or a file:// read; isDone turns true when the answer is in, and a coroutine may yield it.
+// Stand-in for the Unity engine's WWW: a real HTTP GET (POST when given data) through HttpClient, or a file:// read; the answer is in before the next frame, where isDone turns true; a coroutine may yield it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,8 +10,9 @@ namespace UnityEngine
 {
 	public sealed class WWW : IDisposable
 	{
-		static readonly HttpClient client = new HttpClient();
+		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
 		readonly Task task;
+		readonly int startFrame;
 		byte[] m_Bytes = new byte[0];
 		string m_Error;
 		Dictionary<string, string> m_Headers = new Dictionary<string, string>();
@@ -26,6 +27,9 @@ namespace UnityEngine
 				task = Task.Run(() => ReadFile(url));
 			else
 				task = Send(url, postData, headers);
+			// The answer is awaited here and shown from the next frame on, so that runs repeat exactly.
+			try { task.Wait(); } catch (AggregateException) { }
+			startFrame = Time.frameCount;
 		}
 
 		void ReadFile(string fileUrl)
@@ -64,7 +68,7 @@ namespace UnityEngine
 		}
 
 		public string url { get; private set; }
-		public bool isDone { get { return task.IsCompleted; } }
+		public bool isDone { get { return task.IsCompleted && Time.frameCount > startFrame; } }
 		public float progress { get { return isDone ? 1f : 0f; } }
 		public float uploadProgress { get { return isDone ? 1f : 0f; } }
 		public int bytesDownloaded { get { return isDone ? m_Bytes.Length : 0; } }
@@ -83,9 +87,6 @@ namespace UnityEngine
 		}
 
 		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
-
-		// Blocks until the answer is in; used by the host, which waits in step with the frames.
-		internal void Wait() { try { task.Wait(); } catch (AggregateException) { } }
 
 		public void Dispose() { }
 

@@ -116,6 +116,12 @@ public class Popup : MonoBehaviour
 		ClosePopup();
 	}
 
+	// The close button of a popup: closes every open popup.
+	public void CloseAll()
+	{
+		UIPopup.Instance.CloseAll();
+	}
+
 	// Called by UIPopup.CloseAll, which empties the list of open popups and hides the dim itself.
 	public virtual void CloseAll(bool noAnimation = false)
 	{
