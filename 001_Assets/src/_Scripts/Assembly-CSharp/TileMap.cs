@@ -11,7 +11,6 @@ public static class TileMap
 	private static int numXTiles;
 	private static int numYTiles;
 	private static Floor floor;
-	private static bool isFight;
 
 	private static TileObject[,] buildings;
 	private static Vector3[,] buildingOffsets;
@@ -23,13 +22,11 @@ public static class TileMap
 	public static void GameInit(int numX, int numY, Floor aFloor)
 	{
 		Init(numX, numY, aFloor);
-		isFight = false;
 	}
 
 	public static void FightInit(int numX, int numY, Floor aFloor)
 	{
 		Init(numX, numY, aFloor);
-		isFight = true;
 	}
 
 	private static void Init(int numX, int numY, Floor aFloor)
@@ -51,7 +48,6 @@ public static class TileMap
 		hiddenTiles = null;
 		hitBuildings.Clear();
 		floor = null;
-		isFight = false;
 	}
 
 	private static bool IsValid(int x, int y)

@@ -230,7 +230,8 @@ public class ObjectManager : MonoBehaviour
 		{
 			handler = gameObject;
 		}
-		TileObject tileObject = CreateObject(json, state, handler, true, tileObjects.Count);
+		// an index past the loaded ones: only the last loaded object starts the screen's InitAfterLoadPrefab
+		TileObject tileObject = CreateObject(json, state, handler, true, totalObject + tileObjects.Count);
 		if (state == TileObject.State.SELECTING)
 		{
 			if (currentObject != null && currentObject != tileObject)
