@@ -522,7 +522,7 @@ public class HUDRoot : MonoBehaviour
 		aHudText.FlyUpAndFade(stayDuration, duration, alphaFrom, alphaTo, keepAlphaDuration, speed);
 	}
 	
-	public void AddFlyText(Vector3 pos, string text, Color textColor, float stayDuration, float duration, bool isFlyText = false, float alphaFrom = 1f, float alphaTo = 0f, float aSize = 0.5f, float keepAlphaDuration = 0f, bool hasBackground=true)
+	public void AddFlyText(Vector3 pos, string text, Color textColor, float stayDuration = 0f, float duration = 2f, bool isFlyText = false, float alphaFrom = 1f, float alphaTo = 0f, float aSize = 0.5f, float keepAlphaDuration = 0f, bool hasBackground=true)
 	{
 		if (pos == Vector3.zero) {
 			pos = mainCamera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, 0));

@@ -70,7 +70,6 @@ namespace UnityEngine
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		static readonly List<KeyValuePair<string, AsyncOperation>> pendingLevels = new List<KeyValuePair<string, AsyncOperation>>();
-		internal static readonly List<Action> frameStartActions = new List<Action>();
 		internal static bool loadingAsset;
 
 		class InvokeEntry
@@ -120,7 +119,6 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			LoadPendingLevels();
-			foreach (Action a in frameStartActions.ToArray()) a();
 			Time.Advance();
 			behaviours.RemoveAll(b => b.m_Destroyed);
 			MonoBehaviour[] list = behaviours.ToArray();
@@ -154,7 +152,6 @@ namespace UnityEngine
 			invokes.Clear();
 			destroyQueue.Clear();
 			pendingLevels.Clear();
-			frameStartActions.Clear();
 			scenes.Clear();
 			sceneOrder.Clear();
 			Exceptions.Clear();

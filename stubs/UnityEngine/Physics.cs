@@ -1,4 +1,4 @@
-// Stand-ins for the Unity engine's colliders : plain holders that keep what is set; there is no physics simulation.
+// Stand-ins for the Unity engine's colliders (Collider, BoxCollider): plain holders that keep what is set; there is no physics simulation.
 namespace UnityEngine
 {
 	public class Collider : Component

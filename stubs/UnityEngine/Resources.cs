@@ -13,7 +13,7 @@ namespace UnityEngine
 		public TextAsset() { }
 		public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 
-		public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
+		public string text { get { string s = Encoding.UTF8.GetString(m_Bytes); return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s; } }
 		public byte[] bytes { get { return m_Bytes; } }
 		public override string ToString() { return text; }
 	}

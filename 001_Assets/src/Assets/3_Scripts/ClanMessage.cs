@@ -26,14 +26,18 @@ public class ClanMessage
         LOCK_BATTLE_ATTACK,
         UNLOCK_BATTLE_ATTACK,
         PROMOTED_TO_CLAN_COLEADER,
-        DEMOTED_TO_CLAN_ELDER
+        DEMOTED_TO_CLAN_ELDER,
+        USER_REQUEST_TO_JOIN,
+        CLAN_LEAGUE_UP,
+        CLAN_LEAGUE_DOWN
     }
     
     public enum JoinRequestStatus
     {
         PENDING = 0,
         ACCEPTED = 1,
-        REJECTED = 2
+        REJECTED = 2,
+        FAILED = 3
     }
     
     public enum TournamentRewardMessageState
@@ -53,7 +57,9 @@ public class ClanMessage
         CLAN_DONATE_TROOP = 6,
         CLAN_JOIN_INVITE = 7,
         CLAN_INFO_UPDATE = 8,
-        DEFAULT_MESSAGE = 9
+        DEFAULT_MESSAGE = 9,
+        USER = CHAT,
+        GLOBAL_CHAT_DEFAULT = DEFAULT_MESSAGE
 
     }
 

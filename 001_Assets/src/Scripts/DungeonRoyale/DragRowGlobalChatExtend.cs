@@ -165,7 +165,7 @@ public class DragRowGlobalChatExtend : DragRowPanelExtend
             clanChatDataScript.btnInfo.SetActive(false);
         }
 
-        if(UIClanChat.Instance.currentChat == ChatContent.GLOBAL)
+        if(UIClanChat.Instance.currentChat == UIClanChat.Type.GLOBAL_CHAT)
         {
             Disable();
         }

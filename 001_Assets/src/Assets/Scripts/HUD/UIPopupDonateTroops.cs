@@ -112,7 +112,7 @@ public class UIPopupDonateTroops : Popup {
 		SetContent (true);
 	}
 
-	public void SetContent(bool isLoading, int checkUnit = -1){
+	public void SetContent(bool isLoading = false, int checkUnit = -1){
 		NGUITools.SetActive (gameObject, true);
 		curClanSpace = rowData.GetInt ("clanSpace");
 		clanSpace = rowData.GetInt ("clanCapacity");

@@ -218,7 +218,7 @@ public class UIClanChat : MonoBehaviour
         labelTribe = thisTransform.Find("Container/ClanChat/LabelTribe").GetComponent<UILabel>();
 
         inputChatTable = thisTransform.Find("Container/ClanChat/InputChatTable").GetComponent<UITable>();
-        if (Localization.GetLanguageCode() != LanguageCodes.ARABIC)
+        if (Localization.GetLanguageCode() != (int)Localization.Languages.Arabic)
         {
             inputChatTable.order = UITable.Order.Ascending;
         }
@@ -671,7 +671,7 @@ public class UIClanChat : MonoBehaviour
     {
         if (error == 1)
         {
-            error = (int)SfsErrorCodes.CLAN_MISSING;
+            error = ServerError.CLAN_MISSING;
         }
         HUDRoot.Instance.AddFlyText(Vector3.zero, ServerError.ToString(error), Color.red, 0f, 2f, false);
     }
@@ -1313,7 +1313,7 @@ public class UIClanChat : MonoBehaviour
             selectedRow.clanChatDataScript.joinClanMessageLabel.alreadyPatch = true;
         }
         selectedRow.clanChatDataScript.joinClanMessageLabel.text = StringProcessor.GetProcessString("ChatPanel_AcceptedBy", new string[] { "name" }, new string[] { acceptData.GetUtfString("resolverName") });
-        selectedRow.rowData.Add("status", (double) ClanMessage.RequestStatus.ACCEPTED);
+        selectedRow.rowData.Add("status", (double) ClanMessage.JoinRequestStatus.ACCEPTED);
 
         // Write log
         try
@@ -1324,7 +1324,7 @@ public class UIClanChat : MonoBehaviour
             logObject.Add("policy", (double)AccountManager.clanType);
             logObject.Add("clanName", AccountManager.clanName);
             logObject.Add("targetUser", selectedRow.rowData.GetString("userId"));
-            LogManager.Instance.WriteLog(LogDao.Action.CLAN, 
+            LogManager.Instance.WriteLog(LogManager.LogCode.JoinSendRequest, 
                                        SFSConnector.GetCurrentServerTime(), 
                                        logObject.ToString(),
                                        logObject);
@@ -1342,7 +1342,7 @@ public class UIClanChat : MonoBehaviour
     public void AcceptJoinRequestFailed(int error)
     {
         isSendingRequest = false;
-        selectedRow.rowData.Add("status", (double) ClanMessage.RequestStatus.FAILED);
+        selectedRow.rowData.Add("status", (double) ClanMessage.JoinRequestStatus.FAILED);
         HUDRoot.Instance.AddFlyText(Vector3.zero, ServerError.ToString(error), Color.red, 0f, 2f, false);
     }
 
@@ -1373,7 +1373,7 @@ public class UIClanChat : MonoBehaviour
             selectedRow.clanChatDataScript.joinClanMessageLabel.alreadyPatch = true;
         }
         selectedRow.clanChatDataScript.joinClanMessageLabel.text = StringProcessor.GetProcessString("ChatPanel_RejectedBy", new string[] { "name" }, new string[] { rejectData.GetUtfString("resolverName") });
-        selectedRow.rowData.Add("status", (double)ClanMessage.RequestStatus.REJECTED);
+        selectedRow.rowData.Add("status", (double)ClanMessage.JoinRequestStatus.REJECTED);
     }
 
     public void RejectJoinRequestFailed(int error)
@@ -1431,7 +1431,7 @@ public class UIClanChat : MonoBehaviour
         int unitHouseSpace = SoldierReference.GetUnitHouseSpace(unitType);
 
         HUDUser.Instance.AddExperience(unitHouseSpace);
-        UIAchievements.UpdateAchievement(AchievementSpecs.DONATE_HOUSING_SPACE, unitHouseSpace);
+        UIAchievements.UpdateAchievement((int)AchievementReference.AchievementType.DONATE_TROOPS, unitHouseSpace);
 
         Director.Instance.currentScreen.DonateUnit(unitType);
         foreach (BaseBarrack barrack in UnitTrainingManager.listBarracks)

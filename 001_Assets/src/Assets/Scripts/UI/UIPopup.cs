@@ -1090,10 +1090,10 @@ public class UIPopup : MonoBehaviour
 
 	public void OpenPopupLinkDevice(bool openNewAccount = false) 
 	{
-		SetContent(UIPopup.PopupType.LINK_DEVICE);
+		SetContent(openNewAccount ? UIPopup.PopupType.LINK_DEVICE_BY_EMAIL : UIPopup.PopupType.LINK_DEVICE);
 		if(openNewAccount)
 		{
-			UIPopupLinkDevice temp = GetOpeningPopup(UIPopup.PopupType.LINK_DEVICE) as UIPopupLinkDevice;
+			UIPopupLinkDevice temp = GetOpeningPopup(UIPopup.PopupType.LINK_DEVICE_BY_EMAIL) as UIPopupLinkDevice;
 			if(temp != null)
 			{
 				temp.EventOpenCreateProfilePanelFromSetting();
@@ -1116,8 +1116,9 @@ public class UIPopup : MonoBehaviour
 		dragableCamera.localPosition = new Vector3(dragableCamera.localPosition.x, 0, dragableCamera.localPosition.z);
 	}
 
-	public void SetContent(PopupType pType, Sfs2X.Entities.Data.ISFSObject data = null, object[] aData = null) 
+	public void SetContent(PopupType pType, Sfs2X.Entities.Data.ISFSObject data = null, params object[] aData) 
 	{
+		if (aData != null && aData.Length == 0) aData = null;
 		type = pType;
 
 		NGUITools.SetActive(thisTransform.gameObject, true);
@@ -1800,7 +1801,7 @@ public class UIPopup : MonoBehaviour
 			
 			NGUITools.SetActive(popupClan.gameObject, true);
 			
-			if (aData[1] != null && (int) aData[1] == (int) Common.ClanCastleType.VIEW_INFO)
+			if (aData[1] != null && Convert.ToInt32(aData[1]) == (int) UIClan.TabType.CLAN_CASTLE_VIEW_CLAN)
 			{
 				if (aData.Length > 2)
 				{
@@ -1811,7 +1812,7 @@ public class UIPopup : MonoBehaviour
 					popupClan.Open(UIClan.TabType.CLAN_CASTLE_VIEW_CLAN, false, true);
 				}
 			}
-			else if (aData[1] != null && (int) aData[1] == (int) Common.ClanCastleType.CREATE_CLAN_SETTING)
+			else if (aData[1] != null && Convert.ToInt32(aData[1]) == (int) UIClan.TabType.CLAN_CASTLE_EDIT_CLAN)
 			{
 				popupClan.Open(UIClan.TabType.CLAN_CASTLE_EDIT_CLAN, (bool) aData[2], true);
 			}

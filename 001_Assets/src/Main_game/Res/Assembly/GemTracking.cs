@@ -34,7 +34,7 @@ public class GemTracking : MonoBehaviour
         return arr;
     }
 
-    public static void AddGemUsed(string type, int usedGem, int currentGem, string extraData)
+    public static void AddGemUsed(string type, int usedGem, int currentGem, string extraData = "")
     {
         jsonData = new JSONObject();
         jsonData.Add("type", type);

@@ -459,7 +459,7 @@ public class UIPopupEditVillage : MonoBehaviour
 		
 		if(toLayout.IsActiveLayout()){
 			if(fromLayout.CanSetActive()){
-				UIPopup.Instance.SetContent(UIPopup.PopupType.REPLACE_LAYOUT, null, (object)(new object[]{fromLayout, toLayout}));
+				UIPopup.Instance.SetContent(UIPopup.PopupType.REPLACE_LAYOUT, null, new object[]{fromLayout, toLayout});
 			}else{
 				if(fromLayout.notAllBuildingPlaced){
 					HUDRoot.Instance.AddFlyText(Vector3.zero, Localization.instance.Get("PopupEditLayout_Layout_Need_Finished"), Color.red, 0f, 3f, false, 1f, 0f, 0.5f, 0f, true);
@@ -468,7 +468,7 @@ public class UIPopupEditVillage : MonoBehaviour
 				}
 			}
 		}else{
-			UIPopup.Instance.SetContent(UIPopup.PopupType.REPLACE_LAYOUT, null, (object)(new object[]{fromLayout, toLayout}));
+			UIPopup.Instance.SetContent(UIPopup.PopupType.REPLACE_LAYOUT, null, new object[]{fromLayout, toLayout});
 		}
 	}
 	#endregion

@@ -97,7 +97,7 @@ public class UIDraggableChatPanel : MonoBehaviour
 				{
 					isOpening = true;
 					UIClanChat.Instance.isOpen = true;
-					if(UIClanChat.Instance.currentChat == UIClanChat.Chats.CLAN_CHAT)
+					if(UIClanChat.Instance.currentChat == UIClanChat.Type.TRIBE_CHAT)
 						UIClanChat.Instance.ClearNotification();
 					isAnimating = true;
 					LeanTween.moveLocal(panelTransform.gameObject, minimumDragPosition, timeToOpen).setOnUpdate(OnOpenUpdate).setOnComplete(ShowContent);

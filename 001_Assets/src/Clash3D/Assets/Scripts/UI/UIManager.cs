@@ -323,7 +323,7 @@ public class UIManager : MonoBehaviour
 		return Regex.Replace(Utils.RemoveEmoji(str.TrimStart().TrimEnd()), @"[^\w\.@-]", string.Empty);
 	}
 	
-	public void ProcessGameCenterAuthentication(bool success)
+	public void ProcessGameCenterAuthentication(bool success = true)
 	{
 		if (success)
 		{

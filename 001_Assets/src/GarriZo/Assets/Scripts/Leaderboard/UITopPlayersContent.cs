@@ -450,7 +450,7 @@ public class UITopPlayersContent : MonoBehaviour
                                 int.Parse(gameInfoJson[2].ToString()),
                                 int.Parse(gameInfoJson[3].ToString()),
                                 int.Parse(gameInfoJson[4].ToString()),
-                                false, 0, 0, 0, AttackObject.REVENGE_LOG,
+                                false, 0, 0, 0, 1,
                                 response.GetObject("clanUnits"),
                                 response.GetIntArray("battleTrophies"));
 

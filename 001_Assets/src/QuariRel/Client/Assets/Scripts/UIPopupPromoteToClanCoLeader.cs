@@ -17,7 +17,7 @@ public class UIPopupPromoteToClanCoLeader : UIPopupConfirm
 
     public override void EventConfirm()
     {
-        SFSConnector.Self.ChangeClanRole(AccountManager.clanId, popupData.GetUtfString("userId"), (int)RoleManager.CLAN_ROLE.CO_LEADER, popupData.GetInt("league"), gameObject, "PromoteToClanCoLeaderSucceeded", "PromoteToClanCoLeaderFailed");
+        SFSConnector.Self.ChangeClanRole(AccountManager.clanId, popupData.GetUtfString("userId"), ClanRole.COLEADER, popupData.GetInt("league"), gameObject, "PromoteToClanCoLeaderSucceeded", "PromoteToClanCoLeaderFailed");
     }
 
     public void PromoteToClanCoLeaderSucceeded(ISFSObject roleData)

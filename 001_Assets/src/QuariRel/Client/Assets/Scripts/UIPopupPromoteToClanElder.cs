@@ -17,7 +17,7 @@ public class UIPopupPromoteToClanElder : UIPopupConfirm
 
     public override void EventConfirm()
     {
-        SFSConnector.Self.ChangeClanRole(AccountManager.clanId, popupData.GetUtfString("userId"), (int)RoleManager.CLAN_ROLE.ELDER, popupData.GetInt("league"), gameObject, "PromoteToClanElderSucceeded", "PromoteToClanElderFailed");
+        SFSConnector.Self.ChangeClanRole(AccountManager.clanId, popupData.GetUtfString("userId"), ClanRole.ELDER, popupData.GetInt("league"), gameObject, "PromoteToClanElderSucceeded", "PromoteToClanElderFailed");
     }
 
     public void PromoteToClanElderSucceeded(ISFSObject roleData)

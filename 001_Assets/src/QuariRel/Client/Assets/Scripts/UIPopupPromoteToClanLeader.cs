@@ -17,12 +17,12 @@ public class UIPopupPromoteToClanLeader : UIPopupConfirm
 
     public override void EventConfirm()
     {
-        SFSConnector.Self.ChangeClanRole(AccountManager.clanId, popupData.GetUtfString("userId"), (int)RoleManager.CLAN_ROLE.LEADER, popupData.GetInt("league"), gameObject, "PromoteToClanLeaderSucceeded", "PromoteToClanLeaderFailed");
+        SFSConnector.Self.ChangeClanRole(AccountManager.clanId, popupData.GetUtfString("userId"), ClanRole.OWNER, popupData.GetInt("league"), gameObject, "PromoteToClanLeaderSucceeded", "PromoteToClanLeaderFailed");
     }
 
     public void PromoteToClanLeaderSucceeded(ISFSObject roleData)
     {
-        AccountManager.clanRole = (int)RoleManager.CLAN_ROLE.CO_LEADER;
+        AccountManager.clanRole = ClanRole.COLEADER;
         if (UIObjectInfo.Instance != null && UIObjectInfo.Instance.currentObj != null && UIObjectInfo.Instance.currentObj.type == TileObject.Type.CLAN_CASTLE)
         {
             ObjectManager.Instance.clanCastle.SetButtonsInfo();

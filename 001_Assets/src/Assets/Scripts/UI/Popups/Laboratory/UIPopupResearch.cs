@@ -298,7 +298,7 @@ public class UIPopupResearch : Popup
         this.ShowUpgradeList();
         this.UpdateOnOpen();
 
-        Manager.gameData.Save(forceSave: true);
+        Manager.gameData.Save(true);
     }
 
 	private void UpgradeHeroAltar()

@@ -310,7 +310,7 @@ public class UIViewClanContent : MonoBehaviour
 		{
 			var userTrophy = Global.isViewingOther ? ViewOtherScreen.userTrophy : HUDUser.Instance.GetTrophies();
 
-			if (AccountManager.clanId != string.Empty || Clan.current.policy == (int)EnumClanPolicy.CLOSED
+			if (AccountManager.clanId != string.Empty || Clan.current.policy == ClanPolicy.CLOSED
 				|| userTrophy < Clan.current.requiredTrophies)
 			{
 				GrayScale.SetGrayScale(btnJoin.gameObject, true);
@@ -653,7 +653,7 @@ public class UIViewClanContent : MonoBehaviour
 				HUDRoot.Instance.AddFlyText(Vector3.zero, Localization.instance.Get("Error_NOT_ENOUGH_TROPHIES_TO_JOIN_CLAN"), Color.red, 0, 2, false, 1f);
 			else
 			{
-				if (Clan.current.policy == (int)EnumClanPolicy.OPEN)
+				if (Clan.current.policy == ClanPolicy.PUBLIC)
 				{
 					if (Clan.current.IsFull())
 						HUDRoot.Instance.AddFlyText(Vector3.zero, Localization.instance.Get("FlyText_ClanFull"), Color.red, 0, 2, false, 1f);
@@ -683,7 +683,7 @@ public class UIViewClanContent : MonoBehaviour
 						}
 					}
 				}
-				else if (Clan.current.policy == (int)EnumClanPolicy.CONFIRM)
+				else if (Clan.current.policy == ClanPolicy.INVITE_ONLY)
 				{
 					if (AccountManager.IsClanFeatureLocked())
 						HUDRoot.Instance.AddFlyText(Vector3.zero, Localization.instance.Get("Error_CLAN_FEATURE_OF_YOU_IS_LOCKED"), Color.red, 0, 2, false, 1f);
@@ -711,9 +711,9 @@ public class UIViewClanContent : MonoBehaviour
 		int clanPolicy = joinData.GetInt("joinPolicy");
 
 		ClanCastle.JoinClanSuccessed(clanId);
-		if (clanPolicy == (int)EnumClanPolicy.OPEN)
+		if (clanPolicy == ClanPolicy.PUBLIC)
 		{
-			AccountManager.SetClanInfo(clanId, (int)RoleType.Member, true);
+			AccountManager.SetClanInfo(clanId, ClanRole.MEMBER, true);
 			AccountManager.clanName = joinData.GetUtfString("clanName");
 			AccountManager.clanSymbol = joinData.GetInt("clanSymbol");
 		}
@@ -725,7 +725,7 @@ public class UIViewClanContent : MonoBehaviour
 			yield return new WaitForSeconds(0.2f);
 		}
 
-		if (clanPolicy == (int)EnumClanPolicy.OPEN)
+		if (clanPolicy == ClanPolicy.PUBLIC)
 		{
 			yield return new WaitForSeconds(0.4f);
 			HUDRoot.Instance.AddFlyText(Vector3.zero, StringProcessor.GetProcessString("FlyText_InClan",

@@ -1,0 +1,4 @@
+// Namespace named only in a using of UIPopupInfo.cs.
+namespace ClientServerCommon
+{
+}
