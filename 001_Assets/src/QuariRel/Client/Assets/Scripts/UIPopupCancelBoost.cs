@@ -1,4 +1,4 @@
-// Confirm box: stop the boost of a building (CANCEL_BOOST_CONFIRM); objectData[0] is the building.
+// Confirm box: upgrading a boosted building ends its boost (CANCEL_BOOST_CONFIRM); objectData[0] is the building.
 using UnityEngine;
 
 public class UIPopupCancelBoost : UIPopupConfirm
@@ -9,13 +9,13 @@ public class UIPopupCancelBoost : UIPopupConfirm
 		selectedObj = (TileObject)objectData[0];
 		lblTitle.SetText("UIPopupConfirm_Title_AreYouSure");
 		UIVariables.AddVar("name", Localization.instance.Get(selectedObj.reference.type.ToString().ToUpper() + "_NAME"));
-		lblText.ProcessString("UIPopupConfirm_CancelBoost");
+		lblText.ProcessString("UIPopupConfirm_UpgradeBoosting");
 		ShowNormalBox();
 	}
 
 	public override void EventConfirm()
 	{
-		selectedObj.SendMessage("CancelBoost", SendMessageOptions.DontRequireReceiver);
 		ClosePopup();
+		selectedObj.UpgradeBuilding(true);
 	}
 }

@@ -16,7 +16,7 @@ public class UIPopupCancelEditVillage : UIPopupConfirm
 		CloseNoAnimation(true, true, false);
 		if (EditVillageUI.Instance != null)
 		{
-			EditVillageUI.Instance.SendMessage("DoCancelEdit", SendMessageOptions.DontRequireReceiver);
+			EditVillageUI.Instance.DoCancel();
 		}
 	}
 }

@@ -14,9 +14,9 @@ public class UIPopupChangeLanguage : UIPopupConfirm
 	public override void EventConfirm()
 	{
 		CloseNoAnimation(true, true, false);
-		if (UIPopup.Instance.popupSettings != null)
-		{
-			UIPopup.Instance.popupSettings.SendMessage("DoChangeLanguage", objectData != null && objectData.Length > 0 ? objectData[0] : null, SendMessageOptions.DontRequireReceiver);
-		}
+		string language = objectData[0].ToString();
+		Localization.instance.currentLanguage = language;
+		AccountManager.SavedLanguage = language;
+		Manager.gameData.SaveWithCallback(HUDUser.Instance.gameObject, "SaveAndRestartCallback", "SaveAndRestartCallback", false);
 	}
 }

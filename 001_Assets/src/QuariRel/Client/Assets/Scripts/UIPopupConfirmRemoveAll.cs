@@ -16,7 +16,7 @@ public class UIPopupConfirmRemoveAll : UIPopupConfirm
 		CloseNoAnimation(true, true, false);
 		if (EditVillageUI.Instance != null)
 		{
-			EditVillageUI.Instance.SendMessage("DoRemoveAll", SendMessageOptions.DontRequireReceiver);
+			EditVillageUI.Instance.DoRemoveAll();
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Confirm box: attacking ends the player's shield (ENTER_FIGHT_SCREEN); yes goes on to find a match.
+// Confirm box: attacking ends the player's shield (ENTER_FIGHT_SCREEN); yes goes on to the attack.
 using UnityEngine;
 
 public class UIPopupEnterFightScreen : UIPopupConfirm
@@ -14,6 +14,7 @@ public class UIPopupEnterFightScreen : UIPopupConfirm
 	public override void EventConfirm()
 	{
 		CloseNoAnimation(true, true, false);
-		UICampaign.Instance.SendMessage("OpenAttackScreen", true, SendMessageOptions.DontRequireReceiver);
+		// objectData[0]: true for an attack on one's own village, false for a match.
+		UICampaign.Instance.DoOpenAttackScreen((bool)objectData[0]);
 	}
 }
