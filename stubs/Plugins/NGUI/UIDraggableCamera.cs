@@ -11,6 +11,7 @@ public class UIDraggableCamera : MonoBehaviour
 	public GameObject eventHandler;
 	public string eventName;
 	public UIWidget[] widgetsToCalculate = new UIWidget[2];
+	public bool isNewDrag;
 
 	bool mPressed = false;
 	bool mDragStarted = false;

@@ -35,6 +35,19 @@ public class UILabel : UIWidget
 	public bool alreadyPatch = false;
 	public bool ShouldCheckArabic = false;
 
+	// The game's own: whether the text holds Arabic letters.
+	public bool hasArabicChar
+	{
+		get
+		{
+			foreach (char c in text ?? "")
+			{
+				if ((c >= '\u0600' && c <= '\u06FF') || (c >= '\u0750' && c <= '\u077F') || (c >= '\uFB50' && c <= '\uFDFF') || (c >= '\uFE70' && c <= '\uFEFF')) return true;
+			}
+			return false;
+		}
+	}
+
 	public UIFont bitmapFont
 	{
 		get { return font; }

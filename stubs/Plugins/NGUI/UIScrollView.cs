@@ -24,6 +24,7 @@ public class UIScrollView : MonoBehaviour
 	public MoveDirection direction = MoveDirection.UP;
 	public OnDragNotification onDragStarted;
 	public OnDragNotification onStoppedMoving;
+	public OnDragNotification onDragFinished;
 
 	UIPanel mPanel;
 	bool mPressed = false;
@@ -110,6 +111,7 @@ public class UIScrollView : MonoBehaviour
 		{
 			mPressed = false;
 			RestrictWithinBounds(false);
+			if (mDragged && onDragFinished != null) onDragFinished();
 			if (mDragged && onStoppedMoving != null) onStoppedMoving();
 		}
 	}
