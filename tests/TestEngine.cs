@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine and the game keep static state, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts each test on a fresh engine that reads the game's Resources folder and keeps its files in a new folder.
+public static class TestEngine
+{
+	public static readonly string Repo = FindRepo();
+
+	public static string Fresh()
+	{
+		string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(data);
+		EngineHost.Reset();
+		EngineHost.QuietLog = true;
+		EngineHost.ResourcesRoot = Path.Combine(Repo, "001_Assets", "Resources");
+		EngineHost.PersistentDataPath = data;
+		EngineHost.PlayerPrefsPath = Path.Combine(data, "PlayerPrefs.txt");
+		return data;
+	}
+
+	static string FindRepo()
+	{
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+		{
+			if (File.Exists(Path.Combine(dir.FullName, "Game.sln"))) return dir.FullName;
+		}
+		throw new DirectoryNotFoundException("Game.sln not found above " + AppContext.BaseDirectory);
+	}
+}
