@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -23,12 +24,15 @@ public static class TestEngine
 		return data;
 	}
 
-	static string FindRepo()
+	// The folder above tests/, where this file was compiled; else the first folder holding Game.sln above the test's.
+	static string FindRepo([CallerFilePath] string thisFile = "")
 	{
+		string compiled = Path.GetDirectoryName(Path.GetDirectoryName(thisFile));
+		if (File.Exists(Path.Combine(compiled, "Game.sln"))) return compiled;
 		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
 		{
 			if (File.Exists(Path.Combine(dir.FullName, "Game.sln"))) return dir.FullName;
 		}
-		throw new DirectoryNotFoundException("Game.sln not found above " + AppContext.BaseDirectory);
+		throw new DirectoryNotFoundException("Game.sln not found");
 	}
 }

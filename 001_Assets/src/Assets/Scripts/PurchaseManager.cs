@@ -17,7 +17,10 @@ public class PurchaseManager
 		{
 			for (int i = 0; i < saved.Length; i++)
 			{
-				pending.Add(saved[i].Str);
+				if (saved[i].Obj != null)
+				{
+					pending.Add(saved[i].Obj.ToString());
+				}
 			}
 		}
 	}
@@ -83,9 +86,10 @@ public class PurchaseManager
 	private static void Save()
 	{
 		JSONArray array = new JSONArray();
+		// Kept as objects: the JSON writer does not escape the quotes of a text value.
 		foreach (string transaction in pending)
 		{
-			array.Add(transaction);
+			array.Add(JSONObject.Parse(transaction));
 		}
 		PlayerPrefs.SetString(PREFS_KEY, array.ToString());
 		PlayerPrefs.Save();

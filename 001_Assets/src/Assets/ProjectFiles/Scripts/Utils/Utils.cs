@@ -219,7 +219,8 @@ public static class Utils
 		{
 			return string.Empty;
 		}
-		return text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n");
+		// Quotes and backslashes as \uXXXX, so that ClanMessage's own escaping of the chat JSON cannot break it.
+		return text.Replace("\\", "\\u005c").Replace("\"", "\\u0022").Replace("\n", "\\n");
 	}
 
 	public static string ChatUnescape(string text)
@@ -234,6 +235,13 @@ public static class Utils
 			if (text[i] == '\\' && i + 1 < text.Length)
 			{
 				char next = text[++i];
+				int code;
+				if (next == 'u' && i + 4 < text.Length && int.TryParse(text.Substring(i + 1, 4), System.Globalization.NumberStyles.HexNumber, null, out code))
+				{
+					result.Append((char)code);
+					i += 4;
+					continue;
+				}
 				result.Append(next == 'n' ? '\n' : next);
 			}
 			else

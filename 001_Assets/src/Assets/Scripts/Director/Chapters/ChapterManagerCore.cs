@@ -309,7 +309,8 @@ public sealed partial class ChapterManager : MonoBehaviour
 		JSONObject data = ChapterManagerTemp ?? ChapterManagerData;
 		if (data != null && data.ContainsKey("Completed")) return data.GetString("Completed");
 		// a returning player whose village was saved before chapters were recorded has done the tutorial
-		return IsFirstStart ? string.Empty : TUTORIAL;
+		// (the tutorial clears IsFirstStart as it starts, so while it runs nothing is done yet)
+		return IsFirstStart || IsTutorialRunning ? string.Empty : TUTORIAL;
 	}
 
 	public static bool IsChapterCompleted(string name)

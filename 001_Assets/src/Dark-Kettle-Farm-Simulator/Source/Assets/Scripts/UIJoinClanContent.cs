@@ -36,18 +36,19 @@ public class UIJoinClanContent : MonoBehaviour
 		}
 	}
 
-	void ListPublicClansCallback(JSONObject data)
+	// SFSConnector hands over the reply's clans as a JSONArray.
+	void ListPublicClansCallback(JSONArray clans)
 	{
 		isSendingRequest = false;
 		isLoaded = true;
 		NGUITools.SetActive(loading, false);
-		JSONArray clans = data.GetArray("clans");
-		for (int i = 0; i < clans.Length; i++)
+		Clan.InitPublicClans(clans);
+		for (int i = 0; i < Clan.publicClans.Count; i++)
 		{
-			Clan clan = new Clan(clans[i].Obj, false);
+			Clan clan = Clan.publicClans[i];
 			GameObject row = NGUITools.AddChild(table.gameObject, rowPrefab);
 			row.name = Utils.GetSortCharacters3(i);
-			row.transform.Find("ClanName").GetComponent<UILabel>().text = Utils.ChatUnescape(clan.name);
+			row.transform.Find("ClanName").GetComponent<UILabel>().text = clan.name;
 			row.transform.Find("ClanIcon").GetComponent<UISprite>().spriteName = UIClanContent.GetFlagSpriteName(clan.symbol);
 			row.transform.Find("Members").GetComponent<UILabel>().text = clan.GetMembersStat();
 			row.transform.Find("Trophies").GetComponent<UILabel>().text = clan.trophies.ToString();
