@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Boomlagoon.JSON;
@@ -5,8 +6,21 @@ using UnityEngine;
 using Xunit;
 
 // Area 7: the chapter runner (the tutorial as the village screen starts it) and the campaign map's data.
-public class StoryTests
+public class StoryTests : IDisposable
 {
+	// The game's statics outlive the engine's reset: leave them as a new start finds them.
+	public void Dispose()
+	{
+		ChapterManager.Reset();
+		ChapterManager.onChapterCompleted = null;
+		ChapterManager.IsFirstStart = true;
+		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
+		CampaignReference.listCampaigns.Clear();
+		CampaignManager.listCampaigns.Clear();
+		AccountManager.Self = null;
+		AccountManager.username = string.Empty;
+	}
+
 	// A new game engine and the village's ChapterManager started on the given saved progress (the game state's
 	// "ChapterManager" as the server sends it back), as GameData.LoadPlayerData and GameScreen.InitAfterLoadPrefab do.
 	static ChapterManager StartTutorial(string savedProgress, string savedLevels = null, bool firstStart = true)

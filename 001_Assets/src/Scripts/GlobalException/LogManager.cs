@@ -1,4 +1,4 @@
-// The game's client event log: keeps entries (code, server time, text, data) in PlayerPrefs and sends them to the error-log web service.
+// The game's client event log: keeps entries (code, server time, text, data) in PlayerPrefs and sends them to the error-log web service, or to the game server (user_service LOG) where the settings say so.
 using System;
 using UnityEngine;
 using Boomlagoon.JSON;
@@ -30,6 +30,7 @@ public class LogManager : Singleton<LogManager>
 
 	private JSONArray logs;
 	private bool isSending;
+	private int sendingCount;
 
 	public void Init()
 	{
@@ -83,8 +84,19 @@ public class LogManager : Singleton<LogManager>
 		{
 			Init();
 		}
-		if (isSending || logs.Length == 0 || !GameConstants.SEND_LOG_TO_WEBSERVICE)
+		if (isSending || logs.Length == 0)
 		{
+			return;
+		}
+		if (!GameConstants.SEND_LOG_TO_WEBSERVICE)
+		{
+			// Through the game server instead (user_service LOG), once logged in.
+			if (SFSConnector.Self != null && SFSConnector.Self.IsLoggedIn())
+			{
+				isSending = true;
+				sendingCount = logs.Length;
+				SFSConnector.Self.SendLog(logs.ToString(), gameObject, "SendLogCallback", "SendLogError");
+			}
 			return;
 		}
 
@@ -111,5 +123,23 @@ public class LogManager : Singleton<LogManager>
 				PlayerPrefs.Save();
 			}
 		});
+	}
+
+	private void SendLogCallback()
+	{
+		isSending = false;
+		JSONArray rest = new JSONArray();
+		for (int i = sendingCount; i < logs.Length; i++)
+		{
+			rest.Add(logs[i]);
+		}
+		logs = rest;
+		PlayerPrefs.SetString(PREFS_KEY, logs.ToString());
+		PlayerPrefs.Save();
+	}
+
+	private void SendLogError(int errorCode)
+	{
+		isSending = false;
 	}
 }
