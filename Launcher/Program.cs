@@ -36,6 +36,7 @@ public static class Launcher
 		EngineHost.ScreenWidth = 1280;
 		EngineHost.ScreenHeight = 720;
 		Sfs2X.SmartFox.RepliesFolder = repliesFolder;
+		EngineHost.FileRoot = repliesFolder ?? "";
 		EngineHost.RegisterScene("Splash", BuildSplash);
 		EngineHost.RegisterScene("Game", BuildGame);
 		Application.LoadLevel("Splash");
@@ -59,9 +60,7 @@ public static class Launcher
 		GameObject director = new GameObject("Director");
 		director.transform.parent = misc.transform;
 		new GameObject("Container").transform.parent = director.transform;
-		GameObject dim = new GameObject("ScreenDim");
-		dim.transform.parent = director.transform;
-		dim.AddComponent<ScreenDim>();
+		View("Prefabs/Screens/Common/ScreenDim").transform.parent = director.transform;
 		GameObject managers = new GameObject("Manager");
 		managers.transform.parent = misc.transform;
 		managers.AddComponent<GameData>();
@@ -72,7 +71,16 @@ public static class Launcher
 		server.transform.parent = misc.transform;
 		server.AddComponent<SFSConnector>();
 		server.AddComponent<AccountManager>();
+		View("Prefabs/Screens/Common/Misc/UIClouds");
 		director.AddComponent<Director>();
+	}
+
+	// An object of the scene, made from its view and named as in the scene.
+	static GameObject View(string path)
+	{
+		GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(path));
+		go.name = path.Substring(path.LastIndexOf('/') + 1);
+		return go;
 	}
 
 	// Runs one command; false on quit.

@@ -5,6 +5,7 @@
 //   ScreenWidth/Height     Screen.width and Screen.height (default 1280 x 720).
 //   Platform               Application.platform (default RuntimePlatform.Android).
 //   SystemLanguage         Application.systemLanguage (default English).
+//   FileRoot               folder that a relative file:// URL of WWW is read from (default: the working folder).
 //   QuietLog               when true, Debug.Log prints nothing (warnings and errors still print).
 //   FrameStep              seconds that Time advances each frame (default 1/30).
 //   RegisterScene(n, b)    the builder that Application.LoadLevel(Async)(n) calls to make the scene's root objects.
@@ -56,6 +57,7 @@ namespace UnityEngine
 		public static RuntimePlatform Platform = RuntimePlatform.Android;
 		public static SystemLanguage SystemLanguage = SystemLanguage.English;
 		public static bool QuietLog;
+		public static string FileRoot = "";
 		public static float FrameStep { get { return Time.step; } set { Time.step = value; } }
 
 		public static readonly List<Exception> Exceptions = new List<Exception>();

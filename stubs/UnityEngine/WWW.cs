@@ -34,7 +34,7 @@ namespace UnityEngine
 
 		void ReadFile(string fileUrl)
 		{
-			string path = Uri.UnescapeDataString(fileUrl.Substring("file://".Length));
+			string path = Path.Combine(EngineHost.FileRoot, Uri.UnescapeDataString(fileUrl.Substring("file://".Length)));
 			try { m_Bytes = File.ReadAllBytes(path); }
 			catch (Exception e) { m_Error = "Couldn't open file " + path + ": " + e.Message; }
 		}

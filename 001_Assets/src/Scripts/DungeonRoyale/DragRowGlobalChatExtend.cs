@@ -31,7 +31,7 @@ public class DragRowGlobalChatExtend : DragRowPanelExtend
         base.Init(draggablePanelExtend, rowData);
         this.rowData = rowData;
         msgType = (ClanMessage.Type)rowData.GetInt("type");
-        chatServerTime = Utils.ConvertStringToTime(rowData.GetString("serverTime")).Value;
+        chatServerTime = Utils.ConvertStringToTime(rowData.GetString("serverTime")).GetValueOrDefault();
         
         CancelInvoke("UpdateChatTime");
         InvokeRepeating("UpdateChatTime", 5, 30);
