@@ -51,6 +51,26 @@ public static class Launcher
 		logo.transform.parent = director.transform;
 		logo.AddComponent<UISprite>().spriteName = "Splash_UHD";
 		director.AddComponent<SceneDirector>().logoGameObject = logo;
+		SpriteAnimations();
+	}
+
+	// The characters whose animation the scene's SpriteAnimationManager holds (their views are in Prefabs/Units).
+	static readonly string[] Characters = { "Abdullah", "Alaa", "Worker" };
+
+	// The scene's SpriteAnimationManager with each character's animation library and material, as the editor fills it,
+	// and each character's views with their animators and shadows found, as the editor bakes them.
+	static void SpriteAnimations()
+	{
+		SpriteAnimationManager manager = new GameObject("SpriteAnimationManager").AddComponent<SpriteAnimationManager>();
+		foreach (string name in Characters)
+		{
+			string folder = "Prefabs/Units/" + name;
+			manager.AddToUnit(name + "_SA_lvl1", Resources.Load<tk2dSpriteAnimation>(folder + "/" + name + "_SA_lvl1"), folder);
+			GameObject animator = Resources.Load<GameObject>(folder + "/Animator_lvl1");
+			animator.GetComponent<SpriteAnimationCache>().FindAnimators(animator);
+			GameObject character = Resources.Load<GameObject>("Prefabs/Screens/Common/Characters/" + name);
+			character.GetComponent<DortefenCharacter>().shadows = character.GetComponentsInChildren<ShadowClient>();
+		}
 	}
 
 	// The Game scene: the Director under MiscObjects, with the managers the screens reach.
@@ -113,7 +133,7 @@ public static class Launcher
 		return !EngineHost.QuitRequested;
 	}
 
-	// The active objects that show something: labels with their text, sprites with their name, and an open alert.
+	// The active objects that show something: labels with their text, sprites (of the interface and of the village) with their name, and an open alert.
 	public static string Screen()
 	{
 		StringBuilder text = new StringBuilder();
@@ -126,6 +146,12 @@ public static class Launcher
 				UISprite sprite = widget as UISprite;
 				if (label != null && label.text != "") text.AppendLine(PathOf(widget.transform) + " \"" + label.text + "\"");
 				else if (sprite != null && sprite.spriteName != "") text.AppendLine(PathOf(widget.transform) + " [" + sprite.spriteName + "]");
+			}
+			foreach (tk2dBaseSprite sprite in root.GetComponentsInChildren<tk2dBaseSprite>())
+			{
+				Renderer renderer = sprite.GetComponent<Renderer>();
+				if (renderer != null && !renderer.enabled || string.IsNullOrEmpty(sprite.spriteName)) continue;
+				text.AppendLine(PathOf(sprite.transform) + " [" + sprite.spriteName + "]");
 			}
 		}
 		if (MyAndroidPlugins.LastAlert != null) text.AppendLine("alert: " + string.Join(" | ", MyAndroidPlugins.LastAlert));

@@ -78,7 +78,8 @@ namespace UnityEngine
 		public string text { get { return isDone ? Encoding.UTF8.GetString(m_Bytes) : ""; } }
 		public Dictionary<string, string> responseHeaders { get { return m_Headers; } }
 		public ThreadPriority threadPriority { get; set; }
-		public AssetBundle assetBundle { get { return null; } }
+		// A downloaded bundle holds no assets: the art ships in Resources, where the game's loaders fall back.
+		public AssetBundle assetBundle { get { return isDone && m_Error == null && m_Bytes.Length > 0 ? new AssetBundle() : null; } }
 		public AudioClip audioClip { get { return null; } }
 
 		public Texture2D texture

@@ -501,11 +501,26 @@ public class AccountManager : MonoBehaviour
 	#endregion
 
 	#region Device services
-	// Remote push needs a device service that this build does not have: the wish is kept, nothing is registered.
+	// The server asks for this device (to reach it with push messages): the device id is saved on the server
+	// (SAVE DEVICE_ID); the wish is kept until the server has it, so a later start sends it again.
 	public void PrepareRegisterRemotePush(bool shouldRegister)
 	{
 		PlayerPrefs.SetInt("ShouldRegisterPush", shouldRegister ? 1 : 0);
 		PlayerPrefs.Save();
+		if (shouldRegister)
+		{
+			SFSConnector.Self.SaveDeviceId(SystemInfo.deviceUniqueIdentifier, gameObject, "SaveDeviceIdCallback", "SaveDeviceIdError");
+		}
+	}
+
+	private void SaveDeviceIdCallback(JSONObject data)
+	{
+		PlayerPrefs.SetInt("ShouldRegisterPush", 0);
+		PlayerPrefs.Save();
+	}
+
+	private void SaveDeviceIdError(int error)
+	{
 	}
 
 	public void CheckPushRegistration()

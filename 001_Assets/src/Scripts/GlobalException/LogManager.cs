@@ -66,7 +66,8 @@ public class LogManager : Singleton<LogManager>
 		entry.Add("type", type);
 		entry.Add("time", time.ToString("yyyy/MM/dd HH:mm:ss"));
 		entry.Add("userId", AccountManager.userId);
-		entry.Add("version", ServerConfig.Instance.GetBuildNumber());
+		// an error may come before the server settings are read: the entry is kept without the build number then
+		entry.Add("version", ServerConfig.Instance != null ? ServerConfig.Instance.GetBuildNumber() : string.Empty);
 		entry.Add("message", message ?? string.Empty);
 		if (data != null)
 		{

@@ -148,6 +148,8 @@ public class ObjectManager : MonoBehaviour
 		floor = aFloor;
 		CreateWallMover();
 		borderTilesHolder = transform.Find("BorderTilesHolder");
+		// a fresh wall map for the village about to be built (its walls join up as they are added)
+		WallManager.Reset();
 		List<JSONObject> list = GetObjectList(objectsData);
 		BuildObjects(list, TileObject.State.PLACED, false);
 	}
@@ -159,6 +161,7 @@ public class ObjectManager : MonoBehaviour
 		floor = aFloor;
 		borderTilesHolder = transform.Find("BorderTilesHolder");
 		townHallLevel = 1;
+		WallManager.Reset();
 		List<JSONObject> list = GetObjectList(data);
 		for (int i = 0; i < list.Count; i++)
 		{
@@ -761,10 +764,14 @@ public class ObjectManager : MonoBehaviour
 		}
 	}
 
-	// The opponent's objects on the fight's path finding map and target list; returns the most walls joined in one block.
+	// The opponent's objects on the fight's path finding map and target list, and the loot they hold summed up as the
+	// fight's lootable resources; returns the most walls joined in one block.
 	public int CloneToFloorMap(FloorMap floorMap, List<TileNode> targets, float multiplier, int defenderTownHallLevel, FightScreen fightScreen)
 	{
 		int maxConnectedWalls = 1;
+		fightScreen.lootableGold = 0;
+		fightScreen.lootableWater = 0;
+		fightScreen.lootableDarkWater = 0;
 		for (int i = 0; i < tileObjects.Count; i++)
 		{
 			int numConnectedWalls;
@@ -773,6 +780,9 @@ public class ObjectManager : MonoBehaviour
 			{
 				maxConnectedWalls = numConnectedWalls;
 			}
+			fightScreen.lootableGold += tileObjects[i].GetLootableGoldAmount();
+			fightScreen.lootableWater += tileObjects[i].GetLootableWaterAmount();
+			fightScreen.lootableDarkWater += tileObjects[i].GetLootableDarkWaterAmount();
 		}
 		return maxConnectedWalls;
 	}

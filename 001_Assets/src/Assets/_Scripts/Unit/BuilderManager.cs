@@ -29,6 +29,14 @@ public class BuilderManager : MonoBehaviour
     public void SetObjectManager(ObjectManager aObjectManager)
     {
         objectManager = aObjectManager;
+        // the huts of the loaded village (a hut registers itself only when it is newly built)
+        for (int i = 0; i < objectManager.tileObjects.Count; i++)
+        {
+            if (objectManager.tileObjects[i] is BuildersHut)
+            {
+                AddBuilderHut(objectManager.tileObjects[i]);
+            }
+        }
         if (Director.Instance.IsGameScreen() && !Global.isViewingOther)
         {
             StartVillagers();

@@ -111,9 +111,10 @@ class TextFileManager
             for (int i = 0, j = _TextFilesReadOrder.Length; i < j; ++i)
             {
                 string key = _TextFilesReadOrder[i];
-                if (jsonData.ContainsKey(key))
                 {
-                    string data = jsonData.GetString(key);
+                    string data = jsonData != null && jsonData.ContainsKey(key) ? jsonData.GetString(key) : null;
+                    TextAsset asset = string.IsNullOrEmpty(data) && !_Languages.Contains(key) ? Resources.Load("Datafiles/" + key) as TextAsset : null;
+                    if (asset != null) data = asset.text;
                     if (!string.IsNullOrEmpty(data))
                     {
                         if (_Languages.Contains(key))

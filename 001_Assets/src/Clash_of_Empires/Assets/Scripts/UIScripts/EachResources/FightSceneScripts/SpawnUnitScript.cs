@@ -21,6 +21,12 @@ public class SpawnUnitScript : MonoBehaviour {
 	// -1 for an empty spacer
 	public void Init(int type) {
 		unitType = type;
+		if (stars == null && starView != null) {
+			stars = new GameObject[starView.transform.childCount];
+			for (int i = 0; i < stars.Length; i++) {
+				stars[i] = starView.transform.GetChild(i).gameObject;
+			}
+		}
 		if (heroSkillView != null) {
 			heroSkillView.SetActive(false);
 		}
