@@ -7,7 +7,7 @@ using UnityEngine;
 
 public static class Launcher
 {
-	// Options: --replies <folder> (the server's answers), --data <folder> (saved player data), --quiet.
+	// Options: --replies <folder> (the server's answers; default the example Launcher/replies), --data <folder> (saved player data), --quiet.
 	public static void Main(string[] args)
 	{
 		string replies = null;
@@ -18,7 +18,7 @@ public static class Launcher
 			else if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
 			else if (args[i] == "--quiet") EngineHost.QuietLog = true;
 		}
-		Start(FindResources(), data, replies);
+		Start(Find(Path.Combine("001_Assets", "Resources")), data, replies ?? Find(Path.Combine("Launcher", "replies")));
 		string line;
 		while ((line = Console.ReadLine()) != null)
 		{
@@ -163,17 +163,17 @@ public static class Launcher
 		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 	}
 
-	// The Resources folder of the game, found from the working folder or the program's folder upwards.
-	static string FindResources()
+	// A folder of the repository (the game's Resources, the example replies), found from the working folder or the program's folder upwards.
+	static string Find(string folder)
 	{
 		foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
 		{
 			for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
 			{
-				string path = Path.Combine(dir.FullName, "001_Assets", "Resources");
+				string path = Path.Combine(dir.FullName, folder);
 				if (Directory.Exists(path)) return path;
 			}
 		}
-		return Path.Combine("001_Assets", "Resources");
+		return folder;
 	}
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class ActionInfor : MonoBehaviour
 {
-	// As the view writes them: "key=value; key=value" and "Path/To/Object=true; Other=false".
+	// As the view writes them: "key=value; key=value" (a value "@Path/In/View" is that object's ComicPage) and "Path/To/Object=true; Other=false".
 	public string Name;
 	public string Parameters;
 	public string Init;
@@ -23,7 +23,8 @@ public class ActionInfor : MonoBehaviour
 				foreach (KeyValuePair<string, string> pair in Split(Parameters))
 				{
 					long number;
-					if (long.TryParse(pair.Value, out number)) parameters[pair.Key] = number;
+					if (pair.Value.StartsWith("@")) parameters[pair.Key] = transform.root.Find(pair.Value.Substring(1)).GetComponent<ComicPage>().Infor();
+					else if (long.TryParse(pair.Value, out number)) parameters[pair.Key] = number;
 					else parameters[pair.Key] = pair.Value;
 				}
 			}

@@ -356,9 +356,13 @@ public class AccountManager : MonoBehaviour
 		SFSConnector.Self.LoadUserData(userId, true, string.Empty, gameObject, "LoadDataCallback", "LoadErrorCallback");
 	}
 
-	// A new user: the login reply holds the starting village.
+	// A new user: the login reply holds the starting village; where it holds none, the game makes the new player's village.
 	public void HandleNewGame(JSONObject gameState, string newUserId)
 	{
+		if (gameState == null)
+		{
+			gameState = CommonData.CreateUserData();
+		}
 		SaveUserId(newUserId);
 		if (SFSConnector.Self != null)
 		{
@@ -389,6 +393,11 @@ public class AccountManager : MonoBehaviour
 			return;
 		}
 		Manager.gameData.LoadData(gameState);
+		if (GameData.user != gameState)
+		{
+			// another player's village: GameData refused it and the game asks to reload
+			return;
+		}
 		isDataLoaded = true;
 		if (fromAnotherScreen && Director.Instance != null && !Director.Instance.IsSplashScreen())
 		{

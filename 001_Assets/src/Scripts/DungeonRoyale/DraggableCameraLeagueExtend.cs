@@ -122,7 +122,8 @@ public class DraggableCameraLeagueExtend : DraggableCameraExtend
 			{
 				for (int i = 1; i <= -differ; i ++)
 				{
-					cacheRows.RemoveAt(cacheRows.Count - 1);
+					if (cacheRows.Count > numRow)
+						cacheRows.RemoveAt(cacheRows.Count - 1);
 					listRowScripts[listRowScripts.Length - i].RemoveChild();
 					GameObject.Destroy(listRowScripts[listRowScripts.Length - i].transform.parent.gameObject);
 					listRowScripts[listRowScripts.Length - i] = null;

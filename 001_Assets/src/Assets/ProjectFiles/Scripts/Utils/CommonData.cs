@@ -29,31 +29,31 @@ public class CommonData
         JSONObject objects = new JSONObject();
         // Town Hall
         JSONObject townHall = new JSONObject();
-        townHall.Add("type", 19);
-        townHall.Add("tInfo", new JSONArray { 20 + Floor.numXTiles, 16 + Floor.numYTiles, 1, 1, false, "null" });
+        townHall.Add("ty", 19);
+        townHall.Add("ti", new JSONArray { 20 + Floor.numXTiles, 16 + Floor.numYTiles, 1, 1, false, "null" });
         townHall.Add("uId", System.Guid.NewGuid().ToString());
         JSONObject otherBuilding = new JSONObject();
-        otherBuilding.Add("type", 27);
-        otherBuilding.Add("tInfo", new JSONArray { 18 + Floor.numXTiles, 20 + Floor.numYTiles, 3, 1, false, "null" });
+        otherBuilding.Add("ty", 27);
+        otherBuilding.Add("ti", new JSONArray { 18 + Floor.numXTiles, 20 + Floor.numYTiles, 3, 1, false, "null" });
         otherBuilding.Add("uId", System.Guid.NewGuid().ToString());
         // Dart Launcher
         JSONObject dartLauncher = new JSONObject();
-        dartLauncher.Add("type", 24);
-        dartLauncher.Add("tInfo", new JSONArray { 23 + Floor.numXTiles, 24 + Floor.numYTiles, 2, 1, false, "null" });
+        dartLauncher.Add("ty", 24);
+        dartLauncher.Add("ti", new JSONArray { 23 + Floor.numXTiles, 24 + Floor.numYTiles, 2, 1, false, "null" });
         dartLauncher.Add("uId", System.Guid.NewGuid().ToString());
         // Air Defence
         JSONObject airDefence = new JSONObject();
-        airDefence.Add("type", 28);
-        airDefence.Add("tInfo", new JSONArray { 8 + Floor.numXTiles, 24 + Floor.numYTiles, 3, 0, false, "null" });
+        airDefence.Add("ty", 28);
+        airDefence.Add("ti", new JSONArray { 8 + Floor.numXTiles, 24 + Floor.numYTiles, 3, 0, false, "null" });
         airDefence.Add("uId", System.Guid.NewGuid().ToString());
         JSONObject bomb = new JSONObject();
-        bomb.Add("type", 13);
-        bomb.Add("tInfo", new JSONArray { 23 + Floor.numXTiles, 20 + Floor.numYTiles, 1, 1, false, "null" });
+        bomb.Add("ty", 13);
+        bomb.Add("ti", new JSONArray { 23 + Floor.numXTiles, 20 + Floor.numYTiles, 1, 1, false, "null" });
         JSONArray specialList = new JSONArray();
         specialList.Add("null");
         specialList.Add("null");
         specialList.Add("null");
-        bomb.Add("specialData", specialList);
+        bomb.Add("sd", specialList);
         bomb.Add("uId", System.Guid.NewGuid().ToString());
 
         int obsCnt = 4;//the first tiles are for townhall and the other specific buildings
@@ -61,13 +61,13 @@ public class CommonData
         string tileKey = string.Empty;
         for (int z = 2000; z <= 2013; ++z )
         {
-            iP = ObstacleReference.Get(z, 0).initPosition;
+            iP = ObstacleReference.Get((TileObject.Type)z).initPosition;
             for (int k = 0, l = iP.Length; k < l; k+=2)
             {
                 ++obsCnt;
                 JSONObject tile = new JSONObject();
-                tile.Add("type", z);
-                tile.Add("tInfo", new JSONArray { iP[k] + Floor.numXTiles, iP[k+1] + Floor.numYTiles, 7, 0, false, "null" });
+                tile.Add("ty", z);
+                tile.Add("ti", new JSONArray { iP[k] + Floor.numXTiles, iP[k+1] + Floor.numYTiles, 7, 0, false, "null" });
                 tile.Add("uId", System.Guid.NewGuid().ToString());
                 tileKey = "tile" + obsCnt;
                 objects.Add(tileKey, tile);
