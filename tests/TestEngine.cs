@@ -21,6 +21,7 @@ public static class TestEngine
 		EngineHost.ResourcesRoot = Path.Combine(Repo, "001_Assets", "Resources");
 		EngineHost.PersistentDataPath = data;
 		EngineHost.PlayerPrefsPath = Path.Combine(data, "PlayerPrefs.txt");
+		GameConstants.Init(string.Empty);
 		return data;
 	}
 
