@@ -54,22 +54,36 @@ public static class Launcher
 		SpriteAnimations();
 	}
 
-	// The characters whose animation the scene's SpriteAnimationManager holds (their views are in Prefabs/Units).
-	static readonly string[] Characters = { "Abdullah", "Alaa", "Worker" };
-
-	// The scene's SpriteAnimationManager with each character's animation library and material, as the editor fills it,
-	// and each character's views with their animators and shadows found, as the editor bakes them.
+	// The scene's SpriteAnimationManager with every character's animation libraries (Prefabs/Units/<name>/<name>_SA_lvl<n>)
+	// and materials, as the editor fills it, and each character's views with their animators and shadows found, as the
+	// editor bakes them.
 	static void SpriteAnimations()
 	{
 		SpriteAnimationManager manager = new GameObject("SpriteAnimationManager").AddComponent<SpriteAnimationManager>();
-		foreach (string name in Characters)
+		string units = Path.Combine(EngineHost.ResourcesRoot, "Prefabs", "Units");
+		string[] folders = Directory.Exists(units) ? Directory.GetDirectories(units) : new string[0];
+		Array.Sort(folders, StringComparer.Ordinal);
+		foreach (string unit in folders)
 		{
+			string name = Path.GetFileName(unit);
 			string folder = "Prefabs/Units/" + name;
-			manager.AddToUnit(name + "_SA_lvl1", Resources.Load<tk2dSpriteAnimation>(folder + "/" + name + "_SA_lvl1"), folder);
+			string[] libraries = Directory.GetFiles(unit, name + "_SA_lvl*.prefab");
+			Array.Sort(libraries, StringComparer.Ordinal);
+			foreach (string library in libraries)
+			{
+				string libraryName = Path.GetFileNameWithoutExtension(library);
+				manager.AddToUnit(libraryName, Resources.Load<tk2dSpriteAnimation>(folder + "/" + libraryName), folder);
+			}
 			GameObject animator = Resources.Load<GameObject>(folder + "/Animator_lvl1");
-			animator.GetComponent<SpriteAnimationCache>().FindAnimators(animator);
+			if (animator != null && animator.GetComponent<SpriteAnimationCache>() != null)
+			{
+				animator.GetComponent<SpriteAnimationCache>().FindAnimators(animator);
+			}
 			GameObject character = Resources.Load<GameObject>("Prefabs/Screens/Common/Characters/" + name);
-			character.GetComponent<DortefenCharacter>().shadows = character.GetComponentsInChildren<ShadowClient>();
+			if (character != null && character.GetComponent<DortefenCharacter>() != null)
+			{
+				character.GetComponent<DortefenCharacter>().shadows = character.GetComponentsInChildren<ShadowClient>();
+			}
 		}
 	}
 

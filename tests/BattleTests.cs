@@ -14,12 +14,12 @@ public class BattleTests
 	readonly ITestOutputHelper output;
 	public BattleTests(ITestOutputHelper output) { this.output = output; }
 
-	static string Data(string name)
+	internal static string Data(string name)
 	{
 		return File.ReadAllText(Path.Combine(TestEngine.Repo, "tests", "data", "battle", name));
 	}
 
-	void Dump(string tag)
+	internal void Dump(string tag)
 	{
 		foreach (var e in EngineHost.Exceptions) output.WriteLine(tag + " " + e.ToString().Split('\n').Take(7).Aggregate((a, b) => a + "\n" + b));
 		EngineHost.Exceptions.Clear();
@@ -27,7 +27,7 @@ public class BattleTests
 
 	// The game started and signed in, the player's village data (tests/data/battle/player.json) loaded as the LOAD
 	// reply loads it, then the opponent found by LOAD_OPPONENT_DATA handed to the fight screen as UICampaign hands it.
-	FightScreen EnterFight(string opponentFile = "opponent.json")
+	internal FightScreen EnterFight(string opponentFile = "opponent.json")
 	{
 		string data = TestEngine.Fresh();
 		MyPoolManager.alreadyInit = false;   // the pools went with the old engine: a new start makes them again
@@ -60,7 +60,7 @@ public class BattleTests
 
 	// The villagers of a fight not yet among the launcher's characters: their animation library registered and their
 	// animators found, as the editor bakes them.
-	static void BakeCharacter(string name)
+	internal static void BakeCharacter(string name)
 	{
 		string folder = "Prefabs/Units/" + name;
 		SpriteAnimationManager.Instance.AddToUnit(name + "_SA_lvl1", Resources.Load<tk2dSpriteAnimation>(folder + "/" + name + "_SA_lvl1"), folder);
@@ -70,7 +70,7 @@ public class BattleTests
 		character.GetComponent<DortefenCharacter>().shadows = character.GetComponentsInChildren<ShadowClient>();
 	}
 
-	static string Text(FightScreen fight, string path)
+	internal static string Text(FightScreen fight, string path)
 	{
 		return fight.transform.Find("FightScreenUI/FightScreenUI/Camera/Anchor/Panel/" + path).GetComponent<UILabel>().text;
 	}

@@ -22,6 +22,10 @@ public static class TestEngine
 		EngineHost.PersistentDataPath = data;
 		EngineHost.PlayerPrefsPath = Path.Combine(data, "PlayerPrefs.txt");
 		GameConstants.Init(string.Empty);
+		// what an earlier game in this process left: its account, its requests waiting and those it sent
+		AccountManager.Self = null;
+		ServerRequestQueue.Clear();
+		Sfs2X.SmartFox.SentRequests.Clear();
 		return data;
 	}
 

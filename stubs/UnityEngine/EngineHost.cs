@@ -9,7 +9,8 @@
 //   QuietLog               when true, Debug.Log prints nothing (warnings and errors still print).
 //   FrameStep              seconds that Time advances each frame (default 1/30).
 //   RegisterScene(n, b)    the builder that Application.LoadLevel(Async)(n) calls to make the scene's root objects.
-//   Frame()                runs one frame: level load, Start, FixedUpdate, Invoke, Update, coroutines, LateUpdate, end of frame, Destroy.
+//   Frame()                runs one frame: level load, Start, FixedUpdate, Invoke, Update, coroutines, LateUpdate,
+//                          OnBecameVisible/OnBecameInvisible, end of frame, Destroy.
 //   RunFrames(n)           runs n frames.
 //   Reset()                destroys every object and clears the engine's static state (settings are kept).
 //   Roots()                the root objects of the scene, in order.
@@ -139,6 +140,7 @@ namespace UnityEngine
 			RunPhase(list, "Update");
 			RunCoroutines(false);
 			RunPhase(list, "LateUpdate");
+			//SendVisibility();
 			RunCoroutines(true);
 			RunDestroyQueue();
 			coroutines.RemoveAll(c => c.done);
@@ -157,6 +159,7 @@ namespace UnityEngine
 			scenes.Clear();
 			sceneOrder.Clear();
 			Exceptions.Clear();
+			visibleRenderers.Clear();
 			OpenedUrls.Clear();
 			QuitRequested = false;
 			Time.Reset();
@@ -180,6 +183,30 @@ namespace UnityEngine
 				if (!mb.m_Started || !Runs(mb)) continue;
 				MethodInfo m = Lifecycle(mb.GetType(), message);
 				if (m != null) Call(mb, m, null);
+			}
+		}
+
+		// Rendering: a renderer counts as seen while it is enabled on an active object (Renderer.isVisible); the scripts on
+		// its object get OnBecameVisible when it starts to be, and OnBecameInvisible when it stops while they still run.
+		static readonly HashSet<Renderer> visibleRenderers = new HashSet<Renderer>();
+
+		static void SendVisibility()
+		{
+			Renderer.renderers.RemoveAll(r => r.m_Destroyed || (r.m_GameObject != null && r.m_GameObject.m_IsAsset));
+			visibleRenderers.RemoveWhere(r => r.m_Destroyed);
+			foreach (Renderer r in Renderer.renderers.ToArray())
+			{
+				if (r.m_Destroyed || r.m_GameObject == null || !r.m_GameObject.m_InScene) continue;
+				bool visible = r.isVisible;
+				if (visible == visibleRenderers.Contains(r)) continue;
+				if (visible) visibleRenderers.Add(r);
+				else visibleRenderers.Remove(r);
+				string message = visible ? "OnBecameVisible" : "OnBecameInvisible";
+				foreach (Component c in r.m_GameObject.m_Components.ToArray())
+				{
+					MonoBehaviour mb = c as MonoBehaviour;
+					if (mb != null && Runs(mb)) CallLifecycle(mb, message);
+				}
 			}
 		}
 

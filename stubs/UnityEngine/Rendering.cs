@@ -114,6 +114,10 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
+		internal static readonly List<Renderer> renderers = new List<Renderer>();
+
+		public Renderer() { renderers.Add(this); }
+
 		Material[] m_Materials = new Material[0];
 
 		public bool enabled = true;
