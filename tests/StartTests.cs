@@ -16,104 +16,18 @@ public class StartTests : IDisposable
 	const string HUD = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/";
 	const string Village = "MiscObjects/Director/Container/GameScreen/ObjectManager/";
 
-	string data;
-	string replies;
+	readonly GameRun game = new GameRun();
 
-	// A fresh device, and a replies folder holding a copy of Launcher/replies.
-	public StartTests()
-	{
-		data = TestEngine.Fresh();
-		replies = Path.Combine(data, "replies");
-		foreach (string file in Directory.GetFiles(Path.Combine(TestEngine.Repo, "Launcher", "replies"), "*", SearchOption.AllDirectories))
-		{
-			string copy = Path.Combine(replies, Path.GetRelativePath(Path.Combine(TestEngine.Repo, "Launcher", "replies"), file));
-			Directory.CreateDirectory(Path.GetDirectoryName(copy));
-			File.Copy(file, copy);
-		}
-	}
-
-	// Requests still waiting for the server, and the account of the started game, are not carried into the next test.
 	public void Dispose()
 	{
-		ServerRequestQueue.Clear();
-		AccountManager.Self = null;
-	}
-
-	// The player starts the game, waits, picks English when asked, and waits for the village; gives what the screen shows.
-	string Play()
-	{
-		SmartFox.SentRequests.Clear();
-		MyAndroidPlugins.LastAlert = null;
-		// the game's static state from an earlier start in this process, cleared as the game's own restart clears it
-		MyPoolManager.alreadyInit = false;
-		BundleManager.IsLoaded = false;
-		Global.Reset();
-		AccountManager.Reset();
-		SFSConnector.ResetStatic();
-		UnitTrainingManager.ResetAllStaticVars();
-		ChapterManager.IsFirstStart = true;
-		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
-		Launcher.Start(EngineHost.ResourcesRoot, data, replies);
-		for (int i = 0; i < 40; i++)
-		{
-			EngineHost.RunFrames(30);
-			ReadComic();
-			Tap("English");
-		}
-		return Launcher.Screen();
-	}
-
-	// The first start's comic, while it plays: the player taps the right of the page shown to turn it.
-	static void ReadComic()
-	{
-		Transform reader = ChapterManager.IsRunning && ChapterManager.Instance != null ? ChapterManager.Instance.transform.Find("Comic01/Reader/Text") : null;
-		if (reader == null) return;
-		Transform camera = reader.Find("Camera");
-		Transform page = reader.Find("Anchor/Container/Panel").Cast<Transform>().FirstOrDefault(p => Mathf.Abs(p.position.x - camera.position.x) < 1);
-		if (page == null) return;
-		UICamera.lastTouchPosition = new Vector2(1100, 360);
-		page.Find("Background").gameObject.SendMessage("OnPress", true);
-		page.Find("Background").gameObject.SendMessage("OnPress", false);
-	}
-
-	// The player taps the button of that name if the screen shows one.
-	static void Tap(string name)
-	{
-		foreach (GameObject root in EngineHost.Roots())
-		{
-			Transform button = root.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == name);
-			if (button != null)
-			{
-				UICamera.Click(button.gameObject);
-				return;
-			}
-		}
-	}
-
-	JsonNode Reply(string name)
-	{
-		return JsonNode.Parse(File.ReadAllText(Path.Combine(replies, name)));
-	}
-
-	void Reply(string name, JsonNode json)
-	{
-		File.WriteAllText(Path.Combine(replies, name), json.ToJsonString());
-	}
-
-	// An HTTP reply of the server as the game's StringCompressor reads it: the text's length, then the gzipped text, in base64.
-	void Compressed(string name, string json)
-	{
-		byte[] text = Encoding.UTF8.GetBytes(json);
-		MemoryStream zipped = new MemoryStream();
-		using (GZipStream gzip = new GZipStream(zipped, CompressionLevel.Optimal, true)) gzip.Write(text, 0, text.Length);
-		File.WriteAllText(Path.Combine(replies, name), Convert.ToBase64String(BitConverter.GetBytes(text.Length).Concat(zipped.ToArray()).ToArray()));
+		game.Dispose();
 	}
 
 	// Issue 11, jobs 1-2, 6-9 (and the builders, walls and device id that the start hands on): a returning player's village.
 	[Fact]
 	public void ReturningPlayerSeesTheVillageOfTheLoadReply()
 	{
-		JsonNode load = Reply("user_service.80.json");
+		JsonNode load = game.Reply("user_service.80.json");
 		load["name"] = "Saladin";
 		load["shouldRegisterPushNotification"] = true;
 		load["gameState"]["HUD"]["hInfo"] = new JsonArray(3, 120, 812, 455, 0, 37, 2);
@@ -122,9 +36,9 @@ public class StartTests : IDisposable
 		objects["tile4"] = JsonNode.Parse("{\"ty\": 7, \"uId\": \"w-1\", \"ti\": [44, 44, 4, 1, false, \"null\"]}");
 		objects["tile5"] = JsonNode.Parse("{\"ty\": 7, \"uId\": \"w-2\", \"ti\": [45, 44, 4, 1, false, \"null\"]}");
 		objects["nTiles"] = 6;
-		Reply("user_service.80.json", load);
+		game.Reply("user_service.80.json", load);
 
-		string screen = Play();
+		string screen = game.Play();
 
 		Assert.True(Global.isScreenLoaded);
 		Assert.Empty(EngineHost.Exceptions);
@@ -151,11 +65,11 @@ public class StartTests : IDisposable
 	[Fact]
 	public void LoadErrorShowsConnectionError()
 	{
-		JsonNode load = Reply("user_service.80.json");
+		JsonNode load = game.Reply("user_service.80.json");
 		load["errorCode"] = 5;
-		Reply("user_service.80.json", load);
+		game.Reply("user_service.80.json", load);
 
-		string screen = Play();
+		string screen = game.Play();
 
 		Assert.False(Global.isScreenLoaded);
 		Assert.Equal(new[] { "Connection Error", "Unable to connect with server. Check your internet connection and try again.", "Try Again" }, MyAndroidPlugins.LastAlert);
@@ -166,15 +80,15 @@ public class StartTests : IDisposable
 	[Fact]
 	public void NewPlayerGetsTheStartingVillage()
 	{
-		JsonNode login = Reply("login.json");
+		JsonNode login = game.Reply("login.json");
 		login["isNewUser"] = true;
 		login["userId"] = "new-1";
 		login["locale"] = "en";
 		login["shieldActiveTime"] = "null";
-		Reply("login.json", login);
-		File.Delete(Path.Combine(replies, "user_service.80.json"));
+		game.Reply("login.json", login);
+		File.Delete(Path.Combine(game.replies, "user_service.80.json"));
 
-		string screen = Play();
+		string screen = game.Play();
 
 		Assert.True(Global.isScreenLoaded);
 		Assert.Equal("new-1", PlayerPrefs.GetString("userId"));
@@ -198,11 +112,11 @@ public class StartTests : IDisposable
 	[Fact]
 	public void AnotherPlayersVillageAsksToReload()
 	{
-		JsonNode load = Reply("user_service.80.json");
+		JsonNode load = game.Reply("user_service.80.json");
 		load["gameState"]["UserId"] = "someone-else";
-		Reply("user_service.80.json", load);
+		game.Reply("user_service.80.json", load);
 
-		string screen = Play();
+		string screen = game.Play();
 
 		Assert.False(Global.isScreenLoaded);
 		Assert.DoesNotContain("GameScreen", screen);
@@ -216,9 +130,9 @@ public class StartTests : IDisposable
 	[Fact]
 	public void ServerUnderMaintenanceIsShown()
 	{
-		Compressed("resources.txt", "{\"errorCode\": 101}");
+		game.Compressed("resources.txt", "{\"errorCode\": 101}");
 
-		string screen = Play();
+		string screen = game.Play();
 
 		Assert.Contains("MiscObjects/Director/Container/SplashScreen/Loading/Camera/Anchor/Panel/Label \"The server is under maintenance. Please come back later.\"", screen);
 		Assert.DoesNotContain(SmartFox.SentRequests, r => r is LoginRequest);
@@ -229,10 +143,10 @@ public class StartTests : IDisposable
 	[Fact]
 	public void WithoutServerTablesTheDataFilesAreRead()
 	{
-		Compressed("resources.txt", "{\"errorCode\": 0, \"resources\": {}}");
+		game.Compressed("resources.txt", "{\"errorCode\": 0, \"resources\": {}}");
 		ResourceBuildingReference.Init("Name\n");     // no table left from an earlier start in this process
 
-		string screen = Play();
+		string screen = game.Play();
 
 		Assert.True(Global.isScreenLoaded);
 		Assert.Contains(HUD + "TopRight/Table/01_Gold/MaxCurrencyLabel \"Max: 1,000\"", screen);
@@ -240,14 +154,14 @@ public class StartTests : IDisposable
 		Assert.Contains(Village + "GoldMine/GoldMine/lvl1/Sprite [GoldMine_lvl1]", screen);
 	}
 
-	// Job 5: the packs are downloaded from the replies folder (the art then comes from Resources); a missing pack stops the
+	// Job 5: the packs are downloaded from the game.replies folder (the art then comes from Resources); a missing pack stops the
 	// start with the download alert, whose button quits.
 	[Fact]
 	public void MissingBundleShowsDownloadFailed()
 	{
-		File.Delete(Path.Combine(replies, "bundles", "hdres03_1_Android.upk"));
+		File.Delete(Path.Combine(game.replies, "bundles", "hdres03_1_Android.upk"));
 
-		Play();
+		game.Play();
 
 		Assert.Equal(new[] { "Error", "Download failed. Please check your internet connection and try again.", "Exit" }, MyAndroidPlugins.LastAlert);
 		Assert.False(EngineHost.QuitRequested);

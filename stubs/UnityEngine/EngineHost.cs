@@ -140,7 +140,7 @@ namespace UnityEngine
 			RunPhase(list, "Update");
 			RunCoroutines(false);
 			RunPhase(list, "LateUpdate");
-			//SendVisibility();
+			SendVisibility();
 			RunCoroutines(true);
 			RunDestroyQueue();
 			coroutines.RemoveAll(c => c.done);

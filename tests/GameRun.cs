@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+using Sfs2X;
+using Sfs2X.Requests;
+using UnityEngine;
+using Xunit;
+
+// A game started as the player starts it: the launcher's scene builders on a fresh device, the SmartFox stand-in and the
+// server-finding and resources requests answering from a replies folder made from a copy of Launcher/replies.
+public class GameRun : IDisposable
+{
+	public readonly string data;
+	public readonly string replies;
+
+	// A fresh device, and a replies folder holding a copy of Launcher/replies.
+	public GameRun()
+	{
+		data = TestEngine.Fresh();
+		replies = Path.Combine(data, "replies");
+		foreach (string file in Directory.GetFiles(Path.Combine(TestEngine.Repo, "Launcher", "replies"), "*", SearchOption.AllDirectories))
+		{
+			string copy = Path.Combine(replies, Path.GetRelativePath(Path.Combine(TestEngine.Repo, "Launcher", "replies"), file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+	}
+
+	// Requests still waiting for the server, and the account of the started game, are not carried into the next test.
+	public void Dispose()
+	{
+		ServerRequestQueue.Clear();
+		AccountManager.Self = null;
+	}
+
+	// The player starts the game, waits, picks English when asked, and waits for the village; gives what the screen shows.
+	public string Play()
+	{
+		SmartFox.SentRequests.Clear();
+		MyAndroidPlugins.LastAlert = null;
+		// the game's static state from an earlier start in this process, cleared as the game's own restart clears it
+		MyPoolManager.alreadyInit = false;
+		BundleManager.IsLoaded = false;
+		Global.Reset();
+		AccountManager.Reset();
+		SFSConnector.ResetStatic();
+		UnitTrainingManager.ResetAllStaticVars();
+		ChapterManager.IsFirstStart = true;
+		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
+		Launcher.Start(EngineHost.ResourcesRoot, data, replies);
+		for (int i = 0; i < 40; i++)
+		{
+			EngineHost.RunFrames(30);
+			ReadComic();
+			Tap("English");
+		}
+		return Launcher.Screen();
+	}
+
+	// The first start's comic, while it plays: the player taps the right of the page shown to turn it.
+	public static void ReadComic()
+	{
+		Transform reader = ChapterManager.IsRunning && ChapterManager.Instance != null ? ChapterManager.Instance.transform.Find("Comic01/Reader/Text") : null;
+		if (reader == null) return;
+		Transform camera = reader.Find("Camera");
+		Transform page = reader.Find("Anchor/Container/Panel").Cast<Transform>().FirstOrDefault(p => Mathf.Abs(p.position.x - camera.position.x) < 1);
+		if (page == null) return;
+		UICamera.lastTouchPosition = new Vector2(1100, 360);
+		page.Find("Background").gameObject.SendMessage("OnPress", true);
+		page.Find("Background").gameObject.SendMessage("OnPress", false);
+	}
+
+	// The player taps the button of that name if the screen shows one.
+	public static void Tap(string name)
+	{
+		foreach (GameObject root in EngineHost.Roots())
+		{
+			Transform button = root.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == name);
+			if (button != null)
+			{
+				UICamera.Click(button.gameObject);
+				return;
+			}
+		}
+	}
+
+	public JsonNode Reply(string name)
+	{
+		return JsonNode.Parse(File.ReadAllText(Path.Combine(replies, name)));
+	}
+
+	public void Reply(string name, JsonNode json)
+	{
+		File.WriteAllText(Path.Combine(replies, name), json.ToJsonString());
+	}
+
+	// An HTTP reply of the server as the game's StringCompressor reads it: the text's length, then the gzipped text, in base64.
+	public void Compressed(string name, string json)
+	{
+		byte[] text = Encoding.UTF8.GetBytes(json);
+		MemoryStream zipped = new MemoryStream();
+		using (GZipStream gzip = new GZipStream(zipped, CompressionLevel.Optimal, true)) gzip.Write(text, 0, text.Length);
+		File.WriteAllText(Path.Combine(replies, name), Convert.ToBase64String(BitConverter.GetBytes(text.Length).Concat(zipped.ToArray()).ToArray()));
+	}
+
+}
