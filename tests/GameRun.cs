@@ -39,17 +39,6 @@ public class GameRun : IDisposable
 	// The player starts the game, waits, picks English when asked, and waits for the village; gives what the screen shows.
 	public string Play()
 	{
-		SmartFox.SentRequests.Clear();
-		MyAndroidPlugins.LastAlert = null;
-		// the game's static state from an earlier start in this process, cleared as the game's own restart clears it
-		MyPoolManager.alreadyInit = false;
-		BundleManager.IsLoaded = false;
-		Global.Reset();
-		AccountManager.Reset();
-		SFSConnector.ResetStatic();
-		UnitTrainingManager.ResetAllStaticVars();
-		ChapterManager.IsFirstStart = true;
-		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
 		Launcher.Start(EngineHost.ResourcesRoot, data, replies);
 		for (int i = 0; i < 40; i++)
 		{

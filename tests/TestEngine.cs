@@ -22,10 +22,20 @@ public static class TestEngine
 		EngineHost.PersistentDataPath = data;
 		EngineHost.PlayerPrefsPath = Path.Combine(data, "PlayerPrefs.txt");
 		GameConstants.Init(string.Empty);
-		// what an earlier game in this process left: its account, its requests waiting and those it sent
+		// what an earlier game in this process left: its account, its requests waiting and those it sent, its alert,
+		// and the static state that the game's own restart clears
 		AccountManager.Self = null;
 		ServerRequestQueue.Clear();
 		Sfs2X.SmartFox.SentRequests.Clear();
+		MyAndroidPlugins.LastAlert = null;
+		MyPoolManager.alreadyInit = false;
+		BundleManager.IsLoaded = false;
+		Global.Reset();
+		AccountManager.Reset();
+		SFSConnector.ResetStatic();
+		UnitTrainingManager.ResetAllStaticVars();
+		ChapterManager.IsFirstStart = true;
+		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
 		return data;
 	}
 

@@ -788,6 +788,7 @@ public class FightScreen : BaseScreen
         this.child = new GameObject("BorderTilesHolder");
         this.child.transform.parent = this.objectManager.transform;
         this.child.transform.localPosition = Vector3.zero;
+        if (!FightScreen.isReplay && !FightScreen.isCampaign) this.PreCalculateMaxTrophy();   // the HUD may show the trophies before the village has loaded
         this.objectManager.LoadFightData(this.floor, FightScreen.opponentData, out this.defenderTownHallLevel);
         this.floor.SetObjectManager(this.objectManager);
         if (FightScreen.isReplay)
