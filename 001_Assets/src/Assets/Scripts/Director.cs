@@ -127,6 +127,11 @@ public class Director : MonoBehaviour
 		GameObject screenObject = new GameObject(type.Name);
 		screenObject.transform.parent = container;
 		screenObject.transform.localPosition = Vector3.zero;
+		if (type == typeof(GameScreen))
+		{
+			// the village screen holds the chapter runner that GameScreen.InitAfterLoadPrefab starts (the tutorial)
+			new GameObject("ChapterManager").AddComponent<ChapterManager>().transform.parent = screenObject.transform;
+		}
 		currentScreen = (BaseScreen)screenObject.AddComponent(type);
 		currentScreen.Init(inputs ?? new object[0]);
 	}

@@ -439,6 +439,14 @@ public class ObjectManager : MonoBehaviour
 			}
 		}
 
+		// the tile under the first touch, which each object compares with its own tiles; one object takes it a frame
+		TileObject.isTouchingTile = false;
+		if (numTouches > 0 && floor != null)
+		{
+			floor.CalculateCurrentTouchInWorld(touches[0]);
+			TileObject.touchTile = floor.WorldToTile(touches[0]);
+		}
+
 		UniTouch touch;
 		if (tempTileObject != null)
 		{

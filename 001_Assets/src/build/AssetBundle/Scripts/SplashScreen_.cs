@@ -62,6 +62,8 @@ public class SplashScreen : BaseScreen
 		}	
 
 		PrefabReference.Init();
+		EffectReference.Init();
+		AudioReference.Init();
 	}
 
 	public override void Init (params object[] inputs)
