@@ -239,7 +239,8 @@ public class UnitTrainingManager : MonoBehaviour
 		return null;
 	}
 
-	// A troop walks from initPos into a camp with room (the given camp first); a newly trained one joins the army.
+	// A troop trained in a barrack walks from initPos into a camp with room (the given camp first) and joins the army
+	// (the saved army is put in the camps by LoadUnitToCamp, not through here).
 	public void AddTroop(int unitType, int addIndex, Vector3 initPos, Vector3 addPos, bool isReload, bool isNewUnit)
 	{
 		TileObject camp = FindCampWithSpace(unitType, addIndex);
@@ -249,10 +250,7 @@ public class UnitTrainingManager : MonoBehaviour
 		}
 		camp.AddTroopData(unitType);
 		camp.AddTroop(unitType, initPos, addPos, isReload);
-		if (isNewUnit)
-		{
-			SetUnit(unitType, GetUnit(unitType) + 1);
-		}
+		SetUnit(unitType, GetUnit(unitType) + 1);
 		SetStatusForArmyCamps();
 	}
 

@@ -91,6 +91,7 @@ public class UIPopupInfo : Popup
 		{(int)TileObject.Type.SPELL_FACTORY,"Laboratory"},
 		{(int)TileObject.Type.WARDEN_ALTAR,"CommunicationCenter"},
 		{(int)TileObject.Type.TOWN_HALL,"TownHall"},
+		{(int)TileObject.Type.BUILDERS_HUT,"BuildersHut"},
 		{(int)TileObject.Type.MAJLIS,"Majlis"},
 		{1000,"PuppetShow"},
 		{1001,"FlowerBed1"},
