@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
@@ -36,6 +37,9 @@ public static class TestEngine
 		UnitTrainingManager.ResetAllStaticVars();
 		ChapterManager.IsFirstStart = true;
 		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
+		SFSConnector.serverTime = null;
+		TouchController.ResetInstance();
+		typeof(SFSConnector).GetField("lastGetServerTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
 		return data;
 	}
 

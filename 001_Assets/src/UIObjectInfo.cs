@@ -122,6 +122,11 @@ public class UIObjectInfo : MonoBehaviour
 		{
 			NGUITools.SetActive(button, false);
 		}
+		// A building loaded from the save has no buttons listed until it is first shown.
+		if (obj.GetUIObjectInfo().Count == 0)
+		{
+			obj.ChangeButtonsInfo();
+		}
 		List<ButtonType> types = obj.uiObjectInfo;
 		for (int i = 0; i < types.Count; i++)
 		{

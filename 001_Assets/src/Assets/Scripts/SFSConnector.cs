@@ -3180,6 +3180,7 @@ public class SFSConnector : MonoBehaviour
             commandId = objIn.GetInt("commandId");
             if (commandId == (int)Command.PURCHASE)
             {
+                isWaitingPurchaseCallback = false;
                 if (objIn.ContainsKey("transaction"))
                 {
                     JSONObject failedTransaction = new JSONObject();
@@ -3264,7 +3265,7 @@ public class SFSConnector : MonoBehaviour
                 callbackHandler.SendMessage(errorCallback, objIn, SendMessageOptions.RequireReceiver);
                 break;
             default:
-                callbackHandler.SendMessage(errorCallback, errorCode, SendMessageOptions.RequireReceiver);
+                callbackHandler.SendMessage(errorCallback, commandId == (int)Command.PURCHASE ? (object)objIn : errorCode, SendMessageOptions.RequireReceiver);
                 break;
         }
 

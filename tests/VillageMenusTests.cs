@@ -1,0 +1,203 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Sfs2X;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using UnityEngine;
+using Xunit;
+
+// Area 4, village UI (jobs 47-62): the village started as the player starts it, the menus and popups opened by taps, and
+// what they show or send, with the server answering from the test's copy of the replies folder.
+public class VillageMenusTests : IDisposable
+{
+	const string HUD = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/";
+	const string Popups = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/";
+
+	readonly GameRun game = new GameRun();
+
+	public void Dispose()
+	{
+		game.Dispose();
+	}
+
+	// The user_service requests of that command that the game sent.
+	static ISFSObject[] Sent(Command command)
+	{
+		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).Where(p => p.GetInt("commandId") == (int)command).ToArray();
+	}
+
+	// The player taps the object at that path of the popups' panel.
+	static void TapPopup(string path)
+	{
+		UICamera.Click(GameObject.Find(Popups + path));
+	}
+
+	// The server's reply to a user_service command, with the fields given.
+	void Reply(Command command, string fields)
+	{
+		JsonObject json = JsonNode.Parse("{" + fields + "}").AsObject();
+		json["errorCode"] ??= 0;
+		json["ServerTime"] = "2026/01/01 12:00:05";
+		game.Reply("user_service." + (int)command + ".json", json);
+	}
+
+	// Job 58: the notices loaded at the start put the count of unread mail and defences on the inbox button, at most "99",
+	// and the news count lights the settings button; the game tells the server which notices it showed.
+	[Fact]
+	public void NoticesLoadedAtTheStartShowOnTheButtons()
+	{
+		Reply(Command.LOAD_NOTICES, "\"notices\": \"{\\\"list\\\": [{\\\"type\\\": 1, \\\"quantity\\\": 3}, {\\\"type\\\": 0, \\\"quantity\\\": 2}, {\\\"type\\\": 3, \\\"quantity\\\": 1}]}\"");
+
+		string screen = game.Play();
+
+		Assert.Contains(HUD + "BottomLeft/BtnInbox/Notice/Label \"5\"", screen);
+		Assert.Contains(HUD + "BottomRight/BtnSetting/Notice", screen);
+		Assert.Contains(Sent(Command.MARK_NOTICES), p => p.GetUtfString("markedNotices") != null && p.GetUtfString("markedNotices").Contains("\"quantity\":3"));
+	}
+
+	// Job 54: the defences while away, as the LOAD reply lists them: the five newest are shown with the attacker's name,
+	// level and trophies (a won defence as "+N"), the net score counts them all, and "Okay" closes the report.
+	[Fact]
+	public void DefenceReportShowsTheNewestFiveAndTheNetTrophies()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		JsonArray defences = new JsonArray();
+		int[] gained = { 10, -4, 3, 5, -2, 8 };
+		for (int i = 0; i < gained.Length; i++)
+		{
+			defences.Add(new JsonObject { ["username"] = "Raider" + i, ["level"] = 20 + i, ["gainedTrophies"] = gained[i], ["serverTime"] = "2026/01/01 11:00:05" });
+		}
+		load["recentDefenses"] = defences.ToJsonString();
+		game.Reply("user_service.80.json", load);
+
+		string screen = game.Play();
+
+		string[] rows = screen.Split('\n').Where(line => line.Contains("DefenseInfoRow/LblName")).ToArray();
+		Assert.Equal(5, rows.Length);
+		Assert.DoesNotContain(rows, row => row.Contains("\"Raider0\""));
+		Assert.Contains(screen.Split('\n'), line => line.Contains("DefenseInfoRow/LblGainedTrophy \"+4\""));
+		Assert.Contains(screen.Split('\n'), line => line.Contains("DefenseInfoRow/LblGainedTrophy \"-8\""));
+		Assert.Contains(screen.Split('\n'), line => line.EndsWith("PopupDefenseNotice/InfoPanel/ScoreTable/02_ScoreValue/Label \"-20\""));
+		GameRun.Tap("BtnOK");
+		EngineHost.RunFrames(30);
+		Assert.DoesNotContain("PopupDefenseNotice", Launcher.Screen());
+	}
+
+	// Job 47: the settings popup from the village: music and sound turn off and are kept in PlayerPrefs, credits show
+	// their text, the current language is named, and the cheat panels stay hidden in this production build.
+	[Fact]
+	public void SettingsTurnMusicAndSoundOffAndShowCredits()
+	{
+		game.Play();
+
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		GameRun.Tap("BtnMusic");
+		GameRun.Tap("BtnSound");
+		EngineHost.RunFrames(5);
+		string screen = Launcher.Screen();
+
+		const string Settings = Popups + "PopupSettings/";
+		Assert.Equal(0f, PlayerPrefs.GetFloat("music", 1));
+		Assert.Equal(0f, PlayerPrefs.GetFloat("sound", 1));
+		Assert.Equal(0, AudioManager.Instance.music);
+		Assert.Contains(Settings + "ContentSetting/Sound/BtnMusic/Label \"Off\"", screen);
+		Assert.Contains(Settings + "ContentSetting/Sound/BtnSound/Label \"Off\"", screen);
+		Assert.Contains(Settings + "ContentSetting/Language/BtnCurrentLanguage/Label \"English\"", screen);
+		Assert.DoesNotContain("CheatPanel", screen);
+		GameRun.Tap("BtnMusic");
+		Assert.Equal(1f, PlayerPrefs.GetFloat("music", 0));
+
+		GameRun.Tap("BtnCredits");
+		EngineHost.RunFrames(5);
+		Assert.Contains(Settings + "CreditPanel/Content \"Made by the game's team. Thanks for playing!\"", Launcher.Screen());
+	}
+
+	// Job 50: the village reminds the signed-out player of Google Play once; signing in from the reminder or from the
+	// settings stays signed out (the sign-in is not completed here), so nothing is tied to a Google account and the
+	// settings button still offers "Sign In".
+	[Fact]
+	public void GooglePlaySignInStaysSignedOut()
+	{
+		string screen = game.Play();
+
+		Assert.Contains(Popups + "PopupSignInReminder(Clone)/Content/BtnSignIn/Label \"Sign In\"", screen);
+		Assert.Equal(1, PlayerPrefs.GetInt(GoogleAchievement.GoogleSignInReminderKey, 0));
+		GameRun.Tap("BtnSignIn");
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay");
+		EngineHost.RunFrames(40);
+
+		Assert.False(MyGooglePlay.IsConnectedToGooglePlay());
+		Assert.Empty(Sent(Command.CHECK_GAME_SERVICE_ID));
+		Assert.Empty(Sent(Command.LOAD_GAME_SERVICES));
+		Assert.Contains(Popups + "PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay/Label \"Sign In\"", Launcher.Screen());
+	}
+
+	// Jobs 51-52: a rename from the settings: the name is checked free on the server, the gem confirmation asks
+	// (changes+1) x 1,500 gems, and paying keeps the new name on the HUD and saves it; a taken name is refused.
+	[Fact]
+	public void RenameChecksTheNameAndCostsGems()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["HUD"]["hInfo"][5] = 2000;
+		game.Reply("user_service.80.json", load);
+		Reply(Command.CHECK_UNIQUE_USERNAME, "\"exist\": true");
+		game.Play();
+
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/Account/BtnChangeName");
+		EngineHost.RunFrames(20);
+		UICamera.Type(GameObject.Find(Popups + "PopupChangeName/Input"), "taken");
+		TapPopup("PopupChangeName/BtnConfirm");
+		EngineHost.RunFrames(20);
+		Assert.Equal("taken", Sent(Command.CHECK_UNIQUE_USERNAME).Last().GetUtfString("username"));
+		Assert.Contains("FlyText(Clone)/UILabel \"This name is already taken.\"", Launcher.Screen());
+		Assert.DoesNotContain("PopupNotEnough/Camera/FinishNow", Launcher.Screen());
+
+		Reply(Command.CHECK_UNIQUE_USERNAME, "\"exist\": false");
+		UICamera.Type(GameObject.Find(Popups + "PopupChangeName/Input"), "saladin");
+		TapPopup("PopupChangeName/BtnConfirm");
+		EngineHost.RunFrames(20);
+		Assert.Contains(Popups + "PopupNotEnough/Camera/FinishNow/FinishBtn/Label \"1500\"", Launcher.Screen());
+		TapPopup("PopupNotEnough/Camera/FinishNow/FinishBtn");
+		EngineHost.RunFrames(200);
+
+		string screen = Launcher.Screen();
+		Assert.Contains(HUD + "TopLeft/Level/UsernameTable/01_Username \"saladin\"", screen);
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"500\"", screen);
+		Assert.Equal(1, AccountManager.changeNameTime);
+		ISFSObject save = Sent(Command.SAVE).Last();
+		Assert.Equal("saladin", save.GetUtfString("username"));
+		Assert.Contains("\"spent\":1500", System.Text.Encoding.UTF8.GetString(save.GetByteArray("gemSpent").Bytes));
+	}
+
+	// Job 48: help from the settings lists the help topics of the text table; a reported connection issue opens a mail
+	// to support whose body carries the player's id, the village's name and the client's version.
+	[Fact]
+	public void HelpListsTopicsAndMailsSupport()
+	{
+		game.Play();
+
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/BtnHelp");
+		EngineHost.RunFrames(20);
+		string screen = Launcher.Screen();
+		Assert.Contains(Popups + "PopupHelp/Content/DragContent/01_HelpText/Table/01_Title \"Building your village\"", screen);
+		Assert.Contains(Popups + "PopupHelp/Content/DragContent/02_HelpText/Table/01_Title \"Attacking\"", screen);
+
+		TapPopup("PopupHelp/Bottom/BtnReport");
+		TapPopup("PopupHelp/SubButton/Table/02_BtnConnectionIssue");
+
+		string mail = Uri.UnescapeDataString(EngineHost.OpenedUrls.Last());
+		Assert.StartsWith("mailto:support@example.com?subject=Connection issue&body=Please describe the problem:", mail);
+		Assert.Contains("Player ID: " + AccountManager.userId + "\n", mail);
+		Assert.Contains("Village name: Chief\n", mail);
+		Assert.Contains("Client version: " + ServerConfig.Instance.GetVersion() + "\n", mail);
+	}
+}
