@@ -21,14 +21,7 @@ public class TutorialTests : IDisposable
 	[Fact]
 	public void NewPlayersVillageOpensOnTheTutorial()
 	{
-		JsonNode login = game.Reply("login.json");
-		login["isNewUser"] = true;
-		login["userId"] = "new-1";
-		login["locale"] = "en";
-		login["shieldActiveTime"] = "null";
-		game.Reply("login.json", login);
-		File.Delete(Path.Combine(game.replies, "user_service.80.json"));
-
+		NewPlayer();
 		string screen = game.Play();
 
 		Assert.True(ChapterManager.IsTutorialRunning);
@@ -50,5 +43,44 @@ public class TutorialTests : IDisposable
 		Assert.True(Global.isScreenLoaded);
 		Assert.False(ChapterManager.IsRunning);
 		Assert.DoesNotContain(Tutorial, screen);
+	}
+
+	// Job 92: the tutorial's name step waits for the player: no name keeps the popup up; a name given moves the
+	// tutorial on and its next words use the name.
+	[Fact]
+	public void TutorialMovesOnWhenThePlayerGivesAName()
+	{
+		NewPlayer();
+		game.Play();
+		GameRun.Tap("Bubble");
+		EngineHost.RunFrames(5);
+		Assert.Contains("Popup1stStart/Input/Label \"Type here...\"", Launcher.Screen());
+
+		GameRun.Tap("BtnContinue");
+		EngineHost.RunFrames(2);
+		Assert.Contains("\"Please enter a name.\"", Launcher.Screen());
+		Assert.Equal(1, ChapterManager.Instance.CurrentAction);
+
+		UICamera.Type(UIPopup.Instance.popup1stStart.transform.Find("Input").gameObject, "Saladin");
+		GameRun.Tap("BtnContinue");
+		EngineHost.RunFrames(5);
+		string screen = Launcher.Screen();
+		Assert.Equal("Saladin", AccountManager.username);
+		Assert.DoesNotContain("Popup1stStart", screen);
+		Assert.Equal(2, ChapterManager.Instance.CurrentAction);
+		Assert.Contains(Tutorial + "Left/Bubble/Label \"Saladin! Raiders are coming to Saladin's village. Let us build a cannon.\"", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// A new player: the login reply says so and brings no village.
+	void NewPlayer()
+	{
+		JsonNode login = game.Reply("login.json");
+		login["isNewUser"] = true;
+		login["userId"] = "new-1";
+		login["locale"] = "en";
+		login["shieldActiveTime"] = "null";
+		game.Reply("login.json", login);
+		File.Delete(Path.Combine(game.replies, "user_service.80.json"));
 	}
 }

@@ -200,4 +200,106 @@ public class VillageMenusTests : IDisposable
 		Assert.Contains("Village name: Chief\n", mail);
 		Assert.Contains("Client version: " + ServerConfig.Instance.GetVersion() + "\n", mail);
 	}
+
+	// Job 55: the achievements of the LOAD reply, with the village's 420 trophies making "Reach 75 trophies" claimable
+	// too: a goal in progress shows "q/req" and its stars, the count of stars won is out of 60, and claiming a reward
+	// adds its gems and moves the goal to its next star.
+	[Fact]
+	public void AchievementsShowProgressAndClaimAddsGems()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Achievement"] = JsonNode.Parse("[{\"type\": 0, \"quantity\": 5, \"level\": 1, \"state\": 1}, {\"type\": 1, \"quantity\": 4, \"level\": 1, \"state\": 0}, {\"type\": 2, \"quantity\": 12, \"level\": 3, \"state\": 2}]");
+		game.Reply("user_service.80.json", load);
+		string screen = game.Play();
+		Assert.Contains(HUD + "TopLeft/BtnAchievements/Notice/Label \"2\"", screen);
+
+		GameRun.Tap("BtnAchievements");
+		EngineHost.RunFrames(20);
+		screen = Launcher.Screen();
+		const string Rows = Popups + "PopupAchievements/Anchor/Container/Panel/Grid/";
+		Assert.Contains(Rows + "01_Row/Title \"Bigger Coffers\"", screen);
+		Assert.DoesNotContain(Rows + "01_Row/BarPanel", screen);
+		Assert.Contains(Rows + "02_Row/Description \"Win 10 stars in the campaign\"", screen);
+		Assert.Contains(Rows + "02_Row/BarPanel/CurrentPass \"4/10\"", screen);
+		Assert.Contains(Rows + "02_Row/Stars/1 [Achievements_StarMed_Empty]", screen);
+		Assert.Contains(Rows + "03_Row/Stars/3 [Achievements_StarMed_Full]", screen);
+		Assert.Contains(Popups + "PopupAchievements/Anchor/Container/BottomPanel/CompletePanel/RankLabel \"3/60\"", screen);
+
+		TapPopup("PopupAchievements/Anchor/Container/Panel/Grid/01_Row/BtnClaim");
+		EngineHost.RunFrames(100);
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"252\"", Launcher.Screen());
+		Assert.Contains(HUD + "TopLeft/BtnAchievements/Notice/Label \"1\"", Launcher.Screen());
+		GameRun.Tap("BtnAchievements");
+		EngineHost.RunFrames(20);
+		screen = Launcher.Screen();
+		Assert.Contains(Rows + "01_Row/BarPanel/CurrentPass \"5/8\"", screen);
+		Assert.Contains(Rows + "01_Row/Stars/1 [Achievements_StarMed_Full]", screen);
+		Assert.Contains(Popups + "PopupAchievements/Anchor/Container/BottomPanel/CompletePanel/RankLabel \"4/60\"", screen);
+	}
+
+	// Job 60: visiting a player asks the server for LOAD_OTHER with their id; the village of the reply is shown with its
+	// owner's name and trophies, and "Return home" brings back the player's own village.
+	[Fact]
+	public void VisitShowsTheOtherVillageAndReturnsHome()
+	{
+		JsonNode other = game.Reply("user_service.80.json");
+		other["name"] = "Raider";
+		other["gameState"]["HUD"]["trophies"] = 777;
+		game.Reply("user_service.83.json", other);
+		game.Play();
+
+		UIManager.Instance.EvenVisit("other-1");
+		EngineHost.RunFrames(200);
+		string screen = Launcher.Screen();
+
+		const string Other = "MiscObjects/Director/Container/ViewOtherScreen/";
+		Assert.Equal("other-1", Sent(Command.LOAD_OTHER).Single().GetUtfString("accountId"));
+		Assert.Contains(Other + "GameScreenUI/Camera/Anchor/Panel/ViewOtherMainUI/TopLeft/Level/UsernameTable/01_Username \"Raider\"", screen);
+		Assert.Contains(Other + "GameScreenUI/Camera/Anchor/Panel/ViewOtherMainUI/TopLeft/Cup/CupLabel \"777\"", screen);
+		Assert.Contains(Other + "ObjectManager/TownHall/TownHall/lvl2/Sprite [TownHall_lvl2]", screen);
+		Assert.DoesNotContain("MainUI/BottomLeft/BtnAttack", screen);
+
+		GameRun.Tap("BtnReturnHome");
+		EngineHost.RunFrames(300);
+		screen = Launcher.Screen();
+		Assert.DoesNotContain("ViewOtherScreen", screen);
+		Assert.Contains(HUD + "TopLeft/Level/UsernameTable/01_Username \"Chief\"", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 62 through a visit: the server's error 50 asks for the newer version, whose button opens the store; error 49
+	// tells the player the other village runs an older one, with no button; another error only flies its text and the
+	// player stays home.
+	[Fact]
+	public void VisitErrorsAskForTheUpdateOrFlyTheError()
+	{
+		Reply(Command.LOAD_OTHER, "\"errorCode\": 50");
+		game.Play();
+
+		UIManager.Instance.EvenVisit("other-1");
+		EngineHost.RunFrames(60);
+		string screen = Launcher.Screen();
+		Assert.Contains(Popups + "PopupUpdateGame/Camera/Content \"This player has a newer version of the game. Update to visit them.\"", screen);
+		GameRun.Tap("BtnUpdate");
+		Assert.Equal(ServerConfig.Instance.GetAppStoreUrl(), EngineHost.OpenedUrls.Last());
+		EngineHost.RunFrames(60);
+		Assert.DoesNotContain("PopupUpdateGame", Launcher.Screen());
+
+		Reply(Command.LOAD_OTHER, "\"errorCode\": 49");
+		UIManager.Instance.EvenVisit("other-1");
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+		Assert.Contains(Popups + "PopupUpdateGame/Camera/Content \"This player has an older version of the game.\"", screen);
+		Assert.DoesNotContain("PopupUpdateGame/Camera/BtnUpdate", screen);
+		TapPopup("PopupUpdateGame/Camera/BtnClose");
+		EngineHost.RunFrames(60);
+
+		Reply(Command.LOAD_OTHER, "\"errorCode\": 5");
+		UIManager.Instance.EvenVisit("other-1");
+		EngineHost.RunFrames(20);
+		screen = Launcher.Screen();
+		Assert.Contains("FlyText(Clone)/UILabel \"Something went wrong. Please try again.\"", screen);
+		Assert.DoesNotContain("PopupUpdateGame", screen);
+		Assert.Contains(HUD + "TopLeft/Level/UsernameTable/01_Username \"Chief\"", screen);
+	}
 }

@@ -8,6 +8,7 @@ using Xunit;
 public class VillageTests : IDisposable
 {
 	const string HUD = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/";
+	const string UI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/";
 	const string Village = "MiscObjects/Director/Container/GameScreen/ObjectManager/";
 
 	readonly GameRun game = new GameRun();
@@ -73,6 +74,160 @@ public class VillageTests : IDisposable
 		Assert.Contains("FlyText(Clone)/UILabel \"Your Gold storages are full. Upgrade them to store more.\"", screen);
 		Assert.Equal(100, mine.currentCapacity);
 		Assert.Equal(TileObject.State.SELECTING, mine.state);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	const string Bar = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/UIObjectInfoPanel/Buttons/";
+
+	// The example village left running (its server answers pings and saves without resetting the clock), the sign-in
+	// reminder closed; gives its object of that type.
+	TileObject Running(TileObject.Type type)
+	{
+		foreach (string reply in new[] { "user_service.17.json", "user_service.81.json" })
+		{
+			JsonNode answer = game.Reply(reply);
+			answer["ServerTime"] = "null";
+			game.Reply(reply, answer);
+		}
+		game.Play();
+		GameRun.Tap("DimBg");
+		EngineHost.RunFrames(30);
+		return ObjectManager.Instance.tileObjects.First(t => t.type == type);
+	}
+
+	// The running village with a gold mine bought from the shop and confirmed on its place; gives the new mine.
+	TileObject BuyGoldMine()
+	{
+		Running(TileObject.Type.TOWN_HALL);
+		GameRun.Tap("BtnShop");
+		GameRun.Tap("05_BtnResources");
+		EngineHost.RunFrames(5);
+		GameRun.Tap("02_GOLD_MINE");
+		EngineHost.RunFrames(5);
+		TileObject mine = ObjectManager.Instance.currentObject;
+		UICamera.Click(mine.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(60);
+		return mine;
+	}
+
+	// Jobs 19, 20 and 22: a gold mine bought and placed costs its 150 elixir, takes the only builder (who walks out to it)
+	// and stands behind a fence with a one-minute countdown; when the minute is over the fence goes, the mine stands at
+	// level 1, the builder is free again and the player has the 7 experience points of building it.
+	[Fact]
+	public void BoughtBuildingIsBuiltByABuilder()
+	{
+		TileObject mine = BuyGoldMine();
+		string screen = Launcher.Screen();
+		Assert.Contains(HUD + "TopRight/Table/02_Water/LiquidLabel \"450\"", screen);
+		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"0/1\"", screen);
+		Assert.Contains(Village + "GoldMine/Construction_Lanrerix/Construction_Fence_lvl3/Sprite [Construction_Fence_lvl3]", screen);
+		Assert.Contains(Village + "GoldMine/GoldMine/BuildTimeLabel/UILabel \"59s\"", screen);
+		Assert.Contains("Builders/Worker/Animator_lvl1 [Worker_lvl1]", screen);
+		Assert.True(mine.isInConstruction);
+
+		EngineHost.RunFrames(1800);
+		screen = Launcher.Screen();
+		Assert.False(mine.isInConstruction);
+		Assert.Equal(1, mine.level);
+		Assert.DoesNotContain("Construction_Fence", screen);
+		Assert.DoesNotContain("BuildTimeLabel", screen);
+		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"1/1\"", screen);
+		Assert.Contains(HUD + "TopLeft/Level/ExpLabel \"127\"", screen);
+		Assert.Equal(2, ObjectManager.Instance.tileObjects.Count(t => t.type == TileObject.Type.GOLD_MINE));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 20's builder limit and job 19's cancel: with the only builder busy, an elixir collector asks to free the builder
+	// for a gem; paid, the mine is finished and the builder goes to the collector, which shows cancel and finish-now on its
+	// bar; cancelled, the collector leaves the village, half its 150 gold comes back and the builder is free.
+	[Fact]
+	public void NoFreeBuilderAndCancelGivesHalfBack()
+	{
+		TileObject mine = BuyGoldMine();
+		GameRun.Tap("BtnShop");
+		GameRun.Tap("05_BtnResources");
+		EngineHost.RunFrames(5);
+		GameRun.Tap("00_ELIXIR_COLLECTOR");
+		EngineHost.RunFrames(5);
+		TileObject second = ObjectManager.Instance.currentObject;
+		UICamera.Click(second.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(10);
+		string screen = Launcher.Screen();
+		string popup = UI + "PanelPopup/Popup/UIPopup/PopupNotEnough/Camera/";
+		Assert.Contains(popup + "Title \"All builders are busy\"", screen);
+		Assert.Contains(popup + "FinishNow/Label \"Finish the building closest to done now to free its builder?\"", screen);
+		Assert.Contains(popup + "FinishNow/FinishBtn/Label \"1\"", screen);
+		Assert.False(second.isInConstruction);
+
+		GameRun.Tap("FinishBtn");
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+		Assert.False(mine.isInConstruction);
+		Assert.True(second.isInConstruction);
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"249\"", screen);
+		Assert.Contains(HUD + "TopRight/Table/01_Gold/CurrencyLabel \"600\"", screen);
+		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"0/1\"", screen);
+
+		Assert.Contains(Bar + "CANCEL/Label \"Cancel\"", screen);
+		Assert.Contains(Bar + "FINISH_NOW/Label \"Finish Now\"", screen);
+
+		second.CancelUpgrade(); // what the cancel box's confirm does (its view is not built yet)
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+		Assert.DoesNotContain(second, ObjectManager.Instance.tileObjects);
+		Assert.Equal(1, ObjectManager.Instance.tileObjects.Count(t => t.type == TileObject.Type.ELIXIR_COLLECTOR));
+		Assert.Contains(HUD + "TopRight/Table/01_Gold/CurrencyLabel \"675\"", screen);
+		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"1/1\"", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Jobs 19, 21 and 22, an upgrade: the mine selected shows the upgrade box (level 2 for 300 elixir, 5 minutes); upgraded,
+	// the elixir is spent, the level-1 mine stands inside the fence (no first-build phase) and the builder goes to work;
+	// finished now from its bar for gems, the mine is drawn at level 2, and its production restarted empty.
+	[Fact]
+	public void UpgradedBuildingIsDrawnAtItsNewLevel()
+	{
+		TileObject mine = Running(TileObject.Type.GOLD_MINE);
+		mine.SendMessage("HandleButtonPress", new UniTouch());
+		EngineHost.RunFrames(60);
+		mine.SendMessage("HandleButtonPress", new UniTouch());
+		EngineHost.RunFrames(10);
+		GameRun.Tap("UPGRADE_ELIXIR");
+		EngineHost.RunFrames(10);
+		string box = UI + "PanelPopup/Popup/UIPopup/PopupInfo/";
+		string screen = Launcher.Screen();
+		Assert.Contains(box + "TitleBackground/Title \"Upgrade to level 2?\"", screen);
+		Assert.Contains(box + "UpgradeInfo/UpgradeTime/TimeUpgradeLabel \"5m\"", screen);
+		Assert.Contains(box + "UpgradeInfo/UpgradeBtn/Label \"300\"", screen);
+
+		GameRun.Tap("UpgradeBtn");
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+		Assert.DoesNotContain("PopupInfo", screen);
+		Assert.True(mine.isUpgrading);
+		Assert.Contains(HUD + "TopRight/Table/02_Water/LiquidLabel \"300\"", screen);
+		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"0/1\"", screen);
+		Assert.Contains(Village + "GoldMine/GoldMine/lvl1/Sprite [GoldMine_lvl1]", screen);
+		Assert.Contains(Village + "GoldMine/Construction_Lanrerix/Construction_Fence_lvl3/Sprite [Construction_Fence_lvl3]", screen);
+		Assert.DoesNotContain("Construction3", screen);
+		Assert.Equal(0, mine.currentCapacity);
+
+		GameRun.Tap("FINISH_NOW");
+		EngineHost.RunFrames(10);
+		string popup = UI + "PanelPopup/Popup/UIPopup/PopupNotEnough/Camera/";
+		screen = Launcher.Screen();
+		Assert.Contains(popup + "FinishNow/Label \"Finish the upgrade of the Gold Mine now for 2 Gems?\"", screen);
+		GameRun.Tap("FinishBtn");
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+		Assert.Equal(2, mine.level);
+		Assert.False(mine.isInConstruction);
+		Assert.Contains(Village + "GoldMine/GoldMine/lvl2/Sprite [GoldMine_lvl2]", screen);
+		Assert.DoesNotContain("GoldMine_lvl1", screen);
+		Assert.DoesNotContain("Construction_Fence", screen);
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"248\"", screen);
+		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"1/1\"", screen);
+		Assert.Contains(HUD + "TopLeft/Level/ExpLabel \"137\"", screen);
 		Assert.Empty(EngineHost.Exceptions);
 	}
 }

@@ -175,6 +175,53 @@ public class VillageUiTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 41: the gold mine's info shows its name and level and a bar a stat (capacity, production, hitpoints); its upgrade
+	// shows the next level, time and elixir price, and the upgrade button starts it: elixir spent, the bar offers cancel
+	// and finish now.
+	[Fact]
+	public void InfoAndUpgradeOfAGoldMine()
+	{
+		Village();
+		GameRun.Tap("DimBg");
+		EngineHost.RunFrames(30);
+		string popup = UI + "PanelPopup/Popup/UIPopup/PopupInfo/";
+		TileObject mine = ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.GOLD_MINE);
+		// the first tap collects what the mine holds, the second selects it
+		Press(mine);
+		Press(mine);
+		GameRun.Tap("INFO");
+		EngineHost.RunFrames(30);
+		string screen = Launcher.Screen();
+		Assert.Contains(popup + "TitleBackground/Title \"Gold Mine (Level 1)\"", screen);
+		Assert.Contains(popup + "CommonInfo/BarGroup/00_InfoBarRow/Label \"Capacity: 0/500\"", screen);
+		Assert.Contains(popup + "CommonInfo/BarGroup/01_InfoBarRow/Label \"Production rate: 200 per hour\"", screen);
+		Assert.Contains(popup + "CommonInfo/BarGroup/02_InfoBarRow/Label \"Hitpoints: 400/400\"", screen);
+		Assert.DoesNotContain(popup + "UpgradeInfo", screen);
+
+		GameRun.Tap("BtnClose");
+		EngineHost.RunFrames(30);
+		Assert.DoesNotContain("PopupInfo", Launcher.Screen());
+		Press(mine);
+		Press(mine);
+		GameRun.Tap("UPGRADE_ELIXIR");
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+		Assert.Contains(popup + "TitleBackground/Title \"Upgrade to level 2?\"", screen);
+		Assert.Contains(popup + "UpgradeInfo/UpgradeTime/TimeUpgradeLabel \"5m\"", screen);
+		Assert.Contains(popup + "UpgradeInfo/UpgradeBtn/Label \"300\"", screen);
+		Assert.Contains(popup + "UpgradeInfo/UpgradeBtn/IconWater [Icon_Elixir]", screen);
+		Assert.DoesNotContain(popup + "UpgradeInfo/UpgradeBtn/IconGold", screen);
+
+		GameRun.Tap("UpgradeBtn");
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+		Assert.DoesNotContain("PopupInfo", screen);
+		Assert.Equal(300, HUDUser.Instance.GetWater());
+		Assert.Contains(UI + "PanelPopup/UIObjectInfoPanel/Buttons/CANCEL", screen);
+		Assert.Contains(UI + "PanelPopup/UIObjectInfoPanel/Buttons/FINISH_NOW", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// A tap of the player's finger on a building of the village, as the touch system hands it on.
 	static void Press(TileObject building)
 	{

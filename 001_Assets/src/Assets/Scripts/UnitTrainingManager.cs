@@ -586,8 +586,14 @@ public class UnitTrainingManager : MonoBehaviour
 			counts[i] = GetUnit(i);
 			levels[i] = GetUnitLevel(i);
 		}
+		int[] heroesHP = new int[NUM_HEROES];
+		for (int i = 0; i < NUM_HEROES; i++)
+		{
+			heroesHP[i] = GetHeroHitPoint(i);
+		}
 		data.Add("units", new JSONArray(counts));
 		data.Add("levels", new JSONArray(levels));
+		data.Add("heroesHP", new JSONArray(heroesHP));
 		return data;
 	}
 

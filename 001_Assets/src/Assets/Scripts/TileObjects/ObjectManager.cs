@@ -315,9 +315,13 @@ public class ObjectManager : MonoBehaviour
 	#endregion
 
 	#region Purchase
-	// The object being placed was paid for: it becomes an ordinary village object.
+	// The object being placed is paid for: its cost leaves the HUD and it becomes an ordinary village object.
 	public void FinishPurchase()
 	{
+		if (tempTileObject != null)
+		{
+			HUDUser.Instance.DeductResource(tempTileObject.reference);
+		}
 		tempTileObject = null;
 	}
 

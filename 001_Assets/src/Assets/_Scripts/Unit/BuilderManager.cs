@@ -128,6 +128,7 @@ public class BuilderManager : MonoBehaviour
             return;
         }
         workingBuildings[hutIndex] = building;
+        UpdateBuilderCount();
         UnitBasic builder = builders[hutIndex];
         if (builder != null && builder.gameObject.activeSelf)
         {
@@ -185,6 +186,16 @@ public class BuilderManager : MonoBehaviour
             }
         }
         pendingBuildings.RemoveAll(b => b == null || b.gameObject == gameObj);
+        UpdateBuilderCount();
+    }
+
+    // The HUD's free builders "n/m" of the home village.
+    private void UpdateBuilderCount()
+    {
+        if (Director.Instance.IsGameScreen() && UIManager.Instance != null)
+        {
+            UIManager.Instance.UpdateNumBuilderUI();
+        }
     }
 
     // The builder of one building goes over to another (a gem purchase finished the first).

@@ -48,7 +48,8 @@ public class LoadingTransition : MonoBehaviour
 		}
 		if (loadingSand == null)
 		{
-			Transform t = transform.Find("Camera/Anchor/Panel/LoadingSand");
+			// the sign inside LoadingSand is shown and hidden: the screens look LoadingSand itself up by path, so it stays active
+			Transform t = transform.Find("Camera/Anchor/Panel/LoadingSand/Sign");
 			loadingSand = t != null ? t.gameObject : null;
 		}
 	}

@@ -103,7 +103,7 @@ public class ViewOtherScreen : BaseScreen
 		child.transform.parent = thisTransform;
 		
 		// Game UI
-		child = MyPoolManager.Spawn("GameScreenUI").gameObject;
+		child = MyPoolManager.SpawnBaseOnDevice("GameScreenUI").gameObject;
 		child.name = "GameScreenUI";
 		child.transform.parent = thisTransform;
 		
