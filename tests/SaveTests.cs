@@ -136,7 +136,6 @@ public class SaveTests : IDisposable
 	{
 		File.WriteAllText(Path.Combine(game.replies, "user_service." + (int)Command.PURCHASE + ".json"), reply);
 		GoogleSkuInfo bag = new GoogleSkuInfo { productId = InAppBillingAndroid.strGems[1], priceAmountMicros = 4990000, priceCurrencyCode = "EUR" };
-		OrdersFromOne();
 		try
 		{
 			GoogleIAB.SetTestStore(new List<GoogleSkuInfo> { bag }, true);
@@ -146,16 +145,9 @@ public class SaveTests : IDisposable
 		finally
 		{
 			GoogleIAB.SetTestStore(null, false);
-			OrdersFromOne();
-		}
+			}
 		for (int i = 0; i < 600 && SFSConnector.Self.isWaitingPurchaseCallback; i++) EngineHost.Frame();   // the PURCHASE waits its turn
 		EngineHost.Frame();
-	}
-
-	// The test store numbers its orders from TEST.1 again, as the replies here and in other tests expect.
-	static void OrdersFromOne()
-	{
-		typeof(GoogleIAB).GetField("orderCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
 	}
 
 	// Job 15: the server confirms the receipt: the gems of the reply are added, the player is told, the receipt is let go.

@@ -57,9 +57,11 @@ public static class GoogleIAB
 	static bool testPaid;
 	static int orderCount;
 
-	// For tests only: the store's product list and whether purchases get paid from now on.
+	// For tests only: a new store with this product list, where purchases get paid or not.
 	public static void SetTestStore(List<GoogleSkuInfo> skus, bool purchasesPaid)
 	{
+		owned.Clear();
+		orderCount = 0;
 		testSkus.Clear();
 		if (skus != null) testSkus.AddRange(skus);
 		testPaid = purchasesPaid;

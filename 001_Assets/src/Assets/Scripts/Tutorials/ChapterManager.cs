@@ -145,7 +145,7 @@ public sealed partial class ChapterManager : MonoBehaviour
                     if (UIPopupNotEnough.UIPopupObject != null && !UIPopupFinishNow.isEventConfirm)
 						UIPopupNotEnough.UIPopupObject.SendMessage("ClosePopup", SendMessageOptions.DontRequireReceiver);
 					
-                    if (tile != null && tile.type == TileObject.Type.JAVELIN_CANNON)
+                    if (tile != null && tile.type == TileObject.Type.CANNON)
                     {
                         ObjectManager.Instance.currentObject = null;
                         buttonFilter = null;
@@ -281,7 +281,7 @@ public sealed partial class ChapterManager : MonoBehaviour
                     ShowHighlightArrow(null, false, null, true);
 
                     TileObject cannon = obj as TileObject;
-                    if (cannon != null && cannon.type == TileObject.Type.JAVELIN_CANNON)
+                    if (cannon != null && cannon.type == TileObject.Type.CANNON)
                     {
                         ObjectManager.Instance.currentObject = null;
                         ZoomIn(cannon.transform.position, 200f);
