@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
+using Sfs2X;
+using Sfs2X.Requests;
 using Xunit;
 
 // Area 3, village buildings and map (jobs 17-24, 31-34): the village of the LOAD reply, used as the player uses it.
@@ -228,6 +230,68 @@ public class VillageTests : IDisposable
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"248\"", screen);
 		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"1/1\"", screen);
 		Assert.Contains(HUD + "TopLeft/Level/ExpLabel \"137\"", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 32: a small tree of the save, tapped, offers its removal; removed, its 250 elixir is spent and the builder works
+	// on it for 10 seconds; then the tree is gone, the builder is free, 3 experience points are won and the gem found in
+	// it is added and announced.
+	[Fact]
+	public void ClearingATreeFindsAGem()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["nTiles"] = 5;
+		load["gameState"]["Objects"]["tile4"] = JsonNode.Parse("{\"ty\": 2005, \"uId\": \"ob-1\", \"ti\": [30, 30, 7, 1, false, \"null\"]}");
+		game.Reply("user_service.80.json", load);
+		TileObject tree = Running(TileObject.Type.SMALL_TREE);
+		tree.SendMessage("HandleButtonPress", new UniTouch());
+		EngineHost.RunFrames(10);
+		string screen = Launcher.Screen();
+		Assert.Contains(Village + "Obstacle/TreeSmall/lvl1/Sprite [TreeSmall]", screen);
+		Assert.Contains(Village + "Obstacle/TreeSmall/NameLabel/UILabel \"Small Tree\"", screen);
+		Assert.Contains(Bar + "REMOVE_ELIXIR/Label \"Remove\"", screen);
+
+		GameRun.Tap("REMOVE_ELIXIR");
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+		Assert.Contains(HUD + "TopRight/Table/02_Water/LiquidLabel \"350\"", screen);
+		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"0/1\"", screen);
+		Assert.Contains(Village + "Obstacle/TreeSmall/BuildTimeLabel/UILabel \"9s\"", screen);
+
+		EngineHost.RunFrames(300);
+		screen = Launcher.Screen();
+		Assert.DoesNotContain("TreeSmall", screen);
+		Assert.DoesNotContain(tree, ObjectManager.Instance.tileObjects);
+		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"1/1\"", screen);
+		Assert.Contains(HUD + "TopLeft/Level/ExpLabel \"123\"", screen);
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"251\"", screen);
+		Assert.Contains("FlyText(Clone)/UILabel \"You found a gem in the Small Tree!\"", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 33, the town hall gate: the ruined clan castle (level 0) shows its upgrade button, but rebuilding it needs town
+	// hall 3: the player is told so, no gold is spent and the castle stays a ruin.
+	[Fact]
+	public void RuinedClanCastleNeedsTownHallThree()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["nTiles"] = 5;
+		load["gameState"]["Objects"]["tile4"] = JsonNode.Parse("{\"ty\": 28, \"uId\": \"cc-1\", \"ti\": [46, 46, 3, 0, false, \"null\"]}");
+		game.Reply("user_service.80.json", load);
+		TileObject castle = Running(TileObject.Type.CLAN_CASTLE);
+		Assert.Contains(Village + "ClanCastle/ClanCastle/lvl0/Sprite [ClanCastle_lvl0]", Launcher.Screen());
+		castle.SendMessage("HandleButtonPress", new UniTouch());
+		EngineHost.RunFrames(10);
+		Assert.Contains(Bar + "UPGRADE_GOLD/Label \"Upgrade\"", Launcher.Screen());
+
+		GameRun.Tap("UPGRADE_GOLD");
+		EngineHost.RunFrames(10);
+		string screen = Launcher.Screen();
+		Assert.Contains("FlyText(Clone)/UILabel \"Upgrade your Town Hall to level 3 first!\"", screen);
+		Assert.Equal(0, castle.level);
+		Assert.False(castle.isInConstruction);
+		Assert.Contains(HUD + "TopRight/Table/01_Gold/CurrencyLabel \"750\"", screen);
+		Assert.DoesNotContain(SmartFox.SentRequests.OfType<ExtensionRequest>(), r => r.Params.GetInt("commandId") == (int)Command.BUILD_CLAN_CASTLE);
 		Assert.Empty(EngineHost.Exceptions);
 	}
 }
