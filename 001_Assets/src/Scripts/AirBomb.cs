@@ -2,45 +2,15 @@
 using UnityEngine;
 using System.Collections;
 
-public class AirBomb : DefensiveBuilding
+// Bomb's hidden trap, for flying troops: it explodes where its troop is rather than around itself.
+public class AirBomb : Bomb
 {
 	protected Vector3 opponentPos;		// where the mine explodes
 
-	public override void Awake()
+	// an explosion in the air does not shake the screen
+	public override bool IsShowScreenShake()
 	{
-		spriteScale = new Vector3(1f, 1f, 1f);
-		spriteOffset = new Vector3(0, 0, 6f);
-		addToTileBlock = false;
-		base.Awake();
-	}
-
-	public override void SetInfoBarType()
-	{
-		infoBarTypes.Add(UIPopupInfo.BarType.DAMAGE);
-		infoBarTypes.Add(UIPopupInfo.BarType.DAMAGE_AREA);
-		infoBarTypes.Add(UIPopupInfo.BarType.REARM_COST);
-	}
-
-	public override bool IsBomb()
-	{
-		return true;
-	}
-
-	public override bool IsTrap()
-	{
-		return true;
-	}
-
-	// a trap has no gun
-	public override void PrepareGun()
-	{
-	}
-
-	// hidden from the attacker
-	public override void PrepareSubStart()
-	{
-		if (ShouldHideObject())
-			Hide(true);
+		return false;
 	}
 
 	// a flying troop came in range: show and go for it
