@@ -1,5 +1,6 @@
 // The host's part of starting the game, as Unity would: settings, the scenes' root objects, the frame loop, and a
-// player's commands read from standard input: frames N, click <path>, type <path> <text>, screen, quit.
+// player's commands read from standard input: frames N, click <path> [x y], type <path> <text>, touch x y [frames],
+// drag x1 y1 x2 y2 [frames], alert <button>, pause, resume, screen, quit.
 using System;
 using System.IO;
 using System.Text;
@@ -128,11 +129,31 @@ public static class Launcher
 			EngineHost.RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1);
 			break;
 		case "click":
-			output.WriteLine(UICamera.Click(parts.Length > 1 ? GameObject.Find(parts[1]) : null) ? "clicked" : "no such active object");
+			string[] point = parts.Length > 2 ? parts[2].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
+			GameObject clicked = parts.Length > 1 ? GameObject.Find(parts[1]) : null;
+			bool delivered = point.Length == 2 ? UICamera.Click(clicked, new Vector2(Number(point[0]), Number(point[1]))) : UICamera.Click(clicked);
+			output.WriteLine(delivered ? "clicked" : "no such active object");
 			EngineHost.Frame();
 			break;
 		case "type":
 			output.WriteLine(UICamera.Type(parts.Length > 1 ? GameObject.Find(parts[1]) : null, parts.Length > 2 ? parts[2] : "") ? "typed" : "no such input");
+			EngineHost.Frame();
+			break;
+		case "touch":
+		case "drag":
+			float[] numbers = Array.ConvertAll(line.Substring(parts[0].Length).Split(' ', StringSplitOptions.RemoveEmptyEntries), Number);
+			if (parts[0] == "touch" && numbers.Length >= 2) Touch(numbers[0], numbers[1], numbers.Length > 2 ? (int)numbers[2] : 1);
+			else if (parts[0] == "drag" && numbers.Length >= 4) Drag(numbers[0], numbers[1], numbers[2], numbers[3], numbers.Length > 4 ? (int)numbers[4] : 10);
+			else output.WriteLine("touch x y [frames], drag x1 y1 x2 y2 [frames]");
+			EngineHost.Frame();
+			break;
+		case "alert":
+			output.WriteLine(Alert(line.Substring(5).Trim()) ? "pressed" : "no such alert button");
+			EngineHost.Frame();
+			break;
+		case "pause":
+		case "resume":
+			Pause(parts[0] == "pause");
 			EngineHost.Frame();
 			break;
 		case "screen":
@@ -141,10 +162,62 @@ public static class Launcher
 		case "quit":
 			return false;
 		default:
-			output.WriteLine("commands: frames N, click <path>, type <path> <text>, screen, quit");
+			output.WriteLine("commands: frames N, click <path> [x y], type <path> <text>, touch x y [frames], drag x1 y1 x2 y2 [frames], alert <button>, pause, resume, screen, quit");
 			break;
 		}
 		return !EngineHost.QuitRequested;
+	}
+
+	// A finger on the screen at x, y (pixels from the bottom left), held for that many frames and lifted: the device's
+	// touches, one frame each, as Input reports them.
+	public static void Touch(float x, float y, int frames)
+	{
+		Finger(TouchPhase.Began, x, y, Vector2.zero);
+		for (int i = 1; i < frames; i++) Finger(TouchPhase.Stationary, x, y, Vector2.zero);
+		Finger(TouchPhase.Ended, x, y, Vector2.zero);
+	}
+
+	// A finger put down at x1, y1, moved in even steps over that many frames to x2, y2, and lifted there.
+	public static void Drag(float x1, float y1, float x2, float y2, int frames)
+	{
+		frames = Math.Max(frames, 1);
+		Vector2 step = new Vector2((x2 - x1) / frames, (y2 - y1) / frames);
+		Finger(TouchPhase.Began, x1, y1, Vector2.zero);
+		for (int i = 1; i <= frames; i++) Finger(TouchPhase.Moved, x1 + step.x * i, y1 + step.y * i, step);
+		Finger(TouchPhase.Ended, x2, y2, Vector2.zero);
+	}
+
+	static void Finger(TouchPhase phase, float x, float y, Vector2 delta)
+	{
+		EngineHost.SetTouches(new Touch { fingerId = 0, phase = phase, position = new Vector2(x, y), rawPosition = new Vector2(x, y), deltaPosition = delta, deltaTime = Time.deltaTime, tapCount = 1 });
+		EngineHost.Frame();
+	}
+
+	// The player presses the button of that title on the native alert shown: the alert closes, and the device hands the
+	// title to the game's CustomAlertManager. False when no alert shows that button.
+	public static bool Alert(string button)
+	{
+		string[] alert = MyAndroidPlugins.LastAlert;
+		if (alert == null || Array.IndexOf(alert, button, 2) < 0) return false;
+		MyAndroidPlugins.HideAlert();
+		CustomAlertManager manager = UnityEngine.Object.FindObjectOfType<CustomAlertManager>();
+		if (manager != null) manager.gameObject.SendMessage("alertViewClickedButton", button);
+		return true;
+	}
+
+	// The app goes to the background (true) or comes back (false): the scene's scripts get OnApplicationPause.
+	public static void Pause(bool paused)
+	{
+		foreach (GameObject root in EngineHost.Roots())
+		{
+			root.BroadcastMessage("OnApplicationPause", paused, SendMessageOptions.DontRequireReceiver);
+		}
+	}
+
+	static float Number(string text)
+	{
+		float number;
+		return float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number) ? number : 0;
 	}
 
 	// The active objects that show something: labels with their text, sprites (of the interface and of the village) with their name, and an open alert.

@@ -57,9 +57,7 @@ public class GameRun : IDisposable
 		Transform camera = reader.Find("Camera");
 		Transform page = reader.Find("Anchor/Container/Panel").Cast<Transform>().FirstOrDefault(p => Mathf.Abs(p.position.x - camera.position.x) < 1);
 		if (page == null) return;
-		UICamera.lastTouchPosition = new Vector2(1100, 360);
-		page.Find("Background").gameObject.SendMessage("OnPress", true);
-		page.Find("Background").gameObject.SendMessage("OnPress", false);
+		UICamera.Click(page.Find("Background").gameObject, new Vector2(1100, 360));
 	}
 
 	// The player taps the button of that name if the screen shows one.
@@ -74,6 +72,41 @@ public class GameRun : IDisposable
 				return;
 			}
 		}
+	}
+
+	// A finger on the world at that screen point, held for that many frames and lifted (the launcher's touch).
+	public static void Touch(Vector2 point, int frames = 1)
+	{
+		Launcher.Touch(point.x, point.y, frames);
+		EngineHost.Frame();
+	}
+
+	// A finger dragged from one screen point to another over that many frames (the launcher's drag).
+	public static void Drag(Vector2 from, Vector2 to, int frames = 10)
+	{
+		Launcher.Drag(from.x, from.y, to.x, to.y, frames);
+		EngineHost.Frame();
+	}
+
+	// Where the player sees a point of the world (a building's position) on the screen, through the game's camera.
+	public static Vector2 ScreenPoint(Vector3 world)
+	{
+		Vector3 point = Camera.main.WorldToScreenPoint(world);
+		return new Vector2(point.x, point.y);
+	}
+
+	// The player presses the button of that title on the native alert shown (the launcher's alert).
+	public static void Alert(string button)
+	{
+		Assert.True(Launcher.Alert(button), "no alert shows " + button);
+		EngineHost.Frame();
+	}
+
+	// The app goes to the background and comes back (the launcher's pause and resume).
+	public static void Pause(bool paused)
+	{
+		Launcher.Pause(paused);
+		EngineHost.Frame();
 	}
 
 	public JsonNode Reply(string name)

@@ -18,17 +18,21 @@ public class UICamera : MonoBehaviour
 	// Nothing happens when go is inactive or a UIButton on it is disabled; the answer says whether the click was delivered.
 	public static bool Click(GameObject go)
 	{
+		Camera cam = Camera.main;
+		if (go == null || cam == null) return Click(go, lastTouchPosition);
+		Vector3 sp = cam.WorldToScreenPoint(go.transform.position);
+		return Click(go, new Vector2(sp.x, sp.y));
+	}
+
+	// The same click, pressed at that screen point (a tap on one part of a large widget, such as the right half of a page).
+	public static bool Click(GameObject go, Vector2 point)
+	{
 		if (go == null || !go.activeInHierarchy) return false;
 		UIButton button = go.GetComponent<UIButton>();
 		if (button != null && !button.isEnabled) return false;
 
-		Camera cam = Camera.main;
-		if (cam != null)
-		{
-			currentCamera = cam;
-			Vector3 sp = cam.WorldToScreenPoint(go.transform.position);
-			lastTouchPosition = new Vector2(sp.x, sp.y);
-		}
+		if (Camera.main != null) currentCamera = Camera.main;
+		lastTouchPosition = point;
 		hoveredObject = go;
 		selectedObject = go;
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
