@@ -220,7 +220,8 @@ public static class Launcher
 		return float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number) ? number : 0;
 	}
 
-	// The active objects that show something: labels with their text, sprites (of the interface and of the village) with their name, and an open alert.
+	// The active objects that show something: labels with their text, sprites (of the interface and of the village) with
+	// their name, the village's with their screen point too, and an open alert.
 	public static string Screen()
 	{
 		StringBuilder text = new StringBuilder();
@@ -238,11 +239,19 @@ public static class Launcher
 			{
 				Renderer renderer = sprite.GetComponent<Renderer>();
 				if (renderer != null && !renderer.enabled || string.IsNullOrEmpty(sprite.spriteName)) continue;
-				text.AppendLine(PathOf(sprite.transform) + " [" + sprite.spriteName + "]");
+				text.AppendLine(PathOf(sprite.transform) + " [" + sprite.spriteName + "]" + At(sprite.transform.position));
 			}
 		}
 		if (MyAndroidPlugins.LastAlert != null) text.AppendLine("alert: " + string.Join(" | ", MyAndroidPlugins.LastAlert));
 		return text.ToString();
+	}
+
+	// Where a point of the world shows on the screen, through the main camera (the village's or the fight's).
+	static string At(Vector3 world)
+	{
+		if (Camera.main == null) return "";
+		Vector3 point = Camera.main.WorldToScreenPoint(world);
+		return " at " + Mathf.RoundToInt(point.x) + "," + Mathf.RoundToInt(point.y);
 	}
 
 	static string PathOf(Transform t)

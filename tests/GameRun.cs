@@ -95,6 +95,12 @@ public class GameRun : IDisposable
 		return new Vector2(point.x, point.y);
 	}
 
+	// Where the player sees a building of the village: the middle of its tiles.
+	public static Vector2 ScreenPoint(TileObject building)
+	{
+		return ScreenPoint((Floor.Instance.TileToWorld(building.startTile) + Floor.Instance.TileToWorld(building.GetEndTile())) * 0.5f);
+	}
+
 	// The player presses the button of that title on the native alert shown (the launcher's alert).
 	public static void Alert(string button)
 	{

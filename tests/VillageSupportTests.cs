@@ -14,13 +14,13 @@ public class VillageSupportTests : IDisposable
 	}
 
 	// The returning player's village, started as the player starts it, with the sign-in reminder that greets a
-	// signed-out player closed at once as UIPopup does (its own close button leaves it open to the game: see the report).
+	// signed-out player put off by its "Later".
 	GameScreen Village()
 	{
 		game.Play();
 		Assert.True(Global.isScreenLoaded);
-		UIPopup.Instance.CloseAllNoAnimation();
-		EngineHost.Frame();
+		Assert.True(UICamera.Click(GameObject.Find("MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/PopupSignInReminder(Clone)/Content/BtnCancel")));
+		EngineHost.RunFrames(10);
 		return (GameScreen)Director.Instance.currentScreen;
 	}
 
@@ -68,7 +68,8 @@ public class VillageSupportTests : IDisposable
 		}
 		Assert.True(moved > 1, "the camera did not shake: " + moved);
 		EngineHost.RunFrames(30);
-		Assert.Equal(before, camera.position);
+		// MoveCamera leaves out a move that hardly changes the camera's distance from the origin (500 up)
+		Assert.True(Vector3.Distance(before, camera.position) < 0.6f, "the camera did not settle back: " + before + " -> " + camera.position);
 	}
 
 	// Job 105: fly text over the village shows its text, rises, fades and goes.

@@ -30,11 +30,11 @@ public class VillageTests : IDisposable
 		return ObjectManager.Instance.tileObjects.First(t => t.type == type);
 	}
 
-	// The player taps the building (its own press handler, as the touch on its tiles hands it over); gives what the
-	// screen shows a third of a second later and then, the HUD's counters settled, two seconds later.
+	// The player taps the building (at the middle of its tiles); gives what the screen shows a third of a second later
+	// and then, the HUD's counters settled, two seconds later.
 	static string Tap(TileObject obj)
 	{
-		obj.SendMessage("HandleButtonPress", new UniTouch());
+		GameRun.Touch(GameRun.ScreenPoint(obj));
 		EngineHost.RunFrames(10);
 		string soon = Launcher.Screen();
 		EngineHost.RunFrames(50);
@@ -190,9 +190,9 @@ public class VillageTests : IDisposable
 	public void UpgradedBuildingIsDrawnAtItsNewLevel()
 	{
 		TileObject mine = Running(TileObject.Type.GOLD_MINE);
-		mine.SendMessage("HandleButtonPress", new UniTouch());
+		GameRun.Touch(GameRun.ScreenPoint(mine));
 		EngineHost.RunFrames(60);
-		mine.SendMessage("HandleButtonPress", new UniTouch());
+		GameRun.Touch(GameRun.ScreenPoint(mine));
 		EngineHost.RunFrames(10);
 		GameRun.Tap("UPGRADE_ELIXIR");
 		EngineHost.RunFrames(10);
@@ -244,7 +244,7 @@ public class VillageTests : IDisposable
 		load["gameState"]["Objects"]["tile4"] = JsonNode.Parse("{\"ty\": 2005, \"uId\": \"ob-1\", \"ti\": [30, 30, 7, 1, false, \"null\"]}");
 		game.Reply("user_service.80.json", load);
 		TileObject tree = Running(TileObject.Type.SMALL_TREE);
-		tree.SendMessage("HandleButtonPress", new UniTouch());
+		GameRun.Touch(GameRun.ScreenPoint(tree));
 		EngineHost.RunFrames(10);
 		string screen = Launcher.Screen();
 		Assert.Contains(Village + "Obstacle/TreeSmall/lvl1/Sprite [TreeSmall]", screen);
@@ -280,7 +280,7 @@ public class VillageTests : IDisposable
 		game.Reply("user_service.80.json", load);
 		TileObject castle = Running(TileObject.Type.CLAN_CASTLE);
 		Assert.Contains(Village + "ClanCastle/ClanCastle/lvl0/Sprite [ClanCastle_lvl0]", Launcher.Screen());
-		castle.SendMessage("HandleButtonPress", new UniTouch());
+		GameRun.Touch(GameRun.ScreenPoint(castle));
 		EngineHost.RunFrames(10);
 		Assert.Contains(Bar + "UPGRADE_GOLD/Label \"Upgrade\"", Launcher.Screen());
 

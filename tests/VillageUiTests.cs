@@ -222,10 +222,10 @@ public class VillageUiTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// A tap of the player's finger on a building of the village, as the touch system hands it on.
+	// A tap of the player's finger on a building of the village, at the middle of its tiles.
 	static void Press(TileObject building)
 	{
-		building.gameObject.SendMessage("HandleButtonPress", new UniTouch());
+		GameRun.Touch(GameRun.ScreenPoint(building));
 		EngineHost.RunFrames(5);
 	}
 }

@@ -127,7 +127,23 @@ namespace UnityEngine
 		public int sortingLayerID;
 		public bool castShadows;
 		public bool receiveShadows;
-		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		// The world box of the mesh drawn (its MeshFilter's); a point where there is none.
+		public Bounds bounds
+		{
+			get
+			{
+				MeshFilter filter = GetComponent<MeshFilter>();
+				if (filter == null || filter.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
+				Bounds local = filter.sharedMesh.bounds;
+				Bounds world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
+				for (int i = 0; i < 8; i++)
+				{
+					Vector3 corner = new Vector3((i & 1) == 0 ? local.min.x : local.max.x, (i & 2) == 0 ? local.min.y : local.max.y, (i & 4) == 0 ? local.min.z : local.max.z);
+					world.Encapsulate(transform.TransformPoint(corner));
+				}
+				return world;
+			}
+		}
 
 		public Material material
 		{

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Resources, TextAsset and AssetBundle: assets read from the Resources folder (EngineHost.ResourcesRoot); .prefab views give GameObject templates.
+// Stand-in for the Unity engine's Resources, TextAsset and AssetBundle: assets read from the Resources folder (EngineHost.ResourcesRoot); .prefab views give GameObject templates, .obj files meshes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -82,6 +82,10 @@ namespace UnityEngine
 				{
 					if (type.IsAssignableFrom(typeof(Material))) asset = new Material((Shader)null);
 				}
+				else if (ext == ".obj")
+				{
+					if (type.IsAssignableFrom(typeof(Mesh))) asset = LoadMesh(candidate);
+				}
 				else if (ext == ".shader")
 				{
 					if (type.IsAssignableFrom(typeof(Shader))) asset = Shader.Find(file);
@@ -93,6 +97,21 @@ namespace UnityEngine
 				}
 			}
 			return null;
+		}
+
+		// A mesh from a Wavefront .obj file: its vertices ("v x y z" lines) and its bounds.
+		static Mesh LoadMesh(string file)
+		{
+			List<Vector3> vertices = new List<Vector3>();
+			foreach (string line in File.ReadAllLines(file))
+			{
+				string[] v = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				if (v.Length >= 4 && v[0] == "v") vertices.Add(new Vector3(float.Parse(v[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(v[2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(v[3], System.Globalization.CultureInfo.InvariantCulture)));
+			}
+			Mesh mesh = new Mesh();
+			mesh.vertices = vertices.ToArray();
+			mesh.RecalculateBounds();
+			return mesh;
 		}
 
 		static GameObject LoadPrefab(string path, string file)

@@ -18,10 +18,17 @@ public class UICamera : MonoBehaviour
 	// Nothing happens when go is inactive or a UIButton on it is disabled; the answer says whether the click was delivered.
 	public static bool Click(GameObject go)
 	{
-		Camera cam = Camera.main;
-		if (go == null || cam == null) return Click(go, lastTouchPosition);
+		Camera cam = CameraOf(go);
+		if (cam == null) return Click(go, lastTouchPosition);
 		Vector3 sp = cam.WorldToScreenPoint(go.transform.position);
 		return Click(go, new Vector2(sp.x, sp.y));
+	}
+
+	// The camera that draws go: the one its view holds above it, else the main camera.
+	static Camera CameraOf(GameObject go)
+	{
+		Camera cam = go == null ? null : go.GetComponentInParent<Camera>();
+		return cam != null ? cam : Camera.main;
 	}
 
 	// The same click, pressed at that screen point (a tap on one part of a large widget, such as the right half of a page).
@@ -31,7 +38,7 @@ public class UICamera : MonoBehaviour
 		UIButton button = go.GetComponent<UIButton>();
 		if (button != null && !button.isEnabled) return false;
 
-		if (Camera.main != null) currentCamera = Camera.main;
+		if (CameraOf(go) != null) currentCamera = CameraOf(go);
 		lastTouchPosition = point;
 		hoveredObject = go;
 		selectedObject = go;

@@ -122,9 +122,23 @@ public class Popup : MonoBehaviour
 		UIPopup.Instance.CloseAll();
 	}
 
-	// Called by UIPopup.CloseAll, which empties the list of open popups and hides the dim itself.
+	// Called by UIPopup.CloseAll, which empties the list of open popups and hides the dim itself; a popup that closes
+	// itself this way leaves the list as CloseNoAnimation does.
 	public virtual void CloseAll(bool noAnimation = false)
 	{
+		if (UIPopup.Instance == null || !UIPopup.Instance.isCloseAll)
+		{
+			UIPopup.listOpeningPopup.Remove(this);
+			UIPopup.listQueuePopup.Remove(this);
+			if (UIPopup.listOpeningPopup.Count == 0)
+			{
+				Global.openingPopup = false;
+				if (UIPopup.Instance != null)
+				{
+					UIPopup.Instance.HideDim();
+				}
+			}
+		}
 		if (noAnimation)
 		{
 			LeanTween.cancel(gameObject);

@@ -119,16 +119,18 @@ public static class Utils
 		return Mathf.Sqrt(x * x + y * y);
 	}
 
-	// v turned by angle degrees about the vertical axis.
+	// The ground-plane vector of v's length at angle degrees from the x axis towards z. Floor's tile axes: with its
+	// background at the floor's origin they run from x = -TEXTURE_WIDTH, so that the 40 x 40 area lies about the origin,
+	// where GameCamera keeps the view.
 	public static Vector3 GetXZVectorByAngle(Vector3 v, float angle)
 	{
-		return Quaternion.Euler(0, angle, 0) * v;
+		return new Vector3(Mathf.Cos(angle * Mathf.Deg2Rad), 0, Mathf.Sin(angle * Mathf.Deg2Rad)) * v.magnitude;
 	}
 
-	// The angle (radians, in the turning sense of GetXZVectorByAngle) from b to a on the ground plane.
+	// The angle (radians, in the sense of GetXZVectorByAngle) from b to a on the ground plane.
 	public static float GetXZRadianAngle(Vector3 a, Vector3 b)
 	{
-		return Mathf.Atan2(-a.z, a.x) - Mathf.Atan2(-b.z, b.x);
+		return Mathf.Atan2(a.z, a.x) - Mathf.Atan2(b.z, b.x);
 	}
 
 	public static float GetBarWidth(float current, float max)

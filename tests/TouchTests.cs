@@ -1,0 +1,130 @@
+// Jobs 17, 103 and 104 on the running village: a player's finger on the world (the launcher's touch and drag) reaches
+// the buildings, the floor and the camera.
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class TouchTests : IDisposable
+{
+	const string UI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/";
+	const string Village = "MiscObjects/Director/Container/GameScreen/ObjectManager/";
+	const string Later = UI + "PanelPopup/Popup/UIPopup/PopupSignInReminder(Clone)/Content/BtnCancel";
+	const string ActionBar = UI + "PanelPopup/UIObjectInfoPanel/Buttons/INFO/Label \"Info\"";
+
+	readonly GameRun game = new GameRun();
+
+	public void Dispose()
+	{
+		game.Dispose();
+	}
+
+	// The returning player's village, with the Google Play reminder that greets a signed-out player put off by "Later".
+	TileObject Start(TileObject.Type type)
+	{
+		game.Play();
+		Assert.True(UICamera.Click(GameObject.Find(Later)));
+		EngineHost.RunFrames(10);
+		return ObjectManager.Instance.tileObjects.First(t => t.type == type);
+	}
+
+	static Transform Camera()
+	{
+		return Director.Instance.currentScreen.transform.Find("MainCamera");
+	}
+
+	// Jobs 103 and 104: while the reminder is open the camera stays put; once "Later" has put it off, the world takes
+	// the finger again: a tap on the town hall's tiles selects it (its name and level over it, its action bar below).
+	[Fact]
+	public void AfterTheRemindersLaterATapSelectsABuilding()
+	{
+		game.Play();
+		TileObject townHall = ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.TOWN_HALL);
+		Vector3 before = Camera().position;
+		GameRun.Drag(new Vector2(640, 360), new Vector2(540, 300), 10);
+		EngineHost.RunFrames(10);
+		Assert.Equal(before, Camera().position);
+
+		Assert.True(UICamera.Click(GameObject.Find(Later)));
+		EngineHost.RunFrames(10);
+		Assert.False(Global.openingPopup);
+		GameRun.Touch(GameRun.ScreenPoint(townHall));
+		EngineHost.RunFrames(5);
+
+		string screen = Launcher.Screen();
+		Assert.Contains(ActionBar, screen);
+		Assert.Contains(UI + "PanelPopup/UIObjectInfoPanel/Buttons/UPGRADE_GOLD/Label \"Upgrade\"", screen);
+		Assert.Contains(Village + "TownHall/TownHall/NameLabel/UILabel \"Town Hall\"", screen);
+		Assert.Contains(Village + "TownHall/TownHall/LevelLabel/UILabel \"Level 2\"", screen);
+		Assert.Same(townHall, ObjectManager.Instance.currentObject);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 17: a tap on the bare floor puts the selected building down; a tap on another building selects that one.
+	[Fact]
+	public void TapOnTheFloorPutsTheSelectionDown()
+	{
+		TileObject townHall = Start(TileObject.Type.TOWN_HALL);
+		TileObject hut = ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.BUILDERS_HUT);
+		GameRun.Touch(GameRun.ScreenPoint(townHall));
+		EngineHost.RunFrames(5);
+		Assert.Contains(ActionBar, Launcher.Screen());
+
+		GameRun.Touch(GameRun.ScreenPoint(Floor.Instance.TileToWorld(25, 50)));
+		EngineHost.RunFrames(5);
+		Assert.DoesNotContain(ActionBar, Launcher.Screen());
+		Assert.Null(ObjectManager.Instance.currentObject);
+
+		GameRun.Touch(GameRun.ScreenPoint(hut));
+		EngineHost.RunFrames(5);
+		Assert.Same(hut, ObjectManager.Instance.currentObject);
+		Assert.Contains(Village + "BuildersHut/BuildersHut/NameLabel/UILabel \"Builder's Hut\"", Launcher.Screen());
+		Assert.DoesNotContain(Village + "TownHall/TownHall/NameLabel/UILabel", Launcher.Screen());
+	}
+
+	// Job 104: a finger that moves across a building pans instead of tapping it.
+	[Fact]
+	public void AFingerThatMovesDoesNotSelect()
+	{
+		TileObject townHall = Start(TileObject.Type.TOWN_HALL);
+		Vector2 at = GameRun.ScreenPoint(townHall);
+
+		GameRun.Drag(at, at + new Vector2(60, 0), 5);
+		EngineHost.RunFrames(5);
+
+		Assert.Null(ObjectManager.Instance.currentObject);
+		Assert.DoesNotContain(ActionBar, Launcher.Screen());
+	}
+
+	// Job 103: a drag moves the village with the finger; dragged on and on, the camera stops at the village's edge
+	// (512.5 wide and 384.5 + 30 high from the middle, less half the screen at the camera's size).
+	[Fact]
+	public void DragPansTheCameraUpToItsLimit()
+	{
+		Start(TileObject.Type.TOWN_HALL);
+		Transform camera = Camera();
+		Vector3 before = camera.position;
+
+		GameRun.Drag(new Vector2(640, 360), new Vector2(540, 300), 10);
+		EngineHost.RunFrames(30);
+		Assert.True(camera.position.x > before.x + 20, "the camera did not follow the finger: " + before + " -> " + camera.position);
+		Assert.True(camera.position.z > before.z + 10, "the camera did not follow the finger: " + before + " -> " + camera.position);
+
+		float size = camera.GetComponent<UnityEngine.Camera>().orthographicSize;
+		float right = 512.5f - 640 * size / 360, top = 384.5f + 30 - size;
+		for (int i = 0; i < 8; i++)
+		{
+			GameRun.Drag(new Vector2(1000, 600), new Vector2(200, 100), 80);
+			EngineHost.RunFrames(30);
+			Assert.InRange(camera.position.x, before.x, right);
+			Assert.InRange(camera.position.z, before.z, top);
+		}
+		Assert.InRange(camera.position.x, right - 10, right);
+		Assert.InRange(camera.position.z, top - 10, top);
+
+		GameRun.Drag(new Vector2(200, 100), new Vector2(1000, 600), 10);
+		EngineHost.RunFrames(30);
+		Assert.True(camera.position.x < right - 100, "the camera did not come back: " + camera.position);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+}
