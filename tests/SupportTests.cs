@@ -20,11 +20,6 @@ public class SupportTests
 		return typeof(AchievementReference).Assembly.GetType("TextFileManager").GetMethod(method).Invoke(null, args);
 	}
 
-	static string TestData(string name)
-	{
-		return File.ReadAllText(Path.Combine(TestEngine.Repo, "tests", "data", "support", name));
-	}
-
 	// Jobs 95, 98, 99: the resources reply comes GZip+Base64 packed; SplashScreen unpacks it and TextFileManager fills the
 	// tables and settings from it.
 	[Fact]
@@ -34,7 +29,7 @@ public class SupportTests
 		string achievements = ResourceText("Datafiles/Achievements");
 		JSONObject resources = new JSONObject();
 		resources.Add("Achievements", achievements);
-		resources.Add("Setting_android", TestData("Setting_android.txt"));
+		resources.Add("Setting_android", ResourceText("Datafiles/Setting_android"));
 		JSONObject reply = new JSONObject();
 		reply.Add("errorCode", 0);
 		reply.Add("resources", resources);
@@ -47,11 +42,11 @@ public class SupportTests
 		Assert.Equal(("Bigger Coffers", 8, 100, 5), (coffers.name, coffers.reqQuantity, coffers.expReward, coffers.gemReward));
 		Assert.Null(AchievementReference.Get((int)AchievementReference.AchievementType.UPGRADE_GOLD_STORAGE, 9));
 
-		Assert.Equal(900, GameConstants.CHANGE_NAME_PRICE);
-		Assert.Equal(80, GameConstants.MATCH_COST[3] ^ BuildingReference.random);
+		Assert.Equal(1500, GameConstants.CHANGE_NAME_PRICE);
+		Assert.Equal(75, GameConstants.MATCH_COST[3] ^ BuildingReference.random);
 		Assert.Equal(new[] { 500, 14000 }, new[] { GameConstants.ENGLISH_PURCHASE_GEMS[0], GameConstants.ENGLISH_PURCHASE_GEMS[4] });
-		Assert.Equal(15000, GameConstants.ARABIC_PURCHASE_GEMS[4]);
-		Assert.Equal(new[] { 90, 140, 240 }, BuildingReference.listShields.Select(s => s.priceGem).ToArray());
+		Assert.Equal(14000, GameConstants.ARABIC_PURCHASE_GEMS[4]);
+		Assert.Equal(new[] { 100, 150, 250 }, BuildingReference.listShields.Select(s => s.priceGem).ToArray());
 	}
 
 	// Job 95's rules: LZW's repeated-pattern case (a code used in the step that makes it) and the shrinking it is for,

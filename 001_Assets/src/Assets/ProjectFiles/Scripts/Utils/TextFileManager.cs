@@ -113,7 +113,7 @@ class TextFileManager
                 string key = _TextFilesReadOrder[i];
                 {
                     string data = jsonData != null && jsonData.ContainsKey(key) ? jsonData.GetString(key) : null;
-                    TextAsset asset = string.IsNullOrEmpty(data) && !_Languages.Contains(key) ? Resources.Load("Datafiles/" + key) as TextAsset : null;
+                    TextAsset asset = string.IsNullOrEmpty(data) && (!_Languages.Contains(key) || key.EndsWith("FilterWords") && !Exist(key)) ? Resources.Load("Datafiles/" + key) as TextAsset : null;
                     if (asset != null) data = asset.text;
                     if (!string.IsNullOrEmpty(data))
                     {
