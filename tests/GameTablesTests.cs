@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Sfs2X;
+using Sfs2X.Requests;
+using UnityEngine;
+using Xunit;
+
+// Issue 20, jobs 4, 99 and 106: the settings, tables and texts that ship with the game in Resources/Datafiles.
+public class GameTablesTests : IDisposable
+{
+	const string UI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/";
+	const string Shop = UI + "Panel/UIShopTreasure/Anchor/Container/Panel/";
+
+	readonly GameRun game = new GameRun();
+
+	public void Dispose()
+	{
+		game.Dispose();
+	}
+
+	string TreasureShop()
+	{
+		game.Play();
+		GameRun.Tap("BtnShopTreasure");
+		EngineHost.RunFrames(5);
+		return Launcher.Screen();
+	}
+
+	// Job 99: the example resources reply carries no tables, so the shipped Setting_android is read at the start: its gem
+	// packs are what the treasure shop offers.
+	[Fact]
+	public void ShippedSettingsAreReadAtTheStart()
+	{
+		string screen = TreasureShop();
+
+		Assert.Contains(Shop + "00_0/Child/QuantityLabel \"500 Gems\"", screen);
+		Assert.Contains(Shop + "04_4/Child/QuantityLabel \"14,000 Gems\"", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 4: a settings table in the resources reply wins over the shipped one; a value the game cannot read stops the
+	// start with its own connection error, and no login is tried.
+	[Fact]
+	public void ReplySettingsWinAndABadValueGetsTheGamesError()
+	{
+		game.Compressed("resources.txt", "{\"errorCode\": 0, \"resources\": {\"Setting_android\": \"Key\\tValue\\tEnglish\\tArabic\\nPile_Of_Gems\\t\\t700\\t750\\n\"}}");
+		Assert.Contains(Shop + "00_0/Child/QuantityLabel \"700 Gems\"", TreasureShop());
+
+		using (GameRun bad = new GameRun())
+		{
+			bad.Compressed("resources.txt", "{\"errorCode\": 0, \"resources\": {\"Setting_android\": \"Key\\tValue\\nCHANGE_NAME_PRICE\\tfree\\n\"}}");
+			bad.Play();
+			Assert.Equal(new[] { "Connection Error", "Unable to connect with server. Check your internet connection and try again.", "Try Again" }, MyAndroidPlugins.LastAlert);
+			Assert.DoesNotContain(SmartFox.SentRequests, r => r is LoginRequest);
+			Assert.False(Global.isScreenLoaded);
+		}
+	}
+
+	static HashSet<string> Keys(string language)
+	{
+		string text = ((TextAsset)Resources.Load("Datafiles/" + language, typeof(TextAsset))).text;
+		return new HashSet<string>(new ByteReader(Encoding.UTF8.GetBytes(text)).ReadDictionary().Keys);
+	}
+
+	// Job 106: every key the action bar (UIObjectInfo_<button>) and the info popup (InfoBarRow_<row>, <TYPE>_NAME) build has
+	// a line in English and in Arabic, so no raw key is shown.
+	[Fact]
+	public void EveryBuiltKeyOfTheActionBarAndInfoRowsHasItsTexts()
+	{
+		TestEngine.Fresh();
+		List<string> built = new List<string>();
+		built.AddRange(Enum.GetValues(typeof(UIObjectInfo.ButtonType)).Cast<UIObjectInfo.ButtonType>().Select(b => "UIObjectInfo_" + b));
+		built.AddRange(Enum.GetValues(typeof(UIPopupInfo.BarType)).Cast<UIPopupInfo.BarType>().Select(r => "InfoBarRow_" + r.ToString().ToUpper()));
+		built.Add("InfoBarRow_LOADING_COST_OIL");
+		built.AddRange(Enum.GetValues(typeof(TileObject.Type)).Cast<TileObject.Type>()
+			.Where(t => t != TileObject.Type.NULL && t != TileObject.Type.TOTAL).Select(t => t.ToString().ToUpper() + "_NAME"));
+
+		foreach (string language in new[] { "English", "Arab" })
+		{
+			HashSet<string> keys = Keys(language);
+			Assert.Empty(built.Where(k => !keys.Contains(k)).Select(k => language + ": " + k));
+		}
+	}
+}
