@@ -12,6 +12,7 @@ public class GameTablesTests : IDisposable
 {
 	const string UI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/";
 	const string Shop = UI + "Panel/UIShopTreasure/Anchor/Container/Panel/";
+	const string Popups = UI + "PanelPopup/Popup/UIPopup/";
 
 	readonly GameRun game = new GameRun();
 
@@ -56,6 +57,24 @@ public class GameTablesTests : IDisposable
 			Assert.DoesNotContain(SmartFox.SentRequests, r => r is LoginRequest);
 			Assert.False(Global.isScreenLoaded);
 		}
+	}
+
+	// The shipped word lists are the chat filter's until the server sends its own: a new name holding one of them is refused
+	// before it is checked on the server.
+	[Fact]
+	public void ShippedFilterWordsRefuseANewName()
+	{
+		game.Play();
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		UICamera.Click(GameObject.Find(Popups + "PopupSettings/ContentSetting/Account/BtnChangeName"));
+		EngineHost.RunFrames(20);
+		UICamera.Type(GameObject.Find(Popups + "PopupChangeName/Input"), "BigShitter");
+		UICamera.Click(GameObject.Find(Popups + "PopupChangeName/BtnConfirm"));
+		EngineHost.RunFrames(5);
+
+		Assert.Contains("FlyText(Clone)/UILabel \"Please enter a name.\"", Launcher.Screen());
+		Assert.DoesNotContain(SmartFox.SentRequests.OfType<ExtensionRequest>(), r => r.Params.GetInt("commandId") == (int)Command.CHECK_UNIQUE_USERNAME);
 	}
 
 	static HashSet<string> Keys(string language)
