@@ -131,7 +131,7 @@ public class ServerTests
 		Assert.Equal(2, sent.Count);
 		Assert.Equal((int)Command.CHECK_UNIQUE_USERNAME, sent[1].GetInt("commandId"));
 		Assert.Equal("token-7", sent[1].GetUtfString("token"));
-		Assert.Equal(new System.DateTime(2026, 3, 4, 5, 6, 7), SFSConnector.serverTime);
+		Assert.Equal(new System.DateTime(2026, 1, 1, 12, 0, 0), SFSConnector.serverTime);   // the server's clock, two frames after the login
 
 		EngineHost.Frame();
 		Assert.Equal(new[] { "Loaded True" }, nameInput.got);

@@ -1,5 +1,8 @@
 // Stand-in for the SmartFox client: no server; connection and login are answered locally, room joins and public messages kept locally, extension requests recorded and answered only from the replies folder.
+// It keeps the server's clock: a reply's ServerTime is the first login's time, run on by the engine's clock.
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Sfs2X.Core;
 using Sfs2X.Entities;
@@ -13,7 +16,17 @@ namespace Sfs2X
 	{
 		// The folder that answers for the server: login.json is the LOGIN event's "data"; <extension command>.<commandId>.json
 		// (for example user_service.1.json) the EXTENSION_RESPONSE's "params". Set by whoever runs the game.
-		public static string RepliesFolder { get; set; }
+		// A new folder is a new server, whose clock starts at its next login.
+		public static string RepliesFolder
+		{
+			get { return repliesFolder; }
+			set { repliesFolder = value; clockStart = null; }
+		}
+
+		const string TIME_FORMAT = "yyyy/MM/dd HH:mm:ss";
+		static string repliesFolder;
+		static DateTime? clockStart;
+		static float clockStartedAt;
 
 		// Every request sent while connected, oldest first, by any client.
 		public static readonly List<IRequest> SentRequests = new List<IRequest>();
@@ -145,7 +158,14 @@ namespace Sfs2X
 			}
 			string userName = string.IsNullOrEmpty(request.UserName) ? "Guest#1" : request.UserName;
 			MySelf = new SFSUser(1, userName, true);
-			Raise(SFSEvent.LOGIN, "user", MySelf, "data", SFSObject.NewFromJsonData(text));
+			ISFSObject data = SFSObject.NewFromJsonData(text);
+			if (clockStart == null)
+			{
+				clockStart = ReadTime(data);
+				clockStartedAt = UnityEngine.Time.realtimeSinceStartup;
+			}
+			StampTime(data);
+			Raise(SFSEvent.LOGIN, "user", MySelf, "data", data);
 		}
 
 		private void HandleJoinRoom(JoinRoomRequest request)
@@ -201,7 +221,28 @@ namespace Sfs2X
 			}
 			ISFSObject reply = SFSObject.NewFromJsonData(text);
 			reply.PutInt("commandId", commandId);
+			StampTime(reply);
 			Raise(SFSEvent.EXTENSION_RESPONSE, "cmd", request.ExtCmd, "params", reply);
+		}
+
+		private static DateTime? ReadTime(ISFSObject reply)
+		{
+			DateTime time;
+			if (reply.ContainsKey("ServerTime") && DateTime.TryParseExact(reply.GetUtfString("ServerTime"), TIME_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+			{
+				return time;
+			}
+			return null;
+		}
+
+		// A reply that tells the time tells the server's time now.
+		private static void StampTime(ISFSObject reply)
+		{
+			if (clockStart != null && ReadTime(reply) != null)
+			{
+				DateTime now = clockStart.Value.AddSeconds(UnityEngine.Time.realtimeSinceStartup - clockStartedAt);
+				reply.PutUtfString("ServerTime", now.ToString(TIME_FORMAT, CultureInfo.InvariantCulture));
+			}
 		}
 
 		private static string ReadReply(string fileName)
