@@ -135,6 +135,10 @@ public static class Launcher
 			output.WriteLine(UICamera.Type(parts.Length > 1 ? GameObject.Find(parts[1]) : null, parts.Length > 2 ? parts[2] : "") ? "typed" : "no such input");
 			EngineHost.Frame();
 			break;
+		case "push":
+			output.WriteLine(Sfs2X.SmartFox.Push(parts.Length > 1 ? parts[1] : "") ? "pushed" : "no such reply");
+			EngineHost.Frame();
+			break;
 		case "screen":
 			output.Write(Screen());
 			break;

@@ -1,5 +1,6 @@
 // Stand-in for the SmartFox client: no server; connection and login are answered locally, room joins and public messages kept locally, extension requests recorded and answered only from the replies folder.
 // It keeps the server's clock: a reply's ServerTime is the first login's time, run on by the engine's clock.
+// Push raises what the server would send on its own, as a file of the replies folder holds it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,6 +31,9 @@ namespace Sfs2X
 
 		// Every request sent while connected, oldest first, by any client.
 		public static readonly List<IRequest> SentRequests = new List<IRequest>();
+
+		// The client that connected last, which the server's pushes reach.
+		static SmartFox connected;
 
 		private readonly Dictionary<string, List<EventListenerDelegate>> listeners = new Dictionary<string, List<EventListenerDelegate>>();
 		private readonly List<BaseEvent> eventsQueue = new List<BaseEvent>();
@@ -91,6 +95,7 @@ namespace Sfs2X
 				return;
 			}
 			IsConnected = true;
+			connected = this;
 			Raise(SFSEvent.CONNECTION, "success", true);
 		}
 
@@ -105,6 +110,30 @@ namespace Sfs2X
 			LastJoinedRoom = null;
 			joinedRooms.Clear();
 			Raise(SFSEvent.CONNECTION_LOST, "reason", ClientDisconnectionReason.MANUAL);
+		}
+
+		// The server sends what that file of the replies folder holds: "event", the event's name (privateMessage,
+		// moderatorMessage, adminMessage, extensionResponse), and its parameters: a text ("message", "cmd") or an
+		// object ("data", "params"). False where no client is connected or the folder holds no such file.
+		public static bool Push(string fileName)
+		{
+			string text = ReadReply(fileName);
+			if (connected == null || !connected.IsConnected || text == null)
+			{
+				return false;
+			}
+			List<object> keysAndValues = new List<object>();
+			ISFSObject file = SFSObject.NewFromJsonData(text);
+			foreach (string key in file.GetKeys())
+			{
+				if (key != "event")
+				{
+					keysAndValues.Add(key);
+					keysAndValues.Add(file.GetSFSObject(key) != null ? StampTime(file.GetSFSObject(key)) : (object)file.GetUtfString(key));
+				}
+			}
+			connected.Raise(file.GetUtfString("event"), keysAndValues.ToArray());
+			return true;
 		}
 
 		// Dispatches the events that waited for it (ThreadSafeMode); events raised meanwhile wait for the next call.
@@ -236,13 +265,14 @@ namespace Sfs2X
 		}
 
 		// A reply that tells the time tells the server's time now.
-		private static void StampTime(ISFSObject reply)
+		private static ISFSObject StampTime(ISFSObject reply)
 		{
 			if (clockStart != null && ReadTime(reply) != null)
 			{
 				DateTime now = clockStart.Value.AddSeconds(UnityEngine.Time.realtimeSinceStartup - clockStartedAt);
 				reply.PutUtfString("ServerTime", now.ToString(TIME_FORMAT, CultureInfo.InvariantCulture));
 			}
+			return reply;
 		}
 
 		private static string ReadReply(string fileName)

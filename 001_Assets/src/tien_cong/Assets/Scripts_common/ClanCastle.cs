@@ -249,6 +249,7 @@ public class ClanCastle : DefensiveBuilding {
 			InvokeRepeating("GetSoldier", 0, 0.3f);
 		}
 		clanCapacity = reference.capacity;
+		Director.Instance.CurrentScreen.RegisterClanCastle(this);
 
 		maxUnitDistance = rangeEnd * (floor.GetTileHeight() - 3.5f);
 
