@@ -33,6 +33,12 @@ public class Bomb : DefensiveBuilding
 		return true;
 	}
 
+	// a trap that went off can be rearmed until it is
+	public override bool CanRearm()
+	{
+		return isBroken;
+	}
+
 	// a trap has no gun
 	public override void PrepareGun()
 	{

@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// Area 3, the village's objects (jobs 18, 29, 30, 34): a LOAD reply holding one of each building type, each obstacle
+// and grave, and decorations, loaded by the game from its own tables and views.
+public class VillageObjectsTests : IDisposable
+{
+	readonly GameRun game = new GameRun();
+
+	public void Dispose()
+	{
+		game.Dispose();
+	}
+
+	// The list each building type is saved under (ti[2]): resources, army, other buildings or defences.
+	static int ListOf(int type)
+	{
+		if (type >= 13 && type <= 19) return (int)BuildingReference.ListType.RESOURCES;
+		if (type >= 20 && type <= 26 || type >= 33 && type <= 35 || type == 37 || type == 38) return (int)BuildingReference.ListType.ARMY;
+		if (type >= 27 && type <= 30 || type == 36) return (int)BuildingReference.ListType.OTHER_BUILDING;
+		return (int)BuildingReference.ListType.DEFENSES;
+	}
+
+	// The example village replaced by one of each building type (the town hall at that level, the others at level 1),
+	// each obstacle and grave, and these decorations, five tiles apart.
+	public static void EveryObject(GameRun game, int townHall, params int[] decorations)
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		JsonObject objects = new JsonObject();
+		int n = 0;
+		Action<int, int, int> add = (type, list, level) =>
+		{
+			objects["tile" + n] = JsonNode.Parse("{\"ty\": " + type + ", \"uId\": \"o-" + type + "\", \"ti\": [" + (21 + n % 8 * 5) + ", "
+				+ (22 + n / 8 * 5) + ", " + list + ", " + level + ", false, \"null\"]}");
+			n++;
+		};
+		for (int type = 0; type <= (int)TileObject.Type.INFERNO_TOWER_MULTI; type++)
+		{
+			add(type, ListOf(type), type == (int)TileObject.Type.TOWN_HALL ? townHall : 1);
+		}
+		for (int type = (int)TileObject.Type.MUSHROOM; type < (int)TileObject.Type.TOTAL; type++)
+		{
+			add(type, (int)(BuildingReference.IsTombStone((TileObject.Type)type) ? BuildingReference.ListType.GRAVE : BuildingReference.ListType.OBSTACLES), 0);
+		}
+		foreach (int type in decorations)
+		{
+			add(type, (int)BuildingReference.ListType.DECORATIONS, 1);
+		}
+		objects["nTiles"] = n;
+		load["gameState"]["Objects"] = objects;
+		game.Reply("user_service.80.json", load);
+	}
+
+	const string Village = "MiscObjects/Director/Container/GameScreen/ObjectManager/";
+
+	// Job 18: a village holding every building type, obstacle, grave and two decorations loads from the game's tables:
+	// each object is made from the save at its level and drawn with its view; a town hall past level 3 no longer stops
+	// the start.
+	[Theory]
+	[InlineData(4)]
+	[InlineData(10)]
+	public void EveryObjectOfTheSaveIsMadeAndDrawn(int townHall)
+	{
+		EveryObject(game, townHall, (int)TileObject.Type.FLAG, (int)TileObject.Type.FLAG_OMAN);
+
+		string screen = game.Play();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(59, ObjectManager.Instance.tileObjects.Count);
+		Assert.All(ObjectManager.Instance.tileObjects, t => Assert.True(t.buildingPrefab.buildingAssets.activeSelf, t.type + " not drawn"));
+		Assert.Contains(Village + "TownHall/TownHall/lvl" + townHall + "/Sprite [TownHall_lvl" + townHall + "]", screen);
+		Assert.Contains(Village + "ArcherTower/SniperTower/lvl1/Sprite [SniperTower_lvl1]", screen);
+		Assert.Contains(Village + "ArcherTower/SniperTower/Sniper/Animator_lvl1 [Sniper_lvl1]", screen);
+		Assert.Contains(Village + "SpringTrap/HydraulicTrap/lvl1/TrapPlatform [HydraulicTrap_lvl1]", screen);
+		Assert.Contains(Village + "XBow/LaserGun/lvl1/Sprite [LaserGun_lvl1]", screen);
+		Assert.Contains(Village + "FireTower/FireTower/lvl1/Sprite [FireTower_lvl1]", screen);
+		Assert.Contains(Village + "DarkElixirDrill/DarkElixirDrill/lvl1/Sprite [DarkElixirDrill_lvl1]", screen);
+		Assert.Contains(Village + "SmallTent/SmallTent/lvl1/Sprite [SmallTent_lvl1]", screen);
+		Assert.Contains(Village + "TileObject/Majlis/lvl1/Sprite [Majlis_lvl1]", screen);
+		Assert.Contains(Village + "Obstacle/Grave_Dark/lvl1/Sprite [Grave_Dark]", screen);
+		Assert.Contains(Village + "Obstacle/BoxOfPearls/lvl1/Sprite [BoxOfPearls]", screen);
+		Assert.Contains(Village + "Decorations/Flag/DecoFlag/Sprite [DecoFlag]", screen);
+		Assert.Contains(Village + "Decorations/Flag/Oman/Sprite [Oman]", screen);
+	}
+}
