@@ -24,6 +24,12 @@ public class VillageObjectsTests : IDisposable
 		return (int)BuildingReference.ListType.DEFENSES;
 	}
 
+	// A saved object of that type on that tile, in that list and at that level.
+	static JsonNode Tile(int type, int x, int y, int list, int level)
+	{
+		return JsonNode.Parse("{\"ty\": " + type + ", \"uId\": \"o-" + type + "-" + x + "-" + y + "\", \"ti\": [" + x + ", " + y + ", " + list + ", " + level + ", false, \"null\"]}");
+	}
+
 	// The example village replaced by one of each building type (the town hall at that level, the others at level 1),
 	// each obstacle and grave, and these decorations, five tiles apart.
 	public static void EveryObject(GameRun game, int townHall, params int[] decorations)
@@ -33,8 +39,7 @@ public class VillageObjectsTests : IDisposable
 		int n = 0;
 		Action<int, int, int> add = (type, list, level) =>
 		{
-			objects["tile" + n] = JsonNode.Parse("{\"ty\": " + type + ", \"uId\": \"o-" + type + "\", \"ti\": [" + (21 + n % 8 * 5) + ", "
-				+ (22 + n / 8 * 5) + ", " + list + ", " + level + ", false, \"null\"]}");
+			objects["tile" + n] = Tile(type, 21 + n % 8 * 5, 22 + n / 8 * 5, list, level);
 			n++;
 		};
 		for (int type = 0; type <= (int)TileObject.Type.INFERNO_TOWER_MULTI; type++)
@@ -84,5 +89,41 @@ public class VillageObjectsTests : IDisposable
 		Assert.Contains(Village + "Obstacle/BoxOfPearls/lvl1/Sprite [BoxOfPearls]", screen);
 		Assert.Contains(Village + "Decorations/Flag/DecoFlag/Sprite [DecoFlag]", screen);
 		Assert.Contains(Village + "Decorations/Flag/Oman/Sprite [Oman]", screen);
+	}
+
+	// Job 25 with every trainable troop: an army holding one of each (the barracks' and the dark barracks' troops) loads
+	// into four camps, each troop drawn by the camps with its own character; the king and queen stand by their altars.
+	[Fact]
+	public void ArmyOfEveryTroopStandsByTheCampsAndHeroesByTheirAltars()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		JsonNode objects = load["gameState"]["Objects"];
+		int n = (int)objects["nTiles"];
+		foreach (int[] tile in new[] { new[] { 24, 22, 22 }, new[] { 24, 28, 22 }, new[] { 24, 22, 28 }, new[] { 24, 28, 28 }, new[] { 24, 34, 22 }, new[] { 22, 50, 50 }, new[] { 23, 55, 50 } })
+		{
+			objects["tile" + n++] = Tile(tile[0], tile[1], tile[2], (int)BuildingReference.ListType.ARMY, tile[0] == 24 ? 3 : 1);
+		}
+		// the heroes awake at full health (the altars' saved guard, regeneration, sleep times and hit points)
+		objects["tile" + (n - 2)]["sd"] = JsonNode.Parse("[true, false, \"null\", \"null\", 1700]");
+		objects["tile" + (n - 1)]["sd"] = JsonNode.Parse("[true, false, \"null\", \"null\", 580]");
+		objects["nTiles"] = n;
+		int[] units = new int[24];
+		foreach (SoldierReference.UnitType type in SoldierReference.barrackUnits.Concat(SoldierReference.darkBarrackUnits)) units[(int)type] = 1;
+		load["gameState"]["Units"] = JsonNode.Parse("{\"units\": [" + string.Join(", ", units) + "]}");
+		game.Reply("user_service.80.json", load);
+
+		string screen = game.Play();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(135, ((GameScreen)Director.Instance.CurrentScreen).OcuppiedArmyCampSpace());
+		foreach (string troop in new[] { "SoldierMer", "Sniper", "Thief", "Giant", "Detonator", "Quadcopter", "SirMolotov", "Medic", "Dragon", "Knight",
+			"JetTrooper", "HoneyBadgerRider", "FireFighter", "Robot", "KittyKid" })
+		{
+			Assert.Contains("MiscObjects/Director/Container/GameScreen/Units/" + troop + "/Animator_lvl1 [" + troop + "_lvl1]", screen);
+		}
+		Assert.Contains(Village + "Monkey/Animator_lvl1 [Monkey_lvl1]", screen);
+		Assert.Contains(Village + "Monkey/BtnHeroCrown/BtnHeroCrownButton(Clone)/Label \"1\"", screen);
+		Assert.Contains(Village + "LanrerixTank/Animator_lvl1 [LanrerixTank_lvl1]", screen);
+		Assert.DoesNotContain(Village + "LanrerixTank/Animator_lvl1/SleepingZ", screen);
 	}
 }
