@@ -167,8 +167,10 @@ namespace UnityEngine
 
 	public sealed class MeshFilter : Component
 	{
-		public Mesh mesh;
-		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
+		Mesh m_Mesh;
+		// as in Unity, the mesh read from a filter that has none is a new empty one
+		public Mesh mesh { get { if (m_Mesh == null) m_Mesh = new Mesh(); return m_Mesh; } set { m_Mesh = value; } }
+		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
 	}
 
 	public sealed class Mesh : Object

@@ -71,7 +71,7 @@ namespace UnityEngine
 				}
 				else if (Array.IndexOf(ImageExtensions, ext) >= 0)
 				{
-					if (type == typeof(Sprite)) asset = new Sprite();
+					if (type == typeof(Sprite)) asset = Sprite.Create(new Texture2D(2, 2), new Rect(0f, 0f, 2f, 2f), new Vector2(0.5f, 0.5f));
 					else if (type.IsAssignableFrom(typeof(Texture2D))) asset = new Texture2D(2, 2);
 				}
 				else if (Array.IndexOf(AudioExtensions, ext) >= 0)
