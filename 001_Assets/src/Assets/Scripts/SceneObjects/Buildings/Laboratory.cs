@@ -156,6 +156,8 @@ public class Laboratory : BuildingAnimation
 				
 				statusImage = temp.GetComponent<HUDButton>();
 				statusImage.Init(false, true);
+				statusImage.buttonMessage.target = gameObject;
+				statusImage.buttonMessage.functionName = "OpenPopupResearch";
 				
 				statusLabel = statusImage.buttonMessage.transform.Find("Label");
 				statusBackground = statusImage.buttonMessage.transform.Find("Background");

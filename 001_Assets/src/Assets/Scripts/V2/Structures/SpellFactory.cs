@@ -76,6 +76,8 @@ public class SpellFactory : BuildingAnimation
 				
 				statusImage = temp.GetComponent<HUDButton>();
 				statusImage.Init(false, true);
+				statusImage.buttonMessage.target = gameObject;
+				statusImage.buttonMessage.functionName = "OpenPopupCreateSpell";
 				statusLabel = statusImage.buttonMessage.transform.Find("Label");
 				statusBackground = statusImage.buttonMessage.transform.Find("Background");
 				
