@@ -34,6 +34,7 @@ public static class TestEngine
 		Global.Reset();
 		AccountManager.Reset();
 		SFSConnector.ResetStatic();
+		UIInbox.ResetStatic();
 		UnitTrainingManager.ResetAllStaticVars();
 		ChapterManager.IsFirstStart = true;
 		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;

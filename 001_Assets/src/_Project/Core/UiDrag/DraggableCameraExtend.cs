@@ -64,11 +64,16 @@ public class DraggableCameraExtend : MonoBehaviour
 		this.parent = parent;
 		currentNumRow = numRow;
 
+		// the rows of the last list are reused while they stay; a list whose rows were cleared away starts anew
 		int differ = 0;
-		if (listRowScripts != null && listRowScripts.Length > 0)
+		if (listRowScripts != null && listRowScripts.Length > 0 && listRowScripts[0] != null && listRowScripts[0].ParentObject().transform.parent == grid.transform)
 		{
 			isNew = false;
 			differ = numRow - prevNumRow;
+		}
+		else
+		{
+			isNew = true;
 		}
 
 		if (isNew)

@@ -1,0 +1,134 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Sfs2X;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+// Area 4, the inbox, profiles, leaderboards, account linking and the game's alerts (jobs 48, 49, 56, 57, 59-62, 107):
+// the village started as the player starts it, the screens opened by taps, with the server answering from the test's
+// copy of the replies folder.
+public class InboxProfileTests : IDisposable
+{
+	const string HUD = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/";
+	const string Popups = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/";
+
+	readonly GameRun game = new GameRun();
+	readonly ITestOutputHelper output;
+
+	public InboxProfileTests(ITestOutputHelper output)
+	{
+		this.output = output;
+	}
+
+	public void Dispose()
+	{
+		game.Dispose();
+	}
+
+	// The user_service or clan_service requests of that command that the game sent.
+	static ISFSObject[] Sent(Command command)
+	{
+		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).Where(p => p.GetInt("commandId") == (int)command).ToArray();
+	}
+
+	// The player taps the object at that path of the popups' panel.
+	static void TapPopup(string path)
+	{
+		GameObject button = GameObject.Find(Popups + path);
+		Assert.True(button != null, "nothing to tap at " + path);
+		UICamera.Click(button);
+	}
+
+	// Job 57: the inbox opens on the defence log of the BATTLE_LOG reply, newest first: who attacked, the trophies they
+	// took, the loot, stars and troops, with Revenge and Replay where the log allows them; the attack log shows the
+	// player's own attacks; the mail lists the INBOX messages, and a tournament reward is collected for its gems.
+	[Fact]
+	public void InboxShowsTheBattleLogsAndTheMail()
+	{
+		game.Play();
+
+		GameRun.Tap("BtnInbox");
+		EngineHost.RunFrames(30);
+		string screen = Launcher.Screen();
+		const string Log = Popups + "PopupInbox/BattleLogContent/DragContent/";
+		Assert.False(Sent(Command.BATTLE_LOG).Single().GetBool("isAttackLog"));
+		Assert.Contains(Log + "000/child/Username \"Raider\"", screen);
+		Assert.Contains(Log + "000/child/Result \"Defense lost\"", screen);
+		Assert.Contains(Log + "000/child/Trophy/Gained \"-12\"", screen);
+		Assert.Contains(Log + "000/child/Loot/Gold/Label \"1,200\"", screen);
+		Assert.Contains(Log + "000/child/ClanInfo/ClanName \"Night Owls\"", screen);
+		Assert.Contains(Log + "000/child/Stars/2 [Achievements_StarSmall_Full]", screen);
+		Assert.Contains(Log + "000/child/Units/Table/01/UnitNum \"x6\"", screen);
+		Assert.Contains(Log + "000/child/BtnRevenge/Label \"Revenge\"", screen);
+		Assert.Contains(Log + "000/child/BtnReplay/Label \"Replay\"", screen);
+		Assert.Contains(Log + "001/child/Username \"Stormcaller\"", screen);
+		Assert.Contains(Log + "001/child/Result \"Defense won\"", screen);
+		Assert.Contains(Log + "001/child/Time \"1d\"", screen);
+		Assert.DoesNotContain(Log + "001/child/BtnRevenge", screen);
+		Assert.DoesNotContain(Log + "001/child/BtnReplay", screen);
+		Assert.DoesNotContain(Log + "001/child/ClanInfo", screen);
+
+		TapPopup("PopupInbox/Tabs/1");
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+		Assert.True(Sent(Command.BATTLE_LOG).Last().GetBool("isAttackLog"));
+		Assert.Contains(Popups + "PopupInbox/Tabs/1 [Global_Window_TabActive]", screen);
+		Assert.Contains(Log + "000/child/Username \"Sandwalker\"", screen);
+		Assert.Contains(Log + "000/child/Result \"Victory\"", screen);
+		Assert.Contains(Log + "000/child/Trophy/Gained \"15\"", screen);
+		Assert.DoesNotContain(Log + "000/child/BtnRevenge", screen);
+		Assert.DoesNotContain(Log + "001", screen);
+
+		TapPopup("PopupInbox/Tabs/2");
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+		const string Mail = Popups + "PopupInbox/InboxContent/DragContent/";
+		Assert.Contains(Mail + "00_MessageRow/Child/LblMessage \"Welcome to the valley!\"", screen);
+		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"You have won a tournament reward!\"", screen);
+		Assert.Contains(Mail + "01_MessageRow/Child/TournamentReward/LblPrice \"50\"", screen);
+		Assert.Contains(Mail + "02_MessageRow/Child/InviteMessage/ClanName \"Night Owls\"", screen);
+		Assert.DoesNotContain("PopupInbox/BattleLogContent", screen);
+
+		TapPopup("PopupInbox/InboxContent/DragContent/01_MessageRow/Child/TournamentReward/BtnAccept");
+		EngineHost.RunFrames(100);
+		screen = Launcher.Screen();
+		Assert.Contains("\"numRewardedGems\":50", Sent(Command.ACCEPT_TOURNAMENT_REWARD).Single().GetUtfString("rewardMessage"));
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"300\"", screen);
+		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"Tournament reward collected.\"", screen);
+		Assert.DoesNotContain(Mail + "01_MessageRow/Child/TournamentReward/BtnAccept", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 57: a clan's invitation in the mail: accepting it tells the clan service which clan and who invited, flies
+	// the welcome and closes the inbox; rejecting it removes the invitation.
+	[Fact]
+	public void ClanInvitationInTheMailIsAcceptedOrRejected()
+	{
+		game.Play();
+		GameRun.Tap("BtnInbox");
+		EngineHost.RunFrames(30);
+		TapPopup("PopupInbox/Tabs/2");
+		EngineHost.RunFrames(30);
+
+		TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnReject");
+		EngineHost.RunFrames(10);
+		Assert.Equal("clan-7", Sent(Command.REJECT_CLAN_INVITE).Single().GetUtfString("clanId"));
+		Assert.DoesNotContain("02_MessageRow", Launcher.Screen());
+
+		TapPopup("PopupInbox/Tabs/0");
+		EngineHost.RunFrames(30);
+		TapPopup("PopupInbox/Tabs/2");
+		EngineHost.RunFrames(30);
+		TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnAccept");
+		EngineHost.RunFrames(30);
+		ISFSObject accept = Sent(Command.ACCEPT_CLAN_INVITE).Single();
+		Assert.Equal(("clan-7", "other-4"), (accept.GetUtfString("clanId"), accept.GetUtfString("inviterId")));
+		string screen = Launcher.Screen();
+		Assert.Contains("FlyText(Clone)/UILabel \"You have joined Night Owls!\"", screen);
+		Assert.DoesNotContain("PopupInbox", screen);
+	}
+}
