@@ -237,10 +237,21 @@ public class VillageMenusTests : IDisposable
 		Assert.Contains(Popups + "PopupAchievements/Anchor/Container/BottomPanel/CompletePanel/RankLabel \"4/60\"", screen);
 	}
 
-	// Job 60: visiting a player asks the server for LOAD_OTHER with their id; the village of the reply is shown with its
-	// owner's name and trophies, and "Return home" brings back the player's own village.
+	// The player opens the inbox, taps the first defence's row and, in its tip box, the attacker's profile.
+	void OpenAttackersProfile()
+	{
+		GameRun.Tap("BtnInbox");
+		EngineHost.RunFrames(30);
+		TapPopup("PopupInbox/BattleLogContent/DragContent/000/child");
+		TapPopup("PopupInbox/TipBoxPanel/Tipbox/Table/00_BtnViewProfile");
+		EngineHost.RunFrames(30);
+	}
+
+	// Jobs 56 and 60: the attacker's profile from the inbox's defence log asks GET_USER_PROFILE for them and shows their
+	// level, league, trophies, clan and stats; its Visit asks the server for LOAD_OTHER with their id; the village of the
+	// reply is shown with its owner's name and trophies, and "Return home" brings back the player's own village.
 	[Fact]
-	public void VisitShowsTheOtherVillageAndReturnsHome()
+	public void VisitFromAProfileShowsTheOtherVillageAndReturnsHome()
 	{
 		JsonNode other = game.Reply("user_service.80.json");
 		other["name"] = "Raider";
@@ -248,9 +259,28 @@ public class VillageMenusTests : IDisposable
 		game.Reply("user_service.83.json", other);
 		game.Play();
 
-		UIManager.Instance.EvenVisit("other-1");
-		EngineHost.RunFrames(200);
+		OpenAttackersProfile();
 		string screen = Launcher.Screen();
+		const string Profile = Popups + "PopupViewProfile/Content/";
+		Assert.Equal("other-1", Sent(Command.GET_USER_PROFILE).Single().GetUtfString("profileId"));
+		Assert.Contains(Profile + "Summary/Username \"Raider\"", screen);
+		Assert.Contains(Profile + "Summary/Level \"12\"", screen);
+		Assert.Contains(Profile + "Summary/Trophies \"455\"", screen);
+		Assert.Contains(Profile + "Summary/League/Icon [League_Badge_Rank01]", screen);
+		Assert.Contains(Profile + "Summary/ClanInfo/ClanName \"Night Owls\"", screen);
+		Assert.Contains(Profile + "Summary/ClanInfo/ClanPosition \"Elder\"", screen);
+		Assert.Contains(Profile + "Stats/AttacksWon/Value \"31\"", screen);
+		Assert.Contains(Profile + "Stats/TroopsDonated/Value \"120\"", screen);
+		Assert.Contains(Profile + "Units/Troops/00_unit/Level/Label \"2\"", screen);
+		Assert.DoesNotContain(Profile + "Units/Troops/03_unit/Level", screen);
+		Assert.Contains(Profile + "Units/Spells/16_spell/Level/Label \"1\"", screen);
+		Assert.Contains(Profile + "Achievements/Table/00_AchievementRowSmall/BarPanel/CurrentPass \"5/8\"", screen);
+		Assert.Contains(Profile + "Achievements/Table/00_AchievementRowSmall/Stars/1 [Achievements_StarMed_Full]", screen);
+		Assert.DoesNotContain("PopupInbox", screen);
+
+		TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
+		EngineHost.RunFrames(200);
+		screen = Launcher.Screen();
 
 		const string Other = "MiscObjects/Director/Container/ViewOtherScreen/";
 		Assert.Equal("other-1", Sent(Command.LOAD_OTHER).Single().GetUtfString("accountId"));
@@ -276,7 +306,8 @@ public class VillageMenusTests : IDisposable
 		Reply(Command.LOAD_OTHER, "\"errorCode\": 50");
 		game.Play();
 
-		UIManager.Instance.EvenVisit("other-1");
+		OpenAttackersProfile();
+		TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
 		EngineHost.RunFrames(60);
 		string screen = Launcher.Screen();
 		Assert.Contains(Popups + "PopupUpdateGame/Camera/Content \"This player has a newer version of the game. Update to visit them.\"", screen);
@@ -286,7 +317,8 @@ public class VillageMenusTests : IDisposable
 		Assert.DoesNotContain("PopupUpdateGame", Launcher.Screen());
 
 		Reply(Command.LOAD_OTHER, "\"errorCode\": 49");
-		UIManager.Instance.EvenVisit("other-1");
+		OpenAttackersProfile();
+		TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
 		EngineHost.RunFrames(60);
 		screen = Launcher.Screen();
 		Assert.Contains(Popups + "PopupUpdateGame/Camera/Content \"This player has an older version of the game.\"", screen);
@@ -295,7 +327,8 @@ public class VillageMenusTests : IDisposable
 		EngineHost.RunFrames(60);
 
 		Reply(Command.LOAD_OTHER, "\"errorCode\": 5");
-		UIManager.Instance.EvenVisit("other-1");
+		OpenAttackersProfile();
+		TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
 		EngineHost.RunFrames(20);
 		screen = Launcher.Screen();
 		Assert.Contains("FlyText(Clone)/UILabel \"Something went wrong. Please try again.\"", screen);
