@@ -131,4 +131,72 @@ public class InboxProfileTests : IDisposable
 		Assert.Contains("FlyText(Clone)/UILabel \"You have joined Night Owls!\"", screen);
 		Assert.DoesNotContain("PopupInbox", screen);
 	}
+
+	// The village of the LOAD reply whose play-time check last passed an hour before the reply's time.
+	void PlayingForAnHour()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["HUD"]["onlineCheckPoint"] = "2026/01/01 11:00:00";
+		game.Reply("user_service.80.json", load);
+		game.Play();
+	}
+
+	// Job 61: past the play-time limit the check asks whether the player is there; "Continue" brings the pearl, and three
+	// taps on it give the pearl reward in gems with the success popup; tapping beside it counts as a miss.
+	[Fact]
+	public void PlayTimeCheckRewardsThreeTapsOnThePearl()
+	{
+		PlayingForAnHour();
+		Assert.Contains(Popups + "PopupPlayLongTime/Title \"Are you still there?\"", Launcher.Screen());
+		TapPopup("PopupPlayLongTime/BtnContinue");
+		EngineHost.RunFrames(20);
+		string screen = Launcher.Screen();
+		Assert.DoesNotContain("PopupPlayLongTime", screen);
+		Assert.Contains(Popups + "PopupHumanConfirm/ClickNumber \"1/3\"", screen);
+
+		TapPopup("PopupHumanConfirm/Pearl");
+		TapPopup("PopupHumanConfirm/Background");
+		EngineHost.RunFrames(5);
+		Assert.Contains(Popups + "PopupHumanConfirm/ClickNumber \"2/3\"", Launcher.Screen());
+		Assert.Contains(Popups + "PopupHumanConfirm/ClickOutMessage \"Missed! Tap the pearl.\"", Launcher.Screen());
+		TapPopup("PopupHumanConfirm/Pearl");
+		TapPopup("PopupHumanConfirm/Pearl");
+		EngineHost.RunFrames(100);
+		screen = Launcher.Screen();
+		Assert.DoesNotContain("PopupHumanConfirm", screen);
+		Assert.Contains(Popups + "PopupClickPearlSuccess/Content \"You earned 3 gems for staying with us.\"", screen);
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"253\"", screen);
+		Assert.Equal(1, AccountManager.AUTOTAP_CLICK_PEARL_SUCCESS_NUMB);
+		TapPopup("PopupClickPearlSuccess/BtnOkay");
+		EngineHost.RunFrames(30);
+		Assert.DoesNotContain("PopupClickPearlSuccess", Launcher.Screen());
+
+		// the next check comes only after the next limit
+		EngineHost.RunFrames(900);
+		Assert.DoesNotContain("PopupPlayLongTime", Launcher.Screen());
+	}
+
+	// Job 61: a pearl left untapped past its idle time fails the check: it is counted as failed, the passes start again,
+	// and the save tells the server to kick the player.
+	[Fact]
+	public void UntappedPearlFailsTheCheckAndAsksForAKick()
+	{
+		PlayingForAnHour();
+		TapPopup("PopupPlayLongTime/BtnContinue");
+		EngineHost.RunFrames(31 * 30);
+		Assert.DoesNotContain("PopupHumanConfirm", Launcher.Screen());
+		Assert.Equal(1, AccountManager.AUTOTAP_CLICK_PEARL_FAIL_NUMB);
+		Assert.True(Sent(Command.SAVE).Last().GetBool("kickOnlineTooLong"));
+		Assert.Equal(0, AccountManager.AUTOTAP_CLICK_PEARL_SUCCESS_NUMB);
+	}
+
+	// Job 61: the question left unanswered past its idle time: the village is saved and the game asks for a break.
+	[Fact]
+	public void IgnoredPlayTimeCheckAsksForABreak()
+	{
+		PlayingForAnHour();
+		Assert.Contains("PopupPlayLongTime", Launcher.Screen());
+		EngineHost.RunFrames(300 * 30);
+		Assert.Contains("alert: Take a break! | You have been online for a long time. | Reload", Launcher.Screen());
+	}
 }
