@@ -1,28 +1,255 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
 using Boomlagoon.JSON;
 using Sfs2X;
+using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-// Area 5, the battle (jobs 63-78).
-public class BattleTests
+// Area 5, the battle (jobs 63-65, 77, 94): the started game's village with an army, its Attack! button, the match
+// found from the server's LOAD_OPPONENT reply (Launcher/replies/user_service.82.json) and the campaign map.
+public class BattleTests : IDisposable
 {
+	internal const string Fight = "MiscObjects/Director/Container/FightScreen/FightScreenUI/FightScreenUI/Camera/Anchor/Panel/";
+	internal const string Campaign = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/UICampaign/";
+	internal const string Map = Campaign + "Right/MapPosition/SingleMap/MapNodes/";
+
 	readonly ITestOutputHelper output;
+	readonly GameRun game = new GameRun();
 	public BattleTests(ITestOutputHelper output) { this.output = output; }
 
-	internal static string Data(string name)
+	public void Dispose()
 	{
-		return File.ReadAllText(Path.Combine(TestEngine.Repo, "tests", "data", "battle", name));
+		game.Dispose();
+	}
+
+	// The example village's LOAD reply with this army (count per troop type, at level 1) and, if given, this much gold.
+	internal static void Army(GameRun game, string units = "10, 5", int gold = -1, string campaigns = null)
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Units"] = JsonNode.Parse("{\"units\": [" + units + "], \"levels\": [1, 1, 1, 1, 1]}");
+		if (gold >= 0) load["gameState"]["HUD"]["hInfo"][2] = gold;
+		if (campaigns != null) load["gameState"]["Campaigns"] = JsonNode.Parse("{\"campaignData\": [" + campaigns + "]}");
+		game.Reply("user_service.80.json", load);
+	}
+
+	// The player starts the game and taps the village's Attack! button.
+	internal static void OpenAttack(GameRun game)
+	{
+		game.Play();
+		Tap("MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/BottomLeft/BtnAttack");
+		EngineHost.RunFrames(30);
+	}
+
+	// The player taps Find a match and waits for the opponent's village.
+	internal static FightScreen FindMatch()
+	{
+		Tap(Campaign + "Left/Multiplayer/BtnWrapper/BtnFindMatch");
+		for (int i = 0; i < 300 && !(Director.Instance.CurrentScreen is FightScreen); i++) EngineHost.Frame();
+		EngineHost.RunFrames(5);
+		return Director.Instance.CurrentScreen as FightScreen;
+	}
+
+	internal static void Tap(string path)
+	{
+		Assert.True(UICamera.Click(GameObject.Find(path)), path);
+	}
+
+	internal static string Label(string path)
+	{
+		return GameObject.Find(path).GetComponent<UILabel>().text;
+	}
+
+	internal static string Sprite(string path)
+	{
+		return GameObject.Find(path).GetComponent<UISprite>().spriteName;
+	}
+
+	internal static ISFSObject Sent(Command command)
+	{
+		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).LastOrDefault(p => p.GetInt("commandId") == (int)command);
 	}
 
 	internal void Dump(string tag)
 	{
 		foreach (var e in EngineHost.Exceptions) output.WriteLine(tag + " " + e.ToString().Split('\n').Take(7).Aggregate((a, b) => a + "\n" + b));
-		EngineHost.Exceptions.Clear();
+	}
+
+	// Job 63: Attack! opens the attack screen with the match cost; Find a match takes that gold, asks the server for an
+	// opponent (LOAD_OPPONENT) and opens the opponent's village.
+	[Fact]
+	public void FindMatchPaysTheCostAndOpensTheOpponentsVillage()
+	{
+		Army(game);
+		OpenAttack(game);
+		Assert.Equal("50", Label(Campaign + "Left/Multiplayer/MatchCost/Price"));
+		Assert.Equal("420", Label(Campaign + "Left/Multiplayer/Trophy/NumTrophy"));
+
+		FightScreen fight = FindMatch();
+
+		Dump("FIND");
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.NotNull(fight);
+		Assert.Equal(420, Sent(Command.LOAD_OPPONENT_DATA).GetInt("trophies"));
+		Assert.Equal("700", Label("MiscObjects/Director/Container/FightScreen/TopRightUI/TopRight/Table/01_Gold/CurrencyLabel"));
+		Assert.Equal("Rival", Label(Fight + "MainUI/SetFight/TopLeft/Table/01_Name"));
+	}
+
+	// Job 63's refusal: with less gold than the match costs, Find a match offers the missing gold for gems instead.
+	[Fact]
+	public void FindMatchWithTooLittleGoldOffersTheMissingGold()
+	{
+		Army(game, gold: 20);
+		OpenAttack(game);
+
+		Tap(Campaign + "Left/Multiplayer/BtnWrapper/BtnFindMatch");
+		EngineHost.RunFrames(30);
+
+		Assert.Empty(EngineHost.Exceptions);
+		string popup = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/PopupNotEnough/Camera/";
+		Assert.Equal("Not enough Gold!", Label(popup + "Title"));
+		Assert.Equal("Buy the missing 30 Gold?", Label(popup + "FinishNow/Label"));
+		Assert.Null(Sent(Command.LOAD_OPPONENT_DATA));
+		Assert.True(Director.Instance.IsGameScreen());
+	}
+
+	// Job 63's error path: the server has no opponent to offer (ATTACK_NOT_AVAILABLE): the player stays home, gets the
+	// match cost back and reads why.
+	[Fact]
+	public void NoOpponentAvailableGivesTheCostBack()
+	{
+		Army(game);
+		game.Reply("user_service.82.json", JsonNode.Parse("{\"errorCode\": 11, \"ServerTime\": \"2026/01/01 12:00:10\"}"));
+		OpenAttack(game);
+
+		FindMatch();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.True(Director.Instance.IsGameScreen());
+		Assert.NotNull(Sent(Command.LOAD_OPPONENT_DATA));
+		EngineHost.RunFrames(30);
+		Assert.Contains("/PopupError/Content \"No opponent can be found right now. Please try again later.\"", Launcher.Screen());
+		GameRun.Tap("BtnClose");
+		EngineHost.RunFrames(30);
+		Tap(Campaign + "Right/BtnClose/Btn");
+		EngineHost.RunFrames(60);
+		Assert.Equal("750", Label("MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/01_Gold/CurrencyLabel"));
+	}
+
+	// Jobs 64 and 65: the fight screen shows the opponent, the loot its storages hold, the trophies at stake, the
+	// next-match cost, the 30 s preparation clock, and the player's troops in the bar.
+	[Fact]
+	public void FightScreenShowsOpponentLootTrophiesClockAndTroopBar()
+	{
+		Army(game);
+		OpenAttack(game);
+		FindMatch();
+		EngineHost.RunFrames(120);
+
+		Assert.Empty(EngineHost.Exceptions);
+		string set = Fight + "MainUI/SetFight/";
+		Assert.Equal("5", Label(set + "TopLeft/Table/01_Name/Level"));
+		Assert.Equal(("1,000", "1,000"), (Label(set + "TopLeft/Table/03_Loot/Gold"), Label(set + "TopLeft/Table/03_Loot/Water")));
+		Assert.Equal(("30", "-12"), (Label(set + "TopLeft/Table/04_Trophies/Win/Label"), Label(set + "TopLeft/Table/04_Trophies/Lose/Label")));
+		Assert.Equal("50", Label(set + "BtnNextAnchor/BtnNext/Cost"));
+		Assert.Equal("Battle starts in:", Label(set + "Top/PrepareTimeText"));
+		Assert.Equal("27s", Label(set + "Top/TimeText"));
+		Assert.Equal(("x10", "x5"), (Label(set + "BottomBar/UnitGrid/01_1/Unit/Label"), Label(set + "BottomBar/UnitGrid/02_2/Unit/Label")));
+		Assert.Equal("Battle_Portriat_Sniper", Sprite(set + "BottomBar/UnitGrid/02_2/Unit/UnitIcon"));
+	}
+
+	// Job 64's clock: when the 30 s preparation runs out the battle clock starts at 3 minutes and the game reports
+	// the battle to the server (BATTLE_STATUS) while it lasts.
+	[Fact]
+	public void PreparationRunsOutAndTheBattleClockStarts()
+	{
+		Army(game);
+		OpenAttack(game);
+		FightScreen fight = FindMatch();
+		EngineHost.RunFrames(33 * 30);
+
+		Assert.True(fight.isBattleStarted);
+		Assert.Equal("Battle ends in:", Label(Fight + "MainUI/SetFight/Top/PrepareTimeText"));
+		Assert.StartsWith("2m", Label(Fight + "MainUI/SetFight/Top/TimeText"));
+		EngineHost.RunFrames((int)GameConstants.SEND_BATLLE_STATUS_FIRST_TIME_SECONDS * 30 + 30);
+		Assert.False(Sent(Command.BATTLE_STATUS).GetBool("isHQ"));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 65's end button: with no troop sent in, ending the battle takes the player straight home, nothing saved.
+	[Fact]
+	public void EndingWithoutTroopsGoesHome()
+	{
+		Army(game);
+		OpenAttack(game);
+		FindMatch();
+		SmartFox.SentRequests.Clear();
+
+		Tap(Fight + "MainUI/SetFight/BtnStop");
+		for (int i = 0; i < 300 && !Director.Instance.IsGameScreen(); i++) EngineHost.Frame();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.True(Director.Instance.IsGameScreen());
+		Assert.DoesNotContain(SmartFox.SentRequests.OfType<ExtensionRequest>(), r => r.Params.GetInt("commandId") == (int)Command.SAVE && r.Params.GetInt("saveType") == (int)SaveType.FIGHT);
+	}
+
+	// Job 94: the campaign map beside Find a match: the levels won show their stars, the next two are open and later
+	// ones locked; the total of stars and the loot still in the selected level are shown, and tapping a level selects it.
+	[Fact]
+	public void CampaignMapShowsStarsLootAndLockedLevels()
+	{
+		Army(game, campaigns: "\"1,0,0,0,True,2\", \"2,400,300,0,True,0\"");
+		OpenAttack(game);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal("The Outpost", Label(Map + "Level_1/CampaignNode/Name"));
+		Assert.Equal(new[] { "Achievements_StarSmall_Full", "Achievements_StarSmall_Full", "Achievements_StarSmall_Empty" },
+			Enumerable.Range(1, 3).Select(i => Sprite(Map + "Level_1/CampaignNode/Unlocked/StarIcons/" + i)));
+		Assert.Equal("2/150", Label(Campaign + "Right/CampaignStar/Label"));
+		Assert.True(GameObject.Find(Map + "Level_2/CampaignNode/Unlocked/Selected").activeInHierarchy);
+		Assert.Equal(("400", "300"), (Label(Campaign + "Right/CampaignLoot/Wrapper/Gold/Label"), Label(Campaign + "Right/CampaignLoot/Wrapper/Water/Label")));
+		Assert.True(GameObject.Find(Map + "Level_3/CampaignNode/Locked").activeInHierarchy);
+		Assert.Null(GameObject.Find(Map + "Level_3/CampaignNode/Unlocked"));
+
+		Tap(Map + "Level_1/CampaignNode");
+		EngineHost.RunFrames(40);
+		Assert.True(GameObject.Find(Map + "Level_1/CampaignNode/Unlocked/Selected").activeInHierarchy);
+		Assert.Equal(("0", "0"), (Label(Campaign + "Right/CampaignLoot/Wrapper/Gold/Label"), Label(Campaign + "Right/CampaignLoot/Wrapper/Water/Label")));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 77: a level of the map is attacked: its village (Datafiles/Campaign/Level_1) opens with the campaign's own
+	// town hall, the level's name and the loot it still holds, and the player's troops in the bar.
+	[Fact]
+	public void CampaignLevelOpensFromTheMap()
+	{
+		Army(game);
+		OpenAttack(game);
+		Tap(Map + "Level_1/CampaignNode");
+		EngineHost.RunFrames(40);
+
+		Tap(Map + "Level_1/CampaignNode/Unlocked/Selected/Button");
+		for (int i = 0; i < 300 && !(Director.Instance.CurrentScreen is FightScreen); i++) EngineHost.Frame();
+		EngineHost.RunFrames(30);
+
+		Dump("CAMPAIGN");
+		Assert.Empty(EngineHost.Exceptions);
+		string screen = Launcher.Screen();
+		Assert.Contains("MiscObjects/Director/Container/FightScreen/ObjectManager/TownHall/TownHall/lvl2/Sprite [LargeTent_lvl2]", screen);
+		Assert.Equal("The Outpost", Label(Fight + "MainUI/SetFight/TopLeft/Table/01_Name"));
+		Assert.Equal("500", Label(Fight + "MainUI/SetFight/TopLeft/Table/03_Loot/Gold"));
+		Assert.Equal("x10", Label(Fight + "MainUI/SetFight/BottomBar/UnitGrid/01_1/Unit/Label"));
+	}
+
+	// (to go: the fight entered by code, still used by BattleMoreTests and BattleRestTests)
+	internal static string Data(string name)
+	{
+		return File.ReadAllText(Path.Combine(TestEngine.Repo, "tests", "data", "battle", name));
 	}
 
 	// The game started and signed in, the player's village data (tests/data/battle/player.json) loaded as the LOAD
@@ -73,73 +300,5 @@ public class BattleTests
 	internal static string Text(FightScreen fight, string path)
 	{
 		return fight.transform.Find("FightScreenUI/FightScreenUI/Camera/Anchor/Panel/" + path).GetComponent<UILabel>().text;
-	}
-
-	// Jobs 64 and 65: the fight screen opens on the opponent's village with the opponent, the loot its storages hold,
-	// the trophies at stake, the next-match cost, the 30 s preparation clock and the player's troops in the bar.
-	[Fact]
-	public void FightScreenShowsOpponentLootTrophiesClockAndTroopBar()
-	{
-		FightScreen fight = EnterFight();
-		EngineHost.RunFrames(150);
-
-		Assert.Empty(EngineHost.Exceptions);
-		Assert.Equal("Rival", Text(fight, "MainUI/SetFight/TopLeft/Table/01_Name"));
-		Assert.Equal("5", Text(fight, "MainUI/SetFight/TopLeft/Table/01_Name/Level"));
-		Assert.Equal("1,000", Text(fight, "MainUI/SetFight/TopLeft/Table/03_Loot/Gold"));
-		Assert.Equal("1,000", Text(fight, "MainUI/SetFight/TopLeft/Table/03_Loot/Water"));
-		Assert.Equal(("30", "-12"), (Text(fight, "MainUI/SetFight/TopLeft/Table/04_Trophies/Win/Label"), Text(fight, "MainUI/SetFight/TopLeft/Table/04_Trophies/Lose/Label")));
-		Assert.Equal("50", Text(fight, "MainUI/SetFight/BtnNextAnchor/BtnNext/Cost"));
-		Assert.Equal("Battle starts in:", Text(fight, "MainUI/SetFight/Top/PrepareTimeText"));
-		Assert.Equal("26s", Text(fight, "MainUI/SetFight/Top/TimeText"));
-		Assert.Equal("x10", Text(fight, "MainUI/SetFight/BottomBar/UnitGrid/01_1/Unit/Label"));
-		Assert.Equal("x5", Text(fight, "MainUI/SetFight/BottomBar/UnitGrid/02_2/Unit/Label"));
-		Assert.Equal("Battle_Portriat_Sniper", fight.transform.Find("FightScreenUI/FightScreenUI/Camera/Anchor/Panel/MainUI/SetFight/BottomBar/UnitGrid/02_2/Unit/UnitIcon").GetComponent<UISprite>().spriteName);
-	}
-
-	// Job 64's stars: 50 % destroyed gives one, the town hall one, all of it three; the damage label follows and the
-	// trophies won are the ones offered for that many stars.
-	[Fact]
-	public void DestroyedBuildingsGiveStarsForHalfTownHallAndAll()
-	{
-		FightScreen fight = EnterFight();
-		EngineHost.RunFrames(2);
-
-		fight.ChangeTownObject(0f, false);     // the cannon: 25 %
-		Assert.Equal((0, 25), (fight.numStars, fight.percentDamage));
-		fight.ChangeTownObject(0f, false);     // a storage: 50 %
-		Assert.Equal((1, 50), (fight.numStars, fight.percentDamage));
-		fight.ChangeTownObject(0f, true);      // the town hall
-		Assert.Equal((2, 75), (fight.numStars, fight.percentDamage));
-		Assert.Equal(20, fight.CalculateTrophy(true));
-		fight.ChangeTownObject(0f, false);     // the last one
-		Assert.Equal((3, 100), (fight.numStars, fight.percentDamage));
-		Assert.Equal("100%", Text(fight, "MainUI/SetFight/OverallDamage/Percent"));
-		Assert.Equal(30, fight.CalculateTrophy(true));
-		Assert.Equal(-12, fight.CalculateTrophy(false));
-		Assert.Empty(EngineHost.Exceptions);
-	}
-
-	// Job 76: the preparation runs out, half the village falls and the player ends the battle: the result popup shows
-	// the victory, the damage and no trophies, since no troop went in; and with no troop used nothing is saved.
-	[Fact]
-	public void EndingTheBattleShowsTheResultAndSavesNothingWithoutTroops()
-	{
-		FightScreen fight = EnterFight();
-		EngineHost.RunFrames(33 * 30);
-		Assert.True(fight.isBattleStarted);
-		Assert.Equal("Battle ends in:", Text(fight, "MainUI/SetFight/Top/PrepareTimeText"));
-		fight.ChangeTownObject(0f, false);
-		fight.ChangeTownObject(0f, true);
-
-		fight.FightUIManager.StopBattle(false);
-		EngineHost.RunFrames(60);
-
-		Assert.Empty(EngineHost.Exceptions);
-		Assert.Equal("Victory", Text(fight, "PopupResult/Title"));
-		Assert.Equal("50%", Text(fight, "PopupResult/TotalDamage/Value"));
-		Assert.Equal("0", Text(fight, "PopupResult/Rewards/04_Trophy/Label"));
-		Assert.True(fight.FightUIManager.finishSaveData);
-		Assert.DoesNotContain(SmartFox.SentRequests.OfType<ExtensionRequest>(), r => r.Params.GetInt("commandId") == (int)Command.SAVE);
 	}
 }

@@ -45,7 +45,7 @@ public class StoryTests : IDisposable
 	// The campaign table as TextFileManager feeds it, and the player's saved levels as GameData.LoadPlayerData reads them.
 	static void LoadCampaigns(string savedLevels)
 	{
-		CampaignReference.Init(File.ReadAllText(Path.Combine(TestEngine.Repo, "tests", "data", "story", "CampaignReference.txt")));
+		CampaignReference.Init(File.ReadAllText(Path.Combine(TestEngine.Repo, "001_Assets", "Resources", "Datafiles", "CampaignReference.txt")));
 		CampaignManager.LoadData(savedLevels == null ? null : JSONObject.Parse(savedLevels));
 	}
 
