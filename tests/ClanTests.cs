@@ -1,13 +1,58 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
 using Boomlagoon.JSON;
+using Sfs2X;
+using Sfs2X.Requests;
 using UnityEngine;
 using Xunit;
 
-// Area 6, clans and chat (jobs 79-88): the server's clan and chat data as the game's own classes take it.
-public class ClanTests
+// Area 6, clans and chat (jobs 79-88), played from the started village: the clan castle, the clan popup and the chat.
+public class ClanTests : IDisposable
 {
 	const string Me = "u-me";
+	const string UI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/";
+	const string Castle = "MiscObjects/Director/Container/GameScreen/ObjectManager/ClanCastle/";
+	readonly GameRun game = new GameRun();
+
+	public void Dispose()
+	{
+		game.Dispose();
+	}
+
+	// A returning player's device (its id kept from an earlier start) and a village with a rebuilt clan castle; in a clan,
+	// the server's LOAD and GET_CLAN answers name it. The village is started as the player starts it.
+	string Village(string clanId = "c-77", int role = ClanRole.OWNER)
+	{
+		File.WriteAllText(Path.Combine(game.data, "PlayerPrefs.txt"), "s\tuserId\t" + Me + "\n");
+		JsonNode load = game.Reply("user_service.80.json");
+		load["clanId"] = clanId;
+		load["clanRole"] = role;
+		JsonObject objects = load["gameState"]["Objects"].AsObject();
+		objects["tile" + objects["nTiles"]] = JsonNode.Parse("{\"ty\":28,\"uId\":\"cc-1\",\"ti\":[34,34,3,1,false,\"null\"]}");
+		objects["nTiles"] = (int)objects["nTiles"] + 1;
+		game.Reply("user_service.80.json", load);
+		JsonNode getClan = game.Reply("user_service.39.json");
+		getClan["clanId"] = clanId;
+		game.Reply("user_service.39.json", getClan);
+		string screen = game.Play();
+		EngineHost.RunFrames(120);
+		Assert.Empty(EngineHost.Exceptions);
+		return Launcher.Screen();
+	}
+
+	// Job 79: a player who is in a clan starts into the village with the clan's name and flag over the castle, and the
+	// chat shows the clan.
+	[Fact]
+	public void PlayerInAClanSeesTheClanOverTheCastle()
+	{
+		string screen = Village();
+		Assert.Contains(Castle + "ClanCastle/ClanName/UILabel \"Desert Hawks\"", screen);
+		Assert.Contains(Castle + "TribeFlagLanrerix/lvl1/Sprite", screen);
+		Assert.Contains(UI + "PanelChat/LeftCenter/Container/ClanChat/ClanInfoTable/02_Name \"Desert Hawks\"", screen);
+		Assert.DoesNotContain("Loading clan info", screen);
+	}
 
 	// A fresh engine, the player signed in as Me in clan c-77, and the server's clock set as a reply sets it.
 	static void SignIn(int role = ClanRole.MEMBER, string clanId = "c-77")

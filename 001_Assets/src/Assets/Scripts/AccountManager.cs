@@ -467,8 +467,18 @@ public class AccountManager : MonoBehaviour
 		SFSConnector.Self.LoginClanImmediate(clanId, gameObject, "LoginClanCallback", "LoginClanError");
 	}
 
+	// The reply names the clan the player is in; its name and flag go over the clan castle.
 	private void LoginClanCallback(ISFSObject data)
 	{
+		if (data != null && HasJoinedClan() && data.ContainsKey("clanName"))
+		{
+			clanName = data.GetUtfString("clanName");
+			clanSymbol = data.GetInt("clanSymbol");
+			if (ObjectManager.Instance != null && ObjectManager.Instance.clanCastle != null && Global.isScreenLoaded && Director.Instance.IsGameScreen() && !Global.isViewingOther)
+			{
+				ObjectManager.Instance.clanCastle.ShowClanInfo(clanSymbol, true);
+			}
+		}
 		if (showFlyingText && HasJoinedClan() && HUDRoot.Instance != null)
 		{
 			showFlyingText = false;
