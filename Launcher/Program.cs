@@ -1,6 +1,6 @@
 // The host's part of starting the game, as Unity would: settings, the scenes' root objects, the frame loop, and a
 // player's commands read from standard input: frames N, click <path> [x y], type <path> <text>, touch x y [frames],
-// drag x1 y1 x2 y2 [frames], alert <button>, pause, resume, screen, quit.
+// drag x1 y1 x2 y2 [frames], alert <button>, pause, resume, push <file>, screen, quit.
 using System;
 using System.IO;
 using System.Text;
