@@ -127,4 +127,32 @@ public class TouchTests : IDisposable
 		Assert.True(camera.position.x < right - 100, "the camera did not come back: " + camera.position);
 		Assert.Empty(EngineHost.Exceptions);
 	}
+
+	// Job 17 in a fight: a tap on the bare floor drops one troop of the chosen kind there, and so does a finger held
+	// less than 0.6 s; held longer it drops one every 0.1 s from then on (a second: 0.6, 0.7, 0.8, 0.9 and 1.0 s) and
+	// one more as it lifts.
+	[Fact]
+	public void InAFightATapDropsATroopAndAHoldDropsMore()
+	{
+		BattleTests.Army(game, "10, 5");
+		BattleTests.OpenAttack(game);
+		Assert.NotNull(BattleTests.FindMatch());
+		EngineHost.RunFrames(60);
+		string count = BattleTests.Fight + "MainUI/SetFight/BottomBar/UnitGrid/01_1/Unit/Label";
+		Assert.Equal("x10", BattleTests.Label(count));
+		Vector2 edge = GameRun.ScreenPoint(Floor.Instance.TileToWorld(24, 40));
+
+		GameRun.Touch(edge);
+		EngineHost.RunFrames(5);
+		Assert.Equal("x9", BattleTests.Label(count));
+
+		GameRun.Touch(edge, 15);
+		EngineHost.RunFrames(5);
+		Assert.Equal("x8", BattleTests.Label(count));
+
+		GameRun.Touch(edge, 30);
+		EngineHost.RunFrames(5);
+		Assert.Equal("x2", BattleTests.Label(count));
+		Assert.Empty(EngineHost.Exceptions);
+	}
 }
