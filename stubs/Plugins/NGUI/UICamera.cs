@@ -19,7 +19,7 @@ public class UICamera : MonoBehaviour
 	public static bool Click(GameObject go)
 	{
 		Camera cam = CameraOf(go);
-		if (cam == null) return Click(go, lastTouchPosition);
+		if (go == null || cam == null) return Click(go, lastTouchPosition);
 		Vector3 sp = cam.WorldToScreenPoint(go.transform.position);
 		return Click(go, new Vector2(sp.x, sp.y));
 	}

@@ -209,8 +209,9 @@ public class ObjectManager : MonoBehaviour
 		TileObject tileObject = CacheTileObject.Instance.GetTileObject(type);
 		tileObject.transform.parent = transform;
 		tileObjects.Add(tileObject);
-		tileObject.Init(json, floor, state, handler, newBuilding, index);
+		// known before Init, whose last object may already start the screen (GameScreen reads the clan castle then)
 		Register(tileObject);
+		tileObject.Init(json, floor, state, handler, newBuilding, index);
 		return tileObject;
 	}
 
