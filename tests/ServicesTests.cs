@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -81,6 +82,34 @@ public class ServicesTests : IDisposable
 
 		Assert.Equal(saves + 1, SmartFox.SentRequests.OfType<ExtensionRequest>().Count(r => r.Params.GetInt("commandId") == (int)Command.SAVE));
 		Assert.Contains("alert: Maintenance | The server is going down for maintenance. | OK", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 15: with a store that the test's own call makes answer paid, the gem pack the player taps in the treasure shop
+	// is bought, its receipt goes to the server, and the gems of the server's answer are added.
+	[Fact]
+	public void AGemPackPaidForBringsTheServersGems()
+	{
+		game.Reply("user_service." + (int)Command.PURCHASE + ".json", JsonNode.Parse("{\"errorCode\": 0, \"productValue\": 500, \"transaction\": \"{\\\"productId\\\": \\\"com.lanrerix.gems.pile\\\", \\\"orderId\\\": \\\"TEST.1\\\"}\", \"signature\": \"\", \"price\": 4.99, \"currencyCode\": \"USD\", \"ServerTime\": \"2026/01/01 12:00:00\"}"));
+		game.Play();
+		GameRun.Tap("BtnShopTreasure");
+		EngineHost.RunFrames(5);
+		try
+		{
+			GoogleIAB.SetTestStore(new List<GoogleSkuInfo>(), true);
+			GameRun.Tap("00_0");
+		}
+		finally
+		{
+			GoogleIAB.SetTestStore(null, false);
+		}
+		EngineHost.RunFrames(90);
+
+		ExtensionRequest purchase = SmartFox.SentRequests.OfType<ExtensionRequest>().Single(r => r.Params.GetInt("commandId") == (int)Command.PURCHASE);
+		Assert.Contains("\"productId\":\"com.lanrerix.gems.pile\"", System.Text.Encoding.UTF8.GetString(purchase.Params.GetByteArray("transaction").Bytes));
+		string screen = Launcher.Screen();
+		Assert.Contains("FlyText(Clone)/UILabel \"You bought the Pile of Gems!\"", screen);
+		Assert.Contains("UIShopTreasure/UICamera/Anchor/Panel/BottomPanel/GemPanel/Label \"750\"", screen);
 		Assert.Empty(EngineHost.Exceptions);
 	}
 }

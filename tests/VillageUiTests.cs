@@ -81,8 +81,8 @@ public class VillageUiTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 40, the treasure shop from the gem button: five gem packs whose price waits for the store, and refills priced in
-	// gems; billing answers unpaid, so a gem pack bought is only refused with a message: no purchase starts, no gems come.
+	// Job 40, the treasure shop from the gem button: five gem packs priced by the store, and refills priced in gems; billing
+	// answers unpaid, so a gem pack bought ends in the store's failure: no purchase reaches the server, no gems come.
 	[Fact]
 	public void TreasureShopGemPackStaysUnpaid()
 	{
@@ -94,7 +94,8 @@ public class VillageUiTests : IDisposable
 		Assert.Contains(shop + "UICamera/Anchor/Panel/TopPanel/TitleLabel \"Treasure\"", screen);
 		Assert.Contains(shop + "Anchor/Container/Panel/00_0/Child/NameLabel \"Pile of Gems\"", screen);
 		Assert.Contains(shop + "Anchor/Container/Panel/04_4/Child/NameLabel \"Chest of Gems\"", screen);
-		Assert.Equal(5, screen.Split('\n').Count(l => l.StartsWith(shop + "Anchor/Container/Panel/") && l.EndsWith("PriceLabel \"Loading..\"")));
+		Assert.Contains(shop + "Anchor/Container/Panel/00_0/Price/PriceLabel \"$4.99\"", screen);
+		Assert.Contains(shop + "Anchor/Container/Panel/04_4/Price/PriceLabel \"$99.99\"", screen);
 		// gold 750 of 1,000: a tenth (100) costs 1 gem, the rest to full (250) costs 2
 		Assert.Contains(shop + "Anchor/Container/Panel/05_5/Child/NameLabel \"10% Boost\"", screen);
 		Assert.Contains(shop + "Anchor/Container/Panel/05_5/Price/PriceLabel \"1\"", screen);
@@ -105,7 +106,9 @@ public class VillageUiTests : IDisposable
 		GameRun.Tap("00_0");
 		EngineHost.RunFrames(5);
 		screen = Launcher.Screen();
-		Assert.Contains("FlyText(Clone)/UILabel \"The store is not ready. Please try again later.\"", screen);
+		Assert.Contains(shop + "Anchor/Container/Panel/00_0/Price/PriceLabel \"$4.99\"", screen);
+		Assert.DoesNotContain("PurchasingPopup", screen);
+		Assert.DoesNotContain(SmartFox.SentRequests.OfType<ExtensionRequest>(), r => r.Params.GetInt("commandId") == (int)Command.PURCHASE);
 		Assert.False(Global.isPurchasing);
 		Assert.Equal(250, HUDUser.Instance.GetGem());
 		Assert.Empty(EngineHost.Exceptions);

@@ -1,6 +1,9 @@
-// Stand-in for Prime31's Google Play in-app billing: no purchase is paid, unless a test's own call makes it so.
+// Stand-in for Prime31's Google Play in-app billing: the store knows every product asked for (its price as the replies
+// folder's store.json gives it), the player owns none, and no purchase is paid, unless a test's own call makes it so.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 
 public class GooglePurchase
 {
@@ -72,11 +75,40 @@ public static class GoogleIAB
 		GoogleIABManager.BillingSupported();
 	}
 
-	// Answers with the owned purchases and the products the store knows of those asked for.
+	// Answers with the owned purchases and each product asked for: a test's own product, else the product with the
+	// price that store.json ({"<productId>": {"price": "$4.99", "priceCurrencyCode": "USD", "priceAmountMicros": 4990000}})
+	// gives, if any.
 	public static void queryInventory(string[] skus)
 	{
-		List<GoogleSkuInfo> found = testSkus.FindAll(s => Array.IndexOf(skus, s.productId) >= 0);
+		List<GoogleSkuInfo> found = new List<GoogleSkuInfo>();
+		foreach (string sku in skus)
+		{
+			found.Add(testSkus.Find(s => s.productId == sku) ?? StoreProduct(sku));
+		}
 		GoogleIABManager.InventorySucceeded(new List<GooglePurchase>(owned), found);
+	}
+
+	static GoogleSkuInfo StoreProduct(string sku)
+	{
+		GoogleSkuInfo info = new GoogleSkuInfo();
+		info.productId = sku;
+		info.type = "inapp";
+		string file = string.IsNullOrEmpty(Sfs2X.SmartFox.RepliesFolder) ? null : Path.Combine(Sfs2X.SmartFox.RepliesFolder, "store.json");
+		if (file == null || !File.Exists(file))
+		{
+			return info;
+		}
+		using (JsonDocument store = JsonDocument.Parse(File.ReadAllText(file)))
+		{
+			JsonElement product;
+			if (store.RootElement.TryGetProperty(sku, out product))
+			{
+				info.price = product.GetProperty("price").GetString();
+				info.priceCurrencyCode = product.GetProperty("priceCurrencyCode").GetString();
+				info.priceAmountMicros = product.GetProperty("priceAmountMicros").GetInt64();
+			}
+		}
+		return info;
 	}
 
 	public static void purchaseProduct(string sku)
