@@ -112,4 +112,32 @@ public class ServicesTests : IDisposable
 		Assert.Contains("UIShopTreasure/UICamera/Anchor/Panel/BottomPanel/GemPanel/Label \"750\"", screen);
 		Assert.Empty(EngineHost.Exceptions);
 	}
+
+	// Job 108: the player buys a gold mine while a day of shield is left, then leaves the app: the build's and the shield's
+	// reminders, which the last save gathered, and the come-back reminder are scheduled with their texts.
+	[Fact]
+	public void LeavingTheAppSchedulesTheVillagesReminders()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["shieldActiveTime"] = "2026/01/02 12:00:00";
+		game.Reply("user_service.80.json", load);
+		game.Play();
+		GameRun.Tap("DimBg");
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnShop");
+		GameRun.Tap("05_BtnResources");
+		EngineHost.RunFrames(5);
+		GameRun.Tap("02_GOLD_MINE");
+		EngineHost.RunFrames(5);
+		UICamera.Click(ObjectManager.Instance.currentObject.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(GameConstants.SAVE_INTERVAL * 30 + 2);   // the autosave
+		MyAndroidPlugins.scheduledNotifications.Clear();
+
+		GameRun.Pause(true);
+
+		Assert.Contains(MyAndroidPlugins.scheduledNotifications, n => n.EndsWith(" | Lanrerix | The Gold Mine has been upgraded!"));
+		Assert.Contains(MyAndroidPlugins.scheduledNotifications, n => n.EndsWith(" | Lanrerix | Your shield has run out!"));
+		Assert.Contains("172800 | Lanrerix | Your village misses you! Come back and play.", MyAndroidPlugins.scheduledNotifications);
+		Assert.Empty(EngineHost.Exceptions);
+	}
 }

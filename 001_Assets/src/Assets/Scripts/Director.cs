@@ -229,6 +229,7 @@ public class Director : MonoBehaviour
 		if (pause)
 		{
 			pauseStartTime = Time.realtimeSinceStartup;
+			Manager.notificationManager.SetupNotifications();
 			if (currentScreen != null)
 			{
 				currentScreen.Pause();
