@@ -88,7 +88,7 @@ public static class Launcher
 		}
 	}
 
-	// The Game scene: the Director under MiscObjects, with the managers the screens reach.
+	// The Game scene: the Director under MiscObjects, with the managers the screens reach, and the error log's handler.
 	static void BuildGame()
 	{
 		GameObject misc = new GameObject("MiscObjects");
@@ -107,6 +107,7 @@ public static class Launcher
 		server.AddComponent<SFSConnector>();
 		server.AddComponent<AccountManager>();
 		View("Prefabs/Screens/Common/Misc/UIClouds");
+		new GameObject("GlobalExceptionHandler").AddComponent<GlobalExceptionHandler>();
 		director.AddComponent<Director>();
 	}
 

@@ -140,4 +140,39 @@ public class ServicesTests : IDisposable
 		Assert.Contains("172800 | Lanrerix | Your village misses you! Come back and play.", MyAndroidPlugins.scheduledNotifications);
 		Assert.Empty(EngineHost.Exceptions);
 	}
+
+	// Job 109: an admin message the game cannot read, pushed as the village loads, throws in its handler; the game's
+	// error handler keeps the stack on the device, and once the village shows it is sent to the server as the LOG request
+	// (the server's settings say so).
+	[Fact]
+	public void AnExceptionIsKeptAndSentToTheServer()
+	{
+		string settings = File.ReadAllText(Path.Combine(TestEngine.Repo, "001_Assets", "Resources", "Datafiles", "Setting_android.txt"));
+		game.Compressed("resources.txt", new JsonObject { ["errorCode"] = 0, ["resources"] = new JsonObject { ["Setting_android"] = settings.Replace("SEND_LOG_TO_WEBSERVICE\t1", "SEND_LOG_TO_WEBSERVICE\t0") } }.ToJsonString());
+		game.Reply("push.unreadable.json", JsonNode.Parse("{\"event\": \"adminMessage\", \"message\": \"\"}"));
+		Launcher.Start(EngineHost.ResourcesRoot, game.data, game.replies);
+		for (int i = 0; i < 40 && SFSConnector.serverTime == null; i++)   // until the village's LOAD has answered
+		{
+			EngineHost.RunFrames(30);
+			GameRun.ReadComic();
+			GameRun.Tap("English");
+		}
+
+		Push("push.unreadable.json");
+
+		Assert.Single(EngineHost.Exceptions);
+		Assert.Contains("OnAdminMessage", PlayerPrefs.GetString("LogManager"));
+		Assert.DoesNotContain(SmartFox.SentRequests.OfType<ExtensionRequest>(), r => r.Params.GetInt("commandId") == (int)Command.LOG);
+
+		for (int i = 0; i < 40; i++)
+		{
+			EngineHost.RunFrames(30);
+			GameRun.ReadComic();
+			GameRun.Tap("English");
+		}
+
+		ExtensionRequest log = SmartFox.SentRequests.OfType<ExtensionRequest>().Single(r => r.Params.GetInt("commandId") == (int)Command.LOG);
+		Assert.Contains("OnAdminMessage", System.Text.Encoding.UTF8.GetString(log.Params.GetByteArray("logByte").Bytes));
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"250\"", Launcher.Screen());
+	}
 }

@@ -88,10 +88,12 @@ namespace UnityEngine
 		public static void RegisterLogCallback(LogCallback handler) { s_LogCallback = handler; }
 		public static void RegisterLogCallbackThreaded(LogCallback handler) { s_LogCallback = handler; }
 
+		// As in Unity, a log handler that throws does not stop the script that logged; its exception is kept.
 		internal static void CallLogCallback(string condition, string stackTrace, LogType type)
 		{
 			LogCallback cb = s_LogCallback;
-			if (cb != null) cb(condition, stackTrace, type);
+			try { if (cb != null) cb(condition, stackTrace, type); }
+			catch (Exception e) { EngineHost.Exceptions.Add(e); }
 			LogCallback ev = logMessageReceived;
 			if (ev != null) ev(condition, stackTrace, type);
 		}

@@ -448,6 +448,7 @@ public class GameScreen : BaseScreen
 		}
 		
 		InAppBillingAndroid.RequestProductsInfo ();
+		StartCoroutine(SendErrorLog());
 		
 		if (Director.Instance.previousId == (int)Director.DirectorId.LOADING)
 		{
