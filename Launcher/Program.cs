@@ -106,6 +106,7 @@ public static class Launcher
 		server.transform.parent = misc.transform;
 		server.AddComponent<SFSConnector>();
 		server.AddComponent<AccountManager>();
+		server.AddComponent<CountryInforHelper>();
 		View("Prefabs/Screens/Common/Misc/UIClouds");
 		new GameObject("GlobalExceptionHandler").AddComponent<GlobalExceptionHandler>();
 		director.AddComponent<Director>();

@@ -46,6 +46,7 @@ public class ServerTests
 		GameObject server = new GameObject("SFSConnector");
 		server.transform.parent = misc.transform;
 		SFSConnector connector = server.AddComponent<SFSConnector>();
+		server.AddComponent<CountryInforHelper>();
 		connector.ck = new AdMod.ChiaKhoa();   // SFSConnector.Init's steps, then Connect once the server is found
 		PurchaseManager.Init();
 		connector.Connect();

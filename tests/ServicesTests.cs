@@ -175,4 +175,31 @@ public class ServicesTests : IDisposable
 		Assert.Contains("OnAdminMessage", System.Text.Encoding.UTF8.GetString(log.Params.GetByteArray("logByte").Bytes));
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"250\"", Launcher.Screen());
 	}
+
+	// Job 110: at the login the game asks the country service (a setting that points here at the replies folder) about
+	// the player's address; on a device whose store does not price the packs itself, the treasure shop prices the gem
+	// packs in the country's currency from that answer.
+	[Fact]
+	public void TheTreasureShopPricesGemsInTheCountrysCurrency()
+	{
+		JsonNode country = game.Reply("country.json");
+		country["geoplugin_currencyCode"] = "GBP";
+		country["geoplugin_currencyConverter"] = 2;
+		game.Reply("country.json", country);
+		EngineHost.Platform = RuntimePlatform.IPhonePlayer;
+		try
+		{
+			game.Play();
+			GameRun.Tap("BtnShopTreasure");
+			EngineHost.RunFrames(5);
+			string screen = Launcher.Screen();
+			Assert.Contains("UIShopTreasure/Anchor/Container/Panel/00_0/Price/PriceLabel \"\u00A39.98\"", screen);
+			Assert.Contains("UIShopTreasure/Anchor/Container/Panel/04_4/Price/PriceLabel \"\u00A3199.98\"", screen);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+		finally
+		{
+			EngineHost.Platform = RuntimePlatform.Android;
+		}
+	}
 }

@@ -34,7 +34,9 @@ namespace UnityEngine
 
 		void ReadFile(string fileUrl)
 		{
-			string path = Path.Combine(EngineHost.FileRoot, Uri.UnescapeDataString(fileUrl.Substring("file://".Length)));
+			string file = fileUrl.Substring("file://".Length);
+			if (file.IndexOf('?') >= 0) file = file.Substring(0, file.IndexOf('?'));   // the query is no part of the file's path
+			string path = Path.Combine(EngineHost.FileRoot, Uri.UnescapeDataString(file));
 			try { m_Bytes = File.ReadAllBytes(path); }
 			catch (Exception e) { m_Error = "Couldn't open file " + path + ": " + e.Message; }
 		}

@@ -980,6 +980,7 @@ public class SFSConnector : MonoBehaviour
             {
                 isNewGame						= dataObj.GetBool("isNewUser");
 				AccountManager.userIP 			= dataObj.GetUtfString("clientIp");
+				GetComponent<CountryInforHelper>().GetCountryInfor(AccountManager.userIP);
                 lastGetHackServerTime           = Time.realtimeSinceStartup;
                 
                 if (isNewGame)

@@ -21,7 +21,8 @@ public class CountryInforHelper : MonoBehaviour
 	{
 		if ( this.webRequest == null )
 		{
-			this.webRequest = new WWW( string.IsNullOrEmpty( ip ) ? "http://www.geoplugin.net/json.gp" : string.Format( "http://www.geoplugin.net/json.gp?ip={0}", ip ) );
+			string url = ServerConfig.GetSetting( "countryInfoUrl", "http://www.geoplugin.net/json.gp" );
+			this.webRequest = new WWW( string.IsNullOrEmpty( ip ) ? url : string.Format( url + "?ip={0}", ip ) );
 			
 			this.requestStart = Time.time;
 			

@@ -470,7 +470,7 @@ public class UIShopTreasure : Shop
 
 		string priceTag = null;
 		if(CountryInforHelper.lastRequestResult!=null)
-			priceTag = Utils.GetCurrencySymbol(CountryInforHelper.lastRequestResult.GetString(" \"geoplugin_currencyCode")) + (item.usdPrice*CountryInforHelper.lastRequestResult.GetFloat(" \"geoplugin_currencyConverter"));
+			priceTag = Utils.GetCurrencySymbol(CountryInforHelper.lastRequestResult.GetString("geoplugin_currencyCode")) + (item.usdPrice*CountryInforHelper.lastRequestResult.GetFloat("geoplugin_currencyConverter"));
 		else priceTag = "$" + item.usdPrice;
 		
 		item.lblPrice.text = (item.type == TreasureItem.Type.GEM ? priceTag : item.gemPrice.ToString("N0"));
@@ -507,7 +507,7 @@ public class UIShopTreasure : Shop
 				{
 					string priceTag = null;
 					if(CountryInforHelper.lastRequestResult!=null)
-						priceTag = Utils.GetCurrencySymbol(CountryInforHelper.lastRequestResult.GetString(" \"geoplugin_currencyCode")) + item.usdPrice;
+						priceTag = Utils.GetCurrencySymbol(CountryInforHelper.lastRequestResult.GetString("geoplugin_currencyCode")) + item.usdPrice;
 					else priceTag = "$" + item.usdPrice.ToString("N0");
 					
 					item.lblPrice.text = (item.type == TreasureItem.Type.GEM ? 
