@@ -14,6 +14,7 @@ public class ServicesTests : IDisposable
 {
 	const string HUD = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/";
 	const string Village = "MiscObjects/Director/Container/GameScreen/ObjectManager/";
+	const string Popups = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/";
 
 	readonly GameRun game = new GameRun();
 
@@ -201,5 +202,42 @@ public class ServicesTests : IDisposable
 		{
 			EngineHost.Platform = RuntimePlatform.Android;
 		}
+	}
+
+	// The user_service requests of that command sent so far.
+	static ExtensionRequest[] Sent(Command command)
+	{
+		return SmartFox.SentRequests.OfType<ExtensionRequest>().Where(r => r.Params.GetInt("commandId") == (int)command).ToArray();
+	}
+
+	// Job 50: with a Google account on the device, "Sign In" in the settings signs in; the server knows no village for
+	// that account, so the game offers to link it, and "Link" ties the account to this village: the settings then offer
+	// "Sign Out".
+	[Fact]
+	public void GoogleSignInFromTheSettingsTiesTheAccount()
+	{
+		game.Reply("google_account.json", JsonNode.Parse("{\"playerId\": \"g-1\", \"name\": \"Chief\", \"account\": \"chief@example.com\"}"));
+		game.Play();
+		GameRun.Tap("BtnCancel");   // the sign-in reminder: later
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		UICamera.Click(GameObject.Find(Popups + "PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay"));
+		EngineHost.RunFrames(30);
+
+		ExtensionRequest check = Sent(Command.CHECK_GAME_SERVICE_ID).First();
+		Assert.Equal("g-1", check.Params.GetUtfString("gameServiceId"));
+		Assert.Equal("chief@example.com", check.Params.GetUtfString("email"));
+		string screen = Launcher.Screen();
+		Assert.Contains(Popups + "PopupAddGameServiceToAccount/BtnConfirm/Label \"Link\"", screen);
+
+		GameRun.Tap("BtnConfirm");
+		EngineHost.RunFrames(30);
+		Assert.Equal("g-1", Sent(Command.LOAD_GAME_SERVICES).Single().Params.GetUtfString("gameServiceId"));
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+
+		Assert.Contains(Popups + "PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay/Label \"Sign Out\"", Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
 	}
 }

@@ -1,4 +1,5 @@
-// Asks the player to link the village to the game service (Google Play) they are signed in to; "link" signs in, which stays signed out here.
+// Asks the player to link the village to the game service (Google Play) they are signed in to; "link" adds the game service to the village
+// on the server (LOAD_GAME_SERVICES), whose answer UIManager handles; not signed in, it signs in first.
 using UnityEngine;
 
 public class UIPopupAddGameServiceToAccount : Popup
@@ -21,6 +22,10 @@ public class UIPopupAddGameServiceToAccount : Popup
 		if (!MyGooglePlay.IsConnectedToGooglePlay())
 		{
 			MyGooglePlay.ConnectToGooglePlay();
+		}
+		else
+		{
+			SFSConnector.Self.LoadUsingGameCenter(UIManager.Instance.gameObject, MyGooglePlay.GetGooglePlayID(), MyGooglePlay.GetGooglePlayEmail(), "LoadUsingGameCenterSuccess", "LoadUsingGameCenterError");
 		}
 		ClosePopup();
 	}
