@@ -126,4 +126,58 @@ public class VillageObjectsTests : IDisposable
 		Assert.Contains(Village + "LanrerixTank/Animator_lvl1 [LanrerixTank_lvl1]", screen);
 		Assert.DoesNotContain(Village + "LanrerixTank/Animator_lvl1/SleepingZ", screen);
 	}
+
+	const string Bar = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/UIObjectInfoPanel/Buttons/";
+	const string Gold = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/01_Gold/CurrencyLabel";
+
+	// The example village with these objects added to its LOAD reply; started; the sign-in reminder closed.
+	TileObject[] Load(params JsonNode[] tiles)
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		JsonNode objects = load["gameState"]["Objects"];
+		int n = (int)objects["nTiles"];
+		foreach (JsonNode tile in tiles)
+		{
+			objects["tile" + n++] = tile;
+		}
+		objects["nTiles"] = n;
+		game.Reply("user_service.80.json", load);
+		game.Play();
+		GameRun.Tap("DimBg");
+		EngineHost.RunFrames(30);
+		return tiles.Select(t => ObjectManager.Instance.tileObjects.First(o => o.uId == (string)t["uId"])).ToArray();
+	}
+
+	// The player taps the object where it stands on the screen.
+	static string TapOn(TileObject obj)
+	{
+		GameRun.Touch(GameRun.ScreenPoint(obj.GetCenterTilePos()));
+		EngineHost.RunFrames(10);
+		return Launcher.Screen();
+	}
+
+	// Job 30's rearming: a bomb that went off in a defence is saved broken and lies as rubble; tapped, its bar offers to
+	// rearm it; rearmed, it costs the bomb's 250 gold, stands armed again and is saved so.
+	[Fact]
+	public void BrokenBombIsRearmedForGold()
+	{
+		JsonNode bomb = Tile((int)TileObject.Type.BOMB, 34, 34, (int)BuildingReference.ListType.DEFENSES, 1);
+		bomb["sd"] = JsonNode.Parse("[true]");
+		TileObject trap = Load(bomb)[0];
+		Console.WriteLine(Launcher.Screen());
+		Assert.Contains(Village + "Bomb/DestructionBuildings", Launcher.Screen());
+
+		string screen = TapOn(trap);
+		Assert.Contains(Bar + "REARM/Label \"Rearm\"", screen);
+		GameRun.Tap("REARM");
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Gold + " \"500\"", screen);
+		Assert.Contains(Village + "Bomb/Explosives/lvl1/Sprite [Explosives_lvl1]", screen);
+		Assert.DoesNotContain(Village + "Bomb/DestructionBuildings", screen);
+		Assert.False(((DefensiveBuilding)trap).isBroken);
+		Assert.DoesNotContain(Bar + "REARM", TapOn(trap));
+	}
 }

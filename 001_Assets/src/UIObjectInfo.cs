@@ -38,6 +38,7 @@ public class UIObjectInfo : MonoBehaviour
 		XBOW_FULL_ARROW,
 		INFERNO_RELOAD,
 		INFERNO_FULL_AMMO,
+		REARM,
 		GUARD_MONKEY,
 		GUARD_LANRERIX,
 		SLEEP,
@@ -426,6 +427,9 @@ public class UIObjectInfo : MonoBehaviour
 				break;
 			case ButtonType.INFERNO_RELOAD:
 				(obj as FireTower).Reload();
+				break;
+			case ButtonType.REARM:
+				obj.Rearm();
 				break;
 			case ButtonType.GUARD_MONKEY:
 			case ButtonType.GUARD_LANRERIX:

@@ -11,6 +11,16 @@ public class Bomb : DefensiveBuilding
 		base.Awake();
 	}
 
+	// a trap that went off is rearmed from its bar
+	public override void SetButtonsInfo()
+	{
+		base.SetButtonsInfo();
+		if (!Global.isViewingOther && CanRearm())
+		{
+			uiObjectInfo.Add(UIObjectInfo.ButtonType.REARM);
+		}
+	}
+
 	public override void SetInfoBarType()
 	{
 		infoBarTypes.Add(UIPopupInfo.BarType.DAMAGE);
