@@ -21,6 +21,13 @@ public class Bomb : DefensiveBuilding
 		}
 	}
 
+	// rearmed, the bar no longer offers it
+	public override void Rearm(bool isRearmAll = false, bool isFree = false)
+	{
+		base.Rearm(isRearmAll, isFree);
+		SetButtonsInfo();
+	}
+
 	public override void SetInfoBarType()
 	{
 		infoBarTypes.Add(UIPopupInfo.BarType.DAMAGE);
