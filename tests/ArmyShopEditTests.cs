@@ -1,0 +1,160 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+using Sfs2X;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using UnityEngine;
+using Xunit;
+
+// Jobs 25-28, 31, 36-37, 39-40, 42-46, 53, 91-92, 96: the village's army, shop and edit screens, reached from the
+// started village by the player's clicks on its buttons and taps on its buildings.
+public class ArmyShopEditTests : IDisposable
+{
+	const string UI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/";
+	const string HUD = UI + "Panel/MainUI/";
+	const string Popups = UI + "PanelPopup/Popup/UIPopup/";
+	const string Village = "MiscObjects/Director/Container/GameScreen/ObjectManager/";
+	const string Camp = "{\"ty\": 24, \"uId\": \"ac-1\", \"ti\": [30, 30, 2, 1, false, \"null\"]}";
+	const string Barrack = "{\"ty\": 20, \"uId\": \"br-1\", \"ti\": [50, 30, 2, 1, false, \"null\"]}";
+	const string Lab = "{\"ty\": 25, \"uId\": \"lab-1\", \"ti\": [50, 40, 2, 1, false, \"null\"]}";
+	const string Factory = "{\"ty\": 26, \"uId\": \"sf-1\", \"ti\": [40, 50, 2, 1, false, \"null\"], \"sd\": [\"null\", \"null\", 0, \"null\", \"null\", \"null\", \"null\", \"null\", \"null\", \"null\"]}";
+
+	readonly GameRun game = new GameRun();
+
+	public void Dispose()
+	{
+		game.Dispose();
+	}
+
+	// The example village with these buildings added to its LOAD reply, this elixir and these gems; started, the sign-in
+	// reminder of the start closed.
+	string Start(int elixir, int gems, params string[] buildings)
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		JsonNode objects = load["gameState"]["Objects"];
+		int n = (int)objects["nTiles"];
+		foreach (string building in buildings)
+		{
+			objects["tile" + n++] = JsonNode.Parse(building);
+		}
+		objects["nTiles"] = n;
+		load["gameState"]["HUD"]["hInfo"][3] = elixir;
+		load["gameState"]["HUD"]["hInfo"][5] = gems;
+		load["gameState"]["Units"] = JsonNode.Parse("{\"units\": [0, 0, 0, 0, 0], \"levels\": [1, 1, 1, 1, 1]}");
+		game.Reply("user_service.80.json", load);
+		game.Play();
+		GameRun.Tap("DimBg");
+		EngineHost.RunFrames(30);
+		Assert.Empty(EngineHost.Exceptions);
+		return Launcher.Screen();
+	}
+
+	// Elixir storages at level 3 (6,000 each), in a row from that tile, to hold the elixir a test needs.
+	static string[] Storages(int count)
+	{
+		return Enumerable.Range(0, count).Select(i => "{\"ty\": 17, \"uId\": \"es-" + i + "\", \"ti\": [" + (22 + i * 4) + ", 56, 1, 3, false, \"null\"]}").ToArray();
+	}
+
+	// The player taps a building of that type on the village.
+	static void Select(TileObject.Type type)
+	{
+		TileObject building = ObjectManager.Instance.tileObjects.First(t => t.type == type);
+		GameRun.Touch(GameRun.ScreenPoint(building.transform.position));
+		EngineHost.RunFrames(10);
+	}
+
+	// The player taps the button of that name and the game runs a second.
+	static string Tap(string name, int frames = 30)
+	{
+		GameRun.Tap(name);
+		EngineHost.RunFrames(frames);
+		return Launcher.Screen();
+	}
+
+	// The player clicks the object at that path and the game runs a second.
+	static string Click(string path, int frames = 30)
+	{
+		Assert.True(UICamera.Click(GameObject.Find(path)), "no " + path);
+		EngineHost.RunFrames(frames);
+		return Launcher.Screen();
+	}
+
+	// The user_service requests of that command that the game sent.
+	static ISFSObject[] Sent(Command command)
+	{
+		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).Where(p => p.GetInt("commandId") == (int)command).ToArray();
+	}
+
+	// The game state of the last full save the game sent.
+	static JsonNode LastSave()
+	{
+		return Sent(Command.SAVE).Where(p => p.ContainsKey("gameState"))
+			.Select(p => JsonNode.Parse(Encoding.UTF8.GetString(p.GetByteArray("gameState").Bytes))).Last();
+	}
+
+	// Job 36: the main screen's buttons show their art, and each opens its screen: the shop, the treasure shop, the
+	// layouts, the settings and the achievements; each closes back to the village.
+	[Fact]
+	public void MainScreenButtonsOpenTheirScreens()
+	{
+		string screen = Start(600, 250);
+		foreach (string button in new[] { "TopLeft/BtnAchievements/Background [Btn_Achievements]", "TopLeft/BtnGooglePlay/Background [Btn_GooglePlay]",
+			"TopRight/Table/04_Gem/BtnShopTreasure/Background [Btn_AddGem]", "BottomLeft/BtnInbox/Background [Btn_Inbox]",
+			"BottomRight/BtnEditVillage/Background [Btn_EditVillage]", "BottomRight/BtnLeaderboard/Background [Btn_Leaderboard]",
+			"BottomRight/BtnSetting/Background [Btn_Setting]" })
+		{
+			Assert.Contains(HUD + button, screen);
+		}
+
+		screen = Tap("BtnShop");
+		Assert.Contains(UI + "Panel/UIShopPhone/Anchor/Container/Panel/01_BtnArmy/Label \"Army\"", screen);
+		screen = Click(UI + "Panel/UIShopPhone/UICamera/Anchor/Panel/TopPanel/BtnClose/Btn");
+		Assert.Contains(HUD + "BottomRight/BtnShop/Label \"Shop\"", screen);
+
+		screen = Tap("BtnShopTreasure");
+		Assert.Contains(UI + "Panel/UIShopTreasure/UICamera/Anchor/Panel/TopPanel/TitleLabel \"Treasure\"", screen);
+		screen = Click(UI + "Panel/UIShopTreasure/UICamera/Anchor/Panel/TopPanel/BtnClose/Btn");
+		Assert.Contains(HUD + "BottomRight/BtnShop/Label \"Shop\"", screen);
+
+		screen = Tap("BtnEditVillage");
+		Assert.Contains(UI + "Panel/PopupEditVillage/Title \"Village Layouts\"", screen);
+		Assert.DoesNotContain(HUD, screen);
+		screen = Click(UI + "Panel/PopupEditVillage/BtnClose");
+		Assert.Contains(HUD + "BottomRight/BtnShop/Label \"Shop\"", screen);
+
+		screen = Tap("BtnSetting");
+		Assert.Contains(Popups + "PopupSettings", screen);
+		Tap("DimBg");
+
+		screen = Tap("BtnAchievements");
+		Assert.Contains(Popups + "PopupAchievements", screen);
+		Tap("DimBg");
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 40: a shield from the shop's shield tab costs gems: the one-day shield asks for its 100 gems, and paying them
+	// starts the shield, shown on the HUD, and saves.
+	[Fact]
+	public void ShieldIsBoughtForGems()
+	{
+		Start(600, 250);
+		Tap("BtnShop");
+		string screen = Tap("03_BtnShield");
+		string cards = UI + "Panel/UIShopShield/Anchor/Container/Panel/";
+		Assert.Contains(cards + "0/Display/FrontDisplay/PriceTag/PriceLabel \"100\"", screen);
+		Assert.Contains(cards + "2/Display/FrontDisplay/BuildingIcon [Store_Shield_level03]", screen);
+
+		screen = Tap("0");
+		Assert.Contains(Popups + "PopupNotEnough/Camera/FinishNow/FinishBtn/Label \"100\"", screen);
+		screen = Tap("FinishBtn", 60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(150, HUDUser.Instance.GetGem());
+		Assert.NotNull(HUDUser.Instance.GetShieldActiveTime());
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"150\"", screen);
+		Assert.DoesNotContain(HUD + "TopMiddle/Shield/ShieldLabel \"None\"", screen);
+		Assert.NotEmpty(Sent(Command.SAVE));
+	}
+}
