@@ -1,6 +1,6 @@
 // The host's part of starting the game, as Unity would: settings, the scenes' root objects, the frame loop, and a
 // player's commands read from standard input: frames N, click <path> [x y], type <path> <text>, touch x y [frames],
-// drag x1 y1 x2 y2 [frames], alert <button>, pause, resume, screen, quit.
+// drag x1 y1 x2 y2 [frames], alert <button>, pause, resume, push <file>, screen, quit.
 using System;
 using System.IO;
 using System.Text;
@@ -156,13 +156,17 @@ public static class Launcher
 			Pause(parts[0] == "pause");
 			EngineHost.Frame();
 			break;
+		case "push":
+			output.WriteLine(Sfs2X.SmartFox.Push(parts.Length > 1 ? parts[1] : "") ? "pushed" : "no such reply");
+			EngineHost.Frame();
+			break;
 		case "screen":
 			output.Write(Screen());
 			break;
 		case "quit":
 			return false;
 		default:
-			output.WriteLine("commands: frames N, click <path> [x y], type <path> <text>, touch x y [frames], drag x1 y1 x2 y2 [frames], alert <button>, pause, resume, screen, quit");
+			output.WriteLine("commands: frames N, click <path> [x y], type <path> <text>, touch x y [frames], drag x1 y1 x2 y2 [frames], alert <button>, pause, resume, push <file>, screen, quit");
 			break;
 		}
 		return !EngineHost.QuitRequested;
