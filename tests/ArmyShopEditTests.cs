@@ -157,4 +157,71 @@ public class ArmyShopEditTests : IDisposable
 		Assert.DoesNotContain(HUD + "TopMiddle/Shield/ShieldLabel \"None\"", screen);
 		Assert.NotEmpty(Sent(Command.SAVE));
 	}
+
+	// Jobs 27 and 43: the idle laboratory's "Research" opens its list of troops and spells with their prices; the
+	// barbarian's card shows the next level's cost and time, and researching it spends the elixir and starts the
+	// laboratory's countdown; paying the gems the popup asks finishes it: the troop is a level up, and the save says so.
+	[Fact]
+	public void LaboratoryResearchStartsAndFinishes()
+	{
+		Start(60000, 1000, new[] { Lab, Barrack }.Concat(Storages(9)).ToArray());
+		string lab = Village + "Laboratory/Laboratory/";
+		string popup = Popups + "PopupResearch/";
+
+		string screen = Click(lab + "StatusImage/StatusImageButton(Clone)");
+		Assert.Contains(popup + "UpgradeList/Bottom/ResearchItemList/000_0/Unlocked/MatchRequire/PriceLabel \"50,000\"", screen);
+		screen = Tap("000_0");
+		Assert.Contains(popup + "UnitInfo/UpgradeTime/Label \"6h\"", screen);
+		screen = Tap("BtnUpgrade", 60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(5000, HUDUser.Instance.GetWater());
+		Assert.Contains(popup + "UpgradeList/Top/Upgrading/UnitName \"Barbarian <Level 2>\"", screen);
+		Assert.Contains(popup + "UpgradeList/Top/Upgrading/BtnFinishUpgrade/Label \"72\"", screen);
+		Assert.Contains(lab + "TrainingUnitIcon/TrainingUnitIconImage(Clone) [Training_Portrait_Soldier]", screen);
+		Assert.Equal(1, UnitTrainingManager.GetUnitLevel(0));
+
+		Tap("BtnFinishUpgrade");
+		screen = Tap("FinishBtn", 60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(2, UnitTrainingManager.GetUnitLevel(0));
+		Assert.Equal(928, HUDUser.Instance.GetGem());
+		Assert.DoesNotContain(lab + "TrainingUnitIcon", screen);
+		Manager.gameData.Save();
+		Assert.Equal(2, (int)LastSave()["Units"]["levels"][0]);
+	}
+
+	// Jobs 28 and 44: the idle spell factory's "Create" opens its spells; the lightning spell chosen is queued ("1x"), its
+	// elixir spent and its brewing shown on the factory; the gems asked finish it: the spell is ready, the factory full.
+	[Fact]
+	public void SpellIsBrewedAndFinished()
+	{
+		Start(20000, 1000, new[] { Factory }.Concat(Storages(3)).ToArray());
+		string factory = Village + "SpellFactory/SpellFactory/";
+		string popup = Popups + "PopupCreateSpells/CreateSpellPanel/";
+
+		string screen = Click(factory + "StatusImage/StatusImageButton(Clone)");
+		Assert.Contains(popup + "SpellList/00_16/Info/Bottom/GoldLabel \"15000\"", screen);
+		Assert.Contains(popup + "Table/02_SpellReadyNum \"0/1\"", screen);
+		screen = Tap("00_16");
+
+		Assert.Empty(EngineHost.Exceptions);
+		// 19,000 held (the storages' and town hall's room), less the spell's 15,000
+		Assert.Equal(4000, HUDUser.Instance.GetWater());
+		Assert.Contains(popup + "SpellList/00_16/Info/Num \"1x\"", screen);
+		Assert.Contains(popup + "Top/TopRight/BtnFinishNow/Label \"20\"", screen);
+		Assert.Contains(factory + "TrainingUnitIcon/TrainingUnitIconImage(Clone) [Training_Portrait_Bomb]", screen);
+
+		Tap("BtnFinishNow");
+		screen = Tap("FinishBtn", 60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(1, UnitTrainingManager.GetUnit(16));
+		Assert.Equal(980, HUDUser.Instance.GetGem());
+		Assert.DoesNotContain(factory + "TrainingUnitIcon", screen);
+		Assert.Contains(popup + "Table/02_SpellReadyNum \"1/1\"", screen);
+		Assert.Contains(popup + "SpellReadyList/00_16/SpellIcon [AirSupport_Icon_Bomb]", screen);
+		Assert.Contains(factory + "StatusImage/StatusImageButton(Clone)/Label \"Full\"", screen);
+	}
 }
