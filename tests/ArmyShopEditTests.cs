@@ -224,4 +224,70 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains(popup + "SpellReadyList/00_16/SpellIcon [AirSupport_Icon_Bomb]", screen);
 		Assert.Contains(factory + "StatusImage/StatusImageButton(Clone)/Label \"Full\"", screen);
 	}
+
+	// Job 39: the shop's army, defences and decorations tabs list their buildings with time, count and price; a cannon
+	// chosen from the defences closes the shop and stands to be placed; confirmed, it costs its 250 gold and is built by
+	// the builder over its minute.
+	[Fact]
+	public void CannonBoughtFromTheDefencesIsPlacedAndBuilt()
+	{
+		Start(600, 250, Barrack);
+		string shop = UI + "Panel/UIShop";
+		Tap("BtnShop");
+		string screen = Tap("01_BtnArmy");
+		Assert.Contains(shop + "Army/Anchor/Container/Panel/01_BARRACK/Display/FrontDisplay/MatchRequire/Build/BuildNumber \"1/2\"", screen);
+		Assert.Contains(shop + "Army/Anchor/Container/Panel/02_LABORATORY/Display/FrontDisplay/English/NameLabel \"Laboratory\"", screen);
+		Click(shop + "Army/UICamera/Anchor/Panel/TopPanel/BtnClose/Btn");
+		Tap("BtnShop");
+		screen = Tap("06_BtnDecoration");
+		Assert.Contains(shop + "Decorations/Anchor/Container/Panel/00_FLAG/Display/FrontDisplay/English/NameLabel \"Flag\"", screen);
+		Click(shop + "Decorations/UICamera/Anchor/Panel/TopPanel/BtnClose/Btn");
+		Tap("BtnShop");
+		screen = Tap("02_BtnDefenses");
+		string cannonCard = shop + "Defenses/Anchor/Container/Panel/00_CANNON/Display/FrontDisplay/";
+		Assert.Contains(cannonCard + "MatchRequire/TimeLabel \"1m\"", screen);
+		Assert.Contains(cannonCard + "MatchRequire/Build/BuildNumber \"0/2\"", screen);
+		Assert.Contains(cannonCard + "PriceTag/PriceLabel \"250\"", screen);
+
+		screen = Tap("00_CANNON", 5);
+		Assert.DoesNotContain("UIShopDefenses", screen);
+		TileObject cannon = ObjectManager.Instance.currentObject;
+		Assert.Equal(TileObject.Type.CANNON, cannon.type);
+		Assert.Equal(TileObject.State.SELECTING, cannon.state);
+		UICamera.Click(cannon.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+		Assert.Equal(500, HUDUser.Instance.GetGold());
+		Assert.True(cannon.isInConstruction);
+		Assert.Contains(Village + "Cannon/Cannon/BuildTimeLabel/UILabel", screen);
+
+		EngineHost.RunFrames(1800);
+		Assert.False(cannon.isInConstruction);
+		Assert.Equal(1, cannon.level);
+		Assert.DoesNotContain(Village + "Cannon/Construction_Lanrerix", Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 40: the builder's hut from the resources tab costs gems (500 for the second); bought and placed it is a second
+	// builder at once, and the gems are spent.
+	[Fact]
+	public void BuildersHutIsBoughtForGems()
+	{
+		Start(600, 1000);
+		Tap("BtnShop");
+		string screen = Tap("05_BtnResources");
+		Assert.Contains(UI + "Panel/UIShopResources/Anchor/Container/Panel/04_BUILDERS_HUT/Display/FrontDisplay/PriceTag/PriceLabel \"500\"", screen);
+
+		Tap("04_BUILDERS_HUT", 5);
+		TileObject hut = ObjectManager.Instance.currentObject;
+		Assert.Equal(TileObject.Type.BUILDERS_HUT, hut.type);
+		UICamera.Click(hut.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(90);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(500, HUDUser.Instance.GetGem());
+		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"2/2\"", screen);
+		Assert.Equal(2, ObjectManager.Instance.tileObjects.Count(t => t.type == TileObject.Type.BUILDERS_HUT));
+	}
 }
