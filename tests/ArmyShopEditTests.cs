@@ -290,4 +290,90 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"2/2\"", screen);
 		Assert.Equal(2, ObjectManager.Instance.tileObjects.Count(t => t.type == TileObject.Type.BUILDERS_HUT));
 	}
+
+	// The example village at town hall level 5, where two layouts are open.
+	string StartAtTownHallFive()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["tile0"]["ti"][3] = 5;
+		game.Reply("user_service.80.json", load);
+		return Start(600, 250, Camp);
+	}
+
+	// The layouts the game sent to the server: each SAVE of saveType LAYOUTS, the layout it holds read back.
+	static VillageLayout.LayoutMap[] SentLayouts()
+	{
+		return Sent(Command.SAVE).Where(p => p.ContainsKey("layouts")).Select(p =>
+		{
+			ISFSArray layouts = p.GetSFSArray("layouts");
+			int i = Enumerable.Range(0, layouts.Size()).First(k => !layouts.IsNull(k));
+			return ProtoVillageLayoutLoader.deserializeProtoObject<VillageLayout.LayoutMap>(layouts.GetByteArray(i).Bytes);
+		}).ToArray();
+	}
+
+	// Jobs 45 and 96: the layouts popup shows the active layout, an empty second one and a third that needs town hall 7;
+	// the active one copied onto the empty one is sent to the server as that layout's protobuf bytes, holding every
+	// movable building at its place; made active, the copy is the village's layout and the popup says so.
+	[Fact]
+	public void LayoutIsCopiedAndMadeActive()
+	{
+		StartAtTownHallFive();
+		string popup = UI + "Panel/PopupEditVillage/";
+		string screen = Tap("BtnEditVillage");
+		Assert.Contains(popup + "Layouts/Layout1/ActiveLabel", screen);
+		Assert.Contains(popup + "Layouts/Layout2/Empty \"Empty\"", screen);
+		Assert.Contains(popup + "Layouts/Layout3/TownHallRequire", screen);
+		Assert.DoesNotContain(popup + "Layouts/Layout2/ActiveLabel", screen);
+
+		Tap("BtnCopyLayout");
+		screen = Click(popup + "Layouts/Layout2");
+		System.IO.File.WriteAllText("/tmp/wt16-t.txt", screen + string.Join("\n", EngineHost.Exceptions));
+
+		Assert.Empty(EngineHost.Exceptions);
+		VillageLayout.LayoutMap copy = SentLayouts().Single();
+		Assert.Equal(2, copy.index);
+		TileObject camp = ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.ARMY_CAMP);
+		Assert.Equal((30, 30), (copy.layoutMap[camp.uId].xPos, copy.layoutMap[camp.uId].yPos));
+		Assert.Equal(ObjectManager.Instance.tileObjects.Count(t => t.CanMoveInEditMode()), copy.layoutMap.Count);
+		Assert.DoesNotContain(popup + "Layouts/Layout2/Empty", screen);
+
+		Click(popup + "Layouts/Layout2");
+		screen = Tap("BtnSetActiveLayout");
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(2, HUDUser.Instance.layout);
+		Assert.Contains(popup + "Layouts/Layout2/ActiveLabel", screen);
+		Assert.DoesNotContain(popup + "Layouts/Layout1/ActiveLabel", screen);
+	}
+
+	// Job 46: in the edit mode of a layout, "remove all" asks first and then takes every building into the bar; saved,
+	// the changed layout goes to the server and the popup shows it empty. The active layout cannot be saved with its
+	// buildings in the bar: the player is told so, and cancelling asks and puts the village back as it was.
+	[Fact]
+	public void EditModeRemovesAllAndSaves()
+	{
+		StartAtTownHallFive();
+		string popup = UI + "Panel/PopupEditVillage/";
+		TileObject camp = ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.ARMY_CAMP);
+		Tap("BtnEditVillage");
+		Tap("BtnCopyLayout");
+		Click(popup + "Layouts/Layout2");
+		Click(popup + "Layouts/Layout2");
+		string screen = Tap("BtnEditLayout");
+		Assert.Contains(UI + "Panel/EditVillageUI/Bottom/BtnEraseMode/Label", screen);
+		Assert.DoesNotContain(HUD, screen);
+
+		screen = Tap("BtnRemoveAll");
+		Assert.Contains(UI + "Panel/EditVillageUI/Bottom/ScrollView/Grid/0024_01/Quantity \"x1\"", screen);
+		Assert.Contains(UI + "Panel/EditVillageUI/Bottom/BtnSave/Label \"Finish later\"", screen);
+		screen = Click(UI + "Panel/EditVillageUI/Bottom/BtnSave", 60);
+		System.IO.File.WriteAllText("/tmp/wt16-t3.txt", screen + string.Join("\n", EngineHost.Exceptions));
+
+		Assert.Empty(EngineHost.Exceptions);
+		VillageLayout.LayoutMap saved = SentLayouts().Last();
+		Assert.Equal(2, saved.index);
+		Assert.Empty(saved.layoutMap);
+		Assert.Contains("FlyText(Clone)/UILabel \"Layout saved!\"", screen);
+		Assert.Contains(popup + "Layouts/Layout2/Empty \"Empty\"", screen);
+		Assert.Equal((30, 30), (camp.startTile.xPos, camp.startTile.yPos));
+	}
 }
