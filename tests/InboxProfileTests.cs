@@ -88,7 +88,7 @@ public class InboxProfileTests : IDisposable
 		screen = Launcher.Screen();
 		const string Mail = Popups + "PopupInbox/InboxContent/DragContent/";
 		Assert.Contains(Mail + "00_MessageRow/Child/LblMessage \"Welcome to the valley!\"", screen);
-		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"You have won a tournament reward!\"", screen);
+		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"You have a tournament reward to collect.\"", screen);
 		Assert.Contains(Mail + "01_MessageRow/Child/TournamentReward/LblPrice \"50\"", screen);
 		Assert.Contains(Mail + "02_MessageRow/Child/InviteMessage/ClanName \"Night Owls\"", screen);
 		Assert.DoesNotContain("PopupInbox/BattleLogContent", screen);
@@ -98,7 +98,7 @@ public class InboxProfileTests : IDisposable
 		screen = Launcher.Screen();
 		Assert.Contains("\"numRewardedGems\":50", Sent(Command.ACCEPT_TOURNAMENT_REWARD).Single().GetUtfString("rewardMessage"));
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"300\"", screen);
-		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"Tournament reward collected.\"", screen);
+		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"You received your tournament reward!\"", screen);
 		Assert.DoesNotContain(Mail + "01_MessageRow/Child/TournamentReward/BtnAccept", screen);
 		Assert.Empty(EngineHost.Exceptions);
 	}
@@ -128,7 +128,7 @@ public class InboxProfileTests : IDisposable
 		ISFSObject accept = Sent(Command.ACCEPT_CLAN_INVITE).Single();
 		Assert.Equal(("clan-7", "other-4"), (accept.GetUtfString("clanId"), accept.GetUtfString("inviterId")));
 		string screen = Launcher.Screen();
-		Assert.Contains("FlyText(Clone)/UILabel \"You have joined Night Owls!\"", screen);
+		Assert.Contains("FlyText(Clone)/UILabel \"You have joined the clan Night Owls!\"", screen);
 		Assert.DoesNotContain("PopupInbox", screen);
 	}
 
@@ -164,7 +164,7 @@ public class InboxProfileTests : IDisposable
 		EngineHost.RunFrames(100);
 		screen = Launcher.Screen();
 		Assert.DoesNotContain("PopupHumanConfirm", screen);
-		Assert.Contains(Popups + "PopupClickPearlSuccess/Content \"You earned 3 gems for staying with us.\"", screen);
+		Assert.Contains(Popups + "PopupClickPearlSuccess/Content \"You got 3 pearls!\"", screen);
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"253\"", screen);
 		Assert.Equal(1, AccountManager.AUTOTAP_CLICK_PEARL_SUCCESS_NUMB);
 		TapPopup("PopupClickPearlSuccess/BtnOkay");
