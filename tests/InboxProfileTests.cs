@@ -199,4 +199,84 @@ public class InboxProfileTests : IDisposable
 		EngineHost.RunFrames(300 * 30);
 		Assert.Contains("alert: Take a break! | You have been online for a long time. | Reload", Launcher.Screen());
 	}
+
+	// Jobs 59 and 107: the leaderboard of a player in the bronze league opens on the league of the LIST_LEAGUE reply,
+	// ranked by trophies, with the season's bonus; the top clans show the tournament and the clans of LIST_CLANS; the
+	// top players of LIST_PLAYERS show their rank, and the fifteen players share ten row views.
+	[Fact]
+	public void LeaderboardListsMyLeagueTopClansAndTopPlayers()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["leagueLevel"] = 1;
+		game.Reply("user_service.80.json", load);
+		game.Play();
+
+		GameRun.Tap("BtnLeaderboard");
+		EngineHost.RunFrames(30);
+		string screen = Launcher.Screen();
+		const string Board = Popups + "PopupLeaderboard/";
+		Assert.Single(Sent(Command.LIST_LEAGUE));
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/LeagueBoxRow/LeagueBox/Left/LblLeagueName \"Bronze League III\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/LeagueBoxRow/LeagueBox/Left/LblSeason \"Season ends in 1d 23h", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/LeagueBoxRow/LeagueBox/Right/Table/01_Gold/LblValue \"1,000\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/NextLeague/Name \"Bronze League II\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/NameTable/Name \"Saladin\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/Trophies \"700\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/003/child/Child/Index \"4.\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/007/child/Child/NameTable/Name \"Samira\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/AttacksWon \"Attacks won : 20\"", screen);
+
+		TapPopup("PopupLeaderboard/Tabs/1");
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+		Assert.Single(Sent(Command.LIST_CLANS));
+		Assert.Contains(Board + "TopClansContent/DragRoot/TournamentRow/_TournamentBox/Child/Middle/Wrapper/TimeLabel \"Tournament ends in 3d\"", screen);
+		Assert.Contains(Board + "TopClansContent/DragRoot/TournamentRow/_TournamentBox/Child/Right/Row1/PriceLabel \"1000\"", screen);
+		Assert.Contains(Board + "TopClansContent/DragRoot/DragContent/000/child/ClanName \"Night Owls\"", screen);
+		Assert.Contains(Board + "TopClansContent/DragRoot/DragContent/000/child/RankIcon [Leaderboard_Standing_Gold]", screen);
+		Assert.Contains(Board + "TopClansContent/DragRoot/DragContent/001/child/Trophies \"50,500\"", screen);
+		Assert.DoesNotContain("PopupLeaderboard/MyLeague", screen);
+
+		TapPopup("PopupLeaderboard/Tabs/2");
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+		const string Top = Board + "TopPlayersContent/DragContent/";
+		Assert.Equal("", Sent(Command.LIST_PLAYERS).Single().GetUtfString("locale"));
+		Assert.Contains(Top + "000/child/Child/NameTable/Name \"Saladin\"", screen);
+		Assert.Contains(Top + "000/child/Child/RankIcon [Leaderboard_Standing_Gold]", screen);
+		Assert.Contains(Top + "002/child/Child/RankStatus/Change/Icon [Leaderboard_Standing_RankDown]", screen);
+		Assert.Contains(Top + "009/child/Child/NameTable/Name \"Amira\"", screen);
+		Assert.DoesNotContain(Top + "010/child", screen);
+		Assert.Equal(15, GameObject.Find(Board + "TopPlayersContent/DragContent").transform.childCount);
+		Assert.Equal(10, GameObject.Find(Board + "TopPlayersContent/DragContent").GetComponentsInChildren<ViewClanRowScript>().Length);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 59: a player of the league's list opens their profile inside the leaderboard, and Back returns to the list.
+	[Fact]
+	public void LeagueRowOpensThePlayersProfile()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["leagueLevel"] = 1;
+		game.Reply("user_service.80.json", load);
+		game.Play();
+		GameRun.Tap("BtnLeaderboard");
+		EngineHost.RunFrames(30);
+
+		TapPopup("PopupLeaderboard/MyLeague/ListPlayers/DragRoot/DragContent/000/child");
+		EngineHost.RunFrames(5);
+		Assert.Contains(Popups + "PopupLeaderboard/MyLeague/ListPlayers/TipBox/Content/Label \"Saladin\"", Launcher.Screen());
+		TapPopup("PopupLeaderboard/MyLeague/ListPlayers/TipBox/Content/Table/00_BtnViewProfile");
+		EngineHost.RunFrames(30);
+		string screen = Launcher.Screen();
+		Assert.Equal("other-1", Sent(Command.GET_USER_PROFILE).Single().GetUtfString("profileId"));
+		Assert.Contains(Popups + "PopupLeaderboard/PopupViewProfile/Content/Summary/Username \"Raider\"", screen);
+		Assert.DoesNotContain("PopupLeaderboard/MyLeague", screen);
+
+		TapPopup("PopupLeaderboard/BtnBack");
+		EngineHost.RunFrames(10);
+		screen = Launcher.Screen();
+		Assert.DoesNotContain("PopupLeaderboard/PopupViewProfile/Content", screen);
+		Assert.Contains("PopupLeaderboard/MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/NameTable/Name \"Saladin\"", screen);
+	}
 }
