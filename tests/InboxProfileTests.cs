@@ -279,4 +279,41 @@ public class InboxProfileTests : IDisposable
 		Assert.DoesNotContain("PopupLeaderboard/PopupViewProfile/Content", screen);
 		Assert.Contains("PopupLeaderboard/MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/NameTable/Name \"Saladin\"", screen);
 	}
+
+	// Jobs 48 and 49: Settings' About shows the game's version, and its Back returns to the help; Link Device on a
+	// device not signed in to Google Play asks to sign in first, and signing in from it (which stays signed out here)
+	// closes it without asking the server for a code.
+	[Fact]
+	public void SettingsOpenAboutAndLinkDevice()
+	{
+		game.Play();
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/BtnAbout");
+		EngineHost.RunFrames(20);
+		string screen = Launcher.Screen();
+		Assert.Contains(Popups + "PopupAbout/Version \"" + ServerConfig.Instance.GetVersion() + " (" + ServerConfig.Instance.GetBuildNumber() + ")\"", screen);
+		Assert.Contains(Popups + "PopupAbout/Content \"Made by the game's team. Thanks for playing!\"", screen);
+		TapPopup("PopupAbout/BtnBack");
+		EngineHost.RunFrames(20);
+		screen = Launcher.Screen();
+		Assert.DoesNotContain("PopupAbout/Version", screen);
+		Assert.Contains("PopupHelp", screen);
+
+		GameRun.Tap("BtnClose");
+		EngineHost.RunFrames(20);
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/Account/BtnLinkDevice");
+		EngineHost.RunFrames(20);
+		screen = Launcher.Screen();
+		Assert.Contains(Popups + "PopupLinkDevice/NotLoggedIn/Title \"Not signed in to your Google Play account\"", screen);
+		Assert.DoesNotContain("PopupLinkDevice/MainPanel", screen);
+		TapPopup("PopupLinkDevice/NotLoggedIn/BtnLogIn");
+		EngineHost.RunFrames(20);
+		Assert.DoesNotContain("PopupLinkDevice/", Launcher.Screen());
+		Assert.False(MyGooglePlay.IsConnectedToGooglePlay());
+		Assert.Empty(Sent(Command.GET_LINK_CODE));
+		Assert.Empty(EngineHost.Exceptions);
+	}
 }
