@@ -200,15 +200,12 @@ public class InboxProfileTests : IDisposable
 		Assert.Contains("alert: Take a break! | You have been online for a long time. | Reload", Launcher.Screen());
 	}
 
-	// Jobs 59 and 107: the leaderboard of a player in the bronze league opens on the league of the LIST_LEAGUE reply,
+	// Jobs 59 and 107: the leaderboard of the player, in the bronze league, opens on the league of the LIST_LEAGUE reply,
 	// ranked by trophies, with the season's bonus; the top clans show the tournament and the clans of LIST_CLANS; the
 	// top players of LIST_PLAYERS show their rank, and the fifteen players share ten row views.
 	[Fact]
 	public void LeaderboardListsMyLeagueTopClansAndTopPlayers()
 	{
-		JsonNode load = game.Reply("user_service.80.json");
-		load["leagueLevel"] = 1;
-		game.Reply("user_service.80.json", load);
 		game.Play();
 
 		GameRun.Tap("BtnLeaderboard");
@@ -256,9 +253,6 @@ public class InboxProfileTests : IDisposable
 	[Fact]
 	public void LeagueRowOpensThePlayersProfile()
 	{
-		JsonNode load = game.Reply("user_service.80.json");
-		load["leagueLevel"] = 1;
-		game.Reply("user_service.80.json", load);
 		game.Play();
 		GameRun.Tap("BtnLeaderboard");
 		EngineHost.RunFrames(30);
@@ -315,5 +309,28 @@ public class InboxProfileTests : IDisposable
 		Assert.False(MyGooglePlay.IsConnectedToGooglePlay());
 		Assert.Empty(Sent(Command.GET_LINK_CODE));
 		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 62: an error reply to a request: a campaign level's save refused by the server opens the game's error popup
+	// over the village, and its close button closes it.
+	[Fact]
+	public void ErrorReplyOpensTheErrorPopup()
+	{
+		BattleTests.Army(game);
+		BattleTests.OpenAttack(game);
+		BattleTests.Tap(BattleTests.Map + "Level_1/CampaignNode");
+		EngineHost.RunFrames(40);
+		JsonNode refused = game.Reply("user_service." + (int)Command.SAVE + ".json");
+		refused["errorCode"] = 5;
+		game.Reply("user_service." + (int)Command.SAVE + ".json", refused);
+
+		BattleTests.Tap(BattleTests.Map + "Level_1/CampaignNode/Unlocked/Selected/Button");
+		EngineHost.RunFrames(60);
+		string screen = Launcher.Screen();
+		Assert.True(Director.Instance.IsGameScreen());
+		Assert.Contains(Popups + "PopupError/Content \"Something went wrong. Please try again.\"", screen);
+		TapPopup("PopupError/BtnClose");
+		EngineHost.RunFrames(30);
+		Assert.DoesNotContain("PopupError/Content", Launcher.Screen());
 	}
 }
