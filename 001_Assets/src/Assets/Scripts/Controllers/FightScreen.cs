@@ -1000,6 +1000,7 @@ public class FightScreen : BaseScreen
 			{
 				soldierManager.VictoryAction();
 			}
+			soldierManager.SendBattleRequest(true);
 			soldierManager.BattleEnd();
 			defendUnitManager.BattleEnd();
 			base.CancelInvoke("SendBattleStatusRepeat");

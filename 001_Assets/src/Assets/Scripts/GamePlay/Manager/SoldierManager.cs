@@ -161,6 +161,7 @@ public class SoldierManager : UnitManager {
 			return;
 		
 		ServerBattleRequest.Add(unitType);
+		SendBattleRequest();
 	}
 	
 	void SendBattleRequest() {
