@@ -133,7 +133,7 @@ public class BattleTests : IDisposable
 		Assert.True(Director.Instance.IsGameScreen());
 		Assert.NotNull(Sent(Command.LOAD_OPPONENT_DATA));
 		EngineHost.RunFrames(30);
-		Assert.Contains("/PopupError/Content \"No opponent can be found right now. Please try again later.\"", Launcher.Screen());
+		Assert.Contains("/PopupError/Content \"Attacking is not available right now.\"", Launcher.Screen());
 		GameRun.Tap("BtnClose");
 		EngineHost.RunFrames(30);
 		Tap(Campaign + "Right/BtnClose/Btn");
