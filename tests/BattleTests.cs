@@ -118,6 +118,30 @@ public class BattleTests : IDisposable
 		Assert.True(Director.Instance.IsGameScreen());
 	}
 
+	// Job 63 under a shield: Find a match first warns that attacking ends the shield; going on finds the match.
+	[Fact]
+	public void FindMatchUnderAShieldAsksFirst()
+	{
+		Army(game);
+		JsonNode load = game.Reply("user_service.80.json");
+		load["shieldActiveTime"] = "2026/01/01 14:00:00";
+		game.Reply("user_service.80.json", load);
+		OpenAttack(game);
+
+		Tap(Campaign + "Left/Multiplayer/BtnWrapper/BtnFindMatch");
+		EngineHost.RunFrames(30);
+		string popup = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/PopupConfirm/Camera/";
+		Assert.Equal("Your shield is active", Label(popup + "Title"));
+		Assert.Equal("Attacking now removes your shield. Continue?", Label(popup + "Normal/Text"));
+		Assert.Null(Sent(Command.LOAD_OPPONENT_DATA));
+
+		Tap(popup + "BtnConfirm");
+		for (int i = 0; i < 300 && !(Director.Instance.CurrentScreen is FightScreen); i++) EngineHost.Frame();
+		Assert.NotNull(Sent(Command.LOAD_OPPONENT_DATA));
+		Assert.True(Director.Instance.IsFightScreen());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Job 63's error path: the server has no opponent to offer (ATTACK_NOT_AVAILABLE): the player stays home, gets the
 	// match cost back and reads why.
 	[Fact]
