@@ -142,6 +142,27 @@ public class BattleTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 63's Next: during the preparation Next pays the match cost again and asks for another opponent, naming the
+	// one left (previousOpponentId), whose village replaces this one.
+	[Fact]
+	public void NextPaysAgainForAnotherOpponent()
+	{
+		Army(game);
+		OpenAttack(game);
+		FightScreen first = FindMatch();
+		EngineHost.RunFrames(60);
+
+		Tap(Fight + "MainUI/SetFight/BtnNextAnchor/BtnNext");
+		for (int i = 0; i < 300 && Director.Instance.CurrentScreen == first; i++) EngineHost.Frame();
+		EngineHost.RunFrames(30);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.True(Director.Instance.IsFightScreen());
+		ISFSObject next = Sent(Command.LOAD_OPPONENT_DATA);
+		Assert.Equal(("u-rival", 50), (next.GetUtfString("previousOpponentId"), next.GetInt("deductValue")));
+		Assert.Equal("650", Label("MiscObjects/Director/Container/FightScreen/TopRightUI/TopRight/Table/01_Gold/CurrencyLabel"));
+	}
+
 	// Job 63's error path: the server has no opponent to offer (ATTACK_NOT_AVAILABLE): the player stays home, gets the
 	// match cost back and reads why.
 	[Fact]
