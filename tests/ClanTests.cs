@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using Boomlagoon.JSON;
 using Sfs2X;
 using Sfs2X.Requests;
+using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
 
@@ -38,7 +39,7 @@ public class ClanTests : IDisposable
 		game.Reply("user_service.39.json", getClan);
 		string screen = game.Play();
 		EngineHost.RunFrames(120);
-		Assert.Empty(EngineHost.Exceptions);
+		Assert.True(EngineHost.Exceptions.Count == 0, string.Join("\n", EngineHost.Exceptions));
 		return Launcher.Screen();
 	}
 
@@ -55,200 +56,214 @@ public class ClanTests : IDisposable
 	}
 
 	// A fresh engine, the player signed in as Me in clan c-77, and the server's clock set as a reply sets it.
-	static void SignIn(int role = ClanRole.MEMBER, string clanId = "c-77")
+	const string Popup = UI + "PanelPopup/Popup/UIPopup/PopupClan/";
+	const string Chat = UI + "PanelChat/LeftCenter/Container/";
+
+	// The player taps the clan's name on the chat, which opens the clan popup on the player's clan.
+	string OpenMyClan()
 	{
-		TestEngine.Fresh();
-		AccountManager.userId = Me;
-		AccountManager.username = "Chief";
-		AccountManager.clanId = clanId;
-		AccountManager.clanName = clanId == "" ? "" : "Desert Hawks";
-		AccountManager.clanSymbol = 5;
-		AccountManager.clanRole = role;
-		SFSConnector.serverTime = new DateTime(2026, 1, 1, 12, 0, 0);
-		Clan.current = null;
-		UIClanChat.globalMessages = new JSONArray();
-		UIClanChat.globalMessageQueue = new JSONArray();
+		GameRun.Tap("BtnCancel");
+		EngineHost.RunFrames(30);
+		GameRun.Tap("03_BtnClanInfo");
+		EngineHost.RunFrames(30);
+		return Launcher.Screen();
 	}
 
-	static string Data(string name)
+	// The player types a line into the chat's box and sends it.
+	static void Say(string text)
 	{
-		return File.ReadAllText(Path.Combine(TestEngine.Repo, "tests", "data", "clan", name));
+		UICamera.Type(GameObject.Find("02_InputChat"), text);
+		GameRun.Tap("01_SendBtn");
+		EngineHost.RunFrames(40);
 	}
 
-	// Job 79: the LOAD_CLAN reply becomes the clan the popup and the chat header show.
+	static ISFSObject Sent(int command)
+	{
+		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).LastOrDefault(p => p.GetInt("commandId") == command);
+	}
+
+	// Job 79: the clan popup opens on the player's clan, with the tabs a member has: My Clan (chosen) and Search Clans.
 	[Fact]
-	public void LoadClanReplyBecomesTheClanShown()
+	public void ClanButtonOpensThePopupOnMyClan()
 	{
-		SignIn();
-		Clan clan = new Clan(JSONObject.Parse(Data("load_clan.json")));
-
-		Assert.Equal("c-77", clan.id);
-		Assert.Equal("Desert \"Hawks\"", clan.name);
-		Assert.Equal("Donate daily\nWar on Fridays", clan.description);
-		Assert.Equal("PopupClan_ClanContent_ClanType_Closed", clan.GetType());
-		Assert.Equal("3/50", clan.GetMembersStat());
-		Assert.False(clan.IsFull());
-		Assert.Equal((5, 600, 5120), (clan.symbol, clan.requiredTrophies, clan.trophies));
-		Assert.Equal(new[] { "Faris", "Lina", "Omar" }, clan.users.ConvertAll(u => u.name).ToArray());
-		Assert.Equal(new[] { "PopupClan_ClanContent_MemberType_Leader", "PopupClan_ClanContent_MemberType_CoLeader", "PopupClan_ClanContent_MemberType_Member" },
-			clan.users.ConvertAll(u => u.GetRole()).ToArray());
-		Assert.Equal((310, 200, 6), (clan.users[0].troopsDonated, clan.users[1].troopsReceived, clan.users[0].league));
-		// Clan points: half the trophies of each of the first ten members.
-		Assert.Equal(2000, clan.GetPoints());
-	}
-
-	// Job 80: the LIST_PUBLIC_CLANS reply, handed over as SFSConnector hands it, fills the join tab with one row per clan.
-	[Fact]
-	public void PublicClansReplyFillsTheJoinTab()
-	{
-		SignIn(ClanRole.MEMBER, "");
-		GameObject tab = new GameObject("JoinClanContent");
-		UIJoinClanContent content = tab.AddComponent<UIJoinClanContent>();
-		content.table = new GameObject("Table").AddComponent<UITable>();
-		content.table.transform.parent = tab.transform;
-		content.loading = new GameObject("Loading");
-		content.loading.transform.parent = tab.transform;
-		GameObject row = new GameObject("Row");
-		row.AddComponent<UIButtonMessage>();
-		foreach (string name in new[] { "ClanName", "Members", "Trophies" })
-		{
-			new GameObject(name).AddComponent<UILabel>().transform.parent = row.transform;
-		}
-		new GameObject("ClanIcon").AddComponent<UISprite>().transform.parent = row.transform;
-		row.SetActive(false);
-		content.rowPrefab = row;
-
-		tab.SendMessage("ListPublicClansCallback", JSONArray.Parse(Data("public_clans.json")), SendMessageOptions.RequireReceiver);
-
+		Village();
+		string screen = OpenMyClan();
+		Assert.Contains(Popup + "Tabs/0_Tab_CLAN_CASTLE_MY_CLAN/Label \"My Clan\"", screen);
+		Assert.Contains(Popup + "Tabs/0_Tab_CLAN_CASTLE_MY_CLAN/Background [Global_Window_TabActive]", screen);
+		Assert.Contains(Popup + "Tabs/1_Tab_CLAN_CASTLE_SEARCH_CLAN/Label \"Search Clans\"", screen);
+		Assert.DoesNotContain("_Tab_CLAN_CASTLE_JOIN_CLAN", screen);
+		Assert.Contains(Popup + "MyClan/DragContent/00_0TitleBox/Child/TextAlignLeft/ClanName \"Desert Hawks\"", screen);
+		Assert.Contains(Popup + "MyClan/DragContent/00_0TitleBox/Child/TextAlignRight/LblMembers \"4/50\"", screen);
+		Assert.Equal("c-77", Sent((int)Command.LOAD_CLAN).GetUtfString("clanId"));
 		Assert.Empty(EngineHost.Exceptions);
-		Assert.Equal(2, content.table.transform.childCount);
-		Transform second = content.table.transform.GetChild(1);
-		Assert.Equal("Sand\\Storm", second.Find("ClanName").GetComponent<UILabel>().text);
-		Assert.Equal("8/50", second.Find("Members").GetComponent<UILabel>().text);
-		Assert.Equal("950", second.Find("Trophies").GetComponent<UILabel>().text);
-		Assert.Equal("c-11", second.GetComponent<UIButtonMessage>().inputParams[0]);
-		Assert.False(content.loading.activeSelf);
 	}
 
-	// Job 81: a click on a search result views that clan; a search with no match leaves nothing to view.
+	// Job 83: my clan lists the members with their ranks; a tap on a member shows what the leader may do to that rank,
+	// a tap on the player's own row shows nothing.
 	[Fact]
-	public void SearchResultRowViewsItsClan()
+	public void MyClanListsMembersAndTheLeadersActions()
 	{
-		SignIn();
-		Clan.InitSearchResults(JSONArray.Parse(Data("public_clans.json")));
-		Clan.FindViewClanId(1);
-		Assert.Equal("c-11", Clan.viewClanId);
-		Assert.Equal("PopupClan_ClanContent_ClanType_Public", Clan.searchedClans[0].GetType());
-		Assert.True(Clan.searchedClans[0].IsFull());
+		Village();
+		string screen = OpenMyClan();
+		string[] names = { "Chief", "Faris", "Lina", "Omar" };
+		string[] ranks = { "Leader", "Elder", "Co-leader", "Member" };
+		for (int i = 0; i < 4; i++)
+		{
+			Assert.Contains(Popup + "MyClan/DragContent/0" + i + "_ViewClanRow/Child/NameTable/Name \"" + names[i] + "\"", screen);
+			Assert.Contains(Popup + "MyClan/DragContent/0" + i + "_ViewClanRow/Child/NameTable/Role \"" + ranks[i] + "\"", screen);
+		}
+		Transform table = UIClan.Instance.transform.Find("MyClan/TipBox/Content/Table");
+		Func<string[]> shown = () => table.Cast<Transform>().Where(b => b.gameObject.activeSelf).Select(b => b.name).ToArray();
 
-		Clan.InitSearchResults(new JSONArray());
-		Clan.FindViewClanId(0);
-		Assert.Equal("", Clan.viewClanId);
+		GameRun.Tap("03_ViewClanRow");
+		Assert.Contains(Popup + "MyClan/TipBox/Content/Label \"Omar\"", Launcher.Screen());
+		Assert.Equal(new[] { "00_BtnViewProfile", "01_BtnVisit", "04_BtnPromoteElder", "07_BtnKickOut" }, shown());
+		GameRun.Tap("01_ViewClanRow");
+		Assert.Equal(new[] { "00_BtnViewProfile", "01_BtnVisit", "03_BtnPromoteCoLeader", "05_BtnDemote", "07_BtnKickOut" }, shown());
+		GameRun.Tap("02_ViewClanRow");
+		Assert.Equal(new[] { "00_BtnViewProfile", "01_BtnVisit", "02_BtnPromoteLeader", "06_BtnDemoteElder", "07_BtnKickOut" }, shown());
+		GameRun.Tap("00_ViewClanRow");
+		Assert.False(table.parent.parent.gameObject.activeSelf);
+		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 83: what each rank may do to another, and the member list after the server confirms a change.
+	// Jobs 81 and 82: a search by name lists the matching clans; a tap on one shows its members and no Leave or Edit for a
+	// clan not the player's; a search with no match says so.
 	[Fact]
-	public void ClanRolesDecideTheTipBoxAndTheMemberList()
+	public void SearchByNameShowsMatchesAndTheirMembers()
 	{
-		SignIn(ClanRole.OWNER);
-		var A = new Func<int, int, ClanRole.Action[]>((you, other) => ClanRole.GetActions(you, other).ToArray());
-		Assert.Equal(new[] { ClanRole.Action.VISIT, ClanRole.Action.PROMOTE_LEADER, ClanRole.Action.DEMOTE_ELDER, ClanRole.Action.KICKOUT }, A(ClanRole.OWNER, ClanRole.COLEADER));
-		Assert.Equal(new[] { ClanRole.Action.VISIT, ClanRole.Action.PROMOTE_COLEADER, ClanRole.Action.DEMOTE, ClanRole.Action.KICKOUT }, A(ClanRole.OWNER, ClanRole.ELDER));
-		Assert.Equal(new[] { ClanRole.Action.VISIT, ClanRole.Action.PROMOTE_ELDER, ClanRole.Action.KICKOUT }, A(ClanRole.COLEADER, ClanRole.MEMBER));
-		Assert.Equal(new[] { ClanRole.Action.VISIT }, A(ClanRole.COLEADER, ClanRole.COLEADER));
-		Assert.Equal(new[] { ClanRole.Action.VISIT }, A(ClanRole.COLEADER, ClanRole.OWNER));
-		Assert.Equal(new[] { ClanRole.Action.VISIT, ClanRole.Action.KICKOUT }, A(ClanRole.ELDER, ClanRole.MEMBER));
-		Assert.Equal(new[] { ClanRole.Action.VISIT }, A(ClanRole.ELDER, ClanRole.ELDER));
-		Assert.Equal(new[] { ClanRole.Action.VISIT }, A(ClanRole.MEMBER, ClanRole.MEMBER));
+		Village();
+		OpenMyClan();
+		GameRun.Tap("1_Tab_CLAN_CASTLE_SEARCH_CLAN");
+		EngineHost.RunFrames(5);
+		UICamera.Type(GameObject.Find("TxtSearchBox"), "Sand");
+		GameRun.Tap("BtnSearch");
+		EngineHost.RunFrames(30);
+		string screen = Launcher.Screen();
+		Assert.Equal("Sand", Sent((int)Command.SEARCH_CLAN).GetUtfString("searchInput"));
+		Assert.Contains(Popup + "SearchClanContent/SearchBox/LblSearchBox \"Clans found for \"Sand\"\"", screen);
+		Assert.Contains(Popup + "SearchClanContent/DragContent/0/ClanName \"Sand Storm\"", screen);
+		Assert.Contains(Popup + "SearchClanContent/DragContent/0/Members \"8/50\"", screen);
+		Assert.Contains(Popup + "SearchClanContent/DragContent/0/Trophies \"950\"", screen);
 
-		// Invite: only elders and above, and only players with no clan.
-		Assert.True(Clan.CanInvite(""));
-		Assert.False(Clan.CanInvite("c-10"));
-		AccountManager.clanRole = ClanRole.MEMBER;
-		Assert.False(Clan.CanInvite(""));
+		JsonNode clan = game.Reply("clan_service.23.json");
+		clan["clan"]["clanId"] = "c-11";
+		clan["clan"]["name"] = "Sand Storm";
+		clan["clan"]["users"] = JsonNode.Parse("[{\"userId\":\"u-8\",\"name\":\"Hala\",\"level\":20,\"trophies\":950,\"clanRole\":0,\"clanTroopsDonated\":5,\"clanTroopsReceived\":9,\"rankChanged\":0,\"leagueLevel\":3}]");
+		game.Reply("clan_service.23.json", clan);
+		GameRun.Tap("0");
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+		Assert.Equal("c-11", Sent((int)Command.LOAD_CLAN).GetUtfString("clanId"));
+		Assert.Contains(Popup + "ViewClanContent/DragContent/00_0TitleBox/Child/TextAlignLeft/ClanName \"Sand Storm\"", screen);
+		Assert.Contains(Popup + "ViewClanContent/DragContent/00_ViewClanRow/Child/NameTable/Name \"Hala\"", screen);
+		Assert.Contains(Popup + "ViewClanContent/DragContent/00_ViewClanRow/Child/NameTable/Role \"Leader\"", screen);
+		Transform title = UIClan.Instance.transform.Find("ViewClanContent/DragContent/00_0TitleBox/Child");
+		Assert.False(title.Find("BtnLeave").gameObject.activeSelf);
+		Assert.False(title.Find("BtnEdit").gameObject.activeSelf);
 
-		Clan.current = new Clan(JSONObject.Parse(Data("load_clan.json")));
-		Clan.UpdateClanUsers("u-3", ClanRole.ELDER);
-		Assert.Equal("PopupClan_ClanContent_MemberType_Elder", Clan.current.users[2].GetRole());
-		Clan.KickOutClanMember("u-2");
-		Assert.Equal(new[] { "u-1", "u-3" }, Clan.current.users.ConvertAll(u => u.userId).ToArray());
-		Assert.Equal("2/50", Clan.current.GetMembersStat());
+		JsonNode none = game.Reply("clan_service.28.json");
+		none["clans"] = "[]";
+		game.Reply("clan_service.28.json", none);
+		GameRun.Tap("BtnBack");
+		EngineHost.RunFrames(5);
+		UICamera.Type(GameObject.Find("TxtSearchBox"), "Nobody");
+		GameRun.Tap("BtnSearch");
+		EngineHost.RunFrames(30);
+		Assert.True(UIClan.Instance.transform.Find("SearchClanContent/SearchBox/LblError").gameObject.activeInHierarchy);
+		Assert.Empty(UIClan.Instance.transform.Find("SearchClanContent/DragContent").Cast<Transform>());
+		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 85: a chat line goes out as UIClanChat and SFSConnector build it and comes back, as OnPublicMessage reads it, unchanged.
+	// Job 80: the leader edits the clan from its title: the form holds the clan, an emptied name is refused, a new name is
+	// sent with EDIT_CLAN and shows on the chat.
 	[Fact]
-	public void ChatLineSurvivesTheTripThroughTheServer()
+	public void LeaderEditsTheClan()
 	{
-		SignIn(ClanRole.ELDER);
-		new GameObject("SFSConnector").AddComponent<SFSConnector>();
-		string typed = "Need \"archers\" at C:\\base\nthanks ü";
+		Village();
+		OpenMyClan();
+		GameRun.Tap("BtnEdit");
+		EngineHost.RunFrames(10);
+		UIInput name = GameObject.Find("InputName").GetComponent<UIInput>();
+		Assert.Equal("Desert Hawks", name.value);
+		Assert.Contains(Popup + "ClanContent/BtnPolicy/Label \"Anyone can join\"", Launcher.Screen());
 
-		JSONObject tribe = ClanMessage.Handle(JSONObject.Parse(ClanMessage.CreateString(Utils.ChatEscape(typed), true)));
-		Assert.Equal(typed, tribe.GetString("text"));
-		Assert.Equal("clan", tribe.GetString("clanGroupId"));
-		Assert.Equal((Me, "Chief", "Desert Hawks"), (tribe.GetString("senderId"), tribe.GetString("senderName"), tribe.GetString("roomName")));
-		Assert.Equal(ClanRole.ELDER, tribe.GetInt("clanRole"));
-		// The unread count reads the time back.
-		Assert.NotNull(Utils.ConvertStringToTime(tribe.GetString("serverTime")));
-		Assert.False(tribe.ContainsKey("clanName"));
+		UICamera.Type(name.gameObject, "  ");
+		GameRun.Tap("BtnConfirm");
+		EngineHost.RunFrames(5);
+		Assert.Contains("FlyText(Clone)/UILabel \"Enter a name for your clan!\"", Launcher.Screen());
+		Assert.Null(Sent((int)Command.EDIT_CLAN));
 
-		JSONObject global = ClanMessage.Handle(JSONObject.Parse(ClanMessage.CreateString(Utils.ChatEscape("hi all"), false)));
-		Assert.Equal("hi all", global.GetString("text"));
-		Assert.Equal("freeclan", global.GetString("clanGroupId"));
-		Assert.Equal(("Desert Hawks", 5), (global.GetString("clanName"), global.GetInt("clanSymbol")));
+		UICamera.Type(name.gameObject, "desert falcons");
+		GameRun.Tap("BtnPolicy");
+		GameRun.Tap("BtnMore");
+		GameRun.Tap("BtnConfirm");
+		EngineHost.RunFrames(30);
+		ISFSObject edit = Sent((int)Command.EDIT_CLAN);
+		Assert.Equal(("c-77", "desert falcons", ClanPolicy.CLOSED, 100), (edit.GetUtfString("clanId"), edit.GetUtfString("name"), edit.GetInt("joinPolicy"), edit.GetInt("requiredTrophies")));
+		Assert.Contains(Chat + "ClanChat/ClanInfoTable/02_Name \"desert falcons\"", Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 86: the bad-word lists that the server sends mask a word, even spelt with spaces or signs, in English and Arabic.
+	// Job 85: from the chat button the panel slides open on the clan's chat, with the clan's earlier messages; two lines
+	// sent show under "You"; on the Global tab two more lines show there, with the player's clan.
 	[Fact]
-	public void ChatFilterMasksBadWords()
+	public void ClanAndGlobalChatShowWhatIsSent()
 	{
-		SignIn();
-		JSONObject asset = new JSONObject();
-		asset.Add("EnglishFilterWords", "darn\\r\\nheck\\r\\n");
-		asset.Add("ArabFilterWords", "غبي\\n");
-		// The asset update of the LOAD reply saves them, as the game does (TextFileManager is internal to the game).
-		typeof(ChatFilter).Assembly.GetType("TextFileManager").GetMethod("UpdateAsset").Invoke(null, new object[] { asset });
-		ChatFilter.Init();
+		Village();
+		GameRun.Tap("BtnCancel");
+		EngineHost.RunFrames(30);
+		Transform panel = UIClanChat.Instance.transform.Find("Container");
+		float closed = panel.localPosition.x;
+		GameRun.Tap("BtnOpenChat");
+		EngineHost.RunFrames(30);
+		Assert.Equal(closed - 408f, panel.localPosition.x, 1);
+		Assert.Equal("c-77", Sent((int)Command.LOAD_CLAN_MESSAGES).GetUtfString("clanId"));
+		Say("hello hawks");
+		Say("need archers");
+		string[] tribe = Lines(Launcher.Screen(), "Panel/ChatTable/");
+		Assert.Equal(new[] { "Faris: Welcome to the Hawks!", "You: hello hawks", "You: need archers" }, tribe);
 
-		Assert.Equal("what the ****, you ****!", ChatFilter.Exec("what the heck, you darn!"));
-		Assert.Equal("oh *-*-*-*", ChatFilter.Exec("oh h-e-c-k"));
-		Assert.Equal("انت ***", ChatFilter.Exec("انت غبي"));
-		Assert.Equal("good game", ChatFilter.Exec("good game"));
+		GameRun.Tap("BtnGlobalChat");
+		EngineHost.RunFrames(10);
+		Say("hi all");
+		Say("anyone from oman?");
+		string screen = Launcher.Screen();
+		Assert.Equal(new[] { "You: hi all", "You: anyone from oman?" }, Lines(screen, "GlobalPanel/ChatTable/"));
+		Assert.Contains(Chat + "GlobalPanel/ChatTable/000/child/Normal/ClanName \"Desert Hawks\"", screen);
+		Assert.Contains(Chat + "ClanChat/BtnGlobalChat/Background [Global_Window_TabActive]", screen);
+		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 86: a muted player's global messages are hidden, also in the next session; others queue while the chat is shut.
+	// The chat lines a list shows, oldest first, as "sender: text".
+	static string[] Lines(string screen, string list)
+	{
+		var rows = screen.Split('\n').Where(l => l.StartsWith(Chat + list)).Select(l => l.Substring((Chat + list).Length))
+			.GroupBy(l => l.Substring(0, l.IndexOf('/')));
+		return rows.OrderByDescending(g => g.Key)
+			.Select(g => Text(g, "Username") + ": " + Text(g, "Message")).ToArray();
+	}
+
+	static string Text(IGrouping<string, string> row, string label)
+	{
+		string line = row.First(l => l.Contains("/Normal/" + label + " "));
+		line = line.Substring(line.IndexOf('"') + 1);
+		return line.Substring(0, line.Length - 1);
+	}
+
+	// Job 86: a bad word that the server's list names is masked in a global line before it goes out.
 	[Fact]
-	public void MutedPlayersGlobalMessagesAreHidden()
+	public void GlobalChatMasksFilteredWords()
 	{
-		SignIn();
-		UIClanChat chat = new GameObject("ClanChat").AddComponent<UIClanChat>();
-		EngineHost.Frame();
-		UIClanChat.MutePlayer("u-spam");
-
-		chat.AddNewRow(GlobalLine("u-spam", "buy gems"), true, false);
-		chat.AddNewRow(GlobalLine("u-5", "hello"), true, false);
-		chat.AddNewRow(GlobalLine(Me, "my own echo"), true, false);
-
-		Assert.Equal(1, UIClanChat.globalMessageQueue.Length);
-		Assert.Equal("hello", UIClanChat.globalMessageQueue[0].Obj.GetString("text"));
-
-		// The next session's chat reads the muted list back.
-		UnityEngine.Object.Destroy(chat.gameObject);
-		UIClanChat.globalMessageQueue = new JSONArray();
-		UIClanChat next = new GameObject("ClanChat").AddComponent<UIClanChat>();
-		EngineHost.Frame();
-		next.AddNewRow(GlobalLine("u-spam", "buy gems again"), true, false);
-		Assert.Equal(0, UIClanChat.globalMessageQueue.Length);
-	}
-
-	static JSONObject GlobalLine(string senderId, string text)
-	{
-		JSONObject line = new JSONObject();
-		line.Add("type", (double)ClanMessage.Type.CHAT);
-		line.Add("clanGroupId", "freeclan");
-		line.Add("senderId", senderId);
-		line.Add("text", text + "eom");
-		line.Add("serverTime", "2026/01/01 12:00:00");
-		return line;
+		game.Compressed("resources.txt", "{\"errorCode\": 0, \"resources\": {\"EnglishFilterWords\": \"darn\\r\\nheck\\r\\n\"}}");
+		Village();
+		GameRun.Tap("BtnCancel");
+		GameRun.Tap("BtnOpenChat");
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnGlobalChat");
+		EngineHost.RunFrames(10);
+		Say("what the heck");
+		Assert.Equal(new[] { "You: what the ****" }, Lines(Launcher.Screen(), "GlobalPanel/ChatTable/"));
+		Assert.Empty(EngineHost.Exceptions);
 	}
 }

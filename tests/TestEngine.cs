@@ -34,6 +34,8 @@ public static class TestEngine
 		Global.Reset();
 		AccountManager.Reset();
 		SFSConnector.ResetStatic();
+		UIClanChat.globalMessages.Clear();
+		UIClanChat.globalMessageQueue.Clear();
 		UnitTrainingManager.ResetAllStaticVars();
 		ChapterManager.IsFirstStart = true;
 		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;

@@ -209,8 +209,9 @@ public class ObjectManager : MonoBehaviour
 		TileObject tileObject = CacheTileObject.Instance.GetTileObject(type);
 		tileObject.transform.parent = transform;
 		tileObjects.Add(tileObject);
-		tileObject.Init(json, floor, state, handler, newBuilding, index);
+		// known before it is built: the last building to load ends the loading, and the clan castle is asked for then
 		Register(tileObject);
+		tileObject.Init(json, floor, state, handler, newBuilding, index);
 		return tileObject;
 	}
 

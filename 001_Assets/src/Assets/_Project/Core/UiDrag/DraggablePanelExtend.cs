@@ -234,9 +234,10 @@ public class DraggablePanelExtend : MonoBehaviour
 		return draggablePanel.panel.enabled;
 	}
 
-	// Draws the list while the chat panel is slid open.
+	// Draws the list while the chat panel is slid open (the list of the chosen tab shows).
 	public void EnablePanel()
 	{
+		NGUITools.SetActive(draggablePanel.gameObject, true);
 		draggablePanel.panel.enabled = true;
 	}
 
