@@ -36,6 +36,7 @@ public static class TestEngine
 		SFSConnector.ResetStatic();
 		UIClanChat.globalMessages.Clear();
 		UIClanChat.globalMessageQueue.Clear();
+		UIInbox.ResetStatic();
 		UnitTrainingManager.ResetAllStaticVars();
 		ChapterManager.IsFirstStart = true;
 		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
