@@ -24,7 +24,7 @@ public class ClanTests : IDisposable
 
 	// A returning player's device (its id kept from an earlier start) and a village with a rebuilt clan castle; in a clan,
 	// the server's LOAD and GET_CLAN answers name it. The village is started as the player starts it.
-	string Village(string clanId = "c-77", int role = ClanRole.OWNER)
+	string Village(string clanId = "c-77", int role = ClanRole.OWNER, bool camp = false)
 	{
 		File.WriteAllText(Path.Combine(game.data, "PlayerPrefs.txt"), "s\tuserId\t" + Me + "\n");
 		JsonNode load = game.Reply("user_service.80.json");
@@ -33,6 +33,11 @@ public class ClanTests : IDisposable
 		JsonObject objects = load["gameState"]["Objects"].AsObject();
 		objects["tile" + objects["nTiles"]] = JsonNode.Parse("{\"ty\":28,\"uId\":\"cc-1\",\"ti\":[34,34,3,1,false,\"null\"]}");
 		objects["nTiles"] = (int)objects["nTiles"] + 1;
+		if (camp)
+		{
+			objects["tile" + objects["nTiles"]] = JsonNode.Parse("{\"ty\":24,\"uId\":\"ac-1\",\"ti\":[30,30,2,1,false,\"null\"]}");
+			objects["nTiles"] = (int)objects["nTiles"] + 1;
+		}
 		game.Reply("user_service.80.json", load);
 		JsonNode getClan = game.Reply("user_service.39.json");
 		getClan["clanId"] = clanId;
@@ -58,6 +63,7 @@ public class ClanTests : IDisposable
 	// A fresh engine, the player signed in as Me in clan c-77, and the server's clock set as a reply sets it.
 	const string Popup = UI + "PanelPopup/Popup/UIPopup/PopupClan/";
 	const string Chat = UI + "PanelChat/LeftCenter/Container/";
+	const string Confirm = UI + "PanelPopup/Popup/UIPopup/PopupConfirm/Camera/";
 
 	// The player taps the clan's name on the chat, which opens the clan popup on the player's clan.
 	string OpenMyClan()
@@ -264,6 +270,100 @@ public class ClanTests : IDisposable
 		EngineHost.RunFrames(10);
 		Say("what the heck");
 		Assert.Equal(new[] { "You: what the ****" }, Lines(Launcher.Screen(), "GlobalPanel/ChatTable/"));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 83: the leader promotes a member to elder and demotes an elder, each after the game's question; the server is
+	// asked to change each rank.
+	[Fact]
+	public void LeaderPromotesAndDemotes()
+	{
+		Village();
+		OpenMyClan();
+		GameRun.Tap("03_ViewClanRow");
+		GameRun.Tap("04_BtnPromoteElder");
+		EngineHost.RunFrames(30);
+		Assert.Contains(Confirm + "Normal/Text \"Promote Omar to elder?\"", Launcher.Screen());
+		UICamera.Click(GameObject.Find(Confirm + "BtnConfirm"));
+		EngineHost.RunFrames(30);
+		ISFSObject change = Sent((int)Command.CHANGE_CLAN_ROLE);
+		Assert.Equal(("c-77", "u-3", ClanRole.ELDER), (change.GetUtfString("clanId"), change.GetUtfString("memberId"), change.GetInt("newRole")));
+
+		JsonNode reply = game.Reply("clan_service.29.json");
+		reply["memberId"] = "u-1";
+		reply["memberNewRole"] = ClanRole.MEMBER;
+		game.Reply("clan_service.29.json", reply);
+		OpenMyClan();
+		GameRun.Tap("01_ViewClanRow");
+		GameRun.Tap("05_BtnDemote");
+		EngineHost.RunFrames(30);
+		Assert.Contains(Confirm + "Normal/Text", Launcher.Screen());
+		UICamera.Click(GameObject.Find(Confirm + "BtnConfirm"));
+		EngineHost.RunFrames(30);
+		change = Sent((int)Command.CHANGE_CLAN_ROLE);
+		Assert.Equal(("u-1", ClanRole.MEMBER), (change.GetUtfString("memberId"), change.GetInt("newRole")));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 88: a clan mate's request for troops shows in the clan chat with its room; Donate opens the player's troops, a
+	// tap on one sends it (DONATE_CLAN_TROOPS), and the troop leaves the player's army.
+	[Fact]
+	public void RequestIsFilledByADonation()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Units"] = JsonNode.Parse("{\"units\": [5, 3, 0, 0, 0], \"levels\": [1, 1, 1, 1, 1]}");
+		game.Reply("user_service.80.json", load);
+		JsonNode messages = game.Reply("clan_service.34.json");
+		messages["messages"] = "[{\"type\":3,\"clanGroupId\":\"clan\",\"userId\":\"u-1\",\"username\":\"Faris\",\"clanRole\":1,\"cL\":6,\"text\":\"Need archerseom\",\"serverTime\":\"2026/01/01 11:55:00\",\"clanSpace\":0,\"clanCapacity\":10,\"donators\":[],\"createdAt\":1767268500000}]";
+		game.Reply("clan_service.34.json", messages);
+		Village(camp: true);
+		GameRun.Tap("BtnCancel");
+		GameRun.Tap("BtnOpenChat");
+		EngineHost.RunFrames(30);
+		Assert.Contains(Chat + "Panel/ChatTable/000/child/RequestTroopPanel/BottomWidgets/UnitCountLabel \"0/10\"", Launcher.Screen());
+
+		GameRun.Tap("BtnDonate");
+		EngineHost.RunFrames(30);
+		string donate = UI + "PanelPopup/Popup/UIPopup/PopupDonateTroops/";
+		Assert.Contains(donate + "Table/0/DonateUnit/NumberLeft \"5 left\"", Launcher.Screen());
+		GameRun.Tap("0");
+		EngineHost.RunFrames(30);
+		ISFSObject sent = Sent((int)Command.DONATE_CLAN_TROOPS);
+		Assert.Equal(("u-1", 0, 1), (sent.GetUtfString("memberId"), sent.GetInt("unitType"), sent.GetInt("unitLevel")));
+		string screen = Launcher.Screen();
+		Assert.Contains("FlyText(Clone)/UILabel \"Troop sent!\"", screen);
+		Assert.Contains(donate + "Table/0/DonateUnit/NumberLeft \"4 left\"", screen);
+		Assert.Contains(donate + "DonateNum \"1/5\"", screen);
+		Assert.Equal(4, UnitTrainingManager.GetUnit(0));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 86: another player's global line arrives; a tap on it offers Mute, which hides the player's lines and says so.
+	[Fact]
+	public void MutedPlayerIsHidden()
+	{
+		Village();
+		GameRun.Tap("BtnCancel");
+		GameRun.Tap("BtnOpenChat");
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnGlobalChat");
+		EngineHost.RunFrames(10);
+		Say("hello");
+		Assert.True(SmartFox.Push("push.chat.json"));
+		EngineHost.RunFrames(10);
+		Assert.Equal(new[] { "You: hello", "Trader: cheap gems, ask me" }, Lines(Launcher.Screen(), "GlobalPanel/ChatTable/"));
+
+		UICamera.Click(GameObject.Find(Chat + "GlobalPanel/ChatTable/000/child"));
+		EngineHost.RunFrames(5);
+		Assert.Contains(Chat + "Tipbox/Content/Label \"Trader\"", Launcher.Screen());
+		GameRun.Tap("03_BtnMute");
+		EngineHost.RunFrames(10);
+		string screen = Launcher.Screen();
+		Assert.Contains("FlyText(Clone)/UILabel \"Player muted\"", screen);
+		Assert.Equal(new[] { "You: hello" }, Lines(screen, "GlobalPanel/ChatTable/"));
+		Assert.True(SmartFox.Push("push.chat.json"));
+		EngineHost.RunFrames(10);
+		Assert.Equal(new[] { "You: hello" }, Lines(Launcher.Screen(), "GlobalPanel/ChatTable/"));
 		Assert.Empty(EngineHost.Exceptions);
 	}
 }
