@@ -88,7 +88,7 @@ public class InboxProfileTests : IDisposable
 		screen = Launcher.Screen();
 		const string Mail = Popups + "PopupInbox/InboxContent/DragContent/";
 		Assert.Contains(Mail + "00_MessageRow/Child/LblMessage \"Welcome to the valley!\"", screen);
-		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"You have won a tournament reward!\"", screen);
+		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"You have a tournament reward to collect.\"", screen);
 		Assert.Contains(Mail + "01_MessageRow/Child/TournamentReward/LblPrice \"50\"", screen);
 		Assert.Contains(Mail + "02_MessageRow/Child/InviteMessage/ClanName \"Night Owls\"", screen);
 		Assert.DoesNotContain("PopupInbox/BattleLogContent", screen);
@@ -98,7 +98,7 @@ public class InboxProfileTests : IDisposable
 		screen = Launcher.Screen();
 		Assert.Contains("\"numRewardedGems\":50", Sent(Command.ACCEPT_TOURNAMENT_REWARD).Single().GetUtfString("rewardMessage"));
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"300\"", screen);
-		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"Tournament reward collected.\"", screen);
+		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"You received your tournament reward!\"", screen);
 		Assert.DoesNotContain(Mail + "01_MessageRow/Child/TournamentReward/BtnAccept", screen);
 		Assert.Empty(EngineHost.Exceptions);
 	}
@@ -128,7 +128,7 @@ public class InboxProfileTests : IDisposable
 		ISFSObject accept = Sent(Command.ACCEPT_CLAN_INVITE).Single();
 		Assert.Equal(("clan-7", "other-4"), (accept.GetUtfString("clanId"), accept.GetUtfString("inviterId")));
 		string screen = Launcher.Screen();
-		Assert.Contains("FlyText(Clone)/UILabel \"You have joined Night Owls!\"", screen);
+		Assert.Contains("FlyText(Clone)/UILabel \"You have joined the clan Night Owls!\"", screen);
 		Assert.DoesNotContain("PopupInbox", screen);
 	}
 
@@ -164,7 +164,7 @@ public class InboxProfileTests : IDisposable
 		EngineHost.RunFrames(100);
 		screen = Launcher.Screen();
 		Assert.DoesNotContain("PopupHumanConfirm", screen);
-		Assert.Contains(Popups + "PopupClickPearlSuccess/Content \"You earned 3 gems for staying with us.\"", screen);
+		Assert.Contains(Popups + "PopupClickPearlSuccess/Content \"You got 3 pearls!\"", screen);
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"253\"", screen);
 		Assert.Equal(1, AccountManager.AUTOTAP_CLICK_PEARL_SUCCESS_NUMB);
 		TapPopup("PopupClickPearlSuccess/BtnOkay");
@@ -198,5 +198,139 @@ public class InboxProfileTests : IDisposable
 		Assert.Contains("PopupPlayLongTime", Launcher.Screen());
 		EngineHost.RunFrames(300 * 30);
 		Assert.Contains("alert: Take a break! | You have been online for a long time. | Reload", Launcher.Screen());
+	}
+
+	// Jobs 59 and 107: the leaderboard of the player, in the bronze league, opens on the league of the LIST_LEAGUE reply,
+	// ranked by trophies, with the season's bonus; the top clans show the tournament and the clans of LIST_CLANS; the
+	// top players of LIST_PLAYERS show their rank, and the fifteen players share ten row views.
+	[Fact]
+	public void LeaderboardListsMyLeagueTopClansAndTopPlayers()
+	{
+		game.Play();
+
+		GameRun.Tap("BtnLeaderboard");
+		EngineHost.RunFrames(30);
+		string screen = Launcher.Screen();
+		const string Board = Popups + "PopupLeaderboard/";
+		Assert.Single(Sent(Command.LIST_LEAGUE));
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/LeagueBoxRow/LeagueBox/Left/LblLeagueName \"Bronze League III\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/LeagueBoxRow/LeagueBox/Left/LblSeason \"Season ends in 1d 23h", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/LeagueBoxRow/LeagueBox/Right/Table/01_Gold/LblValue \"1,000\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/NextLeague/Name \"Bronze League II\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/NameTable/Name \"Saladin\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/Trophies \"700\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/003/child/Child/Index \"4.\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/007/child/Child/NameTable/Name \"Samira\"", screen);
+		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/AttacksWon \"Attacks won : 20\"", screen);
+
+		TapPopup("PopupLeaderboard/Tabs/1");
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+		Assert.Single(Sent(Command.LIST_CLANS));
+		Assert.Contains(Board + "TopClansContent/DragRoot/TournamentRow/_TournamentBox/Child/Middle/Wrapper/TimeLabel \"Tournament ends in 3d\"", screen);
+		Assert.Contains(Board + "TopClansContent/DragRoot/TournamentRow/_TournamentBox/Child/Right/Row1/PriceLabel \"1000\"", screen);
+		Assert.Contains(Board + "TopClansContent/DragRoot/DragContent/000/child/ClanName \"Night Owls\"", screen);
+		Assert.Contains(Board + "TopClansContent/DragRoot/DragContent/000/child/RankIcon [Leaderboard_Standing_Gold]", screen);
+		Assert.Contains(Board + "TopClansContent/DragRoot/DragContent/001/child/Trophies \"50,500\"", screen);
+		Assert.DoesNotContain("PopupLeaderboard/MyLeague", screen);
+
+		TapPopup("PopupLeaderboard/Tabs/2");
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+		const string Top = Board + "TopPlayersContent/DragContent/";
+		Assert.Equal("", Sent(Command.LIST_PLAYERS).Single().GetUtfString("locale"));
+		Assert.Contains(Top + "000/child/Child/NameTable/Name \"Saladin\"", screen);
+		Assert.Contains(Top + "000/child/Child/RankIcon [Leaderboard_Standing_Gold]", screen);
+		Assert.Contains(Top + "002/child/Child/RankStatus/Change/Icon [Leaderboard_Standing_RankDown]", screen);
+		Assert.Contains(Top + "009/child/Child/NameTable/Name \"Amira\"", screen);
+		Assert.DoesNotContain(Top + "010/child", screen);
+		Assert.Equal(15, GameObject.Find(Board + "TopPlayersContent/DragContent").transform.childCount);
+		Assert.Equal(10, GameObject.Find(Board + "TopPlayersContent/DragContent").GetComponentsInChildren<ViewClanRowScript>().Length);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 59: a player of the league's list opens their profile inside the leaderboard, and Back returns to the list.
+	[Fact]
+	public void LeagueRowOpensThePlayersProfile()
+	{
+		game.Play();
+		GameRun.Tap("BtnLeaderboard");
+		EngineHost.RunFrames(30);
+
+		TapPopup("PopupLeaderboard/MyLeague/ListPlayers/DragRoot/DragContent/000/child");
+		EngineHost.RunFrames(5);
+		Assert.Contains(Popups + "PopupLeaderboard/MyLeague/ListPlayers/TipBox/Content/Label \"Saladin\"", Launcher.Screen());
+		TapPopup("PopupLeaderboard/MyLeague/ListPlayers/TipBox/Content/Table/00_BtnViewProfile");
+		EngineHost.RunFrames(30);
+		string screen = Launcher.Screen();
+		Assert.Equal("other-1", Sent(Command.GET_USER_PROFILE).Single().GetUtfString("profileId"));
+		Assert.Contains(Popups + "PopupLeaderboard/PopupViewProfile/Content/Summary/Username \"Raider\"", screen);
+		Assert.DoesNotContain("PopupLeaderboard/MyLeague", screen);
+
+		TapPopup("PopupLeaderboard/BtnBack");
+		EngineHost.RunFrames(10);
+		screen = Launcher.Screen();
+		Assert.DoesNotContain("PopupLeaderboard/PopupViewProfile/Content", screen);
+		Assert.Contains("PopupLeaderboard/MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/NameTable/Name \"Saladin\"", screen);
+	}
+
+	// Jobs 48 and 49: Settings' About shows the game's version, and its Back returns to the help; Link Device on a
+	// device not signed in to Google Play asks to sign in first, and signing in from it (which stays signed out here)
+	// closes it without asking the server for a code.
+	[Fact]
+	public void SettingsOpenAboutAndLinkDevice()
+	{
+		game.Play();
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/BtnAbout");
+		EngineHost.RunFrames(20);
+		string screen = Launcher.Screen();
+		Assert.Contains(Popups + "PopupAbout/Version \"" + ServerConfig.Instance.GetVersion() + " (" + ServerConfig.Instance.GetBuildNumber() + ")\"", screen);
+		Assert.Contains(Popups + "PopupAbout/Content \"Made by the game's team. Thanks for playing!\"", screen);
+		TapPopup("PopupAbout/BtnBack");
+		EngineHost.RunFrames(20);
+		screen = Launcher.Screen();
+		Assert.DoesNotContain("PopupAbout/Version", screen);
+		Assert.Contains("PopupHelp", screen);
+
+		GameRun.Tap("BtnClose");
+		EngineHost.RunFrames(20);
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/Account/BtnLinkDevice");
+		EngineHost.RunFrames(20);
+		screen = Launcher.Screen();
+		Assert.Contains(Popups + "PopupLinkDevice/NotLoggedIn/Title \"Not signed in to your Google Play account\"", screen);
+		Assert.DoesNotContain("PopupLinkDevice/MainPanel", screen);
+		TapPopup("PopupLinkDevice/NotLoggedIn/BtnLogIn");
+		EngineHost.RunFrames(20);
+		Assert.DoesNotContain("PopupLinkDevice/", Launcher.Screen());
+		Assert.False(MyGooglePlay.IsConnectedToGooglePlay());
+		Assert.Empty(Sent(Command.GET_LINK_CODE));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 62: an error reply to a request: a campaign level's save refused by the server opens the game's error popup
+	// over the village, and its close button closes it.
+	[Fact]
+	public void ErrorReplyOpensTheErrorPopup()
+	{
+		BattleTests.Army(game);
+		BattleTests.OpenAttack(game);
+		BattleTests.Tap(BattleTests.Map + "Level_1/CampaignNode");
+		EngineHost.RunFrames(40);
+		JsonNode refused = game.Reply("user_service." + (int)Command.SAVE + ".json");
+		refused["errorCode"] = 5;
+		game.Reply("user_service." + (int)Command.SAVE + ".json", refused);
+
+		BattleTests.Tap(BattleTests.Map + "Level_1/CampaignNode/Unlocked/Selected/Button");
+		EngineHost.RunFrames(60);
+		string screen = Launcher.Screen();
+		Assert.True(Director.Instance.IsGameScreen());
+		Assert.Contains(Popups + "PopupError/Content \"Something went wrong. Please try again.\"", screen);
+		TapPopup("PopupError/BtnClose");
+		EngineHost.RunFrames(30);
+		Assert.DoesNotContain("PopupError/Content", Launcher.Screen());
 	}
 }

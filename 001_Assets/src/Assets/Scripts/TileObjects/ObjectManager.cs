@@ -209,7 +209,7 @@ public class ObjectManager : MonoBehaviour
 		TileObject tileObject = CacheTileObject.Instance.GetTileObject(type);
 		tileObject.transform.parent = transform;
 		tileObjects.Add(tileObject);
-		// known before Init, whose last object may already start the screen (GameScreen reads the clan castle then)
+		// known before it is built: the last building to load ends the loading, and the clan castle is asked for then
 		Register(tileObject);
 		tileObject.Init(json, floor, state, handler, newBuilding, index);
 		return tileObject;
