@@ -11,6 +11,23 @@ public class Bomb : DefensiveBuilding
 		base.Awake();
 	}
 
+	// a trap that went off is rearmed from its bar
+	public override void SetButtonsInfo()
+	{
+		base.SetButtonsInfo();
+		if (!Global.isViewingOther && CanRearm())
+		{
+			uiObjectInfo.Add(UIObjectInfo.ButtonType.REARM);
+		}
+	}
+
+	// rearmed, the bar no longer offers it
+	public override void Rearm(bool isRearmAll = false, bool isFree = false)
+	{
+		base.Rearm(isRearmAll, isFree);
+		SetButtonsInfo();
+	}
+
 	public override void SetInfoBarType()
 	{
 		infoBarTypes.Add(UIPopupInfo.BarType.DAMAGE);

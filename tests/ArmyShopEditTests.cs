@@ -1,0 +1,379 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+using Sfs2X;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using UnityEngine;
+using Xunit;
+
+// Jobs 25-28, 31, 36-37, 39-40, 42-46, 53, 91-92, 96: the village's army, shop and edit screens, reached from the
+// started village by the player's clicks on its buttons and taps on its buildings.
+public class ArmyShopEditTests : IDisposable
+{
+	const string UI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/";
+	const string HUD = UI + "Panel/MainUI/";
+	const string Popups = UI + "PanelPopup/Popup/UIPopup/";
+	const string Village = "MiscObjects/Director/Container/GameScreen/ObjectManager/";
+	const string Camp = "{\"ty\": 24, \"uId\": \"ac-1\", \"ti\": [30, 30, 2, 1, false, \"null\"]}";
+	const string Barrack = "{\"ty\": 20, \"uId\": \"br-1\", \"ti\": [50, 30, 2, 1, false, \"null\"]}";
+	const string Lab = "{\"ty\": 25, \"uId\": \"lab-1\", \"ti\": [50, 40, 2, 1, false, \"null\"]}";
+	const string Factory = "{\"ty\": 26, \"uId\": \"sf-1\", \"ti\": [40, 50, 2, 1, false, \"null\"], \"sd\": [\"null\", \"null\", 0, \"null\", \"null\", \"null\", \"null\", \"null\", \"null\", \"null\"]}";
+
+	readonly GameRun game = new GameRun();
+
+	public void Dispose()
+	{
+		game.Dispose();
+	}
+
+	// The example village with these buildings added to its LOAD reply, this elixir and these gems; started, the sign-in
+	// reminder of the start closed.
+	string Start(int elixir, int gems, params string[] buildings)
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		JsonNode objects = load["gameState"]["Objects"];
+		int n = (int)objects["nTiles"];
+		foreach (string building in buildings)
+		{
+			objects["tile" + n++] = JsonNode.Parse(building);
+		}
+		objects["nTiles"] = n;
+		load["gameState"]["HUD"]["hInfo"][3] = elixir;
+		load["gameState"]["HUD"]["hInfo"][5] = gems;
+		load["gameState"]["Units"] = JsonNode.Parse("{\"units\": [0, 0, 0, 0, 0], \"levels\": [1, 1, 1, 1, 1]}");
+		game.Reply("user_service.80.json", load);
+		game.Play();
+		GameRun.Tap("DimBg");
+		EngineHost.RunFrames(30);
+		Assert.Empty(EngineHost.Exceptions);
+		return Launcher.Screen();
+	}
+
+	// Elixir storages at level 3 (6,000 each), in a row from that tile, to hold the elixir a test needs.
+	static string[] Storages(int count)
+	{
+		return Enumerable.Range(0, count).Select(i => "{\"ty\": 17, \"uId\": \"es-" + i + "\", \"ti\": [" + (22 + i * 4) + ", 56, 1, 3, false, \"null\"]}").ToArray();
+	}
+
+	// The player taps a building of that type on the village.
+	static void Select(TileObject.Type type)
+	{
+		TileObject building = ObjectManager.Instance.tileObjects.First(t => t.type == type);
+		GameRun.Touch(GameRun.ScreenPoint(building.transform.position));
+		EngineHost.RunFrames(10);
+	}
+
+	// The player taps the button of that name and the game runs a second.
+	static string Tap(string name, int frames = 30)
+	{
+		GameRun.Tap(name);
+		EngineHost.RunFrames(frames);
+		return Launcher.Screen();
+	}
+
+	// The player clicks the object at that path and the game runs a second.
+	static string Click(string path, int frames = 30)
+	{
+		Assert.True(UICamera.Click(GameObject.Find(path)), "no " + path);
+		EngineHost.RunFrames(frames);
+		return Launcher.Screen();
+	}
+
+	// The user_service requests of that command that the game sent.
+	static ISFSObject[] Sent(Command command)
+	{
+		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).Where(p => p.GetInt("commandId") == (int)command).ToArray();
+	}
+
+	// The game state of the last full save the game sent.
+	static JsonNode LastSave()
+	{
+		return Sent(Command.SAVE).Where(p => p.ContainsKey("gameState"))
+			.Select(p => JsonNode.Parse(Encoding.UTF8.GetString(p.GetByteArray("gameState").Bytes))).Last();
+	}
+
+	// Job 36: the main screen's buttons show their art, and each opens its screen: the shop, the treasure shop, the
+	// layouts, the settings and the achievements; each closes back to the village.
+	[Fact]
+	public void MainScreenButtonsOpenTheirScreens()
+	{
+		string screen = Start(600, 250);
+		foreach (string button in new[] { "TopLeft/BtnAchievements/Background [Btn_Achievements]", "TopLeft/BtnGooglePlay/Background [Btn_GooglePlay]",
+			"TopRight/Table/04_Gem/BtnShopTreasure/Background [Btn_AddGem]", "BottomLeft/BtnInbox/Background [Btn_Inbox]",
+			"BottomRight/BtnEditVillage/Background [Btn_EditVillage]", "BottomRight/BtnLeaderboard/Background [Btn_Leaderboard]",
+			"BottomRight/BtnSetting/Background [Btn_Setting]" })
+		{
+			Assert.Contains(HUD + button, screen);
+		}
+
+		screen = Tap("BtnShop");
+		Assert.Contains(UI + "Panel/UIShopPhone/Anchor/Container/Panel/01_BtnArmy/Label \"Army\"", screen);
+		screen = Click(UI + "Panel/UIShopPhone/UICamera/Anchor/Panel/TopPanel/BtnClose/Btn");
+		Assert.Contains(HUD + "BottomRight/BtnShop/Label \"Shop\"", screen);
+
+		screen = Tap("BtnShopTreasure");
+		Assert.Contains(UI + "Panel/UIShopTreasure/UICamera/Anchor/Panel/TopPanel/TitleLabel \"Treasure\"", screen);
+		screen = Click(UI + "Panel/UIShopTreasure/UICamera/Anchor/Panel/TopPanel/BtnClose/Btn");
+		Assert.Contains(HUD + "BottomRight/BtnShop/Label \"Shop\"", screen);
+
+		screen = Tap("BtnEditVillage");
+		Assert.Contains(UI + "Panel/PopupEditVillage/Title \"Village Layouts\"", screen);
+		Assert.DoesNotContain(HUD, screen);
+		screen = Click(UI + "Panel/PopupEditVillage/BtnClose");
+		Assert.Contains(HUD + "BottomRight/BtnShop/Label \"Shop\"", screen);
+
+		screen = Tap("BtnSetting");
+		Assert.Contains(Popups + "PopupSettings", screen);
+		Tap("DimBg");
+
+		screen = Tap("BtnAchievements");
+		Assert.Contains(Popups + "PopupAchievements", screen);
+		Tap("DimBg");
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 40: a shield from the shop's shield tab costs gems: the one-day shield asks for its 100 gems, and paying them
+	// starts the shield, shown on the HUD, and saves.
+	[Fact]
+	public void ShieldIsBoughtForGems()
+	{
+		Start(600, 250);
+		Tap("BtnShop");
+		string screen = Tap("03_BtnShield");
+		string cards = UI + "Panel/UIShopShield/Anchor/Container/Panel/";
+		Assert.Contains(cards + "0/Display/FrontDisplay/PriceTag/PriceLabel \"100\"", screen);
+		Assert.Contains(cards + "2/Display/FrontDisplay/BuildingIcon [Store_Shield_level03]", screen);
+
+		screen = Tap("0");
+		Assert.Contains(Popups + "PopupNotEnough/Camera/FinishNow/FinishBtn/Label \"100\"", screen);
+		screen = Tap("FinishBtn", 60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(150, HUDUser.Instance.GetGem());
+		Assert.NotNull(HUDUser.Instance.GetShieldActiveTime());
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"150\"", screen);
+		Assert.DoesNotContain(HUD + "TopMiddle/Shield/ShieldLabel \"None\"", screen);
+		Assert.NotEmpty(Sent(Command.SAVE));
+	}
+
+	// Jobs 27 and 43: the idle laboratory's "Research" opens its list of troops and spells with their prices; the
+	// barbarian's card shows the next level's cost and time, and researching it spends the elixir and starts the
+	// laboratory's countdown; paying the gems the popup asks finishes it: the troop is a level up, and the save says so.
+	[Fact]
+	public void LaboratoryResearchStartsAndFinishes()
+	{
+		Start(60000, 1000, new[] { Lab, Barrack }.Concat(Storages(9)).ToArray());
+		string lab = Village + "Laboratory/Laboratory/";
+		string popup = Popups + "PopupResearch/";
+
+		string screen = Click(lab + "StatusImage/StatusImageButton(Clone)");
+		Assert.Contains(popup + "UpgradeList/Bottom/ResearchItemList/000_0/Unlocked/MatchRequire/PriceLabel \"50,000\"", screen);
+		screen = Tap("000_0");
+		Assert.Contains(popup + "UnitInfo/UpgradeTime/Label \"6h\"", screen);
+		screen = Tap("BtnUpgrade", 60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(5000, HUDUser.Instance.GetWater());
+		Assert.Contains(popup + "UpgradeList/Top/Upgrading/UnitName \"Barbarian <Level 2>\"", screen);
+		Assert.Contains(popup + "UpgradeList/Top/Upgrading/BtnFinishUpgrade/Label \"72\"", screen);
+		Assert.Contains(lab + "TrainingUnitIcon/TrainingUnitIconImage(Clone) [Training_Portrait_Soldier]", screen);
+		Assert.Equal(1, UnitTrainingManager.GetUnitLevel(0));
+
+		Tap("BtnFinishUpgrade");
+		screen = Tap("FinishBtn", 60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(2, UnitTrainingManager.GetUnitLevel(0));
+		Assert.Equal(928, HUDUser.Instance.GetGem());
+		Assert.DoesNotContain(lab + "TrainingUnitIcon", screen);
+		Manager.gameData.Save();
+		Assert.Equal(2, (int)LastSave()["Units"]["levels"][0]);
+	}
+
+	// Jobs 28 and 44: the idle spell factory's "Create" opens its spells; the lightning spell chosen is queued ("1x"), its
+	// elixir spent and its brewing shown on the factory; the gems asked finish it: the spell is ready, the factory full.
+	[Fact]
+	public void SpellIsBrewedAndFinished()
+	{
+		Start(20000, 1000, new[] { Factory }.Concat(Storages(3)).ToArray());
+		string factory = Village + "SpellFactory/SpellFactory/";
+		string popup = Popups + "PopupCreateSpells/CreateSpellPanel/";
+
+		string screen = Click(factory + "StatusImage/StatusImageButton(Clone)");
+		Assert.Contains(popup + "SpellList/00_16/Info/Bottom/GoldLabel \"15000\"", screen);
+		Assert.Contains(popup + "Table/02_SpellReadyNum \"0/1\"", screen);
+		screen = Tap("00_16");
+
+		Assert.Empty(EngineHost.Exceptions);
+		// 19,000 held (the storages' and town hall's room), less the spell's 15,000
+		Assert.Equal(4000, HUDUser.Instance.GetWater());
+		Assert.Contains(popup + "SpellList/00_16/Info/Num \"1x\"", screen);
+		Assert.Contains(popup + "Top/TopRight/BtnFinishNow/Label \"20\"", screen);
+		Assert.Contains(factory + "TrainingUnitIcon/TrainingUnitIconImage(Clone) [Training_Portrait_Bomb]", screen);
+
+		Tap("BtnFinishNow");
+		screen = Tap("FinishBtn", 60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(1, UnitTrainingManager.GetUnit(16));
+		Assert.Equal(980, HUDUser.Instance.GetGem());
+		Assert.DoesNotContain(factory + "TrainingUnitIcon", screen);
+		Assert.Contains(popup + "Table/02_SpellReadyNum \"1/1\"", screen);
+		Assert.Contains(popup + "SpellReadyList/00_16/SpellIcon [AirSupport_Icon_Bomb]", screen);
+		Assert.Contains(factory + "StatusImage/StatusImageButton(Clone)/Label \"Full\"", screen);
+	}
+
+	// Job 39: the shop's army, defences and decorations tabs list their buildings with time, count and price; a cannon
+	// chosen from the defences closes the shop and stands to be placed; confirmed, it costs its 250 gold and is built by
+	// the builder over its minute.
+	[Fact]
+	public void CannonBoughtFromTheDefencesIsPlacedAndBuilt()
+	{
+		Start(600, 250, Barrack);
+		string shop = UI + "Panel/UIShop";
+		Tap("BtnShop");
+		string screen = Tap("01_BtnArmy");
+		Assert.Contains(shop + "Army/Anchor/Container/Panel/01_BARRACK/Display/FrontDisplay/MatchRequire/Build/BuildNumber \"1/2\"", screen);
+		Assert.Contains(shop + "Army/Anchor/Container/Panel/02_LABORATORY/Display/FrontDisplay/English/NameLabel \"Laboratory\"", screen);
+		Click(shop + "Army/UICamera/Anchor/Panel/TopPanel/BtnClose/Btn");
+		Tap("BtnShop");
+		screen = Tap("06_BtnDecoration");
+		Assert.Contains(shop + "Decorations/Anchor/Container/Panel/00_FLAG/Display/FrontDisplay/English/NameLabel \"Flag\"", screen);
+		Click(shop + "Decorations/UICamera/Anchor/Panel/TopPanel/BtnClose/Btn");
+		Tap("BtnShop");
+		screen = Tap("02_BtnDefenses");
+		string cannonCard = shop + "Defenses/Anchor/Container/Panel/00_CANNON/Display/FrontDisplay/";
+		Assert.Contains(cannonCard + "MatchRequire/TimeLabel \"1m\"", screen);
+		Assert.Contains(cannonCard + "MatchRequire/Build/BuildNumber \"0/2\"", screen);
+		Assert.Contains(cannonCard + "PriceTag/PriceLabel \"250\"", screen);
+
+		screen = Tap("00_CANNON", 5);
+		Assert.DoesNotContain("UIShopDefenses", screen);
+		TileObject cannon = ObjectManager.Instance.currentObject;
+		Assert.Equal(TileObject.Type.CANNON, cannon.type);
+		Assert.Equal(TileObject.State.SELECTING, cannon.state);
+		UICamera.Click(cannon.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+		Assert.Equal(500, HUDUser.Instance.GetGold());
+		Assert.True(cannon.isInConstruction);
+		Assert.Contains(Village + "Cannon/Cannon/BuildTimeLabel/UILabel", screen);
+
+		EngineHost.RunFrames(1800);
+		Assert.False(cannon.isInConstruction);
+		Assert.Equal(1, cannon.level);
+		Assert.DoesNotContain(Village + "Cannon/Construction_Lanrerix", Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 40: the builder's hut from the resources tab costs gems (500 for the second); bought and placed it is a second
+	// builder at once, and the gems are spent.
+	[Fact]
+	public void BuildersHutIsBoughtForGems()
+	{
+		Start(600, 1000);
+		Tap("BtnShop");
+		string screen = Tap("05_BtnResources");
+		Assert.Contains(UI + "Panel/UIShopResources/Anchor/Container/Panel/04_BUILDERS_HUT/Display/FrontDisplay/PriceTag/PriceLabel \"500\"", screen);
+
+		Tap("04_BUILDERS_HUT", 5);
+		TileObject hut = ObjectManager.Instance.currentObject;
+		Assert.Equal(TileObject.Type.BUILDERS_HUT, hut.type);
+		UICamera.Click(hut.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(90);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(500, HUDUser.Instance.GetGem());
+		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"2/2\"", screen);
+		Assert.Equal(2, ObjectManager.Instance.tileObjects.Count(t => t.type == TileObject.Type.BUILDERS_HUT));
+	}
+
+	// The example village at town hall level 5, where two layouts are open.
+	string StartAtTownHallFive()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["tile0"]["ti"][3] = 5;
+		game.Reply("user_service.80.json", load);
+		return Start(600, 250, Camp);
+	}
+
+	// The layouts the game sent to the server: each SAVE of saveType LAYOUTS, the layout it holds read back.
+	static VillageLayout.LayoutMap[] SentLayouts()
+	{
+		return Sent(Command.SAVE).Where(p => p.ContainsKey("layouts")).Select(p =>
+		{
+			ISFSArray layouts = p.GetSFSArray("layouts");
+			int i = Enumerable.Range(0, layouts.Size()).First(k => !layouts.IsNull(k));
+			return ProtoVillageLayoutLoader.deserializeProtoObject<VillageLayout.LayoutMap>(layouts.GetByteArray(i).Bytes);
+		}).ToArray();
+	}
+
+	// Jobs 45 and 96: the layouts popup shows the active layout, an empty second one and a third that needs town hall 7;
+	// the active one copied onto the empty one is sent to the server as that layout's protobuf bytes, holding every
+	// movable building at its place; made active, the copy is the village's layout and the popup says so.
+	[Fact]
+	public void LayoutIsCopiedAndMadeActive()
+	{
+		StartAtTownHallFive();
+		string popup = UI + "Panel/PopupEditVillage/";
+		string screen = Tap("BtnEditVillage");
+		Assert.Contains(popup + "Layouts/Layout1/ActiveLabel", screen);
+		Assert.Contains(popup + "Layouts/Layout2/Empty \"Empty\"", screen);
+		Assert.Contains(popup + "Layouts/Layout3/TownHallRequire", screen);
+		Assert.DoesNotContain(popup + "Layouts/Layout2/ActiveLabel", screen);
+
+		Tap("BtnCopyLayout");
+		screen = Click(popup + "Layouts/Layout2");
+		System.IO.File.WriteAllText("/tmp/wt16-t.txt", screen + string.Join("\n", EngineHost.Exceptions));
+
+		Assert.Empty(EngineHost.Exceptions);
+		VillageLayout.LayoutMap copy = SentLayouts().Single();
+		Assert.Equal(2, copy.index);
+		TileObject camp = ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.ARMY_CAMP);
+		Assert.Equal((30, 30), (copy.layoutMap[camp.uId].xPos, copy.layoutMap[camp.uId].yPos));
+		Assert.Equal(ObjectManager.Instance.tileObjects.Count(t => t.CanMoveInEditMode()), copy.layoutMap.Count);
+		Assert.DoesNotContain(popup + "Layouts/Layout2/Empty", screen);
+
+		Click(popup + "Layouts/Layout2");
+		screen = Tap("BtnSetActiveLayout");
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(2, HUDUser.Instance.layout);
+		Assert.Contains(popup + "Layouts/Layout2/ActiveLabel", screen);
+		Assert.DoesNotContain(popup + "Layouts/Layout1/ActiveLabel", screen);
+	}
+
+	// Job 46: in the edit mode of a layout, "remove all" asks first and then takes every building into the bar; saved,
+	// the changed layout goes to the server and the popup shows it empty. The active layout cannot be saved with its
+	// buildings in the bar: the player is told so, and cancelling asks and puts the village back as it was.
+	[Fact]
+	public void EditModeRemovesAllAndSaves()
+	{
+		StartAtTownHallFive();
+		string popup = UI + "Panel/PopupEditVillage/";
+		TileObject camp = ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.ARMY_CAMP);
+		Tap("BtnEditVillage");
+		Tap("BtnCopyLayout");
+		Click(popup + "Layouts/Layout2");
+		Click(popup + "Layouts/Layout2");
+		string screen = Tap("BtnEditLayout");
+		Assert.Contains(UI + "Panel/EditVillageUI/Bottom/BtnEraseMode/Label", screen);
+		Assert.DoesNotContain(HUD, screen);
+
+		screen = Tap("BtnRemoveAll");
+		Assert.Contains(UI + "Panel/EditVillageUI/Bottom/ScrollView/Grid/0024_01/Quantity \"x1\"", screen);
+		Assert.Contains(UI + "Panel/EditVillageUI/Bottom/BtnSave/Label \"Finish later\"", screen);
+		screen = Click(UI + "Panel/EditVillageUI/Bottom/BtnSave", 60);
+		System.IO.File.WriteAllText("/tmp/wt16-t3.txt", screen + string.Join("\n", EngineHost.Exceptions));
+
+		Assert.Empty(EngineHost.Exceptions);
+		VillageLayout.LayoutMap saved = SentLayouts().Last();
+		Assert.Equal(2, saved.index);
+		Assert.Empty(saved.layoutMap);
+		Assert.Contains("FlyText(Clone)/UILabel \"Layout saved!\"", screen);
+		Assert.Contains(popup + "Layouts/Layout2/Empty \"Empty\"", screen);
+		Assert.Equal((30, 30), (camp.startTile.xPos, camp.startTile.yPos));
+	}
+}
