@@ -265,6 +265,7 @@ public class SupportMoreTests
 		GameObject director = new GameObject("Director");
 		director.AddComponent<Director>().enabled = false;
 		SFSConnector connector = New<SFSConnector>("SFSConnector");
+		connector.gameObject.AddComponent<CountryInforHelper>();
 		connector.ck = new AdMod.ChiaKhoa();
 		PurchaseManager.Init();
 		connector.Connect();
