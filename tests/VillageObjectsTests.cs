@@ -148,10 +148,10 @@ public class VillageObjectsTests : IDisposable
 		return tiles.Select(t => ObjectManager.Instance.tileObjects.First(o => o.uId == (string)t["uId"])).ToArray();
 	}
 
-	// The player taps the object where it stands on the screen.
+	// The player taps the object where it stands on the screen: the middle of its tiles.
 	static string TapOn(TileObject obj)
 	{
-		GameRun.Touch(GameRun.ScreenPoint(obj.GetCenterTilePos()));
+		GameRun.Touch(GameRun.ScreenPoint((Floor.Instance.TileToWorld(obj.startTile) + Floor.Instance.TileToWorld(obj.GetEndTile())) * 0.5f));
 		EngineHost.RunFrames(10);
 		return Launcher.Screen();
 	}
@@ -161,16 +161,15 @@ public class VillageObjectsTests : IDisposable
 	[Fact]
 	public void BrokenBombIsRearmedForGold()
 	{
-		JsonNode bomb = Tile((int)TileObject.Type.BOMB, 34, 34, (int)BuildingReference.ListType.DEFENSES, 1);
+		JsonNode bomb = Tile((int)TileObject.Type.BOMB, 40, 46, (int)BuildingReference.ListType.DEFENSES, 1);
 		bomb["sd"] = JsonNode.Parse("[true]");
 		TileObject trap = Load(bomb)[0];
-		Console.WriteLine(Launcher.Screen());
 		Assert.Contains(Village + "Bomb/DestructionBuildings", Launcher.Screen());
 
 		string screen = TapOn(trap);
 		Assert.Contains(Bar + "REARM/Label \"Rearm\"", screen);
 		GameRun.Tap("REARM");
-		EngineHost.RunFrames(30);
+		EngineHost.RunFrames(90);
 		screen = Launcher.Screen();
 
 		Assert.Empty(EngineHost.Exceptions);
@@ -179,5 +178,115 @@ public class VillageObjectsTests : IDisposable
 		Assert.DoesNotContain(Village + "Bomb/DestructionBuildings", screen);
 		Assert.False(((DefensiveBuilding)trap).isBroken);
 		Assert.DoesNotContain(Bar + "REARM", TapOn(trap));
+	}
+
+	// Job 34: the shop's decorations tab lists the decorations of the game's table with their prices; a flag bought there
+	// is placed in the village, drawn with its flag view, and costs its 500 gold.
+	[Fact]
+	public void FlagBoughtFromTheDecorationsTab()
+	{
+		const string Tab = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/UIShopDecorations/Anchor/Container/Panel/";
+		Load();
+		GameRun.Tap("BtnShop");
+		GameRun.Tap("06_BtnDecoration");
+		EngineHost.RunFrames(5);
+		string screen = Launcher.Screen();
+
+		Assert.Equal(BuildingReference.shopDecorations.Length, screen.Split('\n').Count(l => l.StartsWith(Tab) && l.Contains("/Display/FrontDisplay/Background [Shop_Card]")));
+		Assert.Contains(Tab + "00_FLAG/Display/FrontDisplay/PriceTag/PriceLabel \"500\"", screen);
+		Assert.Contains(Tab + "12_FLAG_TELFAZ/Display/FrontDisplay/PriceTag/PriceLabel \"10,000\"", screen);
+
+		GameRun.Tap("00_FLAG");
+		EngineHost.RunFrames(5);
+		UICamera.Click(ObjectManager.Instance.currentObject.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Gold + " \"250\"", screen);
+		Assert.Contains(Village + "Decorations/Flag/DecoFlag/Sprite [DecoFlag]", screen);
+		Assert.Single(ObjectManager.Instance.tileObjects, t => t.type == TileObject.Type.FLAG);
+	}
+
+	const string Gems = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/04_Gem/GemLabel";
+
+	// Job 29: a king hurt in a defence (850 of his 1,700 hit points) sleeps by his altar with a countdown until he has
+	// healed; tapped, the altar offers to heal him now; healed for 2 gems (the 4.5 minutes left), he wakes at full health by his altar, the
+	// countdown goes and the bar offers to send him to sleep.
+	[Fact]
+	public void HurtKingHealsNowForGems()
+	{
+		JsonNode altar = Tile((int)TileObject.Type.BARBARIAN_KING_ALTAR, 40, 46, (int)BuildingReference.ListType.ARMY, 1);
+		altar["sd"] = JsonNode.Parse("[true, false, \"null\", \"null\", 850]");
+		TileObject king = Load(altar)[0];
+		string screen = TapOn(king);
+		Assert.Contains(Village + "BarbarianKingAltar/MonkeyAltar/BuildTimeLabel/UILabel \"4m", screen);
+		Assert.DoesNotContain(Village + "Monkey/Animator_lvl1", screen);
+		Assert.Contains(Bar + "FINISH_REGEN/Label", screen);
+
+		GameRun.Tap("FINISH_REGEN");
+		EngineHost.RunFrames(90);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Gems + " \"248\"", screen);
+		Assert.DoesNotContain(Village + "BarbarianKingAltar/MonkeyAltar/BuildTimeLabel", screen);
+		Assert.Contains(Village + "Monkey/Animator_lvl1 [Monkey_lvl1]", screen);
+		Assert.Contains(Bar + "SLEEP/Label", screen);
+		Assert.DoesNotContain(Bar + "FINISH_REGEN", screen);
+		Assert.Equal(1700, UnitTrainingManager.GetHeroHitPoint(0));
+	}
+
+	const string Elixir = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/02_Water/LiquidLabel";
+
+	// Job 30's modes and ammunition: an X-bow saved shooting ground troops with 700 of its 1,000 arrows; tapped, its bar
+	// offers to shoot air and ground and to reload; switched, it offers ground only again; reloaded for the 300 elixir
+	// of the missing arrows, it says it is full.
+	[Fact]
+	public void XBowSwitchesModeAndReloadsForElixir()
+	{
+		JsonNode tile = Tile((int)TileObject.Type.X_BOW, 40, 46, (int)BuildingReference.ListType.DEFENSES, 1);
+		tile["sd"] = JsonNode.Parse("[0, 700]");
+		TileObject xbow = Load(tile)[0];
+		string screen = TapOn(xbow);
+		Assert.Contains(Bar + "ATTACK_GROUND/Label", screen);
+		Assert.Contains(Bar + "XBOW_RELOAD/Label", screen);
+
+		GameRun.Tap("ATTACK_GROUND");
+		EngineHost.RunFrames(10);
+		screen = Launcher.Screen();
+		Assert.Contains(Bar + "ATTACK_AIR_GROUND/Label", screen);
+		Assert.DoesNotContain(Bar + "ATTACK_GROUND/Label", screen);
+
+		GameRun.Tap("XBOW_RELOAD");
+		EngineHost.RunFrames(90);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Elixir + " \"300\"", screen);
+		Assert.Contains(Bar + "XBOW_FULL_ARROW/Label", screen);
+		Assert.Equal("[1,1000]", xbow.SubSave().ToString().Replace(" ", ""));
+	}
+
+	// Job 30's inferno modes: an inferno tower saved on a single target with full ammunition offers to switch to several
+	// targets and says it is full; switched, it offers a single target again and is saved so.
+	[Fact]
+	public void InfernoTowerSwitchesBetweenSingleAndMultipleTargets()
+	{
+		JsonNode tile = Tile((int)TileObject.Type.INFERNO_TOWER, 40, 46, (int)BuildingReference.ListType.DEFENSES, 1);
+		tile["sd"] = JsonNode.Parse("[0, 20]");
+		TileObject inferno = Load(tile)[0];
+		string screen = TapOn(inferno);
+		Assert.Contains(Bar + "ATTACK_MULTI/Label", screen);
+		Assert.Contains(Bar + "INFERNO_FULL_AMMO/Label", screen);
+
+		GameRun.Tap("ATTACK_MULTI");
+		EngineHost.RunFrames(10);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Bar + "ATTACK_SINGLE/Label", screen);
+		Assert.DoesNotContain(Bar + "ATTACK_MULTI/Label", screen);
+		Assert.Equal("[1,20]", inferno.SubSave().ToString().Replace(" ", ""));
 	}
 }

@@ -2,6 +2,7 @@
 // each sending the building's action (info, upgrade, train, collect...), plus the tutorial's hint arrows on it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class UIObjectInfo : MonoBehaviour
@@ -68,6 +69,7 @@ public class UIObjectInfo : MonoBehaviour
 	private GameObject highlightArrow;
 	private Dictionary<ButtonType, GameObject> buttons = new Dictionary<ButtonType, GameObject>();
 	private List<ButtonType> disabledButtons = new List<ButtonType>();
+	private List<ButtonType> shownTypes = new List<ButtonType>();
 
 	public void Init(GameObject panel)
 	{
@@ -104,14 +106,14 @@ public class UIObjectInfo : MonoBehaviour
 		HideAll();
 	}
 
-	// Shows the buttons of the object; with check, nothing changes if they already show for it.
+	// Shows the buttons of the object; with check, nothing changes if its buttons already show.
 	public void Show(TileObject obj, bool check = true)
 	{
 		if (obj == null)
 		{
 			return;
 		}
-		if (check && isShowing && currentObj == obj)
+		if (check && isShowing && currentObj == obj && shownTypes.SequenceEqual(obj.uiObjectInfo))
 		{
 			return;
 		}
@@ -129,6 +131,7 @@ public class UIObjectInfo : MonoBehaviour
 			obj.ChangeButtonsInfo();
 		}
 		List<ButtonType> types = obj.uiObjectInfo;
+		shownTypes = new List<ButtonType>(types);
 		for (int i = 0; i < types.Count; i++)
 		{
 			GameObject button = GetButton(types[i]);
