@@ -148,10 +148,10 @@ public class VillageObjectsTests : IDisposable
 		return tiles.Select(t => ObjectManager.Instance.tileObjects.First(o => o.uId == (string)t["uId"])).ToArray();
 	}
 
-	// The player taps the object where it stands on the screen: the middle of its tiles.
+	// The player taps the object where it stands on the screen.
 	static string TapOn(TileObject obj)
 	{
-		GameRun.Touch(GameRun.ScreenPoint((Floor.Instance.TileToWorld(obj.startTile) + Floor.Instance.TileToWorld(obj.GetEndTile())) * 0.5f));
+		GameRun.Touch(GameRun.ScreenPoint(obj));
 		EngineHost.RunFrames(10);
 		return Launcher.Screen();
 	}
