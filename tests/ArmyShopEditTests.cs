@@ -26,6 +26,7 @@ public class ArmyShopEditTests : IDisposable
 	public void Dispose()
 	{
 		game.Dispose();
+		ChapterManager.Reset();
 	}
 
 	// The example village with these buildings added to its LOAD reply, this elixir and these gems; started, the sign-in
@@ -61,7 +62,7 @@ public class ArmyShopEditTests : IDisposable
 	static void Select(TileObject.Type type)
 	{
 		TileObject building = ObjectManager.Instance.tileObjects.First(t => t.type == type);
-		GameRun.Touch(GameRun.ScreenPoint(building.transform.position));
+		GameRun.Touch(GameRun.ScreenPoint(building));
 		EngineHost.RunFrames(10);
 	}
 
@@ -375,5 +376,76 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains("FlyText(Clone)/UILabel \"Layout saved!\"", screen);
 		Assert.Contains(popup + "Layouts/Layout2/Empty \"Empty\"", screen);
 		Assert.Equal((30, 30), (camp.startTile.xPos, camp.startTile.yPos));
+	}
+
+	// Jobs 42, 26 and 25: the selected barrack's Train opens its troops with their prices; three barbarians tapped are
+	// queued ("3x", the title counting the camp room 3/20) for 75 elixir; trained over their minute they walk to the army
+	// camp, whose Info lists them beside its empty boxes.
+	[Fact]
+	public void TroopsQueuedInTheBarrackEndInTheCamp()
+	{
+		Start(600, 250, Camp, Barrack);
+		string popup = Popups + "PopupTraining/";
+		Select(TileObject.Type.BARRACK);
+		string screen = Tap("TRAIN_TROOPS");
+		Assert.Contains(popup + "CreateUnitPanel/BarrackUnitList/00_0/MatchRequire/Price/Label \"25\"", screen);
+		Tap("00_0", 2);
+		Tap("00_0", 2);
+		screen = Tap("00_0");
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(popup + "TitleBackground/Title \"Train troops (3/20)\"", screen);
+		Assert.Contains(popup + "CreateUnitPanel/BarrackUnitList/00_0/MatchRequire/TrainingNumLabel \"3x\"", screen);
+		Assert.Contains(popup + "CreateUnitPanel/Top/TopRight/TotalTimeCountLabel \"58s\"", screen);
+		Assert.Equal(525, HUDUser.Instance.GetWater());
+
+		Tap("DimBg");
+		EngineHost.RunFrames(1900);
+		screen = Launcher.Screen();
+		Assert.Equal(3, screen.Split('\n').Count(l => l.StartsWith("MiscObjects/Director/Container/GameScreen/Units/SoldierMer/Animator_lvl1")));
+		Assert.Equal(3, UnitTrainingManager.GetUnit(0));
+
+		Select(TileObject.Type.ARMY_CAMP);
+		screen = Tap("INFO");
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Popups + "PopupInfo/ListInfo/ListItem/0_BARBARIAN/NumLabel \"x3\"", screen);
+		Assert.Equal(14, screen.Split('\n').Count(l => l.StartsWith(Popups + "PopupInfo/ListInfo/ListItem/Box/Background [PopupInfo_EmptySlot]")));
+	}
+
+	// Jobs 91 and 92: a new player's tutorial asks for a cannon with an arrow on the shop; the shop opens on the
+	// defences with the arrow on the cannon's card; the cannon bought and placed moves the tutorial on to finishing it.
+	[Fact]
+	public void TutorialsCannonStepGoesThroughTheShop()
+	{
+		JsonNode login = game.Reply("login.json");
+		login["isNewUser"] = true;
+		login["userId"] = "new-1";
+		login["locale"] = "en";
+		login["shieldActiveTime"] = "null";
+		game.Reply("login.json", login);
+		System.IO.File.Delete(System.IO.Path.Combine(game.replies, "user_service.80.json"));
+		game.Play();
+		Tap("Bubble", 5);
+		UICamera.Type(UIPopup.Instance.popup1stStart.transform.Find("Input").gameObject, "Saladin");
+		Tap("BtnContinue", 5);
+		string bubble = "MiscObjects/Director/Container/GameScreen/ChapterManager/Tutorial/Left/Bubble/Label";
+
+		string screen = Tap("Bubble");
+		Assert.Contains(bubble + " \"Open the shop and buy a cannon.\"", screen);
+		Assert.Contains(HUD + "BottomRight/BtnShop/Animation/Background/HintArrow/HintArrow [HintArrow]", screen);
+		screen = Tap("BtnShop");
+		Assert.Contains(UI + "Panel/UIShopDefenses/Anchor/Container/Panel/00_CANNON/Display/FrontDisplay/BuildingIcon/HintArrow/HintArrow [HintArrow]", screen);
+		Assert.DoesNotContain(HUD + "BottomRight/BtnShop/Animation/Background/HintArrow", screen);
+
+		Tap("00_CANNON");
+		TileObject cannon = ObjectManager.Instance.currentObject;
+		Assert.Equal(TileObject.Type.CANNON, cannon.type);
+		UICamera.Click(cannon.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.True(cannon.isInConstruction);
+		Assert.Contains(bubble + " \"Tap the cannon and finish it now.\"", screen);
 	}
 }
