@@ -328,7 +328,6 @@ public class ArmyShopEditTests : IDisposable
 
 		Tap("BtnCopyLayout");
 		screen = Click(popup + "Layouts/Layout2");
-		System.IO.File.WriteAllText("/tmp/wt16-t.txt", screen + string.Join("\n", EngineHost.Exceptions));
 
 		Assert.Empty(EngineHost.Exceptions);
 		VillageLayout.LayoutMap copy = SentLayouts().Single();
@@ -367,7 +366,6 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains(UI + "Panel/EditVillageUI/Bottom/ScrollView/Grid/0024_01/Quantity \"x1\"", screen);
 		Assert.Contains(UI + "Panel/EditVillageUI/Bottom/BtnSave/Label \"Finish later\"", screen);
 		screen = Click(UI + "Panel/EditVillageUI/Bottom/BtnSave", 60);
-		System.IO.File.WriteAllText("/tmp/wt16-t3.txt", screen + string.Join("\n", EngineHost.Exceptions));
 
 		Assert.Empty(EngineHost.Exceptions);
 		VillageLayout.LayoutMap saved = SentLayouts().Last();
@@ -447,5 +445,59 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.True(cannon.isInConstruction);
 		Assert.Contains(bubble + " \"Tap the cannon and finish it now.\"", screen);
+	}
+
+	// Job 53: cancelling a gold mine's upgrade asks first; the box's Cancel keeps the upgrade going, its Confirm stops it
+	// and gives half the elixir back.
+	[Fact]
+	public void ConfirmBoxAsksBeforeCancellingAnUpgrade()
+	{
+		Start(600, 250);
+		string confirm = Popups + "PopupConfirm/Camera/";
+		TileObject mine = ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.GOLD_MINE);
+		// the first tap collects what the mine holds, the second selects it
+		Select(TileObject.Type.GOLD_MINE);
+		Select(TileObject.Type.GOLD_MINE);
+		Tap("UPGRADE_ELIXIR");
+		Tap("UpgradeBtn");
+		Assert.True(mine.isUpgrading);
+		Assert.Equal(300, HUDUser.Instance.GetWater());
+
+		string screen = Tap("CANCEL");
+		Assert.Contains(confirm + "Normal/Text", screen);
+		screen = Click(confirm + "BtnCancel");
+		Assert.DoesNotContain(confirm, screen);
+		Assert.Contains(UI + "PanelPopup/UIObjectInfoPanel/Buttons/CANCEL", screen);
+		Assert.True(mine.isUpgrading);
+		Assert.Equal(300, HUDUser.Instance.GetWater());
+
+		Tap("CANCEL");
+		screen = Click(confirm + "BtnConfirm", 60);
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.False(mine.isUpgrading);
+		Assert.Equal(450, HUDUser.Instance.GetWater());
+	}
+
+	// Job 31: a wall of a row of three, selected, offers to select its row; the row selected shows the arrows to move
+	// it, and dragged three tiles along it goes there whole, each wall at its new tile.
+	[Fact]
+	public void WallRowIsSelectedAndMoved()
+	{
+		Start(600, 250, Enumerable.Range(0, 3).Select(i => "{\"ty\": 7, \"uId\": \"w-" + i + "\", \"ti\": [" + (30 + i) + ", 25, 4, 1, false, \"null\"]}").ToArray());
+		Wall first = (Wall)ObjectManager.Instance.tileObjects.First(t => t.uId == "w-0");
+		GameRun.Touch(GameRun.ScreenPoint(first));
+		EngineHost.RunFrames(10);
+		string screen = Tap("SELECT_ROW");
+		Assert.Contains(Village + "WallMover/DirectionArrows/NE [DirectionArrow_NE]", screen);
+		Assert.Contains(UI + "PanelPopup/UIObjectInfoPanel/Buttons/ROTATE_ROW", screen);
+
+		Vector2 from = GameRun.ScreenPoint(first);
+		Vector2 to = GameRun.ScreenPoint(Floor.Instance.TileToWorld(new Tile(30, 28)));
+		GameRun.Drag(from, to, 20);
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(new[] { (30, 28), (31, 28), (32, 28) }, ObjectManager.Instance.tileObjects.OfType<Wall>().OrderBy(w => w.uId).Select(w => (w.startTile.xPos, w.startTile.yPos)).ToArray());
 	}
 }

@@ -453,6 +453,16 @@ public class ObjectManager : MonoBehaviour
 		}
 
 		UniTouch touch;
+		// a row of walls picked up moves with the finger as one object
+		if (wallMover != null && wallMover.IsActive())
+		{
+			touch = wallMover.DoUpdate(elapsedSeconds, touches, numTouches, allowTouchMovement);
+			if (touch != null)
+			{
+				touchOut = touch;
+				return 0;
+			}
+		}
 		if (tempTileObject != null)
 		{
 			touch = tempTileObject.DoUpdate(elapsedSeconds, touches, numTouches, allowTouchMovement);
