@@ -366,4 +366,38 @@ public class ClanTests : IDisposable
 		Assert.Equal(new[] { "You: hello" }, Lines(Launcher.Screen(), "GlobalPanel/ChatTable/"));
 		Assert.Empty(EngineHost.Exceptions);
 	}
+
+	// Job 84: a player with no clan sees another player's global line, views that player's clan from it and joins it (an
+	// open clan): JOIN_CLAN goes out, the game says the player is in the clan and the chat shows it.
+	[Fact]
+	public void PlayerJoinsAnOpenClanFromTheChat()
+	{
+		Village("");
+		GameRun.Tap("BtnCancel");
+		GameRun.Tap("BtnOpenChat");
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnGlobalChat");
+		EngineHost.RunFrames(10);
+		Assert.True(SmartFox.Push("push.chat.json"));
+		EngineHost.RunFrames(10);
+		UICamera.Click(GameObject.Find(Chat + "GlobalPanel/ChatTable/000/child"));
+		GameRun.Tap("02_BtnViewClan");
+		EngineHost.RunFrames(30);
+		Assert.Equal("c-11", Sent((int)Command.LOAD_CLAN).GetUtfString("clanId"));
+		string screen = Launcher.Screen();
+		Assert.Contains(Popup + "Tabs/1_Tab_CLAN_CASTLE_VIEW_CLAN/Label \"View Clan\"", screen);
+		Assert.Contains(Popup + "ViewClanContent/DragContent/00_0TitleBox/Child/TextAlignLeft/ClanName \"Desert Hawks\"", screen);
+
+		GameRun.Tap("BtnJoin");
+		EngineHost.RunFrames(90);
+		Assert.Equal("c-77", Sent((int)Command.JOIN_CLAN).GetUtfString("clanId"));
+		screen = Launcher.Screen();
+		Assert.Contains("FlyText(Clone)/UILabel \"You are now a member of Desert Hawks!\"", screen);
+		Assert.DoesNotContain("PopupClan", screen);
+		GameRun.Tap("BtnTribeChat");
+		EngineHost.RunFrames(10);
+		Assert.Contains(Chat + "ClanChat/ClanInfoTable/02_Name \"Desert Hawks\"", Launcher.Screen());
+		Assert.Equal("c-77", AccountManager.clanId);
+		Assert.Empty(EngineHost.Exceptions);
+	}
 }

@@ -303,7 +303,9 @@ namespace UnityEngine
 					else
 						args = new object[] { value };
 				}
-				EngineHost.Call(mb, m, args);
+				// a method that is a coroutine is started as one, as Unity's messages do
+				object r = EngineHost.Call(mb, m, args);
+				if (r is System.Collections.IEnumerator && !mb.m_Destroyed) mb.StartCoroutine((System.Collections.IEnumerator)r);
 			}
 			return received;
 		}
