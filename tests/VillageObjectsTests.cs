@@ -156,21 +156,32 @@ public class VillageObjectsTests : IDisposable
 		return Launcher.Screen();
 	}
 
+	// The example village with an object of that type added near its town hall, saved with that special data; started.
+	TileObject LoadOne(TileObject.Type type, BuildingReference.ListType list, string saved)
+	{
+		JsonNode tile = Tile((int)type, 40, 46, (int)list, 1);
+		tile["sd"] = JsonNode.Parse(saved);
+		return Load(tile)[0];
+	}
+
+	// The player presses that button of the bar; gives what the screen shows those frames later.
+	static string Press(string button, int frames)
+	{
+		GameRun.Tap(button);
+		EngineHost.RunFrames(frames);
+		return Launcher.Screen();
+	}
+
 	// Job 30's rearming: a bomb that went off in a defence is saved broken and lies as rubble; tapped, its bar offers to
 	// rearm it; rearmed, it costs the bomb's 250 gold, stands armed again and is saved so.
 	[Fact]
 	public void BrokenBombIsRearmedForGold()
 	{
-		JsonNode bomb = Tile((int)TileObject.Type.BOMB, 40, 46, (int)BuildingReference.ListType.DEFENSES, 1);
-		bomb["sd"] = JsonNode.Parse("[true]");
-		TileObject trap = Load(bomb)[0];
+		TileObject trap = LoadOne(TileObject.Type.BOMB, BuildingReference.ListType.DEFENSES, "[true]");
 		Assert.Contains(Village + "Bomb/DestructionBuildings", Launcher.Screen());
+		Assert.Contains(Bar + "REARM/Label \"Rearm\"", TapOn(trap));
 
-		string screen = TapOn(trap);
-		Assert.Contains(Bar + "REARM/Label \"Rearm\"", screen);
-		GameRun.Tap("REARM");
-		EngineHost.RunFrames(90);
-		screen = Launcher.Screen();
+		string screen = Press("REARM", 90);
 
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Contains(Gold + " \"500\"", screen);
@@ -211,22 +222,18 @@ public class VillageObjectsTests : IDisposable
 	const string Gems = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/04_Gem/GemLabel";
 
 	// Job 29: a king hurt in a defence (850 of his 1,700 hit points) sleeps by his altar with a countdown until he has
-	// healed; tapped, the altar offers to heal him now; healed for 2 gems (the 4.5 minutes left), he wakes at full health by his altar, the
-	// countdown goes and the bar offers to send him to sleep.
+	// healed; tapped, the altar offers to heal him now; healed for 2 gems (the 4.5 minutes left), he wakes at full health
+	// by his altar, the countdown goes and the bar offers to send him to sleep.
 	[Fact]
 	public void HurtKingHealsNowForGems()
 	{
-		JsonNode altar = Tile((int)TileObject.Type.BARBARIAN_KING_ALTAR, 40, 46, (int)BuildingReference.ListType.ARMY, 1);
-		altar["sd"] = JsonNode.Parse("[true, false, \"null\", \"null\", 850]");
-		TileObject king = Load(altar)[0];
-		string screen = TapOn(king);
+		// the altar's saved guard, regeneration, sleep times and hit points
+		string screen = TapOn(LoadOne(TileObject.Type.BARBARIAN_KING_ALTAR, BuildingReference.ListType.ARMY, "[true, false, \"null\", \"null\", 850]"));
 		Assert.Contains(Village + "BarbarianKingAltar/MonkeyAltar/BuildTimeLabel/UILabel \"4m", screen);
 		Assert.DoesNotContain(Village + "Monkey/Animator_lvl1", screen);
 		Assert.Contains(Bar + "FINISH_REGEN/Label", screen);
 
-		GameRun.Tap("FINISH_REGEN");
-		EngineHost.RunFrames(90);
-		screen = Launcher.Screen();
+		screen = Press("FINISH_REGEN", 90);
 
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Contains(Gems + " \"248\"", screen);
@@ -239,54 +246,40 @@ public class VillageObjectsTests : IDisposable
 
 	const string Elixir = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/02_Water/LiquidLabel";
 
-	// Job 30's modes and ammunition: an X-bow saved shooting ground troops with 700 of its 1,000 arrows; tapped, its bar
-	// offers to shoot air and ground and to reload; switched, it offers ground only again; reloaded for the 300 elixir
-	// of the missing arrows, it says it is full.
+	// Job 30's modes and ammunition: an X-bow saved shooting ground troops with 700 of its 1,000 arrows offers to shoot
+	// air and ground and to reload; switched, it offers ground only again; reloaded for the 300 elixir of the missing
+	// arrows, it says it is full. An inferno tower saved on a single target with full ammunition offers several targets;
+	// switched, it offers a single target again. Both are saved in their new state.
 	[Fact]
-	public void XBowSwitchesModeAndReloadsForElixir()
+	public void DefencesSwitchModesAndReload()
 	{
-		JsonNode tile = Tile((int)TileObject.Type.X_BOW, 40, 46, (int)BuildingReference.ListType.DEFENSES, 1);
-		tile["sd"] = JsonNode.Parse("[0, 700]");
-		TileObject xbow = Load(tile)[0];
-		string screen = TapOn(xbow);
+		JsonNode bow = Tile((int)TileObject.Type.X_BOW, 40, 46, (int)BuildingReference.ListType.DEFENSES, 1);
+		bow["sd"] = JsonNode.Parse("[0, 700]");
+		JsonNode tower = Tile((int)TileObject.Type.INFERNO_TOWER, 46, 46, (int)BuildingReference.ListType.DEFENSES, 1);
+		tower["sd"] = JsonNode.Parse("[0, 20]");
+		TileObject[] defences = Load(bow, tower);
+		string screen = TapOn(defences[0]);
 		Assert.Contains(Bar + "ATTACK_GROUND/Label", screen);
 		Assert.Contains(Bar + "XBOW_RELOAD/Label", screen);
 
-		GameRun.Tap("ATTACK_GROUND");
-		EngineHost.RunFrames(10);
-		screen = Launcher.Screen();
+		screen = Press("ATTACK_GROUND", 10);
 		Assert.Contains(Bar + "ATTACK_AIR_GROUND/Label", screen);
 		Assert.DoesNotContain(Bar + "ATTACK_GROUND/Label", screen);
 
-		GameRun.Tap("XBOW_RELOAD");
-		EngineHost.RunFrames(90);
-		screen = Launcher.Screen();
-
-		Assert.Empty(EngineHost.Exceptions);
+		screen = Press("XBOW_RELOAD", 90);
 		Assert.Contains(Elixir + " \"300\"", screen);
 		Assert.Contains(Bar + "XBOW_FULL_ARROW/Label", screen);
-		Assert.Equal("[1,1000]", xbow.SubSave().ToString().Replace(" ", ""));
-	}
 
-	// Job 30's inferno modes: an inferno tower saved on a single target with full ammunition offers to switch to several
-	// targets and says it is full; switched, it offers a single target again and is saved so.
-	[Fact]
-	public void InfernoTowerSwitchesBetweenSingleAndMultipleTargets()
-	{
-		JsonNode tile = Tile((int)TileObject.Type.INFERNO_TOWER, 40, 46, (int)BuildingReference.ListType.DEFENSES, 1);
-		tile["sd"] = JsonNode.Parse("[0, 20]");
-		TileObject inferno = Load(tile)[0];
-		string screen = TapOn(inferno);
+		screen = TapOn(defences[1]);
 		Assert.Contains(Bar + "ATTACK_MULTI/Label", screen);
 		Assert.Contains(Bar + "INFERNO_FULL_AMMO/Label", screen);
 
-		GameRun.Tap("ATTACK_MULTI");
-		EngineHost.RunFrames(10);
-		screen = Launcher.Screen();
+		screen = Press("ATTACK_MULTI", 10);
 
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Contains(Bar + "ATTACK_SINGLE/Label", screen);
 		Assert.DoesNotContain(Bar + "ATTACK_MULTI/Label", screen);
-		Assert.Equal("[1,20]", inferno.SubSave().ToString().Replace(" ", ""));
+		Assert.Equal("[1,1000]", defences[0].SubSave().ToString().Replace(" ", ""));
+		Assert.Equal("[1,20]", defences[1].SubSave().ToString().Replace(" ", ""));
 	}
 }
