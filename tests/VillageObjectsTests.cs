@@ -76,6 +76,8 @@ public class VillageObjectsTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Equal(59, ObjectManager.Instance.tileObjects.Count);
 		Assert.All(ObjectManager.Instance.tileObjects, t => Assert.True(t.buildingPrefab.buildingAssets.activeSelf, t.type + " not drawn"));
+		Assert.All(ObjectManager.Instance.tileObjects.Where(t => (int)t.type <= (int)TileObject.Type.INFERNO_TOWER_MULTI && t.type != TileObject.Type.WALL),
+			t => Assert.Equal("lvl" + t.level, t.buildingPrefab.buildingAssets.name));
 		Assert.Contains(Village + "TownHall/TownHall/lvl" + townHall + "/Sprite [TownHall_lvl" + townHall + "]", screen);
 		Assert.Contains(Village + "ArcherTower/SniperTower/lvl1/Sprite [SniperTower_lvl1]", screen);
 		Assert.Contains(Village + "ArcherTower/SniperTower/Sniper/Animator_lvl1 [Sniper_lvl1]", screen);
