@@ -96,7 +96,7 @@ public class ArmyShopEditTests : IDisposable
 	}
 
 	// Job 36: the main screen's buttons show their art, and each opens its screen: the shop, the treasure shop, the
-	// layouts, the settings and the achievements; each closes back to the village.
+	// layouts, the settings, the achievements, the inbox and the leaderboard; each closes back to the village.
 	[Fact]
 	public void MainScreenButtonsOpenTheirScreens()
 	{
@@ -131,6 +131,14 @@ public class ArmyShopEditTests : IDisposable
 
 		screen = Tap("BtnAchievements");
 		Assert.Contains(Popups + "PopupAchievements", screen);
+		Tap("DimBg");
+
+		screen = Tap("BtnInbox");
+		Assert.Contains(Popups + "PopupInbox", screen);
+		Tap("DimBg");
+
+		screen = Tap("BtnLeaderboard");
+		Assert.Contains(Popups + "PopupLeaderboard", screen);
 		Tap("DimBg");
 		Assert.Empty(EngineHost.Exceptions);
 	}
@@ -499,5 +507,30 @@ public class ArmyShopEditTests : IDisposable
 
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Equal(new[] { (30, 28), (31, 28), (32, 28) }, ObjectManager.Instance.tileObjects.OfType<Wall>().OrderBy(w => w.uId).Select(w => (w.startTile.xPos, w.startTile.yPos)).ToArray());
+	}
+
+	// Job 37: the action bar of a selected building shows its own buttons, each opening its screen: the laboratory's
+	// Research, the spell factory's Create spells.
+	[Fact]
+	public void ActionBarButtonsOpenTheirScreens()
+	{
+		Start(600, 250, Lab, Factory);
+		string bar = UI + "PanelPopup/UIObjectInfoPanel/Buttons/";
+		Select(TileObject.Type.LABORATORY);
+		string screen = Launcher.Screen();
+		Assert.Contains(bar + "INFO", screen);
+		Assert.Contains(bar + "RESEARCH", screen);
+		Assert.DoesNotContain(bar + "CREATE_SPELLS", screen);
+		screen = Tap("RESEARCH");
+		Assert.Contains(Popups + "PopupResearch/UpgradeList/Top/NoUpgrading/Label \"Research\"", screen);
+		Tap("DimBg");
+
+		Select(TileObject.Type.SPELL_FACTORY);
+		screen = Launcher.Screen();
+		Assert.Contains(bar + "CREATE_SPELLS", screen);
+		Assert.DoesNotContain(bar + "RESEARCH", screen);
+		screen = Tap("CREATE_SPELLS");
+		Assert.Contains(Popups + "PopupCreateSpells/CreateSpellPanel/Table/02_SpellReadyNum \"0/1\"", screen);
+		Assert.Empty(EngineHost.Exceptions);
 	}
 }
