@@ -202,7 +202,8 @@ public class ArmyShopEditTests : IDisposable
 	}
 
 	// Jobs 28 and 44: the idle spell factory's "Create" opens its spells; the lightning spell chosen is queued ("1x"), its
-	// elixir spent and its brewing shown on the factory; the gems asked finish it: the spell is ready, the factory full.
+	// elixir spent and its brewing shown on the factory; the finish button pays the gems it shows: the spell is ready,
+	// the factory full.
 	[Fact]
 	public void SpellIsBrewedAndFinished()
 	{
@@ -222,8 +223,7 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains(popup + "Top/TopRight/BtnFinishNow/Label \"20\"", screen);
 		Assert.Contains(factory + "TrainingUnitIcon/TrainingUnitIconImage(Clone) [Training_Portrait_Bomb]", screen);
 
-		Tap("BtnFinishNow");
-		screen = Tap("FinishBtn", 60);
+		screen = Tap("BtnFinishNow", 60);
 
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Equal(1, UnitTrainingManager.GetUnit(16));
@@ -300,13 +300,13 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Equal(2, ObjectManager.Instance.tileObjects.Count(t => t.type == TileObject.Type.BUILDERS_HUT));
 	}
 
-	// The example village at town hall level 5, where two layouts are open.
+	// The example village at town hall level 5, where two layouts are open, with an army camp and a spell factory.
 	string StartAtTownHallFive()
 	{
 		JsonNode load = game.Reply("user_service.80.json");
 		load["gameState"]["Objects"]["tile0"]["ti"][3] = 5;
 		game.Reply("user_service.80.json", load);
-		return Start(600, 250, Camp);
+		return Start(600, 250, Camp, Factory);
 	}
 
 	// The layouts the game sent to the server: each SAVE of saveType LAYOUTS, the layout it holds read back.
@@ -472,7 +472,7 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Equal(300, HUDUser.Instance.GetWater());
 
 		string screen = Tap("CANCEL");
-		Assert.Contains(confirm + "Normal/Text", screen);
+		Assert.Contains(confirm + "Normal/Text \"Cancel the upgrade? Only half of its cost is given back.\"", screen);
 		screen = Click(confirm + "BtnCancel");
 		Assert.DoesNotContain(confirm, screen);
 		Assert.Contains(UI + "PanelPopup/UIObjectInfoPanel/Buttons/CANCEL", screen);
