@@ -96,7 +96,7 @@ public class ArmyShopEditTests : IDisposable
 	}
 
 	// Job 36: the main screen's buttons show their art, and each opens its screen: the shop, the treasure shop, the
-	// layouts, the settings and the achievements; each closes back to the village.
+	// layouts, the settings, the achievements, the inbox and the leaderboard; each closes back to the village.
 	[Fact]
 	public void MainScreenButtonsOpenTheirScreens()
 	{
@@ -131,6 +131,14 @@ public class ArmyShopEditTests : IDisposable
 
 		screen = Tap("BtnAchievements");
 		Assert.Contains(Popups + "PopupAchievements", screen);
+		Tap("DimBg");
+
+		screen = Tap("BtnInbox");
+		Assert.Contains(Popups + "PopupInbox", screen);
+		Tap("DimBg");
+
+		screen = Tap("BtnLeaderboard");
+		Assert.Contains(Popups + "PopupLeaderboard", screen);
 		Tap("DimBg");
 		Assert.Empty(EngineHost.Exceptions);
 	}
@@ -194,7 +202,8 @@ public class ArmyShopEditTests : IDisposable
 	}
 
 	// Jobs 28 and 44: the idle spell factory's "Create" opens its spells; the lightning spell chosen is queued ("1x"), its
-	// elixir spent and its brewing shown on the factory; the gems asked finish it: the spell is ready, the factory full.
+	// elixir spent and its brewing shown on the factory; the finish button pays the gems it shows: the spell is ready,
+	// the factory full.
 	[Fact]
 	public void SpellIsBrewedAndFinished()
 	{
@@ -214,8 +223,7 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains(popup + "Top/TopRight/BtnFinishNow/Label \"20\"", screen);
 		Assert.Contains(factory + "TrainingUnitIcon/TrainingUnitIconImage(Clone) [Training_Portrait_Bomb]", screen);
 
-		Tap("BtnFinishNow");
-		screen = Tap("FinishBtn", 60);
+		screen = Tap("BtnFinishNow", 60);
 
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Equal(1, UnitTrainingManager.GetUnit(16));
@@ -292,13 +300,13 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Equal(2, ObjectManager.Instance.tileObjects.Count(t => t.type == TileObject.Type.BUILDERS_HUT));
 	}
 
-	// The example village at town hall level 5, where two layouts are open.
+	// The example village at town hall level 5, where two layouts are open, with an army camp and a spell factory.
 	string StartAtTownHallFive()
 	{
 		JsonNode load = game.Reply("user_service.80.json");
 		load["gameState"]["Objects"]["tile0"]["ti"][3] = 5;
 		game.Reply("user_service.80.json", load);
-		return Start(600, 250, Camp);
+		return Start(600, 250, Camp, Factory);
 	}
 
 	// The layouts the game sent to the server: each SAVE of saveType LAYOUTS, the layout it holds read back.
@@ -464,7 +472,7 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Equal(300, HUDUser.Instance.GetWater());
 
 		string screen = Tap("CANCEL");
-		Assert.Contains(confirm + "Normal/Text", screen);
+		Assert.Contains(confirm + "Normal/Text \"Cancel the upgrade? Only half of its cost is given back.\"", screen);
 		screen = Click(confirm + "BtnCancel");
 		Assert.DoesNotContain(confirm, screen);
 		Assert.Contains(UI + "PanelPopup/UIObjectInfoPanel/Buttons/CANCEL", screen);
@@ -499,5 +507,30 @@ public class ArmyShopEditTests : IDisposable
 
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Equal(new[] { (30, 28), (31, 28), (32, 28) }, ObjectManager.Instance.tileObjects.OfType<Wall>().OrderBy(w => w.uId).Select(w => (w.startTile.xPos, w.startTile.yPos)).ToArray());
+	}
+
+	// Job 37: the action bar of a selected building shows its own buttons, each opening its screen: the laboratory's
+	// Research, the spell factory's Create spells.
+	[Fact]
+	public void ActionBarButtonsOpenTheirScreens()
+	{
+		Start(600, 250, Lab, Factory);
+		string bar = UI + "PanelPopup/UIObjectInfoPanel/Buttons/";
+		Select(TileObject.Type.LABORATORY);
+		string screen = Launcher.Screen();
+		Assert.Contains(bar + "INFO", screen);
+		Assert.Contains(bar + "RESEARCH", screen);
+		Assert.DoesNotContain(bar + "CREATE_SPELLS", screen);
+		screen = Tap("RESEARCH");
+		Assert.Contains(Popups + "PopupResearch/UpgradeList/Top/NoUpgrading/Label \"Research\"", screen);
+		Tap("DimBg");
+
+		Select(TileObject.Type.SPELL_FACTORY);
+		screen = Launcher.Screen();
+		Assert.Contains(bar + "CREATE_SPELLS", screen);
+		Assert.DoesNotContain(bar + "RESEARCH", screen);
+		screen = Tap("CREATE_SPELLS");
+		Assert.Contains(Popups + "PopupCreateSpells/CreateSpellPanel/Table/02_SpellReadyNum \"0/1\"", screen);
+		Assert.Empty(EngineHost.Exceptions);
 	}
 }
