@@ -130,6 +130,8 @@ public class InboxProfileTests : IDisposable
 		string screen = Launcher.Screen();
 		Assert.Contains("FlyText(Clone)/UILabel \"You have joined the clan Night Owls!\"", screen);
 		Assert.DoesNotContain("PopupInbox", screen);
+		EngineHost.RunFrames(300);
+		Assert.Empty(EngineHost.Exceptions);
 	}
 
 	// The village of the LOAD reply whose play-time check last passed an hour before the reply's time.
