@@ -209,8 +209,9 @@ public class ObjectManager : MonoBehaviour
 		TileObject tileObject = CacheTileObject.Instance.GetTileObject(type);
 		tileObject.transform.parent = transform;
 		tileObjects.Add(tileObject);
-		tileObject.Init(json, floor, state, handler, newBuilding, index);
+		// known before it is built: the last building to load ends the loading, and the clan castle is asked for then
 		Register(tileObject);
+		tileObject.Init(json, floor, state, handler, newBuilding, index);
 		return tileObject;
 	}
 
@@ -452,6 +453,16 @@ public class ObjectManager : MonoBehaviour
 		}
 
 		UniTouch touch;
+		// a row of walls picked up moves with the finger as one object
+		if (wallMover != null && wallMover.IsActive())
+		{
+			touch = wallMover.DoUpdate(elapsedSeconds, touches, numTouches, allowTouchMovement);
+			if (touch != null)
+			{
+				touchOut = touch;
+				return 0;
+			}
+		}
 		if (tempTileObject != null)
 		{
 			touch = tempTileObject.DoUpdate(elapsedSeconds, touches, numTouches, allowTouchMovement);
