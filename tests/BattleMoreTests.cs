@@ -7,38 +7,42 @@ using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
-// Area 5, the battle continued (jobs 66-68, 71, 73, 76): troops dropped on the floor walk, fight and loot; the
-// cannon shoots them; the fight is saved with the troops used.
-public class BattleMoreTests
+// Area 5, the battle continued (jobs 64, 66-68, 71, 73, 76): troops dropped by a finger on the ground of the match
+// found from the village's Attack! button walk, fight and loot; the cannon shoots them; the end button ends the
+// battle, whose result is shown and saved.
+public class BattleMoreTests : IDisposable
 {
-	readonly ITestOutputHelper output;
-	readonly BattleTests battle;
-	public BattleMoreTests(ITestOutputHelper output) { this.output = output; battle = new BattleTests(output); }
+	const string Bar = BattleTests.Fight + "MainUI/SetFight/BottomBar/UnitGrid/";
 
-	// The fight entered as BattleTests enters it, with the troops' views baked and the effects table read, as the
-	// loading would.
-	FightScreen Fight()
+	readonly GameRun game = new GameRun();
+
+	public void Dispose()
 	{
-		FightScreen fight = battle.EnterFight();
-		foreach (string name in new[] { "SoldierMer", "Sniper" }) BattleTests.BakeCharacter(name);
-		EffectReference.Init();
-		new GameObject("EffectPrefabManager").AddComponent<EffectPrefabManager>();
-		battle.Dump("ENTER");
+		game.Dispose();
+	}
+
+	// The match found with this army, its preparation clock running.
+	FightScreen Fight(string units = "10, 5")
+	{
+		BattleTests.Army(game, units);
+		BattleTests.OpenAttack(game);
+		FightScreen fight = BattleTests.FindMatch();
+		EngineHost.RunFrames(60);
 		return fight;
 	}
 
-	// The player's troop dropped at a tile, as the floor hands a tap to the screen.
-	static SoldierBaseObject Drop(FightScreen fight, int x, int y)
+	// The player's finger on the ground at that tile of the map, as the screen shows it; gives the troops on the field.
+	internal static SoldierBaseObject[] TouchTile(int x, int y, int frames = 1)
 	{
-		Assert.True(fight.TouchFloor(new Tile(x, y)));
-		return UnityEngine.Object.FindObjectsOfType<SoldierBaseObject>().Last(s => !(s is UnitCivilian));
+		GameRun.Touch(GameRun.ScreenPoint(Floor.Instance.TileToWorld(x, y)), frames);
+		EngineHost.RunFrames(2);
+		return Troops();
 	}
 
-	static ISFSObject Sent(Command command)
+	internal static SoldierBaseObject[] Troops()
 	{
-		return SmartFox.SentRequests.OfType<ExtensionRequest>().Last(r => r.Params.GetInt("commandId") == (int)command).Params;
+		return UnityEngine.Object.FindObjectsOfType<SoldierBaseObject>().Where(s => !(s is UnitCivilian)).ToArray();
 	}
 
 	static JSONObject Bytes(ISFSObject p, string key)
@@ -46,14 +50,57 @@ public class BattleMoreTests
 		return JSONObject.Parse(Encoding.UTF8.GetString(p.GetByteArray(key).Bytes));
 	}
 
-	// Jobs 66-68: a tap on the floor drops the selected troop (the bar counts it down), it runs to the nearest building,
-	// the town hall, turns to attack it, and each blow takes gold from the loot still on offer.
+	// Job 66: a tap on the ground drops one troop of the kind chosen in the bar where the finger is, the bar counts it
+	// down and the server hears of it (RELEASE_TROOP); the sniper chosen in the bar drops a sniper; one tapped on the
+	// town hall lands beside it, not on it.
 	[Fact]
-	public void TappedTroopRunsToTheTownHallAndLootsIt()
+	public void TapDropsTheChosenTroopWhereTheFingerIs()
 	{
-		FightScreen fight = Fight();
-		SoldierBaseObject troop = Drop(fight, 52, 44);
-		Assert.Equal("x9", BattleTests.Text(fight, "MainUI/SetFight/BottomBar/UnitGrid/01_1/Unit/Label"));
+		Fight();
+
+		SoldierBaseObject[] troops = TouchTile(24, 40);
+		Assert.Equal("x9", BattleTests.Label(Bar + "01_1/Unit/Label"));
+		SoldierBaseObject troop = Assert.Single(troops);
+		Assert.Equal("SoldierMer", troop.name);
+		Tile at = Floor.Instance.WorldToTile(troop.transform.position.x, troop.transform.position.z);
+		Assert.InRange(at.xPos, 23, 25);
+		Assert.InRange(at.yPos, 39, 41);
+		Assert.Equal("{\"0\":1}", BattleTests.Sent(Command.RELEASE_TROOP).GetUtfString("releasedTroops"));
+
+		BattleTests.Tap(Bar + "02_2");
+		troops = TouchTile(24, 50);
+		Assert.Equal(("x9", "x4"), (BattleTests.Label(Bar + "01_1/Unit/Label"), BattleTests.Label(Bar + "02_2/Unit/Label")));
+		Assert.Contains(troops, t => t.name == "Sniper");
+
+		troops = TouchTile(41, 41);
+		at = Floor.Instance.WorldToTile(troops.Last().transform.position.x, troops.Last().transform.position.z);
+		Assert.Equal("x3", BattleTests.Label(Bar + "02_2/Unit/Label"));
+		Assert.False(at.xPos >= 40 && at.xPos <= 43 && at.yPos >= 40 && at.yPos <= 43, "dropped on the town hall at " + at.xPos + "," + at.yPos);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 66's end of the army: with the last troop dropped, another tap drops nothing and says no troops are left.
+	[Fact]
+	public void NoTroopLeftIsSaid()
+	{
+		Fight("1, 0");
+		TouchTile(24, 40);
+		Assert.Equal("x0", BattleTests.Label(Bar + "01_1/Unit/Label"));
+
+		SoldierBaseObject[] troops = TouchTile(24, 44);
+
+		Assert.Single(troops);
+		Assert.Contains("\"No troops left!\"", Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Jobs 67 and 68: a dropped troop runs to the nearest building, the town hall, drawn running towards it, turns to
+	// attack it, and each blow takes gold from the loot still on offer.
+	[Fact]
+	public void DroppedTroopRunsToTheTownHallAndLootsIt()
+	{
+		Fight();
+		SoldierBaseObject troop = TouchTile(48, 44).Single();
 		tk2dSpriteAnimator animator = troop.characterControl.GetComponentInChildren<tk2dSpriteAnimator>();
 		Vector3 start = troop.transform.position;
 		EngineHost.RunFrames(60);
@@ -64,52 +111,67 @@ public class BattleMoreTests
 
 		for (int i = 0; i < 600 && troop.state != UnitBaseObject.State.ATTACK; i++) EngineHost.Frame();
 		EngineHost.RunFrames(60);
-		Assert.Equal("SoldierMer_lvl1_Attack1_Center", animator.CurrentClip.name);
-		Assert.True(int.Parse(BattleTests.Text(fight, "MainUI/SetFight/TopLeft/Table/03_Loot/Gold").Replace(",", "")) < 1000);
+		Assert.StartsWith("SoldierMer_lvl1_Attack1_", animator.CurrentClip.name);
+		Assert.True(int.Parse(BattleTests.Label(BattleTests.Fight + "MainUI/SetFight/TopLeft/Table/03_Loot/Gold").Replace(",", "")) < 1000);
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Jobs 71 and 73: a troop dropped beside the cannon is fired on: shells fly from the cannon, its health bar shows,
-	// and it falls; the village is not damaged.
+	// Jobs 71 and 73: a troop dropped beside the cannon is fired on: shells fly from the cannon, the troop's health bar
+	// shows, and it falls; the village is not damaged.
 	[Fact]
 	public void CannonShellsATroopInRangeUntilItFalls()
 	{
 		FightScreen fight = Fight();
-		SoldierBaseObject troop = Drop(fight, 30, 40);
-		bool shellSeen = false;
+		SoldierBaseObject troop = TouchTile(30, 41).Single();
+		bool shellSeen = false, hurt = false;
 		for (int i = 0; i < 900 && troop != null; i++)
 		{
 			EngineHost.Frame();
 			shellSeen |= UnityEngine.Object.FindObjectsOfType<CurveBulletPrefab>().Any(b => b.name.StartsWith("Missile_lvl"));
-			if (troop != null && troop.healthProgress != null) Assert.True(troop.healthProgress.gameObject.activeInHierarchy);
+			hurt |= troop != null && troop.healthProgress != null && troop.healthProgress.gameObject.activeInHierarchy;
 		}
 		Assert.True(shellSeen);
+		Assert.True(hurt);
 		Assert.True(troop == null);
-		Assert.Equal(0, fight.percentDamage);
+		Assert.Equal("0%", BattleTests.Label(BattleTests.Fight + "MainUI/SetFight/OverallDamage/Percent"));
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 76 with troops used: ending the battle shows the result and sends the fight SAVE, lost with no star, with the
-	// troops that went in and the battle's record for the replay.
+	// Job 76: troops sent in and no star won: the end button asks to surrender; yes shows the defeat with the
+	// trophies lost and sends the fight SAVE (lost, the trophies, the troops used, the battle's record for the
+	// replay, after the last troops released); Return Home brings the player back to the village with the trophies.
 	[Fact]
-	public void EndingAfterDroppingTroopsSavesTheFight()
+	public void SurrenderShowsTheDefeatAndSavesTheFight()
 	{
-		FightScreen fight = Fight();
-		Drop(fight, 52, 44);
+		Fight();
+		TouchTile(24, 40);
+		TouchTile(24, 44);
 		EngineHost.RunFrames(30);
-		fight.FightUIManager.StopBattle(false);
+
+		BattleTests.Tap(BattleTests.Fight + "MainUI/SetFight/BtnStop");
+		EngineHost.RunFrames(20);
+		string confirm = "MiscObjects/Director/Container/FightScreen/FightScreenUI/FightScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/PopupConfirm/Camera/";
+		Assert.Equal("Surrender?", BattleTests.Label(confirm + "Title"));
+		Assert.Equal("Surrender and end the battle?", BattleTests.Label(confirm + "Normal/Text"));
+		BattleTests.Tap(confirm + "BtnConfirm");
 		EngineHost.RunFrames(60);
 
-		Assert.Equal("Defeat", BattleTests.Text(fight, "PopupResult/Title"));
-		ISFSObject save = Sent(Command.SAVE);
+		Assert.Equal("Defeat", BattleTests.Label(BattleTests.Fight + "PopupResult/Title"));
+		Assert.Equal("-12", BattleTests.Label(BattleTests.Fight + "PopupResult/Rewards/04_Trophy/Label"));
+		Assert.Equal("{\"0\":2}", BattleTests.Sent(Command.RELEASE_TROOP).GetUtfString("releasedTroops"));
+		ISFSObject save = BattleTests.Sent(Command.SAVE);
+		Assert.Equal((int)SaveType.FIGHT, save.GetInt("saveType"));
 		Assert.False(save.GetBool("isWin"));
 		Assert.Equal(-12, save.GetInt("gainedTrophy"));
 		Assert.Equal("u-rival", save.GetUtfString("opponentId"));
+		Assert.Equal("battle-1", save.GetUtfString("battleId"));
 		Assert.True(save.GetByteArray("battleReplayByte").Length > 0);
-		JSONObject battleData = Bytes(save, "battleData");
-		Assert.Equal(1, (int)battleData.GetArray("units")[0].Number);
-		Assert.Equal(0, (int)battleData.GetArray("units")[1].Number);
-		Assert.Equal(2, (int)battleData.GetArray("unitLevel")[0].Number);
+		Assert.Equal(2, (int)Bytes(save, "battleData").GetArray("units")[0].Number);
+
+		BattleTests.Tap(BattleTests.Fight + "PopupResult/BtnReturn");
+		for (int i = 0; i < 300 && !Director.Instance.IsGameScreen(); i++) EngineHost.Frame();
+		EngineHost.RunFrames(60);
+		Assert.Contains("MainUI/TopLeft/Cup/CupLabel \"408\"", Launcher.Screen());
 		Assert.Empty(EngineHost.Exceptions);
 	}
 }

@@ -32,10 +32,21 @@ public class BattleTests : IDisposable
 	internal static void Army(GameRun game, string units = "10, 5", int gold = -1, string campaigns = null)
 	{
 		JsonNode load = game.Reply("user_service.80.json");
-		load["gameState"]["Units"] = JsonNode.Parse("{\"units\": [" + units + "], \"levels\": [1, 1, 1, 1, 1]}");
+		load["gameState"]["Units"] = JsonNode.Parse("{\"units\": [" + units + "], \"levels\": [" + string.Join(", ", Enumerable.Repeat(1, 25)) + "]}");
 		if (gold >= 0) load["gameState"]["HUD"]["hInfo"][2] = gold;
 		if (campaigns != null) load["gameState"]["Campaigns"] = JsonNode.Parse("{\"campaignData\": [" + campaigns + "]}");
 		game.Reply("user_service.80.json", load);
+	}
+
+	// The example opponent's village (the LOAD_OPPONENT reply's buildings) with these buildings added.
+	internal static void Opponent(GameRun game, params string[] buildings)
+	{
+		JsonNode match = game.Reply("user_service.82.json");
+		JsonNode objects = match["gameState"]["Objects"];
+		int n = (int)objects["nTiles"];
+		foreach (string building in buildings) objects["tile" + n++] = JsonNode.Parse(building);
+		objects["nTiles"] = n;
+		game.Reply("user_service.82.json", match);
 	}
 
 	// The player starts the game and taps the village's Attack! button.
@@ -289,61 +300,5 @@ public class BattleTests : IDisposable
 		Assert.Equal("The Outpost", Label(Fight + "MainUI/SetFight/TopLeft/Table/01_Name"));
 		Assert.Equal("500", Label(Fight + "MainUI/SetFight/TopLeft/Table/03_Loot/Gold"));
 		Assert.Equal("x10", Label(Fight + "MainUI/SetFight/BottomBar/UnitGrid/01_1/Unit/Label"));
-	}
-
-	// (to go: the fight entered by code, still used by BattleMoreTests and BattleRestTests)
-	internal static string Data(string name)
-	{
-		return File.ReadAllText(Path.Combine(TestEngine.Repo, "tests", "data", "battle", name));
-	}
-
-	// The game started and signed in, the player's village data (tests/data/battle/player.json) loaded as the LOAD
-	// reply loads it, then the opponent found by LOAD_OPPONENT_DATA handed to the fight screen as UICampaign hands it.
-	internal FightScreen EnterFight(string opponentFile = "opponent.json")
-	{
-		string data = TestEngine.Fresh();
-		MyPoolManager.alreadyInit = false;   // the pools went with the old engine: a new start makes them again
-		string replies = Path.Combine(data, "replies");
-		Directory.CreateDirectory(replies);
-		foreach (string f in Directory.GetFiles(Path.Combine(TestEngine.Repo, "Launcher", "replies"))) File.Copy(f, Path.Combine(replies, Path.GetFileName(f)));
-		Launcher.Start(EngineHost.ResourcesRoot, data, replies);
-		for (int i = 0; i < 300 && (SFSConnector.Self == null || !SFSConnector.Self.IsLoggedIn()); i++) EngineHost.Frame();
-		EngineHost.RunFrames(5);
-		Dump("START");
-		foreach (string name in new[] { "Ibrahim", "Turki", "Mohammed" }) BakeCharacter(name);
-		AudioReference.Init();   // the sounds table, which the loading does not read yet
-		AccountManager.userId = "u-me";
-		AccountManager.username = "Chief";
-		SFSConnector.serverTime = new DateTime(2026, 1, 1, 12, 0, 0);
-		UnityEngine.Object.FindObjectOfType<GameData>().LoadData(JSONObject.Parse(Data("player.json")));
-		// the village's UI, which the fight reaches through UIManager.Instance, put away as leaving the village does
-		UIManager village = MyPoolManager.Spawn("GameScreenUIPhone").GetComponent<UIManager>();
-		village.Init();
-		village.CancelInvoke();
-		village.gameObject.SetActive(false);
-		EngineHost.RunFrames(2);
-		Dump("VILLAGE");
-		SmartFox.SentRequests.Clear();
-		FightScreen.SetOpponent(JSONObject.Parse(Data(opponentFile)), "u-rival", "Rival", 5, "", "", 0, 900, 1000, 1000, 0, false, 0, 0, 0, 1, null, new[] { 10, 20, 30, -12 });
-		Director.Instance.SetScreen((int)Director.ScreenType.FIGHT);
-		EngineHost.RunFrames(5);
-		return (FightScreen)Director.Instance.CurrentScreen;
-	}
-
-	// The villagers of a fight not yet among the launcher's characters: their animation library registered and their
-	// animators found, as the editor bakes them.
-	internal static void BakeCharacter(string name)
-	{
-		string folder = "Prefabs/Units/" + name;
-		SpriteAnimationManager.Instance.AddToUnit(name + "_SA_lvl1", Resources.Load<tk2dSpriteAnimation>(folder + "/" + name + "_SA_lvl1"), folder);
-		GameObject animator = Resources.Load<GameObject>(folder + "/Animator_lvl1");
-		animator.GetComponent<SpriteAnimationCache>().FindAnimators(animator);
-		GameObject character = Resources.Load<GameObject>("Prefabs/Screens/Common/Characters/" + name);
-		character.GetComponent<DortefenCharacter>().shadows = character.GetComponentsInChildren<ShadowClient>();
-	}
-
-	internal static string Text(FightScreen fight, string path)
-	{
-		return fight.transform.Find("FightScreenUI/FightScreenUI/Camera/Anchor/Panel/" + path).GetComponent<UILabel>().text;
 	}
 }

@@ -451,6 +451,11 @@ public class ObjectManager : MonoBehaviour
 			floor.CalculateCurrentTouchInWorld(touches[0]);
 			TileObject.touchTile = floor.WorldToTile(touches[0]);
 		}
+		if (Director.Instance.IsFightScreen())
+		{
+			// in a fight no building takes the finger: the floor drops the troop or spell there, or shows it cannot
+			TileObject.touchTile = null;
+		}
 
 		UniTouch touch;
 		if (tempTileObject != null)
@@ -797,6 +802,8 @@ public class ObjectManager : MonoBehaviour
 			fightScreen.lootableWater += tileObjects[i].GetLootableWaterAmount();
 			fightScreen.lootableDarkWater += tileObjects[i].GetLootableDarkWaterAmount();
 		}
+		// and the ground around the buildings, where no troop may be dropped
+		CalculateSurroundBlocks();
 		return maxConnectedWalls;
 	}
 
