@@ -26,6 +26,7 @@ public class ArmyShopEditTests : IDisposable
 	public void Dispose()
 	{
 		game.Dispose();
+		ChapterManager.Reset();
 	}
 
 	// The example village with these buildings added to its LOAD reply, this elixir and these gems; started, the sign-in
@@ -61,7 +62,7 @@ public class ArmyShopEditTests : IDisposable
 	static void Select(TileObject.Type type)
 	{
 		TileObject building = ObjectManager.Instance.tileObjects.First(t => t.type == type);
-		GameRun.Touch(GameRun.ScreenPoint(building.transform.position));
+		GameRun.Touch(GameRun.ScreenPoint(building));
 		EngineHost.RunFrames(10);
 	}
 
@@ -327,7 +328,6 @@ public class ArmyShopEditTests : IDisposable
 
 		Tap("BtnCopyLayout");
 		screen = Click(popup + "Layouts/Layout2");
-		System.IO.File.WriteAllText("/tmp/wt16-t.txt", screen + string.Join("\n", EngineHost.Exceptions));
 
 		Assert.Empty(EngineHost.Exceptions);
 		VillageLayout.LayoutMap copy = SentLayouts().Single();
@@ -366,7 +366,6 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains(UI + "Panel/EditVillageUI/Bottom/ScrollView/Grid/0024_01/Quantity \"x1\"", screen);
 		Assert.Contains(UI + "Panel/EditVillageUI/Bottom/BtnSave/Label \"Finish later\"", screen);
 		screen = Click(UI + "Panel/EditVillageUI/Bottom/BtnSave", 60);
-		System.IO.File.WriteAllText("/tmp/wt16-t3.txt", screen + string.Join("\n", EngineHost.Exceptions));
 
 		Assert.Empty(EngineHost.Exceptions);
 		VillageLayout.LayoutMap saved = SentLayouts().Last();
@@ -375,5 +374,130 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains("FlyText(Clone)/UILabel \"Layout saved!\"", screen);
 		Assert.Contains(popup + "Layouts/Layout2/Empty \"Empty\"", screen);
 		Assert.Equal((30, 30), (camp.startTile.xPos, camp.startTile.yPos));
+	}
+
+	// Jobs 42, 26 and 25: the selected barrack's Train opens its troops with their prices; three barbarians tapped are
+	// queued ("3x", the title counting the camp room 3/20) for 75 elixir; trained over their minute they walk to the army
+	// camp, whose Info lists them beside its empty boxes.
+	[Fact]
+	public void TroopsQueuedInTheBarrackEndInTheCamp()
+	{
+		Start(600, 250, Camp, Barrack);
+		string popup = Popups + "PopupTraining/";
+		Select(TileObject.Type.BARRACK);
+		string screen = Tap("TRAIN_TROOPS");
+		Assert.Contains(popup + "CreateUnitPanel/BarrackUnitList/00_0/MatchRequire/Price/Label \"25\"", screen);
+		Tap("00_0", 2);
+		Tap("00_0", 2);
+		screen = Tap("00_0");
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(popup + "TitleBackground/Title \"Train troops (3/20)\"", screen);
+		Assert.Contains(popup + "CreateUnitPanel/BarrackUnitList/00_0/MatchRequire/TrainingNumLabel \"3x\"", screen);
+		Assert.Contains(popup + "CreateUnitPanel/Top/TopRight/TotalTimeCountLabel \"58s\"", screen);
+		Assert.Equal(525, HUDUser.Instance.GetWater());
+
+		Tap("DimBg");
+		EngineHost.RunFrames(1900);
+		screen = Launcher.Screen();
+		Assert.Equal(3, screen.Split('\n').Count(l => l.StartsWith("MiscObjects/Director/Container/GameScreen/Units/SoldierMer/Animator_lvl1")));
+		Assert.Equal(3, UnitTrainingManager.GetUnit(0));
+
+		Select(TileObject.Type.ARMY_CAMP);
+		screen = Tap("INFO");
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Popups + "PopupInfo/ListInfo/ListItem/0_BARBARIAN/NumLabel \"x3\"", screen);
+		Assert.Equal(14, screen.Split('\n').Count(l => l.StartsWith(Popups + "PopupInfo/ListInfo/ListItem/Box/Background [PopupInfo_EmptySlot]")));
+	}
+
+	// Jobs 91 and 92: a new player's tutorial asks for a cannon with an arrow on the shop; the shop opens on the
+	// defences with the arrow on the cannon's card; the cannon bought and placed moves the tutorial on to finishing it.
+	[Fact]
+	public void TutorialsCannonStepGoesThroughTheShop()
+	{
+		JsonNode login = game.Reply("login.json");
+		login["isNewUser"] = true;
+		login["userId"] = "new-1";
+		login["locale"] = "en";
+		login["shieldActiveTime"] = "null";
+		game.Reply("login.json", login);
+		System.IO.File.Delete(System.IO.Path.Combine(game.replies, "user_service.80.json"));
+		game.Play();
+		Tap("Bubble", 5);
+		UICamera.Type(UIPopup.Instance.popup1stStart.transform.Find("Input").gameObject, "Saladin");
+		Tap("BtnContinue", 5);
+		string bubble = "MiscObjects/Director/Container/GameScreen/ChapterManager/Tutorial/Left/Bubble/Label";
+
+		string screen = Tap("Bubble");
+		Assert.Contains(bubble + " \"Open the shop and buy a cannon.\"", screen);
+		Assert.Contains(HUD + "BottomRight/BtnShop/Animation/Background/HintArrow/HintArrow [HintArrow]", screen);
+		screen = Tap("BtnShop");
+		Assert.Contains(UI + "Panel/UIShopDefenses/Anchor/Container/Panel/00_CANNON/Display/FrontDisplay/BuildingIcon/HintArrow/HintArrow [HintArrow]", screen);
+		Assert.DoesNotContain(HUD + "BottomRight/BtnShop/Animation/Background/HintArrow", screen);
+
+		Tap("00_CANNON");
+		TileObject cannon = ObjectManager.Instance.currentObject;
+		Assert.Equal(TileObject.Type.CANNON, cannon.type);
+		UICamera.Click(cannon.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.True(cannon.isInConstruction);
+		Assert.Contains(bubble + " \"Tap the cannon and finish it now.\"", screen);
+	}
+
+	// Job 53: cancelling a gold mine's upgrade asks first; the box's Cancel keeps the upgrade going, its Confirm stops it
+	// and gives half the elixir back.
+	[Fact]
+	public void ConfirmBoxAsksBeforeCancellingAnUpgrade()
+	{
+		Start(600, 250);
+		string confirm = Popups + "PopupConfirm/Camera/";
+		TileObject mine = ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.GOLD_MINE);
+		// the first tap collects what the mine holds, the second selects it
+		Select(TileObject.Type.GOLD_MINE);
+		Select(TileObject.Type.GOLD_MINE);
+		Tap("UPGRADE_ELIXIR");
+		Tap("UpgradeBtn");
+		Assert.True(mine.isUpgrading);
+		Assert.Equal(300, HUDUser.Instance.GetWater());
+
+		string screen = Tap("CANCEL");
+		Assert.Contains(confirm + "Normal/Text", screen);
+		screen = Click(confirm + "BtnCancel");
+		Assert.DoesNotContain(confirm, screen);
+		Assert.Contains(UI + "PanelPopup/UIObjectInfoPanel/Buttons/CANCEL", screen);
+		Assert.True(mine.isUpgrading);
+		Assert.Equal(300, HUDUser.Instance.GetWater());
+
+		Tap("CANCEL");
+		screen = Click(confirm + "BtnConfirm", 60);
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.False(mine.isUpgrading);
+		Assert.Equal(450, HUDUser.Instance.GetWater());
+	}
+
+	// Job 31: a wall of a row of three, selected, offers to select its row; the row selected shows the arrows to move
+	// it, and dragged three tiles along it goes there whole, each wall at its new tile.
+	[Fact]
+	public void WallRowIsSelectedAndMoved()
+	{
+		Start(600, 250, Enumerable.Range(0, 3).Select(i => "{\"ty\": 7, \"uId\": \"w-" + i + "\", \"ti\": [" + (30 + i) + ", 25, 4, 1, false, \"null\"]}").ToArray());
+		Wall first = (Wall)ObjectManager.Instance.tileObjects.First(t => t.uId == "w-0");
+		GameRun.Touch(GameRun.ScreenPoint(first));
+		EngineHost.RunFrames(10);
+		string screen = Tap("SELECT_ROW");
+		Assert.Contains(Village + "WallMover/DirectionArrows/NE [DirectionArrow_NE]", screen);
+		Assert.Contains(UI + "PanelPopup/UIObjectInfoPanel/Buttons/ROTATE_ROW", screen);
+
+		Vector2 from = GameRun.ScreenPoint(first);
+		Vector2 to = GameRun.ScreenPoint(Floor.Instance.TileToWorld(new Tile(30, 28)));
+		GameRun.Drag(from, to, 20);
+		EngineHost.RunFrames(30);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(new[] { (30, 28), (31, 28), (32, 28) }, ObjectManager.Instance.tileObjects.OfType<Wall>().OrderBy(w => w.uId).Select(w => (w.startTile.xPos, w.startTile.yPos)).ToArray());
 	}
 }
