@@ -400,4 +400,133 @@ public class ClanTests : IDisposable
 		Assert.Equal("c-77", AccountManager.clanId);
 		Assert.Empty(EngineHost.Exceptions);
 	}
+
+	// The player taps the clan castle in the village (unless its action bar shows already), and then a button of the bar.
+	void CastleButton(string button)
+	{
+		if (!UIObjectInfo.Instance.IsShowing(ObjectManager.Instance.clanCastle))
+		{
+			GameRun.Touch(GameRun.ScreenPoint(ObjectManager.Instance.clanCastle));
+			EngineHost.RunFrames(10);
+		}
+		GameRun.Tap(button);
+		EngineHost.RunFrames(30);
+	}
+
+	// Jobs 79, 80 and 84: a player with no clan opens the castle's Clan popup on Create Clan, with Join and Search tabs; the
+	// Join tab lists the open clans; one is viewed and joined.
+	[Fact]
+	public void CastleClanButtonListsOpenClansToJoin()
+	{
+		Village("");
+		GameRun.Tap("BtnCancel");
+		EngineHost.RunFrames(30);
+		CastleButton("CLAN");
+		string screen = Launcher.Screen();
+		Assert.Contains(Popup + "Tabs/1_Tab_CLAN_CASTLE_CREATE_CLAN/Background [Global_Window_TabActive]", screen);
+		Assert.Contains(Popup + "Tabs/0_Tab_CLAN_CASTLE_JOIN_CLAN/Label \"Join Clan\"", screen);
+		Assert.Contains(Popup + "Tabs/2_Tab_CLAN_CASTLE_SEARCH_CLAN/Label \"Search Clans\"", screen);
+		Assert.Contains(Popup + "ClanContent/BtnConfirm/Cost \"40,000\"", screen);
+
+		GameRun.Tap("0_Tab_CLAN_CASTLE_JOIN_CLAN");
+		EngineHost.RunFrames(30);
+		Assert.NotNull(Sent((int)Command.LIST_PUBLIC_CLANS));
+		Transform rows = UIClan.Instance.transform.Find("JoinClanContent/Table");
+		Assert.Equal(new[] { "Desert Hawks 4/50 4420", "Sand Storm 8/50 950" }, rows.Cast<Transform>().OrderBy(r => r.name)
+			.Select(r => r.Find("ClanName").GetComponent<UILabel>().text + " " + r.Find("Members").GetComponent<UILabel>().text + " " + r.Find("Trophies").GetComponent<UILabel>().text).ToArray());
+
+		UICamera.Click(rows.Cast<Transform>().OrderBy(r => r.name).First().gameObject);
+		EngineHost.RunFrames(30);
+		Assert.Equal("c-77", Sent((int)Command.LOAD_CLAN).GetUtfString("clanId"));
+		GameRun.Tap("BtnJoin");
+		EngineHost.RunFrames(90);
+		Assert.Equal("c-77", Sent((int)Command.JOIN_CLAN).GetUtfString("clanId"));
+		Assert.Contains("FlyText(Clone)/UILabel \"You are now a member of Desert Hawks!\"", Launcher.Screen());
+		Assert.Equal("c-77", AccountManager.clanId);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 80: the castle's Create Clan form refuses an empty name; with a name and the gold it creates the clan: CREATE_CLAN
+	// goes out, 40,000 gold is spent, the game says so, the popup shows the new clan and its name goes over the castle.
+	[Fact]
+	public void ClanIsCreatedWithAName()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["HUD"]["hInfo"][2] = 41000;
+		JsonNode objects = load["gameState"]["Objects"];
+		int n = (int)objects["nTiles"];
+		for (int i = 0; i < 7; i++)
+		{
+			objects["tile" + n++] = JsonNode.Parse("{\"ty\":16,\"uId\":\"gs-" + i + "\",\"ti\":[" + (16 + 4 * i) + ",24,1,3,false,\"null\"]}");
+		}
+		objects["nTiles"] = n;
+		game.Reply("user_service.80.json", load);
+		JsonNode login = game.Reply("clan_service.31.json");
+		login["clanName"] = "oasis riders";
+		game.Reply("clan_service.31.json", login);
+		Village("");
+		GameRun.Tap("BtnCancel");
+		EngineHost.RunFrames(30);
+		CastleButton("CLAN");
+		GameRun.Tap("BtnConfirm");
+		EngineHost.RunFrames(5);
+		Assert.Contains("FlyText(Clone)/UILabel \"Enter a name for your clan!\"", Launcher.Screen());
+		Assert.Null(Sent((int)Command.CREATE_CLAN));
+
+		UICamera.Type(GameObject.Find("InputName"), "oasis riders");
+		GameRun.Tap("BtnConfirm");
+		EngineHost.RunFrames(60);
+		Assert.Equal("oasis riders", Sent((int)Command.CREATE_CLAN).GetUtfString("name"));
+		Assert.Equal(1000, HUDUser.Instance.GetGold());
+		string screen = Launcher.Screen();
+		Assert.Contains("FlyText(Clone)/UILabel \"Your clan has been created!\"", screen);
+		Assert.Contains(Popup + "Tabs/0_Tab_CLAN_CASTLE_MY_CLAN/Background [Global_Window_TabActive]", screen);
+		Assert.Equal("c-90", AccountManager.clanId);
+		Assert.Contains(Castle + "ClanCastle/ClanName/UILabel \"oasis riders\"", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 87: a member asks the clan for troops from the castle with a message (REQUEST_CLAN_TROOPS); the castle then
+	// offers Request Now, which pays gems to ask again at once (PAY_REQUEST_CLAN_TROOPS_NOW).
+	[Fact]
+	public void MemberRequestsTroopsFromTheCastle()
+	{
+		Village("c-77", ClanRole.MEMBER);
+		GameRun.Tap("BtnCancel");
+		EngineHost.RunFrames(30);
+		CastleButton("REQUEST_TROOPS");
+		Assert.Equal("Could you help me with troops?", GameObject.Find(Confirm + "Input").GetComponent<UIInput>().value);
+		UICamera.Type(GameObject.Find(Confirm + "Input"), "archers please");
+		UICamera.Click(GameObject.Find(Confirm + "BtnConfirm"));
+		EngineHost.RunFrames(30);
+		Assert.Equal("archers pleaseeom", Sent((int)Command.REQUEST_CLAN_TROOPS).GetUtfString("message"));
+
+		CastleButton("REQUEST_NOW");
+		int gems = int.Parse(GameObject.Find(UI + "PanelPopup/Popup/UIPopup/PopupNotEnough/Camera/FinishNow/FinishBtn/Label").GetComponent<UILabel>().text);
+		Assert.True(gems > 0);
+		JsonNode paid = game.Reply("clan_service.43.json");
+		paid["gem"] = gems;
+		game.Reply("clan_service.43.json", paid);
+		GameRun.Tap("FinishBtn");
+		EngineHost.RunFrames(30);
+		Assert.Equal(gems, Sent((int)Command.PAY_REQUEST_CLAN_TROOPS_NOW).GetInt("gem"));
+		Assert.Equal(250 - gems, HUDUser.Instance.GetGem());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 87: the leader writes to the whole clan from the castle's Send Mail (CLAN_MESSAGE).
+	[Fact]
+	public void LeaderSendsClanMail()
+	{
+		Village();
+		GameRun.Tap("BtnCancel");
+		EngineHost.RunFrames(30);
+		CastleButton("SEND_MAIL");
+		UICamera.Type(GameObject.Find(Confirm + "Input"), "war on friday");
+		UICamera.Click(GameObject.Find(Confirm + "BtnConfirm"));
+		EngineHost.RunFrames(30);
+		ISFSObject mail = Sent((int)Command.CLAN_MESSAGE);
+		Assert.Equal(("war on fridayeom", "c-77"), (mail.GetUtfString("message"), mail.GetUtfString("clanId")));
+		Assert.Empty(EngineHost.Exceptions);
+	}
 }

@@ -446,7 +446,8 @@ public class UIObjectInfo : MonoBehaviour
 				UIPopup.Instance.SetContent(UIPopup.PopupType.REQUEST_TROOPS, null, new object[] { obj });
 				break;
 			case ButtonType.REQUEST_NOW:
-				UIPopup.Instance.SetContent(UIPopup.PopupType.REQUEST_NOW, null, new object[] { obj });
+				// the gems that the rest of the castle's wait costs (UIPopupRequestNow shows them)
+				UIPopup.Instance.SetContent(UIPopup.PopupType.REQUEST_NOW, null, new object[] { UIShop.CalcTimeToGem(ClanCastle.GetRemainTimeToNextRequest()) });
 				break;
 			case ButtonType.SEND_MAIL:
 				UIPopup.Instance.SetContent(UIPopup.PopupType.SEND_MAIL_CONFIRM, null, new object[] { obj });
