@@ -128,7 +128,7 @@ public class InboxProfileTests : IDisposable
 		ISFSObject accept = Sent(Command.ACCEPT_CLAN_INVITE).Single();
 		Assert.Equal(("clan-7", "other-4"), (accept.GetUtfString("clanId"), accept.GetUtfString("inviterId")));
 		string screen = Launcher.Screen();
-		Assert.Contains("FlyText(Clone)/UILabel \"You have joined the clan Night Owls!\"", screen);
+		Assert.Contains("FlyText(Clone)/UILabel \"You have joined Night Owls!\"", screen);
 		Assert.DoesNotContain("PopupInbox", screen);
 		EngineHost.RunFrames(300);
 		Assert.Empty(EngineHost.Exceptions);
