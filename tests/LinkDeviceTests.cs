@@ -1,0 +1,126 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Sfs2X;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using UnityEngine;
+using Xunit;
+
+// Job 49, Link Device, as a player signed in to Google Play (the account of the test's google_account.json, signed in
+// from Settings): the old device shows the code of the GET_LINK_CODE reply, the new device loads a village by that code.
+public class LinkDeviceTests : IDisposable
+{
+	const string Popups = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/";
+	const string Link = Popups + "PopupLinkDevice/";
+
+	readonly GameRun game = new GameRun();
+
+	public void Dispose()
+	{
+		game.Dispose();
+	}
+
+	// The user_service requests of that command that the game sent.
+	static ISFSObject[] Sent(Command command)
+	{
+		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).Where(p => p.GetInt("commandId") == (int)command).ToArray();
+	}
+
+	// The player taps the object at that path of the popups' panel.
+	static void TapPopup(string path)
+	{
+		GameObject button = GameObject.Find(Popups + path);
+		Assert.True(button != null, "nothing to tap at " + path);
+		UICamera.Click(button);
+		EngineHost.RunFrames(20);
+	}
+
+	// The player starts the game, signs in to Google Play from Settings, ties the account, and opens Link Device.
+	void OpenLinkDeviceSignedIn()
+	{
+		game.Reply("google_account.json", JsonNode.Parse("{\"playerId\": \"g-1\", \"name\": \"Chief\", \"account\": \"chief@example.com\"}"));
+		game.Play();
+		GameRun.Tap("BtnCancel");   // the sign-in reminder: later
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay");
+		GameRun.Tap("BtnConfirm");
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/Account/BtnLinkDevice");
+	}
+
+	// The player types the code into the new device's input and taps Load.
+	static void LoadByCode(string code)
+	{
+		TapPopup("PopupLinkDevice/MainPanel/BtnNewDevice");
+		Assert.True(UICamera.Type(GameObject.Find(Link + "NewDevice/Input/CodeInput"), code));
+		EngineHost.RunFrames(5);
+		TapPopup("PopupLinkDevice/NewDevice/Input/BtnLoad");
+	}
+
+	// The old device shows the code and how long it lasts; the new device sends the typed code, shows the village of the
+	// LOAD_ACCOUNT_BY_CODE reply to confirm, and on Yes and OK ties it to the Google account and restarts as its player.
+	[Fact]
+	public void LinkDeviceShowsTheCodeAndLoadsTheVillageOfACode()
+	{
+		OpenLinkDeviceSignedIn();
+		TapPopup("PopupLinkDevice/MainPanel/BtnOldDevice");
+		TapPopup("PopupLinkDevice/OldDevice/Selection/BtnAnother");
+		string screen = Launcher.Screen();
+		Assert.Single(Sent(Command.GET_LINK_CODE));
+		Assert.Contains(Link + "OldDevice/Valid/Code \"4821 3957 0615\"", screen);
+		Assert.Contains(Link + "OldDevice/Valid/Time \"9m 59s\"", screen);
+
+		TapPopup("PopupLinkDevice/BtnBack");
+		TapPopup("PopupLinkDevice/BtnBack");
+		LoadByCode("482139570615");
+		ISFSObject ask = Sent(Command.LOAD_ACCOUNT_BY_CODE).Single();
+		Assert.Equal("482139570615", ask.GetUtfString("code"));
+		Assert.False(ask.GetBool("shouldAddGameService"));
+		screen = Launcher.Screen();
+		Assert.Contains(Link + "ConfirmReplace/Username \"Old Device Chief\"", screen);
+		Assert.Contains(Link + "ConfirmReplace/TownHall \"Town Hall level 3\"", screen);
+		Assert.Contains(Link + "ConfirmReplace/LevelIcon/Level \"7\"", screen);
+
+		TapPopup("PopupLinkDevice/ConfirmReplace/BtnOK");
+		Assert.Contains(Link + "MessagePanel/Title \"Linked!\"", Launcher.Screen());
+		JsonNode village = game.Reply("user_service.80.json");
+		village["name"] = "Old Device Chief";
+		game.Reply("user_service.80.json", village);   // the server's village of that player
+		TapPopup("PopupLinkDevice/MessagePanel/BtnOK");
+		EngineHost.RunFrames(300);
+
+		ISFSObject load = Sent(Command.LOAD_ACCOUNT_BY_CODE).Last();
+		Assert.True(load.GetBool("shouldAddGameService"));
+		Assert.Equal("g-1", load.GetUtfString("acc"));
+		Assert.Equal("other-9", Sent(Command.LOAD).Last().GetUtfString("userId"));
+		screen = Launcher.Screen();
+		Assert.Contains("MainUI/TopLeft/Level/UsernameTable/01_Username \"Old Device Chief\"", screen);
+		Assert.DoesNotContain("PopupLinkDevice/", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// A code the server does not know (error 110) shows the game's "Invalid code" message, whose Back returns to the
+	// code input; the village stays.
+	[Fact]
+	public void AWrongCodeShowsTheInvalidCodeMessage()
+	{
+		game.Reply("user_service.90.json", JsonNode.Parse("{\"errorCode\": 110, \"ServerTime\": \"2026/01/01 12:00:05\"}"));
+		OpenLinkDeviceSignedIn();
+		LoadByCode("000011112222");
+		Assert.Equal("000011112222", Sent(Command.LOAD_ACCOUNT_BY_CODE).Single().GetUtfString("code"));
+		string screen = Launcher.Screen();
+		Assert.Contains(Link + "MessagePanel/Title \"Invalid code\"", screen);
+		Assert.Contains(Link + "MessagePanel/Description \"This code is not valid. Please check it and try again.\"", screen);
+		Assert.DoesNotContain(Link + "ConfirmReplace", screen);
+
+		TapPopup("PopupLinkDevice/BtnBack");
+		Assert.Contains(Link + "NewDevice/Input/BtnLoad/Label \"Load\"", Launcher.Screen());
+		Assert.Single(Sent(Command.LOAD));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+}
