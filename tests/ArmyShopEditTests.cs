@@ -533,4 +533,33 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains(Popups + "PopupCreateSpells/CreateSpellPanel/Table/02_SpellReadyNum \"0/1\"", screen);
 		Assert.Empty(EngineHost.Exceptions);
 	}
+
+	// Job 44, the queue's limits: a level 1 factory holds one spell, so a second one is refused as full and costs
+	// nothing; the queued spell tapped asks whether to cancel it, and cancelling gives half its elixir back and
+	// empties the queue.
+	[Fact]
+	public void FullSpellFactoryRefusesAndCancelGivesElixirBack()
+	{
+		Start(20000, 1000, new[] { Factory }.Concat(Storages(3)).ToArray());
+		string popup = Popups + "PopupCreateSpells/CreateSpellPanel/";
+		Click(Village + "SpellFactory/SpellFactory/StatusImage/StatusImageButton(Clone)");
+		Tap("00_16");
+		Assert.Equal(4000, HUDUser.Instance.GetWater());
+
+		string screen = Tap("00_16");
+		Assert.Contains("FlyText(Clone)/UILabel \"The spell factory is full!\"", screen);
+		Assert.Equal(4000, HUDUser.Instance.GetWater());
+		Assert.Contains(popup + "SpellList/00_16/Info/Num \"1x\"", screen);
+
+		Transform queued = GameObject.Find(popup + "Top/AddSpellList").transform.GetChild(0);
+		screen = Click(popup + "Top/AddSpellList/" + queued.name);
+		Assert.Contains(Popups + "PopupConfirm/Camera/Normal/Text \"Cancel brewing this spell?\"", screen);
+		screen = Click(Popups + "PopupConfirm/Camera/BtnConfirm", 60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		// half the spell's 15,000 back
+		Assert.Equal(11500, HUDUser.Instance.GetWater());
+		Assert.DoesNotContain(popup + "SpellList/00_16/Info/Num \"1x\"", screen);
+		Assert.Equal(0, UnitTrainingManager.GetUnit(16));
+	}
 }
