@@ -116,6 +116,23 @@ public class BattleMoreTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 64's stars: troops held down beside the town hall bring it down: a quarter of the village is destroyed and
+	// the town hall's star is won.
+	[Fact]
+	public void FallenTownHallWinsAStar()
+	{
+		Fight("20, 10");
+		TouchTile(48, 44, 60);
+		string damage = BattleTests.Fight + "MainUI/SetFight/OverallDamage/";
+		for (int i = 0; i < 1800 && BattleTests.Label(damage + "Percent") == "0%"; i++) EngineHost.Frame();
+		EngineHost.RunFrames(60);
+
+		Assert.Equal("25%", BattleTests.Label(damage + "Percent"));
+		Assert.Equal(("Achievements_StarSmall_Full", "Achievements_StarSmall_Empty"), (BattleTests.Sprite(damage + "Star1"), BattleTests.Sprite(damage + "Star2")));
+		Assert.True(ObjectManager.Instance.tileObjects.Single(t => t.type == TileObject.Type.TOWN_HALL).isDestroyed);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Jobs 71 and 73: a troop dropped beside the cannon is fired on: shells fly from the cannon, the troop's health bar
 	// shows, and it falls; the village is not damaged.
 	[Fact]

@@ -85,6 +85,17 @@ public class Director : MonoBehaviour
 		if (currentScreen != null)
 		{
 			currentScreen.Destroy();
+			if (UIManager.Instance != null && UIManager.Instance.transform.IsChildOf(currentScreen.transform))
+			{
+				// the fight still reaches the village's interface (UIManager.Instance): it is put away, not destroyed with
+				// the village; the village's next start makes a new one
+				UIManager.Instance.transform.parent = transform;
+				UIManager.Instance.gameObject.SetActive(false);
+			}
+			else if (screenId == (int)ScreenType.GAME && UIManager.Instance != null && UIManager.Instance.transform.parent == transform)
+			{
+				Destroy(UIManager.Instance.gameObject);
+			}
 			if (AtlasManager.Instance != null)
 			{
 				AtlasManager.Instance.DestroyWhenSwitchScene((ScreenType)currentScreenId);
