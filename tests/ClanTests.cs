@@ -462,6 +462,7 @@ public class ClanTests : IDisposable
 		objects["nTiles"] = n;
 		game.Reply("user_service.80.json", load);
 		JsonNode login = game.Reply("clan_service.31.json");
+		login["clanId"] = "c-90";
 		login["clanName"] = "oasis riders";
 		game.Reply("clan_service.31.json", login);
 		Village("");

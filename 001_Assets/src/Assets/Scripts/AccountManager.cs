@@ -470,7 +470,7 @@ public class AccountManager : MonoBehaviour
 	// The reply names the clan the player is in; its name and flag go over the clan castle.
 	private void LoginClanCallback(ISFSObject data)
 	{
-		if (data != null && HasJoinedClan() && data.ContainsKey("clanName"))
+		if (data != null && HasJoinedClan() && data.GetUtfString("clanId") == clanId && data.ContainsKey("clanName"))
 		{
 			clanName = data.GetUtfString("clanName");
 			clanSymbol = data.GetInt("clanSymbol");
