@@ -76,6 +76,8 @@ public class VillageObjectsTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Equal(59, ObjectManager.Instance.tileObjects.Count);
 		Assert.All(ObjectManager.Instance.tileObjects, t => Assert.True(t.buildingPrefab.buildingAssets.activeSelf, t.type + " not drawn"));
+		Assert.All(ObjectManager.Instance.tileObjects.Where(t => (int)t.type <= (int)TileObject.Type.INFERNO_TOWER_MULTI && t.type != TileObject.Type.WALL),
+			t => Assert.Equal("lvl" + t.level, t.buildingPrefab.buildingAssets.name));
 		Assert.Contains(Village + "TownHall/TownHall/lvl" + townHall + "/Sprite [TownHall_lvl" + townHall + "]", screen);
 		Assert.Contains(Village + "ArcherTower/SniperTower/lvl1/Sprite [SniperTower_lvl1]", screen);
 		Assert.Contains(Village + "ArcherTower/SniperTower/Sniper/Animator_lvl1 [Sniper_lvl1]", screen);
@@ -151,8 +153,24 @@ public class VillageObjectsTests : IDisposable
 	// The player taps the object where it stands on the screen.
 	static string TapOn(TileObject obj)
 	{
-		GameRun.Touch(GameRun.ScreenPoint(obj.GetCenterTilePos()));
+		GameRun.Touch(GameRun.ScreenPoint(obj));
 		EngineHost.RunFrames(10);
+		return Launcher.Screen();
+	}
+
+	// The example village with an object of that type added near its town hall, saved with that special data; started.
+	TileObject LoadOne(TileObject.Type type, BuildingReference.ListType list, string saved)
+	{
+		JsonNode tile = Tile((int)type, 40, 46, (int)list, 1);
+		tile["sd"] = JsonNode.Parse(saved);
+		return Load(tile)[0];
+	}
+
+	// The player presses that button of the bar; gives what the screen shows those frames later.
+	static string Press(string button, int frames)
+	{
+		GameRun.Tap(button);
+		EngineHost.RunFrames(frames);
 		return Launcher.Screen();
 	}
 
@@ -161,17 +179,11 @@ public class VillageObjectsTests : IDisposable
 	[Fact]
 	public void BrokenBombIsRearmedForGold()
 	{
-		JsonNode bomb = Tile((int)TileObject.Type.BOMB, 34, 34, (int)BuildingReference.ListType.DEFENSES, 1);
-		bomb["sd"] = JsonNode.Parse("[true]");
-		TileObject trap = Load(bomb)[0];
-		Console.WriteLine(Launcher.Screen());
+		TileObject trap = LoadOne(TileObject.Type.BOMB, BuildingReference.ListType.DEFENSES, "[true]");
 		Assert.Contains(Village + "Bomb/DestructionBuildings", Launcher.Screen());
+		Assert.Contains(Bar + "REARM/Label \"Rearm\"", TapOn(trap));
 
-		string screen = TapOn(trap);
-		Assert.Contains(Bar + "REARM/Label \"Rearm\"", screen);
-		GameRun.Tap("REARM");
-		EngineHost.RunFrames(30);
-		screen = Launcher.Screen();
+		string screen = Press("REARM", 90);
 
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Contains(Gold + " \"500\"", screen);
@@ -179,5 +191,97 @@ public class VillageObjectsTests : IDisposable
 		Assert.DoesNotContain(Village + "Bomb/DestructionBuildings", screen);
 		Assert.False(((DefensiveBuilding)trap).isBroken);
 		Assert.DoesNotContain(Bar + "REARM", TapOn(trap));
+	}
+
+	// Job 34: the shop's decorations tab lists the decorations of the game's table with their prices; a flag bought there
+	// is placed in the village, drawn with its flag view, and costs its 500 gold.
+	[Fact]
+	public void FlagBoughtFromTheDecorationsTab()
+	{
+		const string Tab = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/UIShopDecorations/Anchor/Container/Panel/";
+		Load();
+		GameRun.Tap("BtnShop");
+		GameRun.Tap("06_BtnDecoration");
+		EngineHost.RunFrames(5);
+		string screen = Launcher.Screen();
+
+		Assert.Equal(BuildingReference.shopDecorations.Length, screen.Split('\n').Count(l => l.StartsWith(Tab) && l.Contains("/Display/FrontDisplay/Background [Shop_Card]")));
+		Assert.Contains(Tab + "00_FLAG/Display/FrontDisplay/PriceTag/PriceLabel \"500\"", screen);
+		Assert.Contains(Tab + "12_FLAG_TELFAZ/Display/FrontDisplay/PriceTag/PriceLabel \"10,000\"", screen);
+
+		GameRun.Tap("00_FLAG");
+		EngineHost.RunFrames(5);
+		UICamera.Click(ObjectManager.Instance.currentObject.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(60);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Gold + " \"250\"", screen);
+		Assert.Contains(Village + "Decorations/Flag/DecoFlag/Sprite [DecoFlag]", screen);
+		Assert.Single(ObjectManager.Instance.tileObjects, t => t.type == TileObject.Type.FLAG);
+	}
+
+	const string Gems = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/04_Gem/GemLabel";
+
+	// Job 29: a king hurt in a defence (850 of his 1,700 hit points) sleeps by his altar with a countdown until he has
+	// healed; tapped, the altar offers to heal him now; healed for 2 gems (the 4.5 minutes left), he wakes at full health
+	// by his altar, the countdown goes and the bar offers to send him to sleep.
+	[Fact]
+	public void HurtKingHealsNowForGems()
+	{
+		// the altar's saved guard, regeneration, sleep times and hit points
+		string screen = TapOn(LoadOne(TileObject.Type.BARBARIAN_KING_ALTAR, BuildingReference.ListType.ARMY, "[true, false, \"null\", \"null\", 850]"));
+		Assert.Contains(Village + "BarbarianKingAltar/MonkeyAltar/BuildTimeLabel/UILabel \"4m", screen);
+		Assert.DoesNotContain(Village + "Monkey/Animator_lvl1", screen);
+		Assert.Contains(Bar + "FINISH_REGEN/Label", screen);
+
+		screen = Press("FINISH_REGEN", 90);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Gems + " \"248\"", screen);
+		Assert.DoesNotContain(Village + "BarbarianKingAltar/MonkeyAltar/BuildTimeLabel", screen);
+		Assert.Contains(Village + "Monkey/Animator_lvl1 [Monkey_lvl1]", screen);
+		Assert.Contains(Bar + "SLEEP/Label", screen);
+		Assert.DoesNotContain(Bar + "FINISH_REGEN", screen);
+		Assert.Equal(1700, UnitTrainingManager.GetHeroHitPoint(0));
+	}
+
+	const string Elixir = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/02_Water/LiquidLabel";
+
+	// Job 30's modes and ammunition: an X-bow saved shooting ground troops with 700 of its 1,000 arrows offers to shoot
+	// air and ground and to reload; switched, it offers ground only again; reloaded for the 300 elixir of the missing
+	// arrows, it says it is full. An inferno tower saved on a single target with full ammunition offers several targets;
+	// switched, it offers a single target again. Both are saved in their new state.
+	[Fact]
+	public void DefencesSwitchModesAndReload()
+	{
+		JsonNode bow = Tile((int)TileObject.Type.X_BOW, 40, 46, (int)BuildingReference.ListType.DEFENSES, 1);
+		bow["sd"] = JsonNode.Parse("[0, 700]");
+		JsonNode tower = Tile((int)TileObject.Type.INFERNO_TOWER, 46, 46, (int)BuildingReference.ListType.DEFENSES, 1);
+		tower["sd"] = JsonNode.Parse("[0, 20]");
+		TileObject[] defences = Load(bow, tower);
+		string screen = TapOn(defences[0]);
+		Assert.Contains(Bar + "ATTACK_GROUND/Label", screen);
+		Assert.Contains(Bar + "XBOW_RELOAD/Label", screen);
+
+		screen = Press("ATTACK_GROUND", 10);
+		Assert.Contains(Bar + "ATTACK_AIR_GROUND/Label", screen);
+		Assert.DoesNotContain(Bar + "ATTACK_GROUND/Label", screen);
+
+		screen = Press("XBOW_RELOAD", 90);
+		Assert.Contains(Elixir + " \"300\"", screen);
+		Assert.Contains(Bar + "XBOW_FULL_ARROW/Label", screen);
+
+		screen = TapOn(defences[1]);
+		Assert.Contains(Bar + "ATTACK_MULTI/Label", screen);
+		Assert.Contains(Bar + "INFERNO_FULL_AMMO/Label", screen);
+
+		screen = Press("ATTACK_MULTI", 10);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Bar + "ATTACK_SINGLE/Label", screen);
+		Assert.DoesNotContain(Bar + "ATTACK_MULTI/Label", screen);
+		Assert.Equal("[1,1000]", defences[0].SubSave().ToString().Replace(" ", ""));
+		Assert.Equal("[1,20]", defences[1].SubSave().ToString().Replace(" ", ""));
 	}
 }

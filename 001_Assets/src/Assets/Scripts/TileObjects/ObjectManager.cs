@@ -451,8 +451,23 @@ public class ObjectManager : MonoBehaviour
 			floor.CalculateCurrentTouchInWorld(touches[0]);
 			TileObject.touchTile = floor.WorldToTile(touches[0]);
 		}
+		if (Director.Instance.IsFightScreen())
+		{
+			// in a fight no building takes the finger: the floor drops the troop or spell there, or shows it cannot
+			TileObject.touchTile = null;
+		}
 
 		UniTouch touch;
+		// a row of walls picked up moves with the finger as one object
+		if (wallMover != null && wallMover.IsActive())
+		{
+			touch = wallMover.DoUpdate(elapsedSeconds, touches, numTouches, allowTouchMovement);
+			if (touch != null)
+			{
+				touchOut = touch;
+				return 0;
+			}
+		}
 		if (tempTileObject != null)
 		{
 			touch = tempTileObject.DoUpdate(elapsedSeconds, touches, numTouches, allowTouchMovement);
@@ -797,6 +812,8 @@ public class ObjectManager : MonoBehaviour
 			fightScreen.lootableWater += tileObjects[i].GetLootableWaterAmount();
 			fightScreen.lootableDarkWater += tileObjects[i].GetLootableDarkWaterAmount();
 		}
+		// and the ground around the buildings, where no troop may be dropped
+		CalculateSurroundBlocks();
 		return maxConnectedWalls;
 	}
 
