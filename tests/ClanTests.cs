@@ -65,7 +65,8 @@ public class ClanTests : IDisposable
 	const string Chat = UI + "PanelChat/LeftCenter/Container/";
 	const string Confirm = UI + "PanelPopup/Popup/UIPopup/PopupConfirm/Camera/";
 
-	// The player taps the clan's name on the chat, which opens the clan popup on the player's clan.
+	// The player taps the clan's name on the chat, which opens the clan popup on the player's clan (as the castle's Clan
+	// button does).
 	string OpenMyClan()
 	{
 		GameRun.Tap("BtnCancel");
@@ -88,12 +89,16 @@ public class ClanTests : IDisposable
 		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).LastOrDefault(p => p.GetInt("commandId") == command);
 	}
 
-	// Job 79: the clan popup opens on the player's clan, with the tabs a member has: My Clan (chosen) and Search Clans.
+	// Job 79: the castle's Clan button opens the clan popup on the player's clan, with the tabs a member has: My Clan
+	// (chosen) and Search Clans.
 	[Fact]
 	public void ClanButtonOpensThePopupOnMyClan()
 	{
 		Village();
-		string screen = OpenMyClan();
+		GameRun.Tap("BtnCancel");
+		EngineHost.RunFrames(30);
+		CastleButton("CLAN");
+		string screen = Launcher.Screen();
 		Assert.Contains(Popup + "Tabs/0_Tab_CLAN_CASTLE_MY_CLAN/Label \"My Clan\"", screen);
 		Assert.Contains(Popup + "Tabs/0_Tab_CLAN_CASTLE_MY_CLAN/Background [Global_Window_TabActive]", screen);
 		Assert.Contains(Popup + "Tabs/1_Tab_CLAN_CASTLE_SEARCH_CLAN/Label \"Search Clans\"", screen);
