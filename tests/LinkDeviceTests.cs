@@ -8,7 +8,8 @@ using UnityEngine;
 using Xunit;
 
 // Job 49, Link Device, as a player signed in to Google Play (the account of the test's google_account.json, signed in
-// from Settings): the old device shows the code of the GET_LINK_CODE reply, the new device loads a village by that code.
+// from Settings): the old device shows the code of the GET_LINK_CODE reply, the new device loads a village by that code;
+// Settings' Account loads the village of an e-mail.
 public class LinkDeviceTests : IDisposable
 {
 	const string Popups = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/";
@@ -36,8 +37,8 @@ public class LinkDeviceTests : IDisposable
 		EngineHost.RunFrames(20);
 	}
 
-	// The player starts the game, signs in to Google Play from Settings, ties the account, and opens Link Device.
-	void OpenLinkDeviceSignedIn()
+	// The player starts the game, signs in to Google Play from Settings, ties the account, and opens Settings again.
+	void OpenSettingsSignedIn()
 	{
 		game.Reply("google_account.json", JsonNode.Parse("{\"playerId\": \"g-1\", \"name\": \"Chief\", \"account\": \"chief@example.com\"}"));
 		game.Play();
@@ -50,6 +51,12 @@ public class LinkDeviceTests : IDisposable
 		EngineHost.RunFrames(30);
 		GameRun.Tap("BtnSetting");
 		EngineHost.RunFrames(20);
+	}
+
+	// The player signed in to Google Play opens Settings' Link Device.
+	void OpenLinkDeviceSignedIn()
+	{
+		OpenSettingsSignedIn();
 		TapPopup("PopupSettings/ContentSetting/Account/BtnLinkDevice");
 	}
 
@@ -121,6 +128,51 @@ public class LinkDeviceTests : IDisposable
 		TapPopup("PopupLinkDevice/BtnBack");
 		Assert.Contains(Link + "NewDevice/Input/BtnLoad/Label \"Load\"", Launcher.Screen());
 		Assert.Single(Sent(Command.LOAD));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Settings' Account, signed in to Google Play, opens the load-by-e-mail screen: the typed e-mail and password go with
+	// the Google account (user_service LOAD_ACCOUNT_BY_EMAIL_WITH_GAME_SERVICE_ID), and the game restarts as the player
+	// of the reply's userId.
+	[Fact]
+	public void AccountLoadsTheVillageOfAnEmail()
+	{
+		OpenSettingsSignedIn();
+		TapPopup("PopupSettings/ContentSetting/Account/BtnAccount");
+		const string ByEmail = Popups + "PopupLoadVillageByEmail/";
+		Assert.True(UICamera.Type(GameObject.Find(ByEmail + "EmailInput"), "Chief@Example.com "));
+		Assert.True(UICamera.Type(GameObject.Find(ByEmail + "PasswordInput"), "secret"));
+		JsonNode village = game.Reply("user_service.80.json");
+		village["name"] = "Email Chief";
+		game.Reply("user_service.80.json", village);   // the server's village of that player
+		TapPopup("PopupLoadVillageByEmail/BtnLoad");
+		EngineHost.RunFrames(300);
+
+		ISFSObject ask = Sent(Command.LOAD_ACCOUNT_BY_EMAIL_WITH_GAME_SERVICE_ID).Single();
+		Assert.Equal("chief@example.com", ask.GetUtfString("email"));
+		Assert.Equal("secret", ask.GetUtfString("password"));
+		Assert.Equal("g-1", ask.GetUtfString("gameServiceId"));
+		Assert.Equal("other-9", Sent(Command.LOAD).Last().GetUtfString("userId"));
+		string screen = Launcher.Screen();
+		Assert.Contains("MainUI/TopLeft/Level/UsernameTable/01_Username \"Email Chief\"", screen);
+		Assert.DoesNotContain("PopupLoadVillageByEmail/", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Signed out of Google Play, Settings' Account asks the player to sign in first and opens no screen.
+	[Fact]
+	public void AccountSignedOutAsksForGooglePlay()
+	{
+		game.Play();
+		GameRun.Tap("BtnCancel");   // the sign-in reminder: later
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/Account/BtnAccount");
+		string screen = Launcher.Screen();
+		Assert.Contains("FlyText(Clone)/UILabel \"Sign in to Google Play first.\"", screen);
+		Assert.DoesNotContain("PopupLoadVillageByEmail", screen);
+		Assert.Empty(Sent(Command.LOAD_ACCOUNT_BY_EMAIL_WITH_GAME_SERVICE_ID));
 		Assert.Empty(EngineHost.Exceptions);
 	}
 }
