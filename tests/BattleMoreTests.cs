@@ -133,6 +133,27 @@ public class BattleMoreTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 97: a short wall stands between the dropped troop and the town hall: the troop's path goes round its end,
+	// never over a wall's tile, to the town hall, and the wall is left standing.
+	[Fact]
+	public void TroopWalksRoundAWallToTheTownHall()
+	{
+		BattleTests.Opponent(game, Enumerable.Range(38, 6).Select(y => "{\"ty\": 7, \"uId\": \"w-" + y + "\", \"ti\": [50, " + y + ", 4, 1, false, \"null\"]}").ToArray());
+		Fight();
+		SoldierBaseObject troop = TouchTile(54, 41).Single();
+
+		for (int i = 0; i < 900 && troop.state != UnitBaseObject.State.ATTACK; i++)
+		{
+			EngineHost.Frame();
+			Tile at = Floor.Instance.WorldToTile(troop.transform.position.x, troop.transform.position.z);
+			Assert.False(at.xPos == 50 && at.yPos >= 38 && at.yPos <= 43, "over the wall at " + at.xPos + "," + at.yPos);
+		}
+		Assert.Equal(UnitBaseObject.State.ATTACK, troop.state);
+		Assert.Equal("TownHall", troop.targetObj.name);
+		Assert.Equal(6, UnityEngine.Object.FindObjectsOfType<Wall>().Count(w => !w.isDestroyed));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Jobs 71 and 73: a troop dropped beside the cannon is fired on: shells fly from the cannon, the troop's health bar
 	// shows, and it falls; the village is not damaged.
 	[Fact]
