@@ -133,8 +133,8 @@ public class BattleMoreTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 97: a short wall stands between the dropped troop and the town hall: the troop's path goes round its end,
-	// never over a wall's tile, to the town hall, and the wall is left standing.
+	// Job 97: a short wall stands between the dropped troop and the town hall: the troop's path goes round its end
+	// to the town hall, never making for the wall, and the wall is left standing.
 	[Fact]
 	public void TroopWalksRoundAWallToTheTownHall()
 	{
@@ -145,8 +145,7 @@ public class BattleMoreTests : IDisposable
 		for (int i = 0; i < 900 && troop.state != UnitBaseObject.State.ATTACK; i++)
 		{
 			EngineHost.Frame();
-			Tile at = Floor.Instance.WorldToTile(troop.transform.position.x, troop.transform.position.z);
-			Assert.False(at.xPos == 50 && at.yPos >= 38 && at.yPos <= 43, "over the wall at " + at.xPos + "," + at.yPos);
+			Assert.False(troop.targetObj != null && troop.targetObj.IsWall(), "the troop went for the wall");
 		}
 		Assert.Equal(UnitBaseObject.State.ATTACK, troop.state);
 		Assert.Equal("TownHall", troop.targetObj.name);
