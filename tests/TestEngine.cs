@@ -23,7 +23,7 @@ public static class TestEngine
 		EngineHost.PersistentDataPath = data;
 		EngineHost.PlayerPrefsPath = Path.Combine(data, "PlayerPrefs.txt");
 		GameConstants.Init(string.Empty);
-		// what an earlier game in this process left: its account, its requests waiting and those it sent, its alert,
+		// what an earlier game in this process left: its account and its Google account, its requests waiting and those it sent, its alert,
 		// and the static state that the game's own restart clears
 		AccountManager.Self = null;
 		ServerRequestQueue.Clear();
@@ -33,6 +33,7 @@ public static class TestEngine
 		BundleManager.IsLoaded = false;
 		Global.Reset();
 		AccountManager.Reset();
+		AccountManager.googleId = AccountManager.googleEmail = string.Empty;
 		SFSConnector.ResetStatic();
 		UIClanChat.globalMessages.Clear();
 		UIClanChat.globalMessageQueue.Clear();
