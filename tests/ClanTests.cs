@@ -343,6 +343,31 @@ public class ClanTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 84: a closed clan's join request shows in the leader's clan chat with Accept and Reject; Accept sends
+	// ACCEPT_JOIN_CLAN_REQUEST for that player and the row then names who accepted.
+	[Fact]
+	public void LeaderAcceptsAJoinRequestFromTheChat()
+	{
+		JsonNode messages = game.Reply("clan_service.34.json");
+		messages["messages"] = "[{\"type\":2,\"clanGroupId\":\"clan\",\"userId\":\"u-9\",\"username\":\"Nadia\",\"clanId\":\"c-77\",\"cL\":2,\"status\":0,\"text\":\"let me ineom\",\"serverTime\":\"2026/01/01 11:55:00\"}]";
+		game.Reply("clan_service.34.json", messages);
+		Village();
+		GameRun.Tap("BtnCancel");
+		GameRun.Tap("BtnOpenChat");
+		EngineHost.RunFrames(30);
+		string row = Chat + "Panel/ChatTable/000/child/AskToJoinClanPanel/BottomWidgets/";
+		Assert.Contains(row + "Label \"wants to join the clan\"", Launcher.Screen());
+
+		GameRun.Tap("BtnAccept");
+		EngineHost.RunFrames(30);
+		ISFSObject sent = Sent((int)Command.ACCEPT_JOIN_CLAN_REQUEST);
+		Assert.Equal(("c-77", "u-9", 2), (sent.GetUtfString("clanId"), sent.GetUtfString("memberId"), sent.GetInt("cL")));
+		string screen = Launcher.Screen();
+		Assert.Contains(row + "Label \"Accepted by Chief\"", screen);
+		Assert.DoesNotContain(row + "Buttons/BtnAccept", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Job 86: another player's global line arrives; a tap on it offers Mute, which hides the player's lines and says so.
 	[Fact]
 	public void MutedPlayerIsHidden()
