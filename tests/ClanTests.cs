@@ -368,6 +368,29 @@ public class ClanTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 84: the leader invites a top player who has no clan from the leaderboard's tip box: INVITE_JOIN_CLAN names the
+	// player and the clan, and the game says the invitation is sent.
+	[Fact]
+	public void LeaderInvitesATopPlayer()
+	{
+		Village();
+		GameRun.Tap("BtnCancel");
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnLeaderboard");
+		EngineHost.RunFrames(30);
+		const string Board = UI + "PanelPopup/Popup/UIPopup/PopupLeaderboard/";
+		UICamera.Click(GameObject.Find(Board + "Tabs/2"));
+		EngineHost.RunFrames(30);
+		UICamera.Click(GameObject.Find(Board + "TopPlayersContent/DragContent/001/child"));
+		EngineHost.RunFrames(5);
+		UICamera.Click(GameObject.Find(Board + "TopPlayersContent/TipBox/Table/03_BtnInvite"));
+		EngineHost.RunFrames(30);
+		ISFSObject sent = Sent((int)Command.INVITE_JOIN_CLAN);
+		Assert.Equal(("c-77", "top-2"), (sent.GetUtfString("clanId"), sent.GetUtfString("friendId")));
+		Assert.Contains("FlyText(Clone)/UILabel \"Invitation sent!\"", Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Job 86: another player's global line arrives; a tap on it offers Mute, which hides the player's lines and says so.
 	[Fact]
 	public void MutedPlayerIsHidden()
