@@ -54,4 +54,29 @@ public class BattleHeroDefenceTests : IDisposable
 		Assert.DoesNotContain(Bar + "17_3/Unit/HeroSkill", Launcher.Screen());
 		Assert.Empty(EngineHost.Exceptions);
 	}
+
+	// Job 72: the opponent's X-bow, inferno tower or hidden tesla, away from the cannon, fires on a troop dropped
+	// beside it: the troop is hurt (its health bar shows) and falls.
+	[Theory]
+	[InlineData(TileObject.Type.X_BOW)]
+	[InlineData(TileObject.Type.INFERNO_TOWER)]
+	[InlineData(TileObject.Type.HIDDEN_TESLA)]
+	public void SpecialDefenceFiresOnATroopInRange(TileObject.Type type)
+	{
+		BattleTests.Opponent(game, "{\"ty\": " + (int)type + ", \"uId\": \"sd-1\", \"ti\": [46, 54, " + (int)BuildingReference.ListType.DEFENSES + ", 1, false, \"null\"]}");
+		BattleTests.Army(game);
+		BattleTests.OpenAttack(game);
+		BattleTests.FindMatch();
+		EngineHost.RunFrames(60);
+		SoldierBaseObject troop = BattleMoreTests.TouchTile(47, 59).Single();
+		bool hurt = false;
+		for (int i = 0; i < 900 && troop != null; i++)
+		{
+			EngineHost.Frame();
+			hurt |= troop != null && troop.healthProgress != null && troop.healthProgress.gameObject.activeInHierarchy;
+		}
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.True(hurt);
+		Assert.True(troop == null);
+	}
 }
