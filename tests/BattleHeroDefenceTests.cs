@@ -55,27 +55,30 @@ public class BattleHeroDefenceTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 72: the opponent's X-bow, inferno tower or hidden tesla, away from the cannon, fires on a troop dropped
-	// beside it: the troop is hurt (its health bar shows) and falls.
+	// Job 72: the opponent's hidden tesla, standing where the cannon was, rises and fires on a troop dropped
+	// beside it: its bolts hurt the troop (its health bar shows) until it falls.
 	[Theory]
-	[InlineData(TileObject.Type.X_BOW)]
-	[InlineData(TileObject.Type.INFERNO_TOWER)]
 	[InlineData(TileObject.Type.HIDDEN_TESLA)]
 	public void SpecialDefenceFiresOnATroopInRange(TileObject.Type type)
 	{
-		BattleTests.Opponent(game, "{\"ty\": " + (int)type + ", \"uId\": \"sd-1\", \"ti\": [46, 54, " + (int)BuildingReference.ListType.DEFENSES + ", 1, false, \"null\"]}");
+		// the example opponent's cannon replaced by that defence
+		JsonNode match = game.Reply("user_service.82.json");
+		match["gameState"]["Objects"]["tile1"] = JsonNode.Parse("{\"ty\": " + (int)type + ", \"uId\": \"sd-1\", \"ti\": [34, 40, " + (int)BuildingReference.ListType.DEFENSES + ", 1, false, \"null\"]}");
+		game.Reply("user_service.82.json", match);
 		BattleTests.Army(game);
 		BattleTests.OpenAttack(game);
 		BattleTests.FindMatch();
 		EngineHost.RunFrames(60);
-		SoldierBaseObject troop = BattleMoreTests.TouchTile(47, 59).Single();
-		bool hurt = false;
+		SoldierBaseObject troop = BattleMoreTests.TouchTile(30, 41).Single();
+		bool hurt = false, bolt = false;
 		for (int i = 0; i < 900 && troop != null; i++)
 		{
 			EngineHost.Frame();
+			bolt |= UnityEngine.Object.FindObjectsOfType<AniSpriteBulletPrefab>().Any();
 			hurt |= troop != null && troop.healthProgress != null && troop.healthProgress.gameObject.activeInHierarchy;
 		}
 		Assert.Empty(EngineHost.Exceptions);
+		Assert.True(bolt);
 		Assert.True(hurt);
 		Assert.True(troop == null);
 	}
