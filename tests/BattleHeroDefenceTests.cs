@@ -55,30 +55,33 @@ public class BattleHeroDefenceTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 72: the opponent's hidden tesla, standing where the cannon was, rises and fires on a troop dropped
-	// beside it: its bolts hurt the troop (its health bar shows) until it falls.
+	// Job 72: the opponent's hidden tesla, X-bow (its saved ammo) or inferno tower (its ramping damage), standing
+	// where the cannon was, fires on a troop dropped beside it: its shots hurt the troop (its health bar shows) until
+	// it falls.
 	[Theory]
-	[InlineData(TileObject.Type.HIDDEN_TESLA)]
-	public void SpecialDefenceFiresOnATroopInRange(TileObject.Type type)
+	[InlineData(TileObject.Type.HIDDEN_TESLA, "")]
+	[InlineData(TileObject.Type.X_BOW, ", \"sd\": [0, 100]")]
+	[InlineData(TileObject.Type.INFERNO_TOWER, ", \"sd\": [0, 100]")]
+	public void SpecialDefenceFiresOnATroopInRange(TileObject.Type type, string saved)
 	{
 		// the example opponent's cannon replaced by that defence
 		JsonNode match = game.Reply("user_service.82.json");
-		match["gameState"]["Objects"]["tile1"] = JsonNode.Parse("{\"ty\": " + (int)type + ", \"uId\": \"sd-1\", \"ti\": [34, 40, " + (int)BuildingReference.ListType.DEFENSES + ", 1, false, \"null\"]}");
+		match["gameState"]["Objects"]["tile1"] = JsonNode.Parse("{\"ty\": " + (int)type + ", \"uId\": \"sd-1\", \"ti\": [34, 40, " + (int)BuildingReference.ListType.DEFENSES + ", 1, false, \"null\"]" + saved + "}");
 		game.Reply("user_service.82.json", match);
 		BattleTests.Army(game);
 		BattleTests.OpenAttack(game);
 		BattleTests.FindMatch();
 		EngineHost.RunFrames(60);
 		SoldierBaseObject troop = BattleMoreTests.TouchTile(30, 41).Single();
-		bool hurt = false, bolt = false;
+		bool hurt = false, shot = false;
 		for (int i = 0; i < 900 && troop != null; i++)
 		{
 			EngineHost.Frame();
-			bolt |= UnityEngine.Object.FindObjectsOfType<AniSpriteBulletPrefab>().Any();
+			shot |= UnityEngine.Object.FindObjectsOfType<BulletPrefab>().Any();
 			hurt |= troop != null && troop.healthProgress != null && troop.healthProgress.gameObject.activeInHierarchy;
 		}
 		Assert.Empty(EngineHost.Exceptions);
-		Assert.True(bolt);
+		Assert.True(shot);
 		Assert.True(hurt);
 		Assert.True(troop == null);
 	}
