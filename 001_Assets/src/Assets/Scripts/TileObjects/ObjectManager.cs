@@ -171,10 +171,6 @@ public class ObjectManager : MonoBehaviour
 			}
 		}
 		BuildObjects(list, TileObject.State.PLACED, false);
-		for (int i = 0; i < tileObjects.Count; i++)
-		{
-			tileObjects[i].SetIndex(i);
-		}
 	}
 
 	private void CreateWallMover()
@@ -209,7 +205,9 @@ public class ObjectManager : MonoBehaviour
 		TileObject tileObject = CacheTileObject.Instance.GetTileObject(type);
 		tileObject.transform.parent = transform;
 		tileObjects.Add(tileObject);
-		// known before it is built: the last building to load ends the loading, and the clan castle is asked for then
+		// known before it is built: the last building to load ends the loading (the fight then maps its targets by
+		// this index), and the clan castle is asked for then
+		tileObject.SetIndex(tileObjects.Count - 1);
 		Register(tileObject);
 		tileObject.Init(json, floor, state, handler, newBuilding, index);
 		return tileObject;
