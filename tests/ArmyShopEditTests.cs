@@ -82,16 +82,10 @@ public class ArmyShopEditTests : IDisposable
 		return Launcher.Screen();
 	}
 
-	// The user_service requests of that command that the game sent.
-	static ISFSObject[] Sent(Command command)
-	{
-		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).Where(p => p.GetInt("commandId") == (int)command).ToArray();
-	}
-
 	// The game state of the last full save the game sent.
 	static JsonNode LastSave()
 	{
-		return Sent(Command.SAVE).Where(p => p.ContainsKey("gameState"))
+		return GameRun.Sent(Command.SAVE).Where(p => p.ContainsKey("gameState"))
 			.Select(p => JsonNode.Parse(Encoding.UTF8.GetString(p.GetByteArray("gameState").Bytes))).Last();
 	}
 
@@ -164,7 +158,7 @@ public class ArmyShopEditTests : IDisposable
 		Assert.NotNull(HUDUser.Instance.GetShieldActiveTime());
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"150\"", screen);
 		Assert.DoesNotContain(HUD + "TopMiddle/Shield/ShieldLabel \"None\"", screen);
-		Assert.NotEmpty(Sent(Command.SAVE));
+		Assert.NotEmpty(GameRun.Sent(Command.SAVE));
 	}
 
 	// Jobs 27 and 43: the idle laboratory's "Research" opens its list of troops and spells with their prices; the
@@ -312,7 +306,7 @@ public class ArmyShopEditTests : IDisposable
 	// The layouts the game sent to the server: each SAVE of saveType LAYOUTS, the layout it holds read back.
 	static VillageLayout.LayoutMap[] SentLayouts()
 	{
-		return Sent(Command.SAVE).Where(p => p.ContainsKey("layouts")).Select(p =>
+		return GameRun.Sent(Command.SAVE).Where(p => p.ContainsKey("layouts")).Select(p =>
 		{
 			ISFSArray layouts = p.GetSFSArray("layouts");
 			int i = Enumerable.Range(0, layouts.Size()).First(k => !layouts.IsNull(k));

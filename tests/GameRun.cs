@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
 using Sfs2X;
+using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using UnityEngine;
 using Xunit;
@@ -113,6 +114,12 @@ public class GameRun : IDisposable
 	{
 		Launcher.Pause(paused);
 		EngineHost.Frame();
+	}
+
+	// The user_service or clan_service requests of that command that the game sent.
+	public static ISFSObject[] Sent(Command command)
+	{
+		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).Where(p => p.GetInt("commandId") == (int)command).ToArray();
 	}
 
 	public JsonNode Reply(string name)

@@ -29,12 +29,6 @@ public class InboxProfileTests : IDisposable
 		game.Dispose();
 	}
 
-	// The user_service or clan_service requests of that command that the game sent.
-	static ISFSObject[] Sent(Command command)
-	{
-		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).Where(p => p.GetInt("commandId") == (int)command).ToArray();
-	}
-
 	// The player taps the object at that path of the popups' panel.
 	static void TapPopup(string path)
 	{
@@ -55,7 +49,7 @@ public class InboxProfileTests : IDisposable
 		EngineHost.RunFrames(30);
 		string screen = Launcher.Screen();
 		const string Log = Popups + "PopupInbox/BattleLogContent/DragContent/";
-		Assert.False(Sent(Command.BATTLE_LOG).Single().GetBool("isAttackLog"));
+		Assert.False(GameRun.Sent(Command.BATTLE_LOG).Single().GetBool("isAttackLog"));
 		Assert.Contains(Log + "000/child/Username \"Raider\"", screen);
 		Assert.Contains(Log + "000/child/Result \"Defense lost\"", screen);
 		Assert.Contains(Log + "000/child/Trophy/Gained \"-12\"", screen);
@@ -75,7 +69,7 @@ public class InboxProfileTests : IDisposable
 		TapPopup("PopupInbox/Tabs/1");
 		EngineHost.RunFrames(30);
 		screen = Launcher.Screen();
-		Assert.True(Sent(Command.BATTLE_LOG).Last().GetBool("isAttackLog"));
+		Assert.True(GameRun.Sent(Command.BATTLE_LOG).Last().GetBool("isAttackLog"));
 		Assert.Contains(Popups + "PopupInbox/Tabs/1 [Global_Window_TabActive]", screen);
 		Assert.Contains(Log + "000/child/Username \"Sandwalker\"", screen);
 		Assert.Contains(Log + "000/child/Result \"Victory\"", screen);
@@ -96,7 +90,7 @@ public class InboxProfileTests : IDisposable
 		TapPopup("PopupInbox/InboxContent/DragContent/01_MessageRow/Child/TournamentReward/BtnAccept");
 		EngineHost.RunFrames(100);
 		screen = Launcher.Screen();
-		Assert.Contains("\"numRewardedGems\":50", Sent(Command.ACCEPT_TOURNAMENT_REWARD).Single().GetUtfString("rewardMessage"));
+		Assert.Contains("\"numRewardedGems\":50", GameRun.Sent(Command.ACCEPT_TOURNAMENT_REWARD).Single().GetUtfString("rewardMessage"));
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"300\"", screen);
 		Assert.Contains(Mail + "01_MessageRow/Child/LblMessage \"You received your tournament reward!\"", screen);
 		Assert.DoesNotContain(Mail + "01_MessageRow/Child/TournamentReward/BtnAccept", screen);
@@ -116,7 +110,7 @@ public class InboxProfileTests : IDisposable
 
 		TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnReject");
 		EngineHost.RunFrames(10);
-		Assert.Equal("clan-7", Sent(Command.REJECT_CLAN_INVITE).Single().GetUtfString("clanId"));
+		Assert.Equal("clan-7", GameRun.Sent(Command.REJECT_CLAN_INVITE).Single().GetUtfString("clanId"));
 		Assert.DoesNotContain("02_MessageRow", Launcher.Screen());
 
 		TapPopup("PopupInbox/Tabs/0");
@@ -125,7 +119,7 @@ public class InboxProfileTests : IDisposable
 		EngineHost.RunFrames(30);
 		TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnAccept");
 		EngineHost.RunFrames(30);
-		ISFSObject accept = Sent(Command.ACCEPT_CLAN_INVITE).Single();
+		ISFSObject accept = GameRun.Sent(Command.ACCEPT_CLAN_INVITE).Single();
 		Assert.Equal(("clan-7", "other-4"), (accept.GetUtfString("clanId"), accept.GetUtfString("inviterId")));
 		string screen = Launcher.Screen();
 		Assert.Contains("FlyText(Clone)/UILabel \"You have joined Night Owls!\"", screen);
@@ -188,7 +182,7 @@ public class InboxProfileTests : IDisposable
 		EngineHost.RunFrames(31 * 30);
 		Assert.DoesNotContain("PopupHumanConfirm", Launcher.Screen());
 		Assert.Equal(1, AccountManager.AUTOTAP_CLICK_PEARL_FAIL_NUMB);
-		Assert.True(Sent(Command.SAVE).Last().GetBool("kickOnlineTooLong"));
+		Assert.True(GameRun.Sent(Command.SAVE).Last().GetBool("kickOnlineTooLong"));
 		Assert.Equal(0, AccountManager.AUTOTAP_CLICK_PEARL_SUCCESS_NUMB);
 	}
 
@@ -214,7 +208,7 @@ public class InboxProfileTests : IDisposable
 		EngineHost.RunFrames(30);
 		string screen = Launcher.Screen();
 		const string Board = Popups + "PopupLeaderboard/";
-		Assert.Single(Sent(Command.LIST_LEAGUE));
+		Assert.Single(GameRun.Sent(Command.LIST_LEAGUE));
 		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/LeagueBoxRow/LeagueBox/Left/LblLeagueName \"Bronze League III\"", screen);
 		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/LeagueBoxRow/LeagueBox/Left/LblSeason \"Season ends in 1d 23h", screen);
 		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/LeagueBoxRow/LeagueBox/Right/Table/01_Gold/LblValue \"1,000\"", screen);
@@ -228,7 +222,7 @@ public class InboxProfileTests : IDisposable
 		TapPopup("PopupLeaderboard/Tabs/1");
 		EngineHost.RunFrames(30);
 		screen = Launcher.Screen();
-		Assert.Single(Sent(Command.LIST_CLANS));
+		Assert.Single(GameRun.Sent(Command.LIST_CLANS));
 		Assert.Contains(Board + "TopClansContent/DragRoot/TournamentRow/_TournamentBox/Child/Middle/Wrapper/TimeLabel \"Tournament ends in 3d\"", screen);
 		Assert.Contains(Board + "TopClansContent/DragRoot/TournamentRow/_TournamentBox/Child/Right/Row1/PriceLabel \"1000\"", screen);
 		Assert.Contains(Board + "TopClansContent/DragRoot/DragContent/000/child/ClanName \"Night Owls\"", screen);
@@ -240,7 +234,7 @@ public class InboxProfileTests : IDisposable
 		EngineHost.RunFrames(30);
 		screen = Launcher.Screen();
 		const string Top = Board + "TopPlayersContent/DragContent/";
-		Assert.Equal("", Sent(Command.LIST_PLAYERS).Single().GetUtfString("locale"));
+		Assert.Equal("", GameRun.Sent(Command.LIST_PLAYERS).Single().GetUtfString("locale"));
 		Assert.Contains(Top + "000/child/Child/NameTable/Name \"Saladin\"", screen);
 		Assert.Contains(Top + "000/child/Child/RankIcon [Leaderboard_Standing_Gold]", screen);
 		Assert.Contains(Top + "002/child/Child/RankStatus/Change/Icon [Leaderboard_Standing_RankDown]", screen);
@@ -265,7 +259,7 @@ public class InboxProfileTests : IDisposable
 		TapPopup("PopupLeaderboard/MyLeague/ListPlayers/TipBox/Content/Table/00_BtnViewProfile");
 		EngineHost.RunFrames(30);
 		string screen = Launcher.Screen();
-		Assert.Equal("other-1", Sent(Command.GET_USER_PROFILE).Single().GetUtfString("profileId"));
+		Assert.Equal("other-1", GameRun.Sent(Command.GET_USER_PROFILE).Single().GetUtfString("profileId"));
 		Assert.Contains(Popups + "PopupLeaderboard/PopupViewProfile/Content/Summary/Username \"Raider\"", screen);
 		Assert.DoesNotContain("PopupLeaderboard/MyLeague", screen);
 
@@ -309,7 +303,7 @@ public class InboxProfileTests : IDisposable
 		EngineHost.RunFrames(20);
 		Assert.DoesNotContain("PopupLinkDevice/", Launcher.Screen());
 		Assert.False(MyGooglePlay.IsConnectedToGooglePlay());
-		Assert.Empty(Sent(Command.GET_LINK_CODE));
+		Assert.Empty(GameRun.Sent(Command.GET_LINK_CODE));
 		Assert.Empty(EngineHost.Exceptions);
 	}
 

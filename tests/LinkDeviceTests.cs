@@ -22,12 +22,6 @@ public class LinkDeviceTests : IDisposable
 		game.Dispose();
 	}
 
-	// The user_service requests of that command that the game sent.
-	static ISFSObject[] Sent(Command command)
-	{
-		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).Where(p => p.GetInt("commandId") == (int)command).ToArray();
-	}
-
 	// The player taps the object at that path of the popups' panel.
 	static void TapPopup(string path)
 	{
@@ -78,14 +72,14 @@ public class LinkDeviceTests : IDisposable
 		TapPopup("PopupLinkDevice/MainPanel/BtnOldDevice");
 		TapPopup("PopupLinkDevice/OldDevice/Selection/BtnAnother");
 		string screen = Launcher.Screen();
-		Assert.Single(Sent(Command.GET_LINK_CODE));
+		Assert.Single(GameRun.Sent(Command.GET_LINK_CODE));
 		Assert.Contains(Link + "OldDevice/Valid/Code \"4821 3957 0615\"", screen);
 		Assert.Contains(Link + "OldDevice/Valid/Time \"9m 59s\"", screen);
 
 		TapPopup("PopupLinkDevice/BtnBack");
 		TapPopup("PopupLinkDevice/BtnBack");
 		LoadByCode("482139570615");
-		ISFSObject ask = Sent(Command.LOAD_ACCOUNT_BY_CODE).Single();
+		ISFSObject ask = GameRun.Sent(Command.LOAD_ACCOUNT_BY_CODE).Single();
 		Assert.Equal("482139570615", ask.GetUtfString("code"));
 		Assert.False(ask.GetBool("shouldAddGameService"));
 		screen = Launcher.Screen();
@@ -101,10 +95,10 @@ public class LinkDeviceTests : IDisposable
 		TapPopup("PopupLinkDevice/MessagePanel/BtnOK");
 		EngineHost.RunFrames(300);
 
-		ISFSObject load = Sent(Command.LOAD_ACCOUNT_BY_CODE).Last();
+		ISFSObject load = GameRun.Sent(Command.LOAD_ACCOUNT_BY_CODE).Last();
 		Assert.True(load.GetBool("shouldAddGameService"));
 		Assert.Equal("g-1", load.GetUtfString("acc"));
-		Assert.Equal("other-9", Sent(Command.LOAD).Last().GetUtfString("userId"));
+		Assert.Equal("other-9", GameRun.Sent(Command.LOAD).Last().GetUtfString("userId"));
 		screen = Launcher.Screen();
 		Assert.Contains("MainUI/TopLeft/Level/UsernameTable/01_Username \"Old Device Chief\"", screen);
 		Assert.DoesNotContain("PopupLinkDevice/", screen);
@@ -119,7 +113,7 @@ public class LinkDeviceTests : IDisposable
 		game.Reply("user_service.90.json", JsonNode.Parse("{\"errorCode\": 110, \"ServerTime\": \"2026/01/01 12:00:05\"}"));
 		OpenLinkDeviceSignedIn();
 		LoadByCode("000011112222");
-		Assert.Equal("000011112222", Sent(Command.LOAD_ACCOUNT_BY_CODE).Single().GetUtfString("code"));
+		Assert.Equal("000011112222", GameRun.Sent(Command.LOAD_ACCOUNT_BY_CODE).Single().GetUtfString("code"));
 		string screen = Launcher.Screen();
 		Assert.Contains(Link + "MessagePanel/Title \"Invalid code\"", screen);
 		Assert.Contains(Link + "MessagePanel/Description \"This code is not valid. Please check it and try again.\"", screen);
@@ -127,7 +121,7 @@ public class LinkDeviceTests : IDisposable
 
 		TapPopup("PopupLinkDevice/BtnBack");
 		Assert.Contains(Link + "NewDevice/Input/BtnLoad/Label \"Load\"", Launcher.Screen());
-		Assert.Single(Sent(Command.LOAD));
+		Assert.Single(GameRun.Sent(Command.LOAD));
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
@@ -148,11 +142,11 @@ public class LinkDeviceTests : IDisposable
 		TapPopup("PopupLoadVillageByEmail/BtnLoad");
 		EngineHost.RunFrames(300);
 
-		ISFSObject ask = Sent(Command.LOAD_ACCOUNT_BY_EMAIL_WITH_GAME_SERVICE_ID).Single();
+		ISFSObject ask = GameRun.Sent(Command.LOAD_ACCOUNT_BY_EMAIL_WITH_GAME_SERVICE_ID).Single();
 		Assert.Equal("chief@example.com", ask.GetUtfString("email"));
 		Assert.Equal("secret", ask.GetUtfString("password"));
 		Assert.Equal("g-1", ask.GetUtfString("gameServiceId"));
-		Assert.Equal("other-9", Sent(Command.LOAD).Last().GetUtfString("userId"));
+		Assert.Equal("other-9", GameRun.Sent(Command.LOAD).Last().GetUtfString("userId"));
 		string screen = Launcher.Screen();
 		Assert.Contains("MainUI/TopLeft/Level/UsernameTable/01_Username \"Email Chief\"", screen);
 		Assert.DoesNotContain("PopupLoadVillageByEmail/", screen);
@@ -172,7 +166,7 @@ public class LinkDeviceTests : IDisposable
 		string screen = Launcher.Screen();
 		Assert.Contains("FlyText(Clone)/UILabel \"Sign in to Google Play first.\"", screen);
 		Assert.DoesNotContain("PopupLoadVillageByEmail", screen);
-		Assert.Empty(Sent(Command.LOAD_ACCOUNT_BY_EMAIL_WITH_GAME_SERVICE_ID));
+		Assert.Empty(GameRun.Sent(Command.LOAD_ACCOUNT_BY_EMAIL_WITH_GAME_SERVICE_ID));
 		Assert.Empty(EngineHost.Exceptions);
 	}
 }

@@ -21,12 +21,6 @@ public class VillageMenusTests : IDisposable
 		game.Dispose();
 	}
 
-	// The user_service requests of that command that the game sent.
-	static ISFSObject[] Sent(Command command)
-	{
-		return SmartFox.SentRequests.OfType<ExtensionRequest>().Select(r => r.Params).Where(p => p.GetInt("commandId") == (int)command).ToArray();
-	}
-
 	// The player taps the object at that path of the popups' panel.
 	static void TapPopup(string path)
 	{
@@ -53,7 +47,7 @@ public class VillageMenusTests : IDisposable
 
 		Assert.Contains(HUD + "BottomLeft/BtnInbox/Notice/Label \"5\"", screen);
 		Assert.Contains(HUD + "BottomRight/BtnSetting/Notice", screen);
-		Assert.Contains(Sent(Command.MARK_NOTICES), p => p.GetUtfString("markedNotices") != null && p.GetUtfString("markedNotices").Contains("\"quantity\":3"));
+		Assert.Contains(GameRun.Sent(Command.MARK_NOTICES), p => p.GetUtfString("markedNotices") != null && p.GetUtfString("markedNotices").Contains("\"quantity\":3"));
 	}
 
 	// Job 54: the defences while away, as the LOAD reply lists them: the five newest are shown with the attacker's name,
@@ -132,8 +126,8 @@ public class VillageMenusTests : IDisposable
 		EngineHost.RunFrames(40);
 
 		Assert.False(MyGooglePlay.IsConnectedToGooglePlay());
-		Assert.Empty(Sent(Command.CHECK_GAME_SERVICE_ID));
-		Assert.Empty(Sent(Command.LOAD_GAME_SERVICES));
+		Assert.Empty(GameRun.Sent(Command.CHECK_GAME_SERVICE_ID));
+		Assert.Empty(GameRun.Sent(Command.LOAD_GAME_SERVICES));
 		Assert.Contains(Popups + "PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay/Label \"Sign In\"", Launcher.Screen());
 	}
 
@@ -155,7 +149,7 @@ public class VillageMenusTests : IDisposable
 		UICamera.Type(GameObject.Find(Popups + "PopupChangeName/Input"), "taken");
 		TapPopup("PopupChangeName/BtnConfirm");
 		EngineHost.RunFrames(20);
-		Assert.Equal("taken", Sent(Command.CHECK_UNIQUE_USERNAME).Last().GetUtfString("username"));
+		Assert.Equal("taken", GameRun.Sent(Command.CHECK_UNIQUE_USERNAME).Last().GetUtfString("username"));
 		Assert.Contains("FlyText(Clone)/UILabel \"This name is already taken.\"", Launcher.Screen());
 		Assert.DoesNotContain("PopupNotEnough/Camera/FinishNow", Launcher.Screen());
 
@@ -171,7 +165,7 @@ public class VillageMenusTests : IDisposable
 		Assert.Contains(HUD + "TopLeft/Level/UsernameTable/01_Username \"saladin\"", screen);
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"500\"", screen);
 		Assert.Equal(1, AccountManager.changeNameTime);
-		ISFSObject save = Sent(Command.SAVE).Last();
+		ISFSObject save = GameRun.Sent(Command.SAVE).Last();
 		Assert.Equal("saladin", save.GetUtfString("username"));
 		Assert.Contains("\"spent\":1500", System.Text.Encoding.UTF8.GetString(save.GetByteArray("gemSpent").Bytes));
 	}
@@ -262,7 +256,7 @@ public class VillageMenusTests : IDisposable
 		OpenAttackersProfile();
 		string screen = Launcher.Screen();
 		const string Profile = Popups + "PopupViewProfile/Content/";
-		Assert.Equal("other-1", Sent(Command.GET_USER_PROFILE).Single().GetUtfString("profileId"));
+		Assert.Equal("other-1", GameRun.Sent(Command.GET_USER_PROFILE).Single().GetUtfString("profileId"));
 		Assert.Contains(Profile + "Summary/Username \"Raider\"", screen);
 		Assert.Contains(Profile + "Summary/Level \"12\"", screen);
 		Assert.Contains(Profile + "Summary/Trophies \"455\"", screen);
@@ -283,7 +277,7 @@ public class VillageMenusTests : IDisposable
 		screen = Launcher.Screen();
 
 		const string Other = "MiscObjects/Director/Container/ViewOtherScreen/";
-		Assert.Equal("other-1", Sent(Command.LOAD_OTHER).Single().GetUtfString("accountId"));
+		Assert.Equal("other-1", GameRun.Sent(Command.LOAD_OTHER).Single().GetUtfString("accountId"));
 		Assert.Contains(Other + "GameScreenUI/Camera/Anchor/Panel/ViewOtherMainUI/TopLeft/Level/UsernameTable/01_Username \"Raider\"", screen);
 		Assert.Contains(Other + "GameScreenUI/Camera/Anchor/Panel/ViewOtherMainUI/TopLeft/Cup/CupLabel \"777\"", screen);
 		Assert.Contains(Other + "ObjectManager/TownHall/TownHall/lvl2/Sprite [TownHall_lvl2]", screen);
