@@ -100,7 +100,7 @@ public class BattleMoreTests : IDisposable
 	public void DroppedTroopRunsToTheTownHallAndLootsIt()
 	{
 		Fight();
-		SoldierBaseObject troop = TouchTile(48, 44).Single();
+		SoldierBaseObject troop = TouchTile(41, 37).Single();
 		tk2dSpriteAnimator animator = troop.characterControl.GetComponentInChildren<tk2dSpriteAnimator>();
 		Vector3 start = troop.transform.position;
 		EngineHost.RunFrames(60);
@@ -122,7 +122,7 @@ public class BattleMoreTests : IDisposable
 	public void FallenTownHallWinsAStar()
 	{
 		Fight("20, 10");
-		TouchTile(48, 44, 60);
+		TouchTile(41, 37, 60);
 		string damage = BattleTests.Fight + "MainUI/SetFight/OverallDamage/";
 		for (int i = 0; i < 1800 && BattleTests.Label(damage + "Percent") == "0%"; i++) EngineHost.Frame();
 		EngineHost.RunFrames(60);
@@ -133,10 +133,10 @@ public class BattleMoreTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 97: a short wall stands between the dropped troop and the town hall: the troop's path goes round its end
-	// to the town hall, never making for the wall, and the wall is left standing.
+	// Job 97: a short wall stands between the dropped troop and the nearest building, the gold storage: the troop's
+	// path goes round its end to the storage, never making for the wall, and the wall is left standing.
 	[Fact]
-	public void TroopWalksRoundAWallToTheTownHall()
+	public void TroopWalksRoundAWallToTheNearestBuilding()
 	{
 		BattleTests.Opponent(game, Enumerable.Range(38, 6).Select(y => "{\"ty\": 7, \"uId\": \"w-" + y + "\", \"ti\": [50, " + y + ", 4, 1, false, \"null\"]}").ToArray());
 		Fight();
@@ -148,7 +148,7 @@ public class BattleMoreTests : IDisposable
 			Assert.False(troop.targetObj != null && troop.targetObj.IsWall(), "the troop went for the wall");
 		}
 		Assert.Equal(UnitBaseObject.State.ATTACK, troop.state);
-		Assert.Equal("TownHall", troop.targetObj.name);
+		Assert.Equal("GoldStorage", troop.targetObj.name);
 		Assert.Equal(6, UnityEngine.Object.FindObjectsOfType<Wall>().Count(w => !w.isDestroyed));
 		Assert.Empty(EngineHost.Exceptions);
 	}

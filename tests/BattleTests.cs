@@ -314,7 +314,7 @@ public class BattleTests : IDisposable
 		Tap(Map + "Level_1/CampaignNode/Unlocked/Selected/Button");
 		for (int i = 0; i < 300 && !(Director.Instance.CurrentScreen is FightScreen); i++) EngineHost.Frame();
 		EngineHost.RunFrames(60);
-		BattleMoreTests.TouchTile(48, 44, 60);
+		BattleMoreTests.TouchTile(41, 37, 60);
 		string damage = Fight + "MainUI/SetFight/OverallDamage/";
 		for (int i = 0; i < 1800 && Label(damage + "Percent") == "0%"; i++) EngineHost.Frame();
 		EngineHost.RunFrames(60);
