@@ -72,6 +72,42 @@ public class TutorialTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 93: a new player named, the cannon bought and finished as the tutorial asks: the next tap starts the first
+	// battle; the raiders walk in, the cannon shoots each of them down, and the tutorial moves on to its victory words.
+	[Fact]
+	public void FirstBattleCannonShootsTheRaidersDown()
+	{
+		NewPlayer();
+		game.Play();
+		GameRun.Tap("Bubble");
+		EngineHost.RunFrames(5);
+		UICamera.Type(UIPopup.Instance.popup1stStart.transform.Find("Input").gameObject, "Saladin");
+		foreach (string button in new[] { "BtnContinue", "Bubble", "BtnShop", "00_CANNON" })
+		{
+			GameRun.Tap(button);
+			EngineHost.RunFrames(30);
+		}
+		TileObject cannon = ObjectManager.Instance.currentObject;
+		UICamera.Click(cannon.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(60);
+		foreach (string button in new[] { "FINISH_NOW", "FinishBtn" })
+		{
+			GameRun.Tap(button);
+			EngineHost.RunFrames(60);
+		}
+		Assert.Contains(Tutorial + "Left/Bubble/Label \"Here they come! The cannon will defend us.\"", Launcher.Screen());
+
+		GameRun.Tap("Bubble");
+		EngineHost.RunFrames(30);
+		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<UnitTutorial>());
+		for (int i = 0; i < 6000 && ChapterManager.Instance.CurrentAction < 7; i += 30) EngineHost.RunFrames(30);
+		EngineHost.RunFrames(30);
+
+		Assert.Equal(7, ChapterManager.Instance.CurrentAction);
+		Assert.Contains(Tutorial + "Left/Bubble/Label \"Victory! Now we need builders.\"", Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// A new player: the login reply says so and brings no village.
 	void NewPlayer()
 	{

@@ -290,7 +290,8 @@ public class SoldierReference
 		{(int)UnitType.SCORPION, 1},
 		{(int)UnitType.BUILDER, 1},
 		{(int)UnitType.VILLAGER_1, 3},
-		{(int)UnitType.VILLAGER_2, 3}
+		{(int)UnitType.VILLAGER_2, 3},
+		{(int)UnitType.BLACK_ARMY_MINION, 1}
 	};
 	#endregion
 	//---------------------------------------------------------------//
