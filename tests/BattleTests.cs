@@ -220,9 +220,10 @@ public class BattleTests : IDisposable
 	}
 
 	// Job 64's clock: when the 30 s preparation runs out the battle clock starts at 3 minutes and the game reports
-	// the battle to the server (BATTLE_STATUS) while it lasts.
+	// the battle to the server (BATTLE_STATUS) while it lasts; when it runs out with no star won, the defeat is shown
+	// and saved.
 	[Fact]
-	public void PreparationRunsOutAndTheBattleClockStarts()
+	public void BattleClockStartsAfterThePreparationAndEndsTheBattle()
 	{
 		Army(game);
 		OpenAttack(game);
@@ -234,6 +235,10 @@ public class BattleTests : IDisposable
 		Assert.StartsWith("2m", Label(Fight + "MainUI/SetFight/Top/TimeText"));
 		EngineHost.RunFrames((int)GameConstants.SEND_BATLLE_STATUS_FIRST_TIME_SECONDS * 30 + 30);
 		Assert.False(Sent(Command.BATTLE_STATUS).GetBool("isHQ"));
+		BattleMoreTests.TouchTile(24, 40);
+		EngineHost.RunFrames(180 * 30);
+		Assert.Equal("Defeat", Label(Fight + "PopupResult/Title"));
+		Assert.False(Sent(Command.SAVE).GetBool("isWin"));
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
