@@ -270,6 +270,29 @@ public class InboxProfileTests : IDisposable
 		Assert.Contains("PopupLeaderboard/MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/NameTable/Name \"Saladin\"", screen);
 	}
 
+	// Job 58's news and job 48's More tab: Settings' News tab asks the server for the news (GET_NEWS) and lists them;
+	// the More tab's Help opens the help topics.
+	[Fact]
+	public void SettingsNewsTabListsTheNewsAndMoreTabOpensHelp()
+	{
+		game.Play();
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/Tabs/0");
+		EngineHost.RunFrames(20);
+		string screen = Launcher.Screen();
+		Assert.Single(GameRun.Sent(Command.GET_NEWS));
+		Assert.Contains(Popups + "PopupSettings/ContentNews/Table/000/Title \"New season\"", screen);
+		Assert.Contains(Popups + "PopupSettings/ContentNews/Table/001/Content \"Clans can now invite players from the leaderboard.\"", screen);
+		Assert.DoesNotContain("PopupSettings/ContentSetting/", screen);
+
+		TapPopup("PopupSettings/Tabs/2");
+		TapPopup("PopupSettings/ContentMore/BtnHelp");
+		EngineHost.RunFrames(20);
+		Assert.Contains("PopupHelp", Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Jobs 48 and 49: Settings' About shows the game's version, and its Back returns to the help; Link Device on a
 	// device not signed in to Google Play asks to sign in first, and signing in from it (which stays signed out here)
 	// closes it without asking the server for a code.

@@ -153,6 +153,35 @@ public class LinkDeviceTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 49's e-mail guard: Settings' Sign In opens the profile form; passwords that differ are refused on the spot;
+	// the e-mail typed twice and the password twice go to the server (ADD_ACCOUNT_TO_EMAIL), whose reply ties the
+	// e-mail to the player, as the screen says, and Settings open again on the news.
+	[Fact]
+	public void SignInGuardsTheVillageWithAnEmail()
+	{
+		game.Play();
+		GameRun.Tap("BtnCancel");   // the sign-in reminder: later
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		TapPopup("PopupSettings/ContentSetting/Account/BtnSignIn");
+		string form = Link + "CreateProfileArabic/NoLinkDevice/";
+		foreach ((string input, string text) in new[] { ("EmailInput", "Chief@Example.com"), ("ConfirmEmailInput", "chief@example.com"), ("PasswordInput", "secret"), ("ConfirmPasswordInput", "secrets") })
+			Assert.True(UICamera.Type(GameObject.Find(form + input), text));
+		TapPopup("PopupLinkDevice/CreateProfileArabic/NoLinkDevice/BtnSubmit");
+		Assert.Contains("\"The passwords do not match.\"", Launcher.Screen());
+		Assert.Empty(GameRun.Sent(Command.ADD_ACCOUNT_TO_EMAIL));
+
+		Assert.True(UICamera.Type(GameObject.Find(form + "ConfirmPasswordInput"), "secret"));
+		TapPopup("PopupLinkDevice/CreateProfileArabic/NoLinkDevice/BtnSubmit");
+		ISFSObject sent = GameRun.Sent(Command.ADD_ACCOUNT_TO_EMAIL).Single();
+		Assert.Equal(("chief@example.com", "secret"), (sent.GetUtfString("email"), sent.GetUtfString("password")));
+		Assert.Contains("\"Your email has been added.\"", Launcher.Screen());
+		Assert.Equal("chief@example.com", AccountManager.email);
+		Assert.Contains(Popups + "PopupSettings/ContentNews/Table/000/Title \"New season\"", Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Signed out of Google Play, Settings' Account asks the player to sign in first and opens no screen.
 	[Fact]
 	public void AccountSignedOutAsksForGooglePlay()
