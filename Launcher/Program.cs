@@ -1,6 +1,6 @@
 // The host's part of starting the game, as Unity would: settings, the scenes' root objects, the frame loop, and a
 // player's commands read from standard input: frames N, click <path> [x y], type <path> <text>, touch x y [frames],
-// drag x1 y1 x2 y2 [frames], alert <button>, pause, resume, push <file>, screen, quit.
+// drag x1 y1 x2 y2 [frames], drag <path> dx dy [frames], alert <button>, pause, resume, push <file>, screen, quit.
 using System;
 using System.IO;
 using System.Text;
@@ -141,12 +141,18 @@ public static class Launcher
 			output.WriteLine(UICamera.Type(parts.Length > 1 ? GameObject.Find(parts[1]) : null, parts.Length > 2 ? parts[2] : "") ? "typed" : "no such input");
 			EngineHost.Frame();
 			break;
+		case "drag" when parts.Length > 2 && !float.TryParse(parts[1], out _):
+			string[] move = parts[2].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			bool dragged = move.Length >= 2 && UICamera.Drag(GameObject.Find(parts[1]), new Vector2(Number(move[0]), Number(move[1])), move.Length > 2 ? (int)Number(move[2]) : 10);
+			output.WriteLine(dragged ? "dragged" : "no such active object");
+			EngineHost.Frame();
+			break;
 		case "touch":
 		case "drag":
 			float[] numbers = Array.ConvertAll(line.Substring(parts[0].Length).Split(' ', StringSplitOptions.RemoveEmptyEntries), Number);
 			if (parts[0] == "touch" && numbers.Length >= 2) Touch(numbers[0], numbers[1], numbers.Length > 2 ? (int)numbers[2] : 1);
 			else if (parts[0] == "drag" && numbers.Length >= 4) Drag(numbers[0], numbers[1], numbers[2], numbers[3], numbers.Length > 4 ? (int)numbers[4] : 10);
-			else output.WriteLine("touch x y [frames], drag x1 y1 x2 y2 [frames]");
+			else output.WriteLine("touch x y [frames], drag x1 y1 x2 y2 [frames], drag <path> dx dy [frames]");
 			EngineHost.Frame();
 			break;
 		case "alert":
@@ -168,7 +174,7 @@ public static class Launcher
 		case "quit":
 			return false;
 		default:
-			output.WriteLine("commands: frames N, click <path> [x y], type <path> <text>, touch x y [frames], drag x1 y1 x2 y2 [frames], alert <button>, pause, resume, push <file>, screen, quit");
+			output.WriteLine("commands: frames N, click <path> [x y], type <path> <text>, touch x y [frames], drag x1 y1 x2 y2 [frames], drag <path> dx dy [frames], alert <button>, pause, resume, push <file>, screen, quit");
 			break;
 		}
 		return !EngineHost.QuitRequested;

@@ -245,6 +245,29 @@ public class InboxProfileTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 107: dragging the top players' list up brings its last rows into view; they take the ten row views from the
+	// rows that left it, filled with their players.
+	[Fact]
+	public void DraggedListReusesTheRowViewsOfRowsOutOfSight()
+	{
+		game.Play();
+		GameRun.Tap("BtnLeaderboard");
+		EngineHost.RunFrames(30);
+		TapPopup("PopupLeaderboard/Tabs/2");
+		EngineHost.RunFrames(30);
+		const string Top = Popups + "PopupLeaderboard/TopPlayersContent/DragContent/";
+
+		Assert.True(UICamera.Drag(GameObject.Find(Top + "000/child"), new Vector2(0f, 1200f), 10));
+		EngineHost.RunFrames(5);
+		string screen = Launcher.Screen();
+		Assert.Contains(Top + "014/child/Child/NameTable/Name \"Faris\"", screen);
+		Assert.Contains(Top + "010/child/Child/NameTable/Name \"Khalid\"", screen);
+		Assert.Contains(Top + "009/child/Child/NameTable/Name \"Amira\"", screen);
+		Assert.DoesNotContain(Top + "000/child", screen);
+		Assert.Equal(10, GameObject.Find(Top.TrimEnd('/')).GetComponentsInChildren<ViewClanRowScript>().Length);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Job 59: a player of the league's list opens their profile inside the leaderboard, and Back returns to the list.
 	[Fact]
 	public void LeagueRowOpensThePlayersProfile()

@@ -186,18 +186,20 @@ namespace UnityEngine
 			}
 		}
 
-		// Rendering: a renderer counts as seen while it is enabled on an active object (Renderer.isVisible); the scripts on
-		// its object get OnBecameVisible when it starts to be, and OnBecameInvisible when it stops while they still run.
+		// Rendering: a renderer counts as seen while it is enabled on an active object in a camera's view (Renderer.isVisible);
+		// the scripts on its object get OnBecameVisible when it starts to be, and OnBecameInvisible when it stops while they
+		// still run.
 		static readonly HashSet<Renderer> visibleRenderers = new HashSet<Renderer>();
 
 		static void SendVisibility()
 		{
 			Renderer.renderers.RemoveAll(r => r.m_Destroyed || (r.m_GameObject != null && r.m_GameObject.m_IsAsset));
 			visibleRenderers.RemoveWhere(r => r.m_Destroyed);
+			Camera[] cameras = Camera.allCameras;
 			foreach (Renderer r in Renderer.renderers.ToArray())
 			{
 				if (r.m_Destroyed || r.m_GameObject == null || !r.m_GameObject.m_InScene) continue;
-				bool visible = r.isVisible;
+				bool visible = r.SeenBy(cameras);
 				if (visible == visibleRenderers.Contains(r)) continue;
 				if (visible) visibleRenderers.Add(r);
 				else visibleRenderers.Remove(r);

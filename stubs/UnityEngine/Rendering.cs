@@ -121,7 +121,29 @@ namespace UnityEngine
 		Material[] m_Materials = new Material[0];
 
 		public bool enabled = true;
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+		// Seen while enabled on an active object inside the screen rectangle of an enabled camera that draws its layer
+		// (cameras here cut by neither depth nor occlusion).
+		public bool isVisible { get { return SeenBy(Camera.allCameras); } }
+
+		internal bool SeenBy(Camera[] cameras)
+		{
+			if (!enabled || !gameObject.activeInHierarchy) return false;
+			Bounds box = bounds;
+			foreach (Camera c in cameras)
+			{
+				if ((c.cullingMask & (1 << gameObject.layer)) == 0) continue;
+				Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = new Vector2(float.MinValue, float.MinValue);
+				for (int i = 0; i < (box.extents == Vector3.zero ? 1 : 8); i++)
+				{
+					Vector3 corner = new Vector3((i & 1) == 0 ? box.min.x : box.max.x, (i & 2) == 0 ? box.min.y : box.max.y, (i & 4) == 0 ? box.min.z : box.max.z);
+					Vector3 v = c.WorldToViewportPoint(corner);
+					min = Vector2.Min(min, v);
+					max = Vector2.Max(max, v);
+				}
+				if (max.x >= 0f && min.x <= 1f && max.y >= 0f && min.y <= 1f) return true;
+			}
+			return false;
+		}
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
 		public int sortingLayerID;

@@ -48,6 +48,25 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
+	// A finger pressed on go, moved by delta (screen pixels) in even steps, one a frame, and lifted, as NGUI delivers it:
+	// OnPress(true), OnDrag with each step, OnPress(false).
+	public static bool Drag(GameObject go, Vector2 delta, int frames)
+	{
+		if (go == null || !go.activeInHierarchy) return false;
+		if (CameraOf(go) != null) currentCamera = CameraOf(go);
+		hoveredObject = go;
+		selectedObject = go;
+		frames = Mathf.Max(frames, 1);
+		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		for (int i = 0; i < frames; i++)
+		{
+			go.SendMessage("OnDrag", delta / frames, SendMessageOptions.DontRequireReceiver);
+			EngineHost.Frame();
+		}
+		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		return true;
+	}
+
 	// Types text into the UIInput on go (or under it) and submits it, as a player does with the keyboard.
 	public static bool Type(GameObject go, string text)
 	{
