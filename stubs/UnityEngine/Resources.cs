@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Resources, TextAsset and AssetBundle: assets read from the Resources folder (EngineHost.ResourcesRoot); .prefab views give GameObject templates, .obj files meshes.
+// Stand-in for the Unity engine's Resources, TextAsset and AssetBundle: assets read from the Resources folder (EngineHost.ResourcesRoot); .prefab views give GameObject templates, .obj files meshes, .anim files blank animation clips.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -77,6 +77,10 @@ namespace UnityEngine
 				else if (Array.IndexOf(AudioExtensions, ext) >= 0)
 				{
 					if (type.IsAssignableFrom(typeof(AudioClip))) asset = new AudioClip();
+				}
+				else if (ext == ".anim")
+				{
+					if (type.IsAssignableFrom(typeof(AnimationClip))) asset = new AnimationClip();
 				}
 				else if (ext == ".mat")
 				{

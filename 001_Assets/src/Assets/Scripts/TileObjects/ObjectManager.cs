@@ -798,6 +798,13 @@ public class ObjectManager : MonoBehaviour
 		fightScreen.lootableGold = 0;
 		fightScreen.lootableWater = 0;
 		fightScreen.lootableDarkWater = 0;
+		// the walls in blocks of touching walls, each told how many its block holds, before their number is read
+		WallBlockManager.Init();
+		for (int i = 0; i < tileObjects.Count; i++)
+		{
+			if (tileObjects[i].IsWall()) WallBlockManager.AddWall(tileObjects[i] as Wall);
+		}
+		WallBlockManager.FindBlocks();
 		for (int i = 0; i < tileObjects.Count; i++)
 		{
 			int numConnectedWalls;

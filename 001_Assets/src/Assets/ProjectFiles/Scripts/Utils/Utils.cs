@@ -109,9 +109,10 @@ public static class Utils
 	#endregion
 
 	#region Maths
+	// The distance over the ground (x and z): y only orders the drawing, and fliers keep theirs above it.
 	public static float VectorDistance(Vector3 a, Vector3 b)
 	{
-		return Vector3.Distance(a, b);
+		return GetLengthVector2(a.x - b.x, a.z - b.z);
 	}
 
 	public static float GetLengthVector2(float x, float y)
