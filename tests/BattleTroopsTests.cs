@@ -3,8 +3,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 68, the troop families in the match found from Attack!: the wall breaker blows up the wall in its way, fliers
-// cross walls, shooters fire from afar, the witch raises skeletons.
+// Jobs 68 and 71, the troop families in the match found from Attack!: the wall breaker blows up the wall in its way,
+// fliers cross walls, shooters fire from afar, the witch raises skeletons; the mortar and the air defence shell them.
 public class BattleTroopsTests : IDisposable
 {
 	readonly GameRun game = new GameRun();
@@ -73,6 +73,19 @@ public class BattleTroopsTests : IDisposable
 		Assert.True(arrowSeen);
 		Tile at = Floor.Instance.WorldToTile(archer.transform.position.x, archer.transform.position.z);
 		Assert.True(at.xPos > 50, "the archer went up to the storage, to " + at.xPos);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// The mortar lobs its shells at a ground troop outside its blind ring; the air defence fires its rockets at a dragon.
+	[Theory]
+	[InlineData(TileObject.Type.MORTAR, 0)]
+	[InlineData(TileObject.Type.AIR_DEFENSE, 8)]
+	public void DefenceShellsATroopInItsRange(TileObject.Type defence, int unit)
+	{
+		SoldierBaseObject troop = Drop(unit, 55, 49, "{\"ty\": " + (int)defence + ", \"uId\": \"d-1\", \"ti\": [48, 48, 4, 1, false, \"null\"]}");
+		for (int i = 0; i < 900 && (troop.healthProgress == null || troop.healthProgress.slider.sliderValue == 1f); i++) EngineHost.Frame();
+
+		Assert.True(troop.healthProgress.slider.sliderValue < 1f);
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
