@@ -55,6 +55,9 @@ public class VillageUiTests : IDisposable
 	[Fact]
 	public void AttackWithoutTroopsAsksForTroops()
 	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"].AsObject().Remove("Units");
+		game.Reply("user_service.80.json", load);
 		Village();
 		GameRun.Tap("BtnAttack");
 		EngineHost.RunFrames(5);
