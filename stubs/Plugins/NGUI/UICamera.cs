@@ -38,14 +38,21 @@ public class UICamera : MonoBehaviour
 		UIButton button = go.GetComponent<UIButton>();
 		if (button != null && !button.isEnabled) return false;
 
-		if (CameraOf(go) != null) currentCamera = CameraOf(go);
+		Touching(go);
 		lastTouchPosition = point;
-		hoveredObject = go;
-		selectedObject = go;
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		return true;
+	}
+
+	// The finger is on go: events go through the camera that draws it, and go is the object hovered and selected.
+	static void Touching(GameObject go)
+	{
+		Camera cam = CameraOf(go);
+		if (cam != null) currentCamera = cam;
+		hoveredObject = go;
+		selectedObject = go;
 	}
 
 	// A finger pressed on go, moved by delta (screen pixels) in even steps, one a frame, and lifted, as NGUI delivers it:
@@ -53,9 +60,7 @@ public class UICamera : MonoBehaviour
 	public static bool Drag(GameObject go, Vector2 delta, int frames)
 	{
 		if (go == null || !go.activeInHierarchy) return false;
-		if (CameraOf(go) != null) currentCamera = CameraOf(go);
-		hoveredObject = go;
-		selectedObject = go;
+		Touching(go);
 		frames = Mathf.Max(frames, 1);
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		for (int i = 0; i < frames; i++)

@@ -800,9 +800,9 @@ public class ObjectManager : MonoBehaviour
 		fightScreen.lootableDarkWater = 0;
 		// the walls in blocks of touching walls, each told how many its block holds, before their number is read
 		WallBlockManager.Init();
-		for (int i = 0; i < tileObjects.Count; i++)
+		foreach (Wall wall in WallManager.Walls)
 		{
-			if (tileObjects[i].IsWall()) WallBlockManager.AddWall(tileObjects[i] as Wall);
+			WallBlockManager.AddWall(wall);
 		}
 		WallBlockManager.FindBlocks();
 		for (int i = 0; i < tileObjects.Count; i++)
