@@ -61,6 +61,15 @@ public class GameRun : IDisposable
 		UICamera.Click(page.Find("Background").gameObject, new Vector2(1100, 360));
 	}
 
+	// The player taps the object at that path of the village's popups' panel, and the game runs that many frames.
+	public static void TapPopup(string path, int frames = 0)
+	{
+		GameObject button = GameObject.Find("MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/" + path);
+		Assert.True(button != null, "nothing to tap at " + path);
+		UICamera.Click(button);
+		EngineHost.RunFrames(frames);
+	}
+
 	// The player taps the button of that name if the screen shows one.
 	public static void Tap(string name)
 	{

@@ -29,14 +29,6 @@ public class InboxProfileTests : IDisposable
 		game.Dispose();
 	}
 
-	// The player taps the object at that path of the popups' panel.
-	static void TapPopup(string path)
-	{
-		GameObject button = GameObject.Find(Popups + path);
-		Assert.True(button != null, "nothing to tap at " + path);
-		UICamera.Click(button);
-	}
-
 	// Job 57: the inbox opens on the defence log of the BATTLE_LOG reply, newest first: who attacked, the trophies they
 	// took, the loot, stars and troops, with Revenge and Replay where the log allows them; the attack log shows the
 	// player's own attacks; the mail lists the INBOX messages, and a tournament reward is collected for its gems.
@@ -66,7 +58,7 @@ public class InboxProfileTests : IDisposable
 		Assert.DoesNotContain(Log + "001/child/BtnReplay", screen);
 		Assert.DoesNotContain(Log + "001/child/ClanInfo", screen);
 
-		TapPopup("PopupInbox/Tabs/1");
+		GameRun.TapPopup("PopupInbox/Tabs/1");
 		EngineHost.RunFrames(30);
 		screen = Launcher.Screen();
 		Assert.True(GameRun.Sent(Command.BATTLE_LOG).Last().GetBool("isAttackLog"));
@@ -77,7 +69,7 @@ public class InboxProfileTests : IDisposable
 		Assert.DoesNotContain(Log + "000/child/BtnRevenge", screen);
 		Assert.DoesNotContain(Log + "001", screen);
 
-		TapPopup("PopupInbox/Tabs/2");
+		GameRun.TapPopup("PopupInbox/Tabs/2");
 		EngineHost.RunFrames(30);
 		screen = Launcher.Screen();
 		const string Mail = Popups + "PopupInbox/InboxContent/DragContent/";
@@ -87,7 +79,7 @@ public class InboxProfileTests : IDisposable
 		Assert.Contains(Mail + "02_MessageRow/Child/InviteMessage/ClanName \"Night Owls\"", screen);
 		Assert.DoesNotContain("PopupInbox/BattleLogContent", screen);
 
-		TapPopup("PopupInbox/InboxContent/DragContent/01_MessageRow/Child/TournamentReward/BtnAccept");
+		GameRun.TapPopup("PopupInbox/InboxContent/DragContent/01_MessageRow/Child/TournamentReward/BtnAccept");
 		EngineHost.RunFrames(100);
 		screen = Launcher.Screen();
 		Assert.Contains("\"numRewardedGems\":50", GameRun.Sent(Command.ACCEPT_TOURNAMENT_REWARD).Single().GetUtfString("rewardMessage"));
@@ -105,19 +97,19 @@ public class InboxProfileTests : IDisposable
 		game.Play();
 		GameRun.Tap("BtnInbox");
 		EngineHost.RunFrames(30);
-		TapPopup("PopupInbox/Tabs/2");
+		GameRun.TapPopup("PopupInbox/Tabs/2");
 		EngineHost.RunFrames(30);
 
-		TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnReject");
+		GameRun.TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnReject");
 		EngineHost.RunFrames(10);
 		Assert.Equal("clan-7", GameRun.Sent(Command.REJECT_CLAN_INVITE).Single().GetUtfString("clanId"));
 		Assert.DoesNotContain("02_MessageRow", Launcher.Screen());
 
-		TapPopup("PopupInbox/Tabs/0");
+		GameRun.TapPopup("PopupInbox/Tabs/0");
 		EngineHost.RunFrames(30);
-		TapPopup("PopupInbox/Tabs/2");
+		GameRun.TapPopup("PopupInbox/Tabs/2");
 		EngineHost.RunFrames(30);
-		TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnAccept");
+		GameRun.TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnAccept");
 		EngineHost.RunFrames(30);
 		ISFSObject accept = GameRun.Sent(Command.ACCEPT_CLAN_INVITE).Single();
 		Assert.Equal(("clan-7", "other-4"), (accept.GetUtfString("clanId"), accept.GetUtfString("inviterId")));
@@ -144,26 +136,26 @@ public class InboxProfileTests : IDisposable
 	{
 		PlayingForAnHour();
 		Assert.Contains(Popups + "PopupPlayLongTime/Title \"Are you still there?\"", Launcher.Screen());
-		TapPopup("PopupPlayLongTime/BtnContinue");
+		GameRun.TapPopup("PopupPlayLongTime/BtnContinue");
 		EngineHost.RunFrames(20);
 		string screen = Launcher.Screen();
 		Assert.DoesNotContain("PopupPlayLongTime", screen);
 		Assert.Contains(Popups + "PopupHumanConfirm/ClickNumber \"1/3\"", screen);
 
-		TapPopup("PopupHumanConfirm/Pearl");
-		TapPopup("PopupHumanConfirm/Background");
+		GameRun.TapPopup("PopupHumanConfirm/Pearl");
+		GameRun.TapPopup("PopupHumanConfirm/Background");
 		EngineHost.RunFrames(5);
 		Assert.Contains(Popups + "PopupHumanConfirm/ClickNumber \"2/3\"", Launcher.Screen());
 		Assert.Contains(Popups + "PopupHumanConfirm/ClickOutMessage \"Missed! Tap the pearl.\"", Launcher.Screen());
-		TapPopup("PopupHumanConfirm/Pearl");
-		TapPopup("PopupHumanConfirm/Pearl");
+		GameRun.TapPopup("PopupHumanConfirm/Pearl");
+		GameRun.TapPopup("PopupHumanConfirm/Pearl");
 		EngineHost.RunFrames(100);
 		screen = Launcher.Screen();
 		Assert.DoesNotContain("PopupHumanConfirm", screen);
 		Assert.Contains(Popups + "PopupClickPearlSuccess/Content \"You got 3 pearls!\"", screen);
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"253\"", screen);
 		Assert.Equal(1, AccountManager.AUTOTAP_CLICK_PEARL_SUCCESS_NUMB);
-		TapPopup("PopupClickPearlSuccess/BtnOkay");
+		GameRun.TapPopup("PopupClickPearlSuccess/BtnOkay");
 		EngineHost.RunFrames(30);
 		Assert.DoesNotContain("PopupClickPearlSuccess", Launcher.Screen());
 
@@ -178,7 +170,7 @@ public class InboxProfileTests : IDisposable
 	public void UntappedPearlFailsTheCheckAndAsksForAKick()
 	{
 		PlayingForAnHour();
-		TapPopup("PopupPlayLongTime/BtnContinue");
+		GameRun.TapPopup("PopupPlayLongTime/BtnContinue");
 		EngineHost.RunFrames(31 * 30);
 		Assert.DoesNotContain("PopupHumanConfirm", Launcher.Screen());
 		Assert.Equal(1, AccountManager.AUTOTAP_CLICK_PEARL_FAIL_NUMB);
@@ -219,7 +211,7 @@ public class InboxProfileTests : IDisposable
 		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/007/child/Child/NameTable/Name \"Samira\"", screen);
 		Assert.Contains(Board + "MyLeague/ListPlayers/DragRoot/DragContent/000/child/Child/AttacksWon \"Attacks won : 20\"", screen);
 
-		TapPopup("PopupLeaderboard/Tabs/1");
+		GameRun.TapPopup("PopupLeaderboard/Tabs/1");
 		EngineHost.RunFrames(30);
 		screen = Launcher.Screen();
 		Assert.Single(GameRun.Sent(Command.LIST_CLANS));
@@ -230,7 +222,7 @@ public class InboxProfileTests : IDisposable
 		Assert.Contains(Board + "TopClansContent/DragRoot/DragContent/001/child/Trophies \"50,500\"", screen);
 		Assert.DoesNotContain("PopupLeaderboard/MyLeague", screen);
 
-		TapPopup("PopupLeaderboard/Tabs/2");
+		GameRun.TapPopup("PopupLeaderboard/Tabs/2");
 		EngineHost.RunFrames(30);
 		screen = Launcher.Screen();
 		const string Top = Board + "TopPlayersContent/DragContent/";
@@ -253,7 +245,7 @@ public class InboxProfileTests : IDisposable
 		game.Play();
 		GameRun.Tap("BtnLeaderboard");
 		EngineHost.RunFrames(30);
-		TapPopup("PopupLeaderboard/Tabs/2");
+		GameRun.TapPopup("PopupLeaderboard/Tabs/2");
 		EngineHost.RunFrames(30);
 		const string Top = Popups + "PopupLeaderboard/TopPlayersContent/DragContent/";
 
@@ -276,17 +268,17 @@ public class InboxProfileTests : IDisposable
 		GameRun.Tap("BtnLeaderboard");
 		EngineHost.RunFrames(30);
 
-		TapPopup("PopupLeaderboard/MyLeague/ListPlayers/DragRoot/DragContent/000/child");
+		GameRun.TapPopup("PopupLeaderboard/MyLeague/ListPlayers/DragRoot/DragContent/000/child");
 		EngineHost.RunFrames(5);
 		Assert.Contains(Popups + "PopupLeaderboard/MyLeague/ListPlayers/TipBox/Content/Label \"Saladin\"", Launcher.Screen());
-		TapPopup("PopupLeaderboard/MyLeague/ListPlayers/TipBox/Content/Table/00_BtnViewProfile");
+		GameRun.TapPopup("PopupLeaderboard/MyLeague/ListPlayers/TipBox/Content/Table/00_BtnViewProfile");
 		EngineHost.RunFrames(30);
 		string screen = Launcher.Screen();
 		Assert.Equal("other-1", GameRun.Sent(Command.GET_USER_PROFILE).Single().GetUtfString("profileId"));
 		Assert.Contains(Popups + "PopupLeaderboard/PopupViewProfile/Content/Summary/Username \"Raider\"", screen);
 		Assert.DoesNotContain("PopupLeaderboard/MyLeague", screen);
 
-		TapPopup("PopupLeaderboard/BtnBack");
+		GameRun.TapPopup("PopupLeaderboard/BtnBack");
 		EngineHost.RunFrames(10);
 		screen = Launcher.Screen();
 		Assert.DoesNotContain("PopupLeaderboard/PopupViewProfile/Content", screen);
@@ -301,7 +293,7 @@ public class InboxProfileTests : IDisposable
 		game.Play();
 		GameRun.Tap("BtnSetting");
 		EngineHost.RunFrames(20);
-		TapPopup("PopupSettings/Tabs/0");
+		GameRun.TapPopup("PopupSettings/Tabs/0");
 		EngineHost.RunFrames(20);
 		string screen = Launcher.Screen();
 		Assert.Single(GameRun.Sent(Command.GET_NEWS));
@@ -309,8 +301,8 @@ public class InboxProfileTests : IDisposable
 		Assert.Contains(Popups + "PopupSettings/ContentNews/Table/001/Content \"Clans can now invite players from the leaderboard.\"", screen);
 		Assert.DoesNotContain("PopupSettings/ContentSetting/", screen);
 
-		TapPopup("PopupSettings/Tabs/2");
-		TapPopup("PopupSettings/ContentMore/BtnHelp");
+		GameRun.TapPopup("PopupSettings/Tabs/2");
+		GameRun.TapPopup("PopupSettings/ContentMore/BtnHelp");
 		EngineHost.RunFrames(20);
 		Assert.Contains("PopupHelp", Launcher.Screen());
 		Assert.Empty(EngineHost.Exceptions);
@@ -325,12 +317,12 @@ public class InboxProfileTests : IDisposable
 		game.Play();
 		GameRun.Tap("BtnSetting");
 		EngineHost.RunFrames(20);
-		TapPopup("PopupSettings/ContentSetting/BtnAbout");
+		GameRun.TapPopup("PopupSettings/ContentSetting/BtnAbout");
 		EngineHost.RunFrames(20);
 		string screen = Launcher.Screen();
 		Assert.Contains(Popups + "PopupAbout/Version \"" + ServerConfig.Instance.GetVersion() + " (" + ServerConfig.Instance.GetBuildNumber() + ")\"", screen);
 		Assert.Contains(Popups + "PopupAbout/Content \"Made by the game's team. Thanks for playing!\"", screen);
-		TapPopup("PopupAbout/BtnBack");
+		GameRun.TapPopup("PopupAbout/BtnBack");
 		EngineHost.RunFrames(20);
 		screen = Launcher.Screen();
 		Assert.DoesNotContain("PopupAbout/Version", screen);
@@ -340,12 +332,12 @@ public class InboxProfileTests : IDisposable
 		EngineHost.RunFrames(20);
 		GameRun.Tap("BtnSetting");
 		EngineHost.RunFrames(20);
-		TapPopup("PopupSettings/ContentSetting/Account/BtnLinkDevice");
+		GameRun.TapPopup("PopupSettings/ContentSetting/Account/BtnLinkDevice");
 		EngineHost.RunFrames(20);
 		screen = Launcher.Screen();
 		Assert.Contains(Popups + "PopupLinkDevice/NotLoggedIn/Title \"Not signed in to your Google Play account\"", screen);
 		Assert.DoesNotContain("PopupLinkDevice/MainPanel", screen);
-		TapPopup("PopupLinkDevice/NotLoggedIn/BtnLogIn");
+		GameRun.TapPopup("PopupLinkDevice/NotLoggedIn/BtnLogIn");
 		EngineHost.RunFrames(20);
 		Assert.DoesNotContain("PopupLinkDevice/", Launcher.Screen());
 		Assert.False(MyGooglePlay.IsConnectedToGooglePlay());
@@ -371,7 +363,7 @@ public class InboxProfileTests : IDisposable
 		string screen = Launcher.Screen();
 		Assert.True(Director.Instance.IsGameScreen());
 		Assert.Contains(Popups + "PopupError/Content \"Something went wrong. Please try again.\"", screen);
-		TapPopup("PopupError/BtnClose");
+		GameRun.TapPopup("PopupError/BtnClose");
 		EngineHost.RunFrames(30);
 		Assert.DoesNotContain("PopupError/Content", Launcher.Screen());
 	}

@@ -22,12 +22,13 @@ public class LinkDeviceTests : IDisposable
 		game.Dispose();
 	}
 
-	// The player taps the object at that path of the popups' panel.
-	static void TapPopup(string path)
+	// The player starts the game, puts off the sign-in reminder and opens Settings.
+	void OpenSettings()
 	{
-		GameObject button = GameObject.Find(Popups + path);
-		Assert.True(button != null, "nothing to tap at " + path);
-		UICamera.Click(button);
+		game.Play();
+		GameRun.Tap("BtnCancel");   // the sign-in reminder: later
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnSetting");
 		EngineHost.RunFrames(20);
 	}
 
@@ -35,12 +36,8 @@ public class LinkDeviceTests : IDisposable
 	void OpenSettingsSignedIn()
 	{
 		game.Reply("google_account.json", JsonNode.Parse("{\"playerId\": \"g-1\", \"name\": \"Chief\", \"account\": \"chief@example.com\"}"));
-		game.Play();
-		GameRun.Tap("BtnCancel");   // the sign-in reminder: later
-		EngineHost.RunFrames(30);
-		GameRun.Tap("BtnSetting");
-		EngineHost.RunFrames(20);
-		TapPopup("PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay");
+		OpenSettings();
+		GameRun.TapPopup("PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay", 20);
 		GameRun.Tap("BtnConfirm");
 		EngineHost.RunFrames(30);
 		GameRun.Tap("BtnSetting");
@@ -51,16 +48,16 @@ public class LinkDeviceTests : IDisposable
 	void OpenLinkDeviceSignedIn()
 	{
 		OpenSettingsSignedIn();
-		TapPopup("PopupSettings/ContentSetting/Account/BtnLinkDevice");
+		GameRun.TapPopup("PopupSettings/ContentSetting/Account/BtnLinkDevice", 20);
 	}
 
 	// The player types the code into the new device's input and taps Load.
 	static void LoadByCode(string code)
 	{
-		TapPopup("PopupLinkDevice/MainPanel/BtnNewDevice");
+		GameRun.TapPopup("PopupLinkDevice/MainPanel/BtnNewDevice", 20);
 		Assert.True(UICamera.Type(GameObject.Find(Link + "NewDevice/Input/CodeInput"), code));
 		EngineHost.RunFrames(5);
-		TapPopup("PopupLinkDevice/NewDevice/Input/BtnLoad");
+		GameRun.TapPopup("PopupLinkDevice/NewDevice/Input/BtnLoad", 20);
 	}
 
 	// The old device shows the code and how long it lasts; the new device sends the typed code, shows the village of the
@@ -69,15 +66,15 @@ public class LinkDeviceTests : IDisposable
 	public void LinkDeviceShowsTheCodeAndLoadsTheVillageOfACode()
 	{
 		OpenLinkDeviceSignedIn();
-		TapPopup("PopupLinkDevice/MainPanel/BtnOldDevice");
-		TapPopup("PopupLinkDevice/OldDevice/Selection/BtnAnother");
+		GameRun.TapPopup("PopupLinkDevice/MainPanel/BtnOldDevice", 20);
+		GameRun.TapPopup("PopupLinkDevice/OldDevice/Selection/BtnAnother", 20);
 		string screen = Launcher.Screen();
 		Assert.Single(GameRun.Sent(Command.GET_LINK_CODE));
 		Assert.Contains(Link + "OldDevice/Valid/Code \"4821 3957 0615\"", screen);
 		Assert.Contains(Link + "OldDevice/Valid/Time \"9m 59s\"", screen);
 
-		TapPopup("PopupLinkDevice/BtnBack");
-		TapPopup("PopupLinkDevice/BtnBack");
+		GameRun.TapPopup("PopupLinkDevice/BtnBack", 20);
+		GameRun.TapPopup("PopupLinkDevice/BtnBack", 20);
 		LoadByCode("482139570615");
 		ISFSObject ask = GameRun.Sent(Command.LOAD_ACCOUNT_BY_CODE).Single();
 		Assert.Equal("482139570615", ask.GetUtfString("code"));
@@ -87,12 +84,12 @@ public class LinkDeviceTests : IDisposable
 		Assert.Contains(Link + "ConfirmReplace/TownHall \"Town Hall level 3\"", screen);
 		Assert.Contains(Link + "ConfirmReplace/LevelIcon/Level \"7\"", screen);
 
-		TapPopup("PopupLinkDevice/ConfirmReplace/BtnOK");
+		GameRun.TapPopup("PopupLinkDevice/ConfirmReplace/BtnOK", 20);
 		Assert.Contains(Link + "MessagePanel/Title \"Linked!\"", Launcher.Screen());
 		JsonNode village = game.Reply("user_service.80.json");
 		village["name"] = "Old Device Chief";
 		game.Reply("user_service.80.json", village);   // the server's village of that player
-		TapPopup("PopupLinkDevice/MessagePanel/BtnOK");
+		GameRun.TapPopup("PopupLinkDevice/MessagePanel/BtnOK", 20);
 		EngineHost.RunFrames(300);
 
 		ISFSObject load = GameRun.Sent(Command.LOAD_ACCOUNT_BY_CODE).Last();
@@ -119,7 +116,7 @@ public class LinkDeviceTests : IDisposable
 		Assert.Contains(Link + "MessagePanel/Description \"This code is not valid. Please check it and try again.\"", screen);
 		Assert.DoesNotContain(Link + "ConfirmReplace", screen);
 
-		TapPopup("PopupLinkDevice/BtnBack");
+		GameRun.TapPopup("PopupLinkDevice/BtnBack", 20);
 		Assert.Contains(Link + "NewDevice/Input/BtnLoad/Label \"Load\"", Launcher.Screen());
 		Assert.Single(GameRun.Sent(Command.LOAD));
 		Assert.Empty(EngineHost.Exceptions);
@@ -132,14 +129,14 @@ public class LinkDeviceTests : IDisposable
 	public void AccountLoadsTheVillageOfAnEmail()
 	{
 		OpenSettingsSignedIn();
-		TapPopup("PopupSettings/ContentSetting/Account/BtnAccount");
+		GameRun.TapPopup("PopupSettings/ContentSetting/Account/BtnAccount", 20);
 		const string ByEmail = Popups + "PopupLoadVillageByEmail/";
 		Assert.True(UICamera.Type(GameObject.Find(ByEmail + "EmailInput"), "Chief@Example.com "));
 		Assert.True(UICamera.Type(GameObject.Find(ByEmail + "PasswordInput"), "secret"));
 		JsonNode village = game.Reply("user_service.80.json");
 		village["name"] = "Email Chief";
 		game.Reply("user_service.80.json", village);   // the server's village of that player
-		TapPopup("PopupLoadVillageByEmail/BtnLoad");
+		GameRun.TapPopup("PopupLoadVillageByEmail/BtnLoad", 20);
 		EngineHost.RunFrames(300);
 
 		ISFSObject ask = GameRun.Sent(Command.LOAD_ACCOUNT_BY_EMAIL_WITH_GAME_SERVICE_ID).Single();
@@ -159,21 +156,17 @@ public class LinkDeviceTests : IDisposable
 	[Fact]
 	public void SignInGuardsTheVillageWithAnEmail()
 	{
-		game.Play();
-		GameRun.Tap("BtnCancel");   // the sign-in reminder: later
-		EngineHost.RunFrames(30);
-		GameRun.Tap("BtnSetting");
-		EngineHost.RunFrames(20);
-		TapPopup("PopupSettings/ContentSetting/Account/BtnSignIn");
+		OpenSettings();
+		GameRun.TapPopup("PopupSettings/ContentSetting/Account/BtnSignIn", 20);
 		string form = Link + "CreateProfileArabic/NoLinkDevice/";
 		foreach ((string input, string text) in new[] { ("EmailInput", "Chief@Example.com"), ("ConfirmEmailInput", "chief@example.com"), ("PasswordInput", "secret"), ("ConfirmPasswordInput", "secrets") })
 			Assert.True(UICamera.Type(GameObject.Find(form + input), text));
-		TapPopup("PopupLinkDevice/CreateProfileArabic/NoLinkDevice/BtnSubmit");
+		GameRun.TapPopup("PopupLinkDevice/CreateProfileArabic/NoLinkDevice/BtnSubmit", 20);
 		Assert.Contains("\"The passwords do not match.\"", Launcher.Screen());
 		Assert.Empty(GameRun.Sent(Command.ADD_ACCOUNT_TO_EMAIL));
 
 		Assert.True(UICamera.Type(GameObject.Find(form + "ConfirmPasswordInput"), "secret"));
-		TapPopup("PopupLinkDevice/CreateProfileArabic/NoLinkDevice/BtnSubmit");
+		GameRun.TapPopup("PopupLinkDevice/CreateProfileArabic/NoLinkDevice/BtnSubmit", 20);
 		ISFSObject sent = GameRun.Sent(Command.ADD_ACCOUNT_TO_EMAIL).Single();
 		Assert.Equal(("chief@example.com", "secret"), (sent.GetUtfString("email"), sent.GetUtfString("password")));
 		Assert.Contains("\"Your email has been added.\"", Launcher.Screen());
@@ -186,12 +179,8 @@ public class LinkDeviceTests : IDisposable
 	[Fact]
 	public void AccountSignedOutAsksForGooglePlay()
 	{
-		game.Play();
-		GameRun.Tap("BtnCancel");   // the sign-in reminder: later
-		EngineHost.RunFrames(30);
-		GameRun.Tap("BtnSetting");
-		EngineHost.RunFrames(20);
-		TapPopup("PopupSettings/ContentSetting/Account/BtnAccount");
+		OpenSettings();
+		GameRun.TapPopup("PopupSettings/ContentSetting/Account/BtnAccount", 20);
 		string screen = Launcher.Screen();
 		Assert.Contains("FlyText(Clone)/UILabel \"Sign in to Google Play first.\"", screen);
 		Assert.DoesNotContain("PopupLoadVillageByEmail", screen);

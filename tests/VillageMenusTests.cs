@@ -21,12 +21,6 @@ public class VillageMenusTests : IDisposable
 		game.Dispose();
 	}
 
-	// The player taps the object at that path of the popups' panel.
-	static void TapPopup(string path)
-	{
-		UICamera.Click(GameObject.Find(Popups + path));
-	}
-
 	// The server's reply to a user_service command, with the fields given.
 	void Reply(Command command, string fields)
 	{
@@ -122,7 +116,7 @@ public class VillageMenusTests : IDisposable
 		EngineHost.RunFrames(30);
 		GameRun.Tap("BtnSetting");
 		EngineHost.RunFrames(20);
-		TapPopup("PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay");
+		GameRun.TapPopup("PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay");
 		EngineHost.RunFrames(40);
 
 		Assert.False(MyGooglePlay.IsConnectedToGooglePlay());
@@ -144,10 +138,10 @@ public class VillageMenusTests : IDisposable
 
 		GameRun.Tap("BtnSetting");
 		EngineHost.RunFrames(20);
-		TapPopup("PopupSettings/ContentSetting/Account/BtnChangeName");
+		GameRun.TapPopup("PopupSettings/ContentSetting/Account/BtnChangeName");
 		EngineHost.RunFrames(20);
 		UICamera.Type(GameObject.Find(Popups + "PopupChangeName/Input"), "taken");
-		TapPopup("PopupChangeName/BtnConfirm");
+		GameRun.TapPopup("PopupChangeName/BtnConfirm");
 		EngineHost.RunFrames(20);
 		Assert.Equal("taken", GameRun.Sent(Command.CHECK_UNIQUE_USERNAME).Last().GetUtfString("username"));
 		Assert.Contains("FlyText(Clone)/UILabel \"This name is already taken.\"", Launcher.Screen());
@@ -155,10 +149,10 @@ public class VillageMenusTests : IDisposable
 
 		Reply(Command.CHECK_UNIQUE_USERNAME, "\"exist\": false");
 		UICamera.Type(GameObject.Find(Popups + "PopupChangeName/Input"), "saladin");
-		TapPopup("PopupChangeName/BtnConfirm");
+		GameRun.TapPopup("PopupChangeName/BtnConfirm");
 		EngineHost.RunFrames(20);
 		Assert.Contains(Popups + "PopupNotEnough/Camera/FinishNow/FinishBtn/Label \"1500\"", Launcher.Screen());
-		TapPopup("PopupNotEnough/Camera/FinishNow/FinishBtn");
+		GameRun.TapPopup("PopupNotEnough/Camera/FinishNow/FinishBtn");
 		EngineHost.RunFrames(200);
 
 		string screen = Launcher.Screen();
@@ -179,14 +173,14 @@ public class VillageMenusTests : IDisposable
 
 		GameRun.Tap("BtnSetting");
 		EngineHost.RunFrames(20);
-		TapPopup("PopupSettings/ContentSetting/BtnHelp");
+		GameRun.TapPopup("PopupSettings/ContentSetting/BtnHelp");
 		EngineHost.RunFrames(20);
 		string screen = Launcher.Screen();
 		Assert.Contains(Popups + "PopupHelp/Content/DragContent/01_HelpText/Table/01_Title \"Building your village\"", screen);
 		Assert.Contains(Popups + "PopupHelp/Content/DragContent/02_HelpText/Table/01_Title \"Attacking\"", screen);
 
-		TapPopup("PopupHelp/Bottom/BtnReport");
-		TapPopup("PopupHelp/SubButton/Table/02_BtnConnectionIssue");
+		GameRun.TapPopup("PopupHelp/Bottom/BtnReport");
+		GameRun.TapPopup("PopupHelp/SubButton/Table/02_BtnConnectionIssue");
 
 		string mail = Uri.UnescapeDataString(EngineHost.OpenedUrls.Last());
 		Assert.StartsWith("mailto:support@example.com?subject=Connection issue&body=Please describe the problem:", mail);
@@ -219,7 +213,7 @@ public class VillageMenusTests : IDisposable
 		Assert.Contains(Rows + "03_Row/Stars/3 [Achievements_StarMed_Full]", screen);
 		Assert.Contains(Popups + "PopupAchievements/Anchor/Container/BottomPanel/CompletePanel/RankLabel \"3/60\"", screen);
 
-		TapPopup("PopupAchievements/Anchor/Container/Panel/Grid/01_Row/BtnClaim");
+		GameRun.TapPopup("PopupAchievements/Anchor/Container/Panel/Grid/01_Row/BtnClaim");
 		EngineHost.RunFrames(100);
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"252\"", Launcher.Screen());
 		Assert.Contains(HUD + "TopLeft/BtnAchievements/Notice/Label \"1\"", Launcher.Screen());
@@ -236,8 +230,8 @@ public class VillageMenusTests : IDisposable
 	{
 		GameRun.Tap("BtnInbox");
 		EngineHost.RunFrames(30);
-		TapPopup("PopupInbox/BattleLogContent/DragContent/000/child");
-		TapPopup("PopupInbox/TipBoxPanel/Tipbox/Table/00_BtnViewProfile");
+		GameRun.TapPopup("PopupInbox/BattleLogContent/DragContent/000/child");
+		GameRun.TapPopup("PopupInbox/TipBoxPanel/Tipbox/Table/00_BtnViewProfile");
 		EngineHost.RunFrames(30);
 	}
 
@@ -272,7 +266,7 @@ public class VillageMenusTests : IDisposable
 		Assert.Contains(Profile + "Achievements/Table/00_AchievementRowSmall/Stars/1 [Achievements_StarMed_Full]", screen);
 		Assert.DoesNotContain("PopupInbox", screen);
 
-		TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
+		GameRun.TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
 		EngineHost.RunFrames(200);
 		screen = Launcher.Screen();
 
@@ -301,7 +295,7 @@ public class VillageMenusTests : IDisposable
 		game.Play();
 
 		OpenAttackersProfile();
-		TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
+		GameRun.TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
 		EngineHost.RunFrames(60);
 		string screen = Launcher.Screen();
 		Assert.Contains(Popups + "PopupUpdateGame/Camera/Content \"This player has a newer version of the game. Update to visit them.\"", screen);
@@ -312,17 +306,17 @@ public class VillageMenusTests : IDisposable
 
 		Reply(Command.LOAD_OTHER, "\"errorCode\": 49");
 		OpenAttackersProfile();
-		TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
+		GameRun.TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
 		EngineHost.RunFrames(60);
 		screen = Launcher.Screen();
 		Assert.Contains(Popups + "PopupUpdateGame/Camera/Content \"This player has an older version of the game.\"", screen);
 		Assert.DoesNotContain("PopupUpdateGame/Camera/BtnUpdate", screen);
-		TapPopup("PopupUpdateGame/Camera/BtnClose");
+		GameRun.TapPopup("PopupUpdateGame/Camera/BtnClose");
 		EngineHost.RunFrames(60);
 
+		// the profile is still open under the closed box
 		Reply(Command.LOAD_OTHER, "\"errorCode\": 5");
-		OpenAttackersProfile();
-		TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
+		GameRun.TapPopup("PopupViewProfile/Content/Buttons/BtnVisit");
 		EngineHost.RunFrames(20);
 		screen = Launcher.Screen();
 		Assert.Contains("FlyText(Clone)/UILabel \"Something went wrong. Please try again.\"", screen);
