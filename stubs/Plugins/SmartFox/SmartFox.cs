@@ -1,10 +1,12 @@
 // Stand-in for the SmartFox client: no server; connection and login are answered locally, room joins and public messages kept locally, extension requests recorded and answered only from the replies folder.
+// A reply's "rooms" puts the player into those rooms after the reply, as the server does; a public message reaches the room's users, the player included.
 // It keeps the server's clock: a reply's ServerTime is the first login's time, run on by the engine's clock.
 // Push raises what the server would send on its own, as a file of the replies folder holds it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using Sfs2X.Core;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
@@ -248,10 +250,48 @@ namespace Sfs2X
 			{
 				return;
 			}
-			ISFSObject reply = SFSObject.NewFromJsonData(text);
+			ISFSObject file = SFSObject.NewFromJsonData(text);
+			ISFSObject reply = new SFSObject();
+			foreach (string key in file.GetKeys())
+			{
+				if (key != "rooms")
+				{
+					reply.Put(key, file.GetData(key));
+				}
+			}
 			reply.PutInt("commandId", commandId);
 			StampTime(reply);
 			Raise(SFSEvent.EXTENSION_RESPONSE, "cmd", request.ExtCmd, "params", reply);
+			if (file.GetSFSArray("rooms") != null)
+			{
+				JoinRooms(file.GetSFSArray("rooms"), request.Params, reply);
+			}
+		}
+
+		// The server puts the player into the rooms that a reply names, [{"name": ..., "group": ...}], each not joined yet:
+		// {key} in a name is the request's parameter of that name (or the reply's); a name left with an empty one is no room.
+		private void JoinRooms(ISFSArray rooms, ISFSObject request, ISFSObject reply)
+		{
+			for (int i = 0; i < rooms.Size(); i++)
+			{
+				ISFSObject entry = rooms.GetSFSObject(i);
+				bool empty = false;
+				string name = Regex.Replace(entry.GetUtfString("name"), @"\{(\w+)\}", m =>
+				{
+					string value = request.ContainsKey(m.Groups[1].Value) ? request.GetUtfString(m.Groups[1].Value) : reply.GetUtfString(m.Groups[1].Value);
+					empty |= string.IsNullOrEmpty(value);
+					return value;
+				});
+				if (empty || joinedRooms.Exists(r => r.Name == name))
+				{
+					continue;
+				}
+				SFSRoom room = new SFSRoom(nextRoomId++, name, entry.GetUtfString("group"));
+				room.IsJoined = true;
+				joinedRooms.Add(room);
+				LastJoinedRoom = room;
+				Raise(SFSEvent.ROOM_JOIN, "room", room);
+			}
 		}
 
 		private static DateTime? ReadTime(ISFSObject reply)

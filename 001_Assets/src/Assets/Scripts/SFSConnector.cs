@@ -3230,7 +3230,7 @@ public class SFSConnector : MonoBehaviour
             case 48:
                 if (commandId == (int)Command.ACCEPT_CLAN_INVITE)
                 {
-                    callbackHandler.SendMessage(errorCallback, objIn, SendMessageOptions.RequireReceiver);
+                    callbackHandler.SendMessage(errorCallback, errorCode, SendMessageOptions.RequireReceiver);
                 }
                 else
                 {

@@ -46,9 +46,16 @@ public class SFSExtraCallbackHandler : MonoBehaviour
 		ShowError(error);
 	}
 
+	// The member is out: the confirm closes and the member leaves the clan's list.
 	private void KickOutClanMemberSucceeded(ISFSObject data)
 	{
 		AccountManager.lastKickMemberTime = SFSConnector.GetCurrentServerTime();
+		Clan.KickOutClanMember(data.GetUtfString("memberId"));
+		UIPopupKickOutClanMember popup = UIPopup.Instance != null ? UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.KICK_OUT_CLAN) as UIPopupKickOutClanMember : null;
+		if (popup != null)
+		{
+			popup.ClosePopup();
+		}
 	}
 
 	private void KickOutClanMemberFailed(int error)
@@ -109,8 +116,13 @@ public class SFSExtraCallbackHandler : MonoBehaviour
 		ShowError(error);
 	}
 
+	// The donation is answered: the donate box takes the next troop.
 	private void DonateUnitCallback(ISFSObject data)
 	{
+		if (UIPopupDonateTroops.Instance != null)
+		{
+			UIPopupDonateTroops.Instance.isDonating = false;
+		}
 		if (UIClanChat.Instance != null)
 		{
 			UIClanChat.Instance.DonateUnitCallback(data);
@@ -119,6 +131,10 @@ public class SFSExtraCallbackHandler : MonoBehaviour
 
 	private void DonateUnitError(int error)
 	{
+		if (UIPopupDonateTroops.Instance != null)
+		{
+			UIPopupDonateTroops.Instance.isDonating = false;
+		}
 		if (UIClanChat.Instance != null)
 		{
 			UIClanChat.Instance.DonateUnitError(error);
