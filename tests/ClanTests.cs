@@ -217,7 +217,9 @@ public class ClanTests : IDisposable
 	}
 
 	// Job 85: from the chat button the panel slides open on the clan's chat, with the clan's earlier messages; two lines
-	// sent show under "You"; on the Global tab two more lines show there, with the player's clan.
+	// sent show under "You"; on the Global tab two more lines show there, with the player's clan. The lines go out as
+	// public messages to the clan's room and the free room that the clan login put the player into, and the copies that
+	// come back from the rooms show no second time.
 	[Fact]
 	public void ClanAndGlobalChatShowWhatIsSent()
 	{
@@ -243,6 +245,8 @@ public class ClanTests : IDisposable
 		Assert.Equal(new[] { "You: hi all", "You: anyone from oman?" }, Lines(screen, "GlobalPanel/ChatTable/"));
 		Assert.Contains(Chat + "GlobalPanel/ChatTable/000/child/Normal/ClanName \"Desert Hawks\"", screen);
 		Assert.Contains(Chat + "ClanChat/BtnGlobalChat/Background [Global_Window_TabActive]", screen);
+		Assert.Equal(new[] { "clan clanc-77 hello hawks", "clan clanc-77 need archers", "freeclan freeclan1 hi all", "freeclan freeclan1 anyone from oman?" },
+			SmartFox.SentRequests.OfType<PublicMessageRequest>().Select(m => m.Room.GroupId + " " + m.Room.Name + " " + JSONObject.Parse(m.Message).GetString("text").Replace("eom", "")));
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
@@ -310,8 +314,34 @@ public class ClanTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 83: the leader kicks a member out after the game's question; the server's answer closes the question and
+	// the clan, opened again, lists the member no more.
+	[Fact]
+	public void LeaderKicksAMemberOut()
+	{
+		Village();
+		OpenMyClan();
+		GameRun.Tap("03_ViewClanRow");
+		GameRun.Tap("07_BtnKickOut");
+		EngineHost.RunFrames(30);
+		Assert.Contains(Confirm + "ClanMsg/ClanName \"Kick Omar out of the clan?\"", Launcher.Screen());
+		JsonNode clan = game.Reply("clan_service.23.json");
+		clan["clan"]["users"].AsArray().RemoveAt(3);
+		game.Reply("clan_service.23.json", clan);
+		UICamera.Click(GameObject.Find(Confirm + "BtnConfirm"));
+		EngineHost.RunFrames(30);
+		Assert.Equal(("c-77", "u-3"), (Sent((int)Command.KICK_OUT_CLAN_MEMBER).GetUtfString("clanId"), Sent((int)Command.KICK_OUT_CLAN_MEMBER).GetUtfString("memberId")));
+		Assert.DoesNotContain("PopupConfirm", Launcher.Screen());
+
+		string screen = OpenMyClan();
+		Assert.Contains(Popup + "MyClan/DragContent/02_ViewClanRow/Child/NameTable/Name \"Lina\"", screen);
+		Assert.DoesNotContain("Omar", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Job 88: a clan mate's request for troops shows in the clan chat with its room; Donate opens the player's troops, a
-	// tap on one sends it (DONATE_CLAN_TROOPS), and the troop leaves the player's army.
+	// tap on one sends it (DONATE_CLAN_TROOPS), and the troop leaves the player's army; once that is answered, a second
+	// tap in the same box sends a second troop.
 	[Fact]
 	public void RequestIsFilledByADonation()
 	{
@@ -340,6 +370,12 @@ public class ClanTests : IDisposable
 		Assert.Contains(donate + "Table/0/DonateUnit/NumberLeft \"4 left\"", screen);
 		Assert.Contains(donate + "DonateNum \"1/5\"", screen);
 		Assert.Equal(4, UnitTrainingManager.GetUnit(0));
+
+		GameRun.Tap("0");
+		EngineHost.RunFrames(30);
+		Assert.Equal(2, SmartFox.SentRequests.OfType<ExtensionRequest>().Count(r => r.Params.GetInt("commandId") == (int)Command.DONATE_CLAN_TROOPS));
+		Assert.Contains(donate + "DonateNum \"2/5\"", Launcher.Screen());
+		Assert.Equal(3, UnitTrainingManager.GetUnit(0));
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
@@ -421,7 +457,8 @@ public class ClanTests : IDisposable
 	}
 
 	// Job 84: a player with no clan sees another player's global line, views that player's clan from it and joins it (an
-	// open clan): JOIN_CLAN goes out, the game says the player is in the clan and the chat shows it.
+	// open clan): JOIN_CLAN goes out, the game says the player is in the clan and the chat shows it; put into the clan's
+	// room, the game logs in to the clan (LOGIN_CLAN), whose name goes over the castle.
 	[Fact]
 	public void PlayerJoinsAnOpenClanFromTheChat()
 	{
@@ -451,6 +488,8 @@ public class ClanTests : IDisposable
 		EngineHost.RunFrames(10);
 		Assert.Contains(Chat + "ClanChat/ClanInfoTable/02_Name \"Desert Hawks\"", Launcher.Screen());
 		Assert.Equal("c-77", AccountManager.clanId);
+		Assert.Equal("c-77", Sent((int)Command.LOGIN_CLAN).GetUtfString("clanId"));
+		Assert.Contains(Castle + "ClanCastle/ClanName/UILabel \"Desert Hawks\"", Launcher.Screen());
 		Assert.Empty(EngineHost.Exceptions);
 	}
 

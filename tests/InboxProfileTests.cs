@@ -90,7 +90,8 @@ public class InboxProfileTests : IDisposable
 	}
 
 	// Job 57: a clan's invitation in the mail: accepting it tells the clan service which clan and who invited, flies
-	// the welcome and closes the inbox; rejecting it removes the invitation.
+	// the welcome and closes the inbox, and the game, put into the clan's room, logs in to the clan; rejecting it removes
+	// the invitation.
 	[Fact]
 	public void ClanInvitationInTheMailIsAcceptedOrRejected()
 	{
@@ -117,6 +118,31 @@ public class InboxProfileTests : IDisposable
 		Assert.Contains("FlyText(Clone)/UILabel \"You have joined Night Owls!\"", screen);
 		Assert.DoesNotContain("PopupInbox", screen);
 		EngineHost.RunFrames(300);
+		Assert.Equal("clan-7", GameRun.Sent(Command.LOGIN_CLAN).Last().GetUtfString("clanId"));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 57: an accepted invitation that the server refuses (error 48) shows the error, and the invitation can still be
+	// answered.
+	[Fact]
+	public void ClanInvitationRefusedByTheServerCanBeAnsweredAgain()
+	{
+		JsonNode refused = game.Reply("clan_service.41.json");
+		refused["errorCode"] = 48;
+		game.Reply("clan_service.41.json", refused);
+		game.Play();
+		GameRun.Tap("BtnInbox");
+		EngineHost.RunFrames(30);
+		GameRun.TapPopup("PopupInbox/Tabs/2");
+		EngineHost.RunFrames(30);
+		GameRun.TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnAccept");
+		EngineHost.RunFrames(10);
+		Assert.Contains("FlyText(Clone)/UILabel \"Something went wrong. Please try again.\"", Launcher.Screen());
+
+		GameRun.TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnReject");
+		EngineHost.RunFrames(10);
+		Assert.Equal("clan-7", GameRun.Sent(Command.REJECT_CLAN_INVITE).Single().GetUtfString("clanId"));
+		Assert.DoesNotContain("02_MessageRow", Launcher.Screen());
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
