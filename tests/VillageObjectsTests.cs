@@ -130,6 +130,7 @@ public class VillageObjectsTests : IDisposable
 	}
 
 	const string Bar = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/UIObjectInfoPanel/Buttons/";
+	const string Popups = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/";
 	const string Gold = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/01_Gold/CurrencyLabel";
 
 	// The example village with these objects added to its LOAD reply; started; the sign-in reminder closed.
@@ -224,8 +225,8 @@ public class VillageObjectsTests : IDisposable
 	const string Gems = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/04_Gem/GemLabel";
 
 	// Job 29: a king hurt in a defence (850 of his 1,700 hit points) sleeps by his altar with a countdown until he has
-	// healed; tapped, the altar offers to heal him now; healed for 2 gems (the 4.5 minutes left), he wakes at full health
-	// by his altar, the countdown goes and the bar offers to send him to sleep.
+	// healed; tapped, the altar offers to heal him now, which asks for 2 gems (the 4.5 minutes left); confirmed, he wakes
+	// at full health by his altar, the countdown goes and the bar offers to send him to sleep.
 	[Fact]
 	public void HurtKingHealsNowForGems()
 	{
@@ -235,7 +236,12 @@ public class VillageObjectsTests : IDisposable
 		Assert.DoesNotContain(Village + "Monkey/Animator_lvl1", screen);
 		Assert.Contains(Bar + "FINISH_REGEN/Label", screen);
 
-		screen = Press("FINISH_REGEN", 90);
+		screen = Press("FINISH_REGEN", 30);
+		Assert.Contains(Popups + "PopupNotEnough/Camera/FinishNow/Label \"Heal the Barbarian King now for 2 gems?\"", screen);
+		Assert.Contains(Gems + " \"250\"", screen);
+
+		GameRun.TapPopup("PopupNotEnough/Camera/FinishNow/FinishBtn", 90);
+		screen = Launcher.Screen();
 
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Contains(Gems + " \"248\"", screen);

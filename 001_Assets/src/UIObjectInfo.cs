@@ -386,7 +386,8 @@ public class UIObjectInfo : MonoBehaviour
 					new object[] { obj, UIShop.CalcTimeToGem(obj.GetBuildTimeLeftInt()), UIPopupFinishNow.Type.BUILDING });
 				break;
 			case ButtonType.FINISH_REGEN:
-				obj.FinishRegenNow();
+				// the gems that the rest of the hero's healing costs (UIPopupHealHero asks for them, then heals)
+				UIPopup.Instance.SetContent(UIPopup.PopupType.FINISH_REGEN_HERO, null, new object[] { obj, UIShop.CalcTimeToGem(obj.GetRegenTimeLeft()) });
 				break;
 			case ButtonType.BOOST:
 				UIPopup.Instance.SetContent(UIPopup.PopupType.BOOST_CONFIRM, null, new object[] { obj });
