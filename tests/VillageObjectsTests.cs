@@ -194,6 +194,30 @@ public class VillageObjectsTests : IDisposable
 		Assert.DoesNotContain(Bar + "REARM", TapOn(trap));
 	}
 
+	// Job 30's rearming all: with two bombs broken, a broken bomb's bar also offers to rearm all traps; the box asks the
+	// 500 gold of both, and confirmed, both stand armed again for those 500 gold.
+	[Fact]
+	public void TwoBrokenBombsAreRearmedAllForTheirPrice()
+	{
+		JsonNode first = Tile((int)TileObject.Type.BOMB, 40, 46, (int)BuildingReference.ListType.DEFENSES, 1);
+		first["sd"] = JsonNode.Parse("[true]");
+		JsonNode second = Tile((int)TileObject.Type.BOMB, 44, 46, (int)BuildingReference.ListType.DEFENSES, 1);
+		second["sd"] = JsonNode.Parse("[true]");
+		TileObject[] traps = Load(first, second);
+		Assert.Contains(Bar + "REARM_ALL/Label \"Rearm All\"", TapOn(traps[0]));
+
+		string screen = Press("REARM_ALL", 30);
+		Assert.Contains(Popups + "PopupConfirm/Camera/Normal/Text \"Rearm all traps for 500 gold?\"", screen);
+
+		GameRun.TapPopup("PopupConfirm/Camera/BtnConfirm", 90);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Gold + " \"250\"", screen);
+		Assert.DoesNotContain(Village + "Bomb/DestructionBuildings", screen);
+		Assert.All(traps, t => Assert.False(((DefensiveBuilding)t).isBroken));
+	}
+
 	// Job 34: the shop's decorations tab lists the decorations of the game's table with their prices; a flag bought there
 	// is placed in the village, drawn with its flag view, and costs its 500 gold.
 	[Fact]

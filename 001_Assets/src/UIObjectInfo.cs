@@ -40,6 +40,7 @@ public class UIObjectInfo : MonoBehaviour
 		INFERNO_RELOAD,
 		INFERNO_FULL_AMMO,
 		REARM,
+		REARM_ALL,
 		GUARD_MONKEY,
 		GUARD_LANRERIX,
 		SLEEP,
@@ -434,6 +435,9 @@ public class UIObjectInfo : MonoBehaviour
 				break;
 			case ButtonType.REARM:
 				obj.Rearm();
+				break;
+			case ButtonType.REARM_ALL:
+				UIPopup.Instance.SetContent(UIPopup.PopupType.REARM_ALL, null, new object[] { obj });
 				break;
 			case ButtonType.GUARD_MONKEY:
 			case ButtonType.GUARD_LANRERIX:

@@ -11,13 +11,17 @@ public class Bomb : DefensiveBuilding
 		base.Awake();
 	}
 
-	// a trap that went off is rearmed from its bar
+	// a trap that went off is rearmed from its bar, with every broken trap at once when there are more
 	public override void SetButtonsInfo()
 	{
 		base.SetButtonsInfo();
 		if (!Global.isViewingOther && CanRearm())
 		{
 			uiObjectInfo.Add(UIObjectInfo.ButtonType.REARM);
+			if (ObjectManager.Instance.brokenBombs.Count > 1)
+			{
+				uiObjectInfo.Add(UIObjectInfo.ButtonType.REARM_ALL);
+			}
 		}
 	}
 

@@ -42,7 +42,7 @@ public class ObjectManager : MonoBehaviour
 
 	private Floor floor;
 	private List<TileObject> invalidTileObjects = new List<TileObject>();
-	private List<TileObject> brokenBombs = new List<TileObject>();
+	public List<TileObject> brokenBombs = new List<TileObject>();
 	private List<TileObject> quickSands = new List<TileObject>();
 	private List<UnitSelector> unitSelectors = new List<UnitSelector>();
 	private TileBlock tileBlock = new TileBlock();
@@ -718,9 +718,16 @@ public class ObjectManager : MonoBehaviour
 		return price;
 	}
 
-	// Rearms every broken trap for the total price (paid by the popup).
+	// Rearms every broken trap for the total price; short of gold, the player is offered the rest for gems.
 	public void RearmAll()
 	{
+		int price = GetRearmAllPrice();
+		object[] objArr = new object[5] { UIPopupPurchaseResource.Type.REARM_ALL, null, HUDUser.UseResource.GOLD, UIShop.CalcResourceToGem(HUDUser.UseResource.GOLD, price - HUDUser.Instance.GetGold()), price - HUDUser.Instance.GetGold() };
+		if (!HUDUser.Instance.CanPurchase(HUDUser.UseResource.GOLD, price, objArr))
+		{
+			return;
+		}
+		HUDUser.Instance.DeductResource(HUDUser.UseResource.GOLD, price);
 		TileObject[] list = brokenBombs.ToArray();
 		brokenBombs.Clear();
 		for (int i = 0; i < list.Length; i++)
