@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
 
@@ -244,6 +245,29 @@ public class VillageObjectsTests : IDisposable
 		Assert.Contains(Gold + " \"250\"", screen);
 		Assert.Contains(Village + "Decorations/Flag/DecoFlag/Sprite [DecoFlag]", screen);
 		Assert.Single(ObjectManager.Instance.tileObjects, t => t.type == TileObject.Type.FLAG);
+	}
+
+	// Job 34's sale: a flag's bar offers to sell it; the box offers a tenth of its 500 gold; sold, the gold comes back, the
+	// flag is gone from the village, and the next save tells the server it went.
+	[Fact]
+	public void FlagIsSoldForATenthOfItsCost()
+	{
+		TileObject flag = Load(Tile((int)TileObject.Type.FLAG, 40, 46, (int)BuildingReference.ListType.DECORATIONS, 1))[0];
+		Assert.Contains(Bar + "SELL/Label \"Sell\"", TapOn(flag));
+
+		string screen = Press("SELL", 30);
+		Assert.Contains(Popups + "PopupConfirm/Camera/Normal/Text \"Sell the Flag for 50 Gold?\"", screen);
+
+		GameRun.TapPopup("PopupConfirm/Camera/BtnConfirm", GameConstants.SAVE_INTERVAL * 30 + 2);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Gold + " \"800\"", screen);
+		Assert.DoesNotContain(Village + "Decorations", screen);
+		Assert.DoesNotContain(ObjectManager.Instance.tileObjects, t => t.type == TileObject.Type.FLAG);
+		ISFSObject save = GameRun.Sent(Command.SAVE).Last();
+		JsonNode objects = JsonNode.Parse(System.Text.Encoding.UTF8.GetString(save.GetByteArray("gameState").Bytes))["Objects"];
+		Assert.Equal("[\"o-1002-40-46\"]", objects["removed"].ToJsonString());
 	}
 
 	const string Gems = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/04_Gem/GemLabel";

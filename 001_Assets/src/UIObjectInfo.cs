@@ -26,6 +26,7 @@ public class UIObjectInfo : MonoBehaviour
 		REMOVE_GOLD,
 		REMOVE_ELIXIR,
 		REMOVE_IN_EDIT_MODE,
+		SELL,
 		COLLECT_GOLD,
 		COLLECT_ELIXIR,
 		COLLECT_DARK_ELIXIR,
@@ -399,6 +400,9 @@ public class UIObjectInfo : MonoBehaviour
 				{
 					(obj as Obstacle).Remove(obj);
 				}
+				break;
+			case ButtonType.SELL:
+				UIPopup.Instance.SetContent(UIPopup.PopupType.SELL_CONFIRM, null, new object[] { obj });
 				break;
 			case ButtonType.REMOVE_IN_EDIT_MODE:
 				if (EditVillageUI.Instance != null)

@@ -17,6 +17,16 @@ public class Decorations : TileObject
 		return this;
 	}
 
+	// a decoration of one's own is sold from its bar
+	public override void SetButtonsInfo()
+	{
+		base.SetButtonsInfo();
+		if (!Global.isViewingOther)
+		{
+			uiObjectInfo.Add(UIObjectInfo.ButtonType.SELL);
+		}
+	}
+
 	public override bool IsDecoration()
 	{
 		return true;

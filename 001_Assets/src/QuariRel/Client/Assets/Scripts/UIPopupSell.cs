@@ -56,7 +56,7 @@ public class UIPopupSell : UIPopupConfirm
         {
             listSoldItems.Add(new SoldItem(selectedObj.uId, price));
         }
-        ObjectManager.Instance.Remove(selectedObj, false, false);
+        ObjectManager.Instance.Remove(selectedObj, false, true);
         DestroyImmediate(selectedObj);
         ClosePopup();
     }
