@@ -72,6 +72,29 @@ public class VillageMenusTests : IDisposable
 		Assert.DoesNotContain("PopupDefenseNotice", Launcher.Screen());
 	}
 
+	// Job 38: with two defences while away, the defence report opens at the start, and once its OK has closed it the
+	// Google Play reminder that greets a signed-out player is open, and "Later" puts it off.
+	[Fact]
+	public void SignInReminderIsOpenOnceTheDefenceReportCloses()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["recentDefenses"] = "[{\"username\": \"Raider0\", \"level\": 20, \"gainedTrophies\": 10, \"serverTime\": \"2026/01/01 11:00:05\"},"
+			+ " {\"username\": \"Raider1\", \"level\": 21, \"gainedTrophies\": -4, \"serverTime\": \"2026/01/01 11:00:05\"}]";
+		game.Reply("user_service.80.json", load);
+		Assert.Contains(Popups + "PopupDefenseNotice/InfoPanel/ScoreTable/02_ScoreValue/Label \"-6\"", game.Play());
+
+		GameRun.TapPopup("PopupDefenseNotice/BtnOK", 30);
+		string screen = Launcher.Screen();
+
+		Assert.DoesNotContain("PopupDefenseNotice", screen);
+		Assert.Contains(Popups + "PopupSignInReminder(Clone)/Content/BtnCancel/Label \"Later\"", screen);
+		GameRun.TapPopup("PopupSignInReminder(Clone)/Content/BtnCancel", 30);
+		Assert.DoesNotContain("PopupSignInReminder", Launcher.Screen());
+		Assert.Empty(UIPopup.listOpeningPopup);
+		Assert.Empty(UIPopup.listQueuePopup);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Job 47: the settings popup from the village: music and sound turn off and are kept in PlayerPrefs, credits show
 	// their text, the current language is named, and the cheat panels stay hidden in this production build.
 	[Fact]

@@ -11,9 +11,14 @@ public class Popup : MonoBehaviour
 	protected float closeDuration = 0.15f;
 	private static Vector3 closedScale = new Vector3(0.5f, 0.5f, 1f);
 
+	// UIPopup replays a queued popup through Init: it opens now.
 	public virtual void Init()
 	{
 		thisTransform = transform;
+		if (UIPopup.listQueuePopup.Contains(this))
+		{
+			Open();
+		}
 	}
 
 	public virtual void Init(object[] data)
