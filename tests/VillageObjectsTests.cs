@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
 
@@ -130,6 +131,7 @@ public class VillageObjectsTests : IDisposable
 	}
 
 	const string Bar = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/UIObjectInfoPanel/Buttons/";
+	const string Popups = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/";
 	const string Gold = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/01_Gold/CurrencyLabel";
 
 	// The example village with these objects added to its LOAD reply; started; the sign-in reminder closed.
@@ -193,6 +195,30 @@ public class VillageObjectsTests : IDisposable
 		Assert.DoesNotContain(Bar + "REARM", TapOn(trap));
 	}
 
+	// Job 30's rearming all: with two bombs broken, a broken bomb's bar also offers to rearm all traps; the box asks the
+	// 500 gold of both, and confirmed, both stand armed again for those 500 gold.
+	[Fact]
+	public void TwoBrokenBombsAreRearmedAllForTheirPrice()
+	{
+		JsonNode first = Tile((int)TileObject.Type.BOMB, 40, 46, (int)BuildingReference.ListType.DEFENSES, 1);
+		first["sd"] = JsonNode.Parse("[true]");
+		JsonNode second = Tile((int)TileObject.Type.BOMB, 44, 46, (int)BuildingReference.ListType.DEFENSES, 1);
+		second["sd"] = JsonNode.Parse("[true]");
+		TileObject[] traps = Load(first, second);
+		Assert.Contains(Bar + "REARM_ALL/Label \"Rearm All\"", TapOn(traps[0]));
+
+		string screen = Press("REARM_ALL", 30);
+		Assert.Contains(Popups + "PopupConfirm/Camera/Normal/Text \"Rearm all traps for 500 gold?\"", screen);
+
+		GameRun.TapPopup("PopupConfirm/Camera/BtnConfirm", 90);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Gold + " \"250\"", screen);
+		Assert.DoesNotContain(Village + "Bomb/DestructionBuildings", screen);
+		Assert.All(traps, t => Assert.False(((DefensiveBuilding)t).isBroken));
+	}
+
 	// Job 34: the shop's decorations tab lists the decorations of the game's table with their prices; a flag bought there
 	// is placed in the village, drawn with its flag view, and costs its 500 gold.
 	[Fact]
@@ -221,11 +247,34 @@ public class VillageObjectsTests : IDisposable
 		Assert.Single(ObjectManager.Instance.tileObjects, t => t.type == TileObject.Type.FLAG);
 	}
 
+	// Job 34's sale: a flag's bar offers to sell it; the box offers a tenth of its 500 gold; sold, the gold comes back, the
+	// flag is gone from the village, and the next save tells the server it went.
+	[Fact]
+	public void FlagIsSoldForATenthOfItsCost()
+	{
+		TileObject flag = Load(Tile((int)TileObject.Type.FLAG, 40, 46, (int)BuildingReference.ListType.DECORATIONS, 1))[0];
+		Assert.Contains(Bar + "SELL/Label \"Sell\"", TapOn(flag));
+
+		string screen = Press("SELL", 30);
+		Assert.Contains(Popups + "PopupConfirm/Camera/Normal/Text \"Sell the Flag for 50 Gold?\"", screen);
+
+		GameRun.TapPopup("PopupConfirm/Camera/BtnConfirm", GameConstants.SAVE_INTERVAL * 30 + 2);
+		screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Gold + " \"800\"", screen);
+		Assert.DoesNotContain(Village + "Decorations", screen);
+		Assert.DoesNotContain(ObjectManager.Instance.tileObjects, t => t.type == TileObject.Type.FLAG);
+		ISFSObject save = GameRun.Sent(Command.SAVE).Last();
+		JsonNode objects = JsonNode.Parse(System.Text.Encoding.UTF8.GetString(save.GetByteArray("gameState").Bytes))["Objects"];
+		Assert.Equal("[\"o-1002-40-46\"]", objects["removed"].ToJsonString());
+	}
+
 	const string Gems = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/TopRight/Table/04_Gem/GemLabel";
 
 	// Job 29: a king hurt in a defence (850 of his 1,700 hit points) sleeps by his altar with a countdown until he has
-	// healed; tapped, the altar offers to heal him now; healed for 2 gems (the 4.5 minutes left), he wakes at full health
-	// by his altar, the countdown goes and the bar offers to send him to sleep.
+	// healed; tapped, the altar offers to heal him now, which asks for 2 gems (the 4.5 minutes left); confirmed, he wakes
+	// at full health by his altar, the countdown goes and the bar offers to send him to sleep.
 	[Fact]
 	public void HurtKingHealsNowForGems()
 	{
@@ -235,7 +284,12 @@ public class VillageObjectsTests : IDisposable
 		Assert.DoesNotContain(Village + "Monkey/Animator_lvl1", screen);
 		Assert.Contains(Bar + "FINISH_REGEN/Label", screen);
 
-		screen = Press("FINISH_REGEN", 90);
+		screen = Press("FINISH_REGEN", 30);
+		Assert.Contains(Popups + "PopupNotEnough/Camera/FinishNow/Label \"Heal the Barbarian King now for 2 gems?\"", screen);
+		Assert.Contains(Gems + " \"250\"", screen);
+
+		GameRun.TapPopup("PopupNotEnough/Camera/FinishNow/FinishBtn", 90);
+		screen = Launcher.Screen();
 
 		Assert.Empty(EngineHost.Exceptions);
 		Assert.Contains(Gems + " \"248\"", screen);

@@ -26,6 +26,7 @@ public class UIObjectInfo : MonoBehaviour
 		REMOVE_GOLD,
 		REMOVE_ELIXIR,
 		REMOVE_IN_EDIT_MODE,
+		SELL,
 		COLLECT_GOLD,
 		COLLECT_ELIXIR,
 		COLLECT_DARK_ELIXIR,
@@ -40,6 +41,7 @@ public class UIObjectInfo : MonoBehaviour
 		INFERNO_RELOAD,
 		INFERNO_FULL_AMMO,
 		REARM,
+		REARM_ALL,
 		GUARD_MONKEY,
 		GUARD_LANRERIX,
 		SLEEP,
@@ -386,7 +388,8 @@ public class UIObjectInfo : MonoBehaviour
 					new object[] { obj, UIShop.CalcTimeToGem(obj.GetBuildTimeLeftInt()), UIPopupFinishNow.Type.BUILDING });
 				break;
 			case ButtonType.FINISH_REGEN:
-				obj.FinishRegenNow();
+				// the gems that the rest of the hero's healing costs (UIPopupHealHero asks for them, then heals)
+				UIPopup.Instance.SetContent(UIPopup.PopupType.FINISH_REGEN_HERO, null, new object[] { obj, UIShop.CalcTimeToGem(obj.GetRegenTimeLeft()) });
 				break;
 			case ButtonType.BOOST:
 				UIPopup.Instance.SetContent(UIPopup.PopupType.BOOST_CONFIRM, null, new object[] { obj });
@@ -397,6 +400,9 @@ public class UIObjectInfo : MonoBehaviour
 				{
 					(obj as Obstacle).Remove(obj);
 				}
+				break;
+			case ButtonType.SELL:
+				UIPopup.Instance.SetContent(UIPopup.PopupType.SELL_CONFIRM, null, new object[] { obj });
 				break;
 			case ButtonType.REMOVE_IN_EDIT_MODE:
 				if (EditVillageUI.Instance != null)
@@ -433,6 +439,9 @@ public class UIObjectInfo : MonoBehaviour
 				break;
 			case ButtonType.REARM:
 				obj.Rearm();
+				break;
+			case ButtonType.REARM_ALL:
+				UIPopup.Instance.SetContent(UIPopup.PopupType.REARM_ALL, null, new object[] { obj });
 				break;
 			case ButtonType.GUARD_MONKEY:
 			case ButtonType.GUARD_LANRERIX:
