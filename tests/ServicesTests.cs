@@ -240,4 +240,35 @@ public class ServicesTests : IDisposable
 		Assert.Contains(Popups + "PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay/Label \"Sign Out\"", Launcher.Screen());
 		Assert.Empty(EngineHost.Exceptions);
 	}
+
+	// Job 50: a Google account that the server knows as another player's village asks whether to load it, shows that
+	// village's chief and town hall, and confirmed restarts the game on that player's village.
+	[Fact]
+	public void GoogleAccountOfAnotherVillageAsksAndLoadsIt()
+	{
+		game.Reply("google_account.json", JsonNode.Parse("{\"playerId\": \"g-1\", \"name\": \"Chief\", \"account\": \"chief@example.com\"}"));
+		JsonNode check = game.Reply("user_service.91.json");
+		check["accStatus"] = 2;   // another account's village
+		check["userId"] = "other-7";
+		check["townHallLevel"] = 4;
+		check["name"] = "Other Chief";
+		check["level"] = 12;
+		game.Reply("user_service.91.json", check);
+		game.Play();
+		GameRun.Tap("BtnCancel");   // the sign-in reminder: later
+		EngineHost.RunFrames(30);
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		GameRun.TapPopup("PopupSettings/ContentSetting/GooglePlay/BtnGooglePlay", 30);
+		Assert.Contains(Popups + "PopupConfirm/Camera/Normal/Text \"This Google account holds the village of Other Chief (town hall level 4). Load that village?\"", Launcher.Screen());
+
+		GameRun.TapPopup("PopupConfirm/Camera/BtnConfirm", 30);
+		string screen = Launcher.Screen();
+		Assert.Contains(Popups + "PopupConfirmReplaceVillage/TownHall \"Town Hall level 4\"", screen);
+		Assert.Contains(Popups + "PopupConfirmReplaceVillage/LevelIcon/Level \"12\"", screen);
+		GameRun.TapPopup("PopupConfirmReplaceVillage/BtnOK", 300);
+
+		Assert.Equal("other-7", GameRun.Sent(Command.LOAD).Last().GetUtfString("userId"));
+		Assert.Empty(EngineHost.Exceptions);
+	}
 }
