@@ -347,6 +347,27 @@ public class ArmyShopEditTests : IDisposable
 		Assert.DoesNotContain(popup + "Layouts/Layout1/ActiveLabel", screen);
 	}
 
+	// Job 45: a layout copied onto one that is not empty asks first; confirmed, the copy replaces it on the server.
+	[Fact]
+	public void LayoutCopiedOntoAUsedOneAsksFirst()
+	{
+		StartAtTownHallFive();
+		string popup = UI + "Panel/PopupEditVillage/";
+		Tap("BtnEditVillage");
+		Tap("BtnCopyLayout");
+		Click(popup + "Layouts/Layout2");
+		Click(popup + "Layouts/Layout1");
+		Tap("BtnCopyLayout");
+		string screen = Click(popup + "Layouts/Layout2");
+		Assert.Contains(Popups + "PopupReplaceLayout/Text \"Replace this layout with the copied one?\"", screen);
+		Assert.Single(SentLayouts());
+
+		screen = Click(Popups + "PopupReplaceLayout/BtnConfirm");
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(new[] { 2, 2 }, SentLayouts().Select(l => l.index).ToArray());
+		Assert.DoesNotContain("PopupReplaceLayout", screen);
+	}
+
 	// Job 46: in the edit mode of a layout, "remove all" asks first and then takes every building into the bar; saved,
 	// the changed layout goes to the server and the popup shows it empty. The active layout cannot be saved with its
 	// buildings in the bar: the player is told so, and cancelling asks and puts the village back as it was.
