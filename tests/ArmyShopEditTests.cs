@@ -19,6 +19,7 @@ public class ArmyShopEditTests : IDisposable
 	const string Camp = "{\"ty\": 24, \"uId\": \"ac-1\", \"ti\": [30, 30, 2, 1, false, \"null\"]}";
 	const string Barrack = "{\"ty\": 20, \"uId\": \"br-1\", \"ti\": [50, 30, 2, 1, false, \"null\"]}";
 	const string Lab = "{\"ty\": 25, \"uId\": \"lab-1\", \"ti\": [50, 40, 2, 1, false, \"null\"]}";
+	const string Tree = "{\"ty\": 2005, \"uId\": \"ob-1\", \"ti\": [22, 44, 7, 1, false, \"null\"]}";
 	const string Factory = "{\"ty\": 26, \"uId\": \"sf-1\", \"ti\": [40, 50, 2, 1, false, \"null\"], \"sd\": [\"null\", \"null\", 0, \"null\", \"null\", \"null\", \"null\", \"null\", \"null\", \"null\"]}";
 
 	readonly GameRun game = new GameRun();
@@ -294,13 +295,13 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Equal(2, ObjectManager.Instance.tileObjects.Count(t => t.type == TileObject.Type.BUILDERS_HUT));
 	}
 
-	// The example village at town hall level 5, where two layouts are open, with an army camp and a spell factory.
-	string StartAtTownHallFive()
+	// The example village at town hall level 5, where two layouts are open, with an army camp, a spell factory and these.
+	string StartAtTownHallFive(params string[] more)
 	{
 		JsonNode load = game.Reply("user_service.80.json");
 		load["gameState"]["Objects"]["tile0"]["ti"][3] = 5;
 		game.Reply("user_service.80.json", load);
-		return Start(600, 250, Camp, Factory);
+		return Start(600, 250, new[] { Camp, Factory }.Concat(more).ToArray());
 	}
 
 	// The layouts the game sent to the server: each SAVE of saveType LAYOUTS, the layout it holds read back.
@@ -397,6 +398,29 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains("FlyText(Clone)/UILabel \"Layout saved!\"", screen);
 		Assert.Contains(popup + "Layouts/Layout2/Empty \"Empty\"", screen);
 		Assert.Equal((30, 30), (camp.startTile.xPos, camp.startTile.yPos));
+	}
+
+	// Job 46: the server's second layout puts the gold mine where a tree stands now; that layout opened in edit mode
+	// says so, and the gold mine waits in the bar.
+	[Fact]
+	public void EditModeOfALayoutBlockedByATreeSaysSo()
+	{
+		VillageLayout.LayoutMap second = new VillageLayout.LayoutMap { index = 2 };
+		second.layoutMap["gm-1"] = new VillageLayout.BuildingPosition(13, "gm-1", 1, 22, 44, 3);
+		JsonNode load = game.Reply("user_service.80.json");
+		load["layouts"] = new JsonArray(null, new JsonArray(ProtoVillageLayoutLoader.serializeProtoObject(second).Select(b => (JsonNode)(int)b).ToArray()), null);
+		game.Reply("user_service.80.json", load);
+		StartAtTownHallFive(Tree);
+		string popup = UI + "Panel/PopupEditVillage/";
+		Tap("BtnEditVillage");
+		Click(popup + "Layouts/Layout2");
+		string screen = Tap("BtnEditLayout");
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(Popups + "PopupMoveBlockedBuilding/Title \"Buildings in the way\"", screen);
+		Assert.Contains("/Icon [GoldMine]", screen);
+		screen = Click(Popups + "PopupMoveBlockedBuilding/BtnOk");
+		Assert.DoesNotContain("PopupMoveBlockedBuilding", screen);
 	}
 
 	// Jobs 42, 26 and 25: the selected barrack's Train opens its troops with their prices; three barbarians tapped are
