@@ -228,6 +228,27 @@ public class VillageUiTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 41: the town hall's Upgrade lists the buildings its next level unlocks, each in its frame with its count,
+	// and its gold price.
+	[Fact]
+	public void TownHallUpgradeShowsItsUnlocksAndPrice()
+	{
+		Village();
+		GameRun.Tap("DimBg");
+		EngineHost.RunFrames(30);
+		string popup = UI + "PanelPopup/Popup/UIPopup/PopupInfo/";
+		Press(ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.TOWN_HALL));
+		GameRun.Tap("UPGRADE_GOLD");
+		EngineHost.RunFrames(30);
+		string screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(popup + "ListInfo/ListItem/10_UnitInfo/Background [Upgrade_BuildingFrame]", screen);
+		Assert.Contains(popup + "ListInfo/ListItem/10_UnitInfo/BuildingIcon [Mortar]", screen);
+		Assert.Contains(popup + "ListInfo/ListItem/10_UnitInfo/NumLabel \"New\"", screen);
+		Assert.Contains(popup + "UpgradeInfo/UpgradeBtn/Label \"4,000\"", screen);
+	}
+
 	// A tap of the player's finger on a building of the village, at the middle of its tiles.
 	static void Press(TileObject building)
 	{
