@@ -548,6 +548,27 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Equal(new[] { (30, 28), (31, 28), (32, 28) }, ObjectManager.Instance.tileObjects.OfType<Wall>().OrderBy(w => w.uId).Select(w => (w.startTile.xPos, w.startTile.yPos)).ToArray());
 	}
 
+	// Job 31: in edit mode, with a wall of a row of three taken out into the bar, the wall at the row's end touched
+	// shows the ghost walls that the one in the bar could add on each free side.
+	[Fact]
+	public void WallTouchedInEditModeShowsTheGhostWalls()
+	{
+		StartAtTownHallFive(Enumerable.Range(0, 3).Select(i => "{\"ty\": 7, \"uId\": \"w-" + i + "\", \"ti\": [" + (36 + i) + ", 46, 4, 1, false, \"null\"]}").ToArray());
+		Wall[] walls = ObjectManager.Instance.tileObjects.OfType<Wall>().OrderBy(w => w.uId).ToArray();
+		Tap("BtnEditVillage");
+		Tap("BtnEditLayout");
+		Tap("BtnEraseMode");
+		GameRun.Touch(GameRun.ScreenPoint(walls[0]));
+		Tap("BtnEraseMode");
+		GameRun.Touch(GameRun.ScreenPoint(walls[2]));
+		EngineHost.RunFrames(10);
+		string screen = Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Matches("EditVillageUI/Bottom/ScrollView/Grid/[^/]+/Icon \\[Wall\\]", screen);
+		Assert.Equal(3, screen.Split('\n').Count(l => l.StartsWith("BarrierPrefabPool/lvl1/Sprite [pillar]")));
+	}
+
 	// Job 37: the action bar of a selected building shows its own buttons, each opening its screen: the laboratory's
 	// Research, the spell factory's Create spells.
 	[Fact]
