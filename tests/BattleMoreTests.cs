@@ -79,6 +79,31 @@ public class BattleMoreTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 66's castle troops: the clan castle's slot in the bar, dropped by the town hall, sets the castle down there
+	// and lets out the three troops it holds, which run to the town hall and loot it.
+	[Fact]
+	public void CastleTroopsDroppedComeOutAndLoot()
+	{
+		System.Text.Json.Nodes.JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["tile4"] = System.Text.Json.Nodes.JsonNode.Parse("{\"ty\": 28, \"uId\": \"cc-1\", \"ti\": [34, 46, 3, 1, false, \"null\"]}");
+		load["gameState"]["Objects"]["nTiles"] = 5;
+		load["gameState"]["clanUnits"] = System.Text.Json.Nodes.JsonNode.Parse("{\"units\": [{\"type\": 0, \"level\": 1, \"num\": 3}], \"cap\": 10}");
+		game.Reply("user_service.80.json", load);
+		Fight();
+
+		BattleTests.Tap(Bar + "16_3");
+		TouchTile(41, 37);
+		EngineHost.RunFrames(120);
+		Assert.Contains("FightScreen/Soldiers/Bunker/lvl10/Sprite [Bunker_lvl10]", Launcher.Screen());
+		Assert.Equal(3, Troops().Count(t => t.name == "SoldierMer"));
+		Assert.Equal("x0", BattleTests.Label(Bar + "16_3/Unit/Label"));
+
+		string gold = BattleTests.Fight + "MainUI/SetFight/TopLeft/Table/03_Loot/Gold";
+		for (int i = 0; i < 900 && BattleTests.Label(gold) == "1,000"; i++) EngineHost.Frame();
+		Assert.NotEqual("1,000", BattleTests.Label(gold));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Job 66's end of the army: with the last troop dropped, another tap drops nothing and says no troops are left.
 	[Fact]
 	public void NoTroopLeftIsSaid()
