@@ -39,6 +39,8 @@ public static class TestEngine
 		UIClanChat.globalMessageQueue.Clear();
 		UIInbox.ResetStatic();
 		UnitTrainingManager.ResetAllStaticVars();
+		UIPopupEditVillage.Reset();
+		ClanCastle.ClearData();
 		ChapterManager.IsFirstStart = true;
 		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
 		SFSConnector.serverTime = null;
