@@ -121,13 +121,6 @@ public class UnitTrainingManager : MonoBehaviour
 	public static int GetTotalTrainingUnits()
 	{
 		int total = 0;
-		for (int i = 0; i < MAX_UNIT_TYPES; i++)
-		{
-			if (SoldierReference.IsSoldier(i))
-			{
-				total += GetUnit(i) * SoldierReference.GetUnitHouseSpace(i);
-			}
-		}
 		for (int i = 0; i < listBarracks.Count; i++)
 		{
 			if (listBarracks[i] != null)
