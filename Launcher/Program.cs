@@ -1,6 +1,7 @@
 // The host's part of starting the game, as Unity would: settings, the scenes' root objects, the frame loop, and a
-// player's commands read from standard input: frames N, click <path> [x y], type <path> <text>, touch x y [frames],
-// drag x1 y1 x2 y2 [frames], drag <path> dx dy [frames], alert <button>, pause, resume, push <file>, screen, quit.
+// player's commands read from standard input: frames N, click <path> [x y], click x y, type <path> <text>, touch x y [frames],
+// drag x1 y1 x2 y2 [frames], drag <path> dx dy [frames], pinch x y d1 d2 [frames], alert <button>, pause, resume,
+// push <file>, screen, quit.
 using System;
 using System.IO;
 using System.Text;
@@ -130,6 +131,11 @@ public static class Launcher
 		case "frames":
 			EngineHost.RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1);
 			break;
+		case "click" when parts.Length > 2 && float.TryParse(parts[1], out _):
+			Vector2 at = new Vector2(Number(parts[1]), Number(parts[2]));
+			output.WriteLine(UICamera.Click(UICamera.Hit(at), at) ? "clicked" : "nothing to tap there");
+			EngineHost.Frame();
+			break;
 		case "click":
 			string[] point = parts.Length > 2 ? parts[2].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
 			GameObject clicked = parts.Length > 1 ? GameObject.Find(parts[1]) : null;
@@ -149,10 +155,12 @@ public static class Launcher
 			break;
 		case "touch":
 		case "drag":
+		case "pinch":
 			float[] numbers = Array.ConvertAll(line.Substring(parts[0].Length).Split(' ', StringSplitOptions.RemoveEmptyEntries), Number);
 			if (parts[0] == "touch" && numbers.Length >= 2) Touch(numbers[0], numbers[1], numbers.Length > 2 ? (int)numbers[2] : 1);
 			else if (parts[0] == "drag" && numbers.Length >= 4) Drag(numbers[0], numbers[1], numbers[2], numbers[3], numbers.Length > 4 ? (int)numbers[4] : 10);
-			else output.WriteLine("touch x y [frames], drag x1 y1 x2 y2 [frames], drag <path> dx dy [frames]");
+			else if (parts[0] == "pinch" && numbers.Length >= 4) Pinch(numbers[0], numbers[1], numbers[2], numbers[3], numbers.Length > 4 ? (int)numbers[4] : 10);
+			else output.WriteLine("touch x y [frames], drag x1 y1 x2 y2 [frames], drag <path> dx dy [frames], pinch x y d1 d2 [frames]");
 			EngineHost.Frame();
 			break;
 		case "alert":
@@ -174,7 +182,7 @@ public static class Launcher
 		case "quit":
 			return false;
 		default:
-			output.WriteLine("commands: frames N, click <path> [x y], type <path> <text>, touch x y [frames], drag x1 y1 x2 y2 [frames], drag <path> dx dy [frames], alert <button>, pause, resume, push <file>, screen, quit");
+			output.WriteLine("commands: frames N, click <path> [x y], click x y, type <path> <text>, touch x y [frames], drag x1 y1 x2 y2 [frames], drag <path> dx dy [frames], pinch x y d1 d2 [frames], alert <button>, pause, resume, push <file>, screen, quit");
 			break;
 		}
 		return !EngineHost.QuitRequested;
@@ -199,10 +207,32 @@ public static class Launcher
 		Finger(TouchPhase.Ended, x2, y2, Vector2.zero);
 	}
 
+	// Two fingers put down level with each other on either side of x, y, d1 apart, moved in even steps over that many
+	// frames until they are d2 apart, and lifted: apart to zoom in, together to zoom out.
+	public static void Pinch(float x, float y, float d1, float d2, int frames)
+	{
+		frames = Math.Max(frames, 1);
+		float step = (d2 - d1) / 2 / frames;
+		Fingers(TouchPhase.Began, x, y, d1 / 2, 0);
+		for (int i = 1; i <= frames; i++) Fingers(TouchPhase.Moved, x, y, d1 / 2 + step * i, step);
+		Fingers(TouchPhase.Ended, x, y, d2 / 2, 0);
+	}
+
 	static void Finger(TouchPhase phase, float x, float y, Vector2 delta)
 	{
-		EngineHost.SetTouches(new Touch { fingerId = 0, phase = phase, position = new Vector2(x, y), rawPosition = new Vector2(x, y), deltaPosition = delta, deltaTime = Time.deltaTime, tapCount = 1 });
+		EngineHost.SetTouches(FingerAt(0, phase, x, y, delta));
 		EngineHost.Frame();
+	}
+
+	static void Fingers(TouchPhase phase, float x, float y, float half, float step)
+	{
+		EngineHost.SetTouches(FingerAt(0, phase, x - half, y, new Vector2(-step, 0)), FingerAt(1, phase, x + half, y, new Vector2(step, 0)));
+		EngineHost.Frame();
+	}
+
+	static Touch FingerAt(int finger, TouchPhase phase, float x, float y, Vector2 delta)
+	{
+		return new Touch { fingerId = finger, phase = phase, position = new Vector2(x, y), rawPosition = new Vector2(x, y), deltaPosition = delta, deltaTime = Time.deltaTime, tapCount = 1 };
 	}
 
 	// The player presses the button of that title on the native alert shown: the alert closes, and the device hands the
@@ -233,7 +263,9 @@ public static class Launcher
 	}
 
 	// The active objects that show something: labels with their text, sprites (of the interface and of the village) with
-	// their name, the village's with their screen point too, and an open alert.
+	// their name, the village's with their screen point too, and an open alert. A label or sprite of the interface that
+	// no camera shows is left out; one whose path names an object before it too has the screen point where it shows, for
+	// `click x y`.
 	public static string Screen()
 	{
 		StringBuilder text = new StringBuilder();
@@ -241,29 +273,49 @@ public static class Launcher
 		{
 			foreach (UIWidget widget in root.GetComponentsInChildren<UIWidget>())
 			{
-				if (!widget.isVisible) continue;
+				if (!widget.isVisible || !Seen(widget)) continue;
 				UILabel label = widget as UILabel;
 				UISprite sprite = widget as UISprite;
-				if (label != null && label.text != "") text.AppendLine(PathOf(widget.transform) + " \"" + label.text + "\"");
-				else if (sprite != null && sprite.spriteName != "") text.AppendLine(PathOf(widget.transform) + " [" + sprite.spriteName + "]");
+				string path = PathOf(widget.transform);
+				string at = GameObject.Find(path) == widget.gameObject ? "" : At(UICamera.CameraOf(widget.gameObject), widget.transform.position);
+				if (label != null && label.text != "") text.AppendLine(path + " \"" + label.text + "\"" + at);
+				else if (sprite != null && sprite.spriteName != "") text.AppendLine(path + " [" + sprite.spriteName + "]" + at);
 			}
 			foreach (tk2dBaseSprite sprite in root.GetComponentsInChildren<tk2dBaseSprite>())
 			{
 				Renderer renderer = sprite.GetComponent<Renderer>();
 				if (renderer != null && !renderer.enabled || string.IsNullOrEmpty(sprite.spriteName)) continue;
-				text.AppendLine(PathOf(sprite.transform) + " [" + sprite.spriteName + "]" + At(sprite.transform.position));
+				text.AppendLine(PathOf(sprite.transform) + " [" + sprite.spriteName + "]" + At(Camera.main, sprite.transform.position));
 			}
 		}
 		if (MyAndroidPlugins.LastAlert != null) text.AppendLine("alert: " + string.Join(" | ", MyAndroidPlugins.LastAlert));
 		return text.ToString();
 	}
 
-	// Where a point of the world shows on the screen, through the main camera (the village's or the fight's).
-	static string At(Vector3 world)
+	// Where a point of the world shows on the screen, through that camera (the main camera: the village's or the fight's).
+	static string At(Camera camera, Vector3 world)
 	{
-		if (Camera.main == null) return "";
-		Vector3 point = Camera.main.WorldToScreenPoint(world);
+		if (camera == null) return "";
+		Vector3 point = camera.WorldToScreenPoint(world);
 		return " at " + Mathf.RoundToInt(point.x) + "," + Mathf.RoundToInt(point.y);
+	}
+
+	// Whether a camera that draws the widget's layer has some of it in its screen rectangle.
+	static bool Seen(UIWidget widget)
+	{
+		foreach (Camera camera in Camera.allCameras)
+		{
+			if ((camera.cullingMask & (1 << widget.gameObject.layer)) == 0) continue;
+			Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = new Vector2(float.MinValue, float.MinValue);
+			foreach (Vector3 corner in widget.worldCorners)
+			{
+				Vector3 v = camera.WorldToViewportPoint(corner);
+				min = Vector2.Min(min, v);
+				max = Vector2.Max(max, v);
+			}
+			if (max.x >= 0f && min.x <= 1f && max.y >= 0f && min.y <= 1f) return true;
+		}
+		return false;
 	}
 
 	static string PathOf(Transform t)

@@ -25,7 +25,7 @@ public class UICamera : MonoBehaviour
 	}
 
 	// The camera that draws go: the one its view holds above it, else the main camera.
-	static Camera CameraOf(GameObject go)
+	public static Camera CameraOf(GameObject go)
 	{
 		Camera cam = go == null ? null : go.GetComponentInParent<Camera>();
 		return cam != null ? cam : Camera.main;
@@ -44,6 +44,31 @@ public class UICamera : MonoBehaviour
 		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		return true;
+	}
+
+	// The object that a finger at that screen point touches: of the active objects with an enabled collider, the one
+	// whose point on the screen (where Click presses it) is nearest, within a finger's width (40 pixels); of objects at
+	// the same point, the one drawn last (a child over its parent, a later popup over an earlier one). Null if none.
+	public static GameObject Hit(Vector2 point)
+	{
+		GameObject hit = null;
+		float nearest = 40f;
+		foreach (GameObject root in EngineHost.Roots())
+		{
+			foreach (Collider collider in root.GetComponentsInChildren<Collider>())
+			{
+				Camera cam = CameraOf(collider.gameObject);
+				if (!collider.enabled || cam == null) continue;
+				Vector3 sp = cam.WorldToScreenPoint(collider.transform.position);
+				float distance = Vector2.Distance(point, new Vector2(sp.x, sp.y));
+				if (distance <= nearest)
+				{
+					nearest = distance;
+					hit = collider.gameObject;
+				}
+			}
+		}
+		return hit;
 	}
 
 	// The finger is on go: events go through the camera that draws it, and go is the object hovered and selected.
