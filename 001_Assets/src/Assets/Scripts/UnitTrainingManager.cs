@@ -125,7 +125,7 @@ public class UnitTrainingManager : MonoBehaviour
 		{
 			if (listBarracks[i] != null)
 			{
-				total += listBarracks[i].OcuppiedCapacity();
+				total += listBarracks[i].crtCapacity;
 			}
 		}
 		return total;
