@@ -330,8 +330,8 @@ public sealed partial class ChapterManager : MonoBehaviour
 		lock (typeof(ChapterManager))
 		{
 			ChapterManagerData = data;
-			// progress made before the village is loaded must outlive the load
-			if (Director.Instance == null || Director.Instance.IsSplashScreen()) ChapterManagerTemp = data;
+			// progress made before the village is loaded must outlive the load (a new player's village loads at the login)
+			if ((Director.Instance == null || Director.Instance.IsSplashScreen()) && GameData.user == null) ChapterManagerTemp = data;
 		}
 	}
 	#endregion
