@@ -1,6 +1,7 @@
 // Area 7 on the running village (job 91): the tutorial chapter as a new player's village starts it.
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -8,6 +9,9 @@ using Xunit;
 public class TutorialTests : IDisposable
 {
 	const string Tutorial = "MiscObjects/Director/Container/GameScreen/ChapterManager/Tutorial/";
+	const string Bubble = Tutorial + "Left/Bubble/Label";
+	const string UI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/";
+	const string Village = "MiscObjects/Director/Container/GameScreen/ObjectManager/";
 
 	readonly GameRun game = new GameRun();
 
@@ -106,6 +110,83 @@ public class TutorialTests : IDisposable
 		Assert.Equal(7, ChapterManager.Instance.CurrentAction);
 		Assert.Contains(Tutorial + "Left/Bubble/Label \"Victory! Now we need builders.\"", Launcher.Screen());
 		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Jobs 91 and 92: a new player plays the whole tutorial with the player's taps: the name, the cannon against the
+	// raiders, a second builder's hut confirmed by a tap at the screen point of its Confirm (whose path is the first
+	// hut's too), the collector and storages, the barracks and its 20 troops, the outpost fight with the help text under
+	// the hand, and the town hall's upgrade, up to the last words.
+	[Fact]
+	public void NewPlayerPlaysTheWholeTutorial()
+	{
+		NewPlayer();
+		Assert.DoesNotContain("Long ago, our people lived in peace by the oasis.", game.Play());
+		Tap("Bubble", 10);
+		UICamera.Type(GameObject.Find(UI + "Popup1stStart/Input"), "Saladin");
+		Tap("BtnContinue", 10);
+		Tap("Bubble");
+		Buy("00_CANNON", "Cannon");
+		Tap("Bubble");
+		for (int i = 0; i < 200 && ChapterManager.Instance.CurrentAction < 7; i++) EngineHost.RunFrames(30);
+		Tap("Bubble");
+		Tap("BtnShop");
+		Tap("04_BUILDERS_HUT");
+		string confirm = Village + "BuildersHut/BuildersHut/BtnConfirm/BtnConfirmButton(Clone)/Background [Btn_Confirm] at ";
+		string[] at = Launcher.Screen().Split('\n').Single(l => l.StartsWith(confirm)).Substring(confirm.Length).Split(',');
+		Assert.True(Launcher.Command("click " + at[0] + " " + at[1], TextWriter.Null));
+		EngineHost.RunFrames(60);
+		Assert.Equal(2, ObjectManager.Instance.tileObjects.Count(t => t.type == TileObject.Type.BUILDERS_HUT));
+		Assert.Contains(Bubble + " \"Buy a well to collect water.\"", Launcher.Screen());
+
+		Buy("00_ELIXIR_COLLECTOR", "ElixirCollector");
+		Buy("01_ELIXIR_STORAGE", "ElixirStorage");
+		Buy("03_GOLD_STORAGE", "GoldStorage");
+		Buy("01_BARRACK", "Barrack");
+		Tap("TRAIN_TROOPS");
+		for (int i = 0; i < 20; i++) Tap("00_0", 3);
+		Assert.Contains(Bubble + " \"Finish the training now.\"", Launcher.Screen());
+		Tap("BtnFinishtraining", 200);
+		string fight = "MiscObjects/Director/Container/FightScreen/FightScreenUI/FightScreenUI/Camera/Anchor/";
+		Assert.Contains(fight + "TutorialHelptext/Label \"Tap or hold on the ground to send your troops\"", Launcher.Screen());
+		GameRun.Touch(new Vector2(640, 150), 60);
+		for (int i = 0; i < 200 && GameObject.Find(fight + "Panel/PopupResult/BtnReturn") == null; i++) EngineHost.RunFrames(30);
+		UICamera.Click(GameObject.Find(fight + "Panel/PopupResult/BtnReturn"));
+		EngineHost.RunFrames(300);
+		Assert.Contains(Bubble + " \"The outpost is ours! Let us make the town hall stronger.\"", Launcher.Screen());
+
+		Tap("Bubble");
+		GameRun.Touch(GameRun.ScreenPoint(ObjectManager.Instance.tileObjects.First(t => t.type == TileObject.Type.TOWN_HALL)));
+		EngineHost.RunFrames(30);
+		Tap("UPGRADE_GOLD");
+		Tap("UpgradeBtn", 60);
+		Finish();
+		Assert.Contains(Bubble + " \"Well done Saladin! Saladin's village is ready. Good luck!\"", Launcher.Screen());
+		Tap("Bubble", 60);
+		Assert.False(ChapterManager.IsTutorialRunning);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// The player taps the button of that name and the game runs that many frames.
+	static void Tap(string name, int frames = 30)
+	{
+		GameRun.Tap(name);
+		EngineHost.RunFrames(frames);
+	}
+
+	// A building bought from the shop's card that the tutorial points at, placed with its Confirm and finished for gems.
+	static void Buy(string card, string building)
+	{
+		Tap("BtnShop");
+		Tap(card);
+		Assert.True(UICamera.Click(GameObject.Find(Village + building + "/" + building + "/BtnConfirm/BtnConfirmButton(Clone)")), "no Confirm on " + building);
+		EngineHost.RunFrames(60);
+		Finish();
+	}
+
+	static void Finish()
+	{
+		Tap("FINISH_NOW", 60);
+		Tap("FinishBtn", 60);
 	}
 
 	// A new player: the login reply says so and brings no village.
