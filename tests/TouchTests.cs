@@ -128,6 +128,38 @@ public class TouchTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 103: two fingers moved apart zoom the village in, moved together zoom it out; pinched on and on, the zoom stops
+	// at the camera's limits (the closest give a little, up to 25).
+	[Fact]
+	public void PinchZoomsWithinTheLimits()
+	{
+		Start(TileObject.Type.TOWN_HALL);
+		UnityEngine.Camera camera = Camera().GetComponent<UnityEngine.Camera>();
+		GameCamera limits = ((GameScreen)Director.Instance.CurrentScreen).gameCamera;
+		float before = camera.orthographicSize;
+
+		Launcher.Pinch(640, 360, 100, 400, 10);
+		EngineHost.RunFrames(30);
+		Assert.True(camera.orthographicSize < before - 10, "no zoom in: " + before + " -> " + camera.orthographicSize);
+		for (int i = 0; i < 6; i++)
+		{
+			Launcher.Pinch(640, 360, 100, 600, 10);
+			EngineHost.RunFrames(30);
+		}
+		Assert.InRange(camera.orthographicSize, limits.MinZ - 25, limits.MinZ);
+
+		Launcher.Pinch(640, 360, 400, 100, 10);
+		EngineHost.RunFrames(30);
+		Assert.True(camera.orthographicSize > limits.MinZ + 10, "no zoom out: " + camera.orthographicSize);
+		for (int i = 0; i < 8; i++)
+		{
+			Launcher.Pinch(640, 360, 600, 100, 10);
+			EngineHost.RunFrames(30);
+		}
+		Assert.Equal(limits.MaxZ, camera.orthographicSize, 1);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Job 17 in a fight: a tap on the bare floor drops one troop of the chosen kind there, and so does a finger held
 	// less than 0.6 s; held longer it drops one every 0.1 s from then on (a second: 0.6, 0.7, 0.8, 0.9 and 1.0 s) and
 	// one more as it lifts.
