@@ -530,7 +530,7 @@ public class ArmyShopEditTests : IDisposable
 
 	// Job 44, the queue's limits: a level 1 factory holds one spell, so a second one is refused as full and costs
 	// nothing; the queued spell tapped asks whether to cancel it, and cancelling gives half its elixir back and
-	// empties the queue.
+	// empties the queue. The queued spell, which the game names by the clock, is tapped at the path that screen shows.
 	[Fact]
 	public void FullSpellFactoryRefusesAndCancelGivesElixirBack()
 	{
@@ -545,8 +545,8 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Equal(4000, HUDUser.Instance.GetWater());
 		Assert.Contains(popup + "SpellList/00_16/Info/Num \"1x\"", screen);
 
-		Transform queued = GameObject.Find(popup + "Top/AddSpellList").transform.GetChild(0);
-		screen = Click(popup + "Top/AddSpellList/" + queued.name);
+		string queued = screen.Split('\n').First(l => l.StartsWith(popup + "Top/AddSpellList/"));
+		screen = Click(queued.Substring(0, queued.IndexOf('/', (popup + "Top/AddSpellList/").Length)));
 		Assert.Contains(Popups + "PopupConfirm/Camera/Normal/Text \"Cancel brewing this spell?\"", screen);
 		screen = Click(Popups + "PopupConfirm/Camera/BtnConfirm", 60);
 
