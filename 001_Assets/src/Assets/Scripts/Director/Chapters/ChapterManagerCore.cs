@@ -330,8 +330,9 @@ public sealed partial class ChapterManager : MonoBehaviour
 		lock (typeof(ChapterManager))
 		{
 			ChapterManagerData = data;
-			// progress made before the village is loaded must outlive the load (a new player's village loads at the login)
-			if ((Director.Instance == null || Director.Instance.IsSplashScreen()) && GameData.user == null) ChapterManagerTemp = data;
+			// progress made before the village is loaded must outlive the load; progress made after it replaces it (a new
+			// player's village loads at the login, before the comic)
+			ChapterManagerTemp = Director.Instance == null || Director.Instance.IsSplashScreen() ? data : null;
 		}
 	}
 	#endregion
