@@ -263,9 +263,9 @@ public static class Launcher
 	}
 
 	// The active objects that show something: labels with their text, sprites (of the interface and of the village) with
-	// their name, the village's with their screen point too, and an open alert. A label or sprite of the interface that
-	// no camera shows is left out; one whose path names an object before it too has the screen point where it shows, for
-	// `click x y`.
+	// their name, the village's with their screen point too, and an open alert. A label or sprite outside the views of the
+	// cameras (under none of them, and in none's screen rectangle) is left out; one of the interface whose path names an
+	// object before it too has the screen point where it shows, for `click x y`.
 	public static string Screen()
 	{
 		StringBuilder text = new StringBuilder();
@@ -273,7 +273,7 @@ public static class Launcher
 		{
 			foreach (UIWidget widget in root.GetComponentsInChildren<UIWidget>())
 			{
-				if (!widget.isVisible || !Seen(widget)) continue;
+				if (!widget.isVisible || widget.GetComponentInParent<Camera>() == null && !Seen(widget)) continue;
 				UILabel label = widget as UILabel;
 				UISprite sprite = widget as UISprite;
 				string path = PathOf(widget.transform);
