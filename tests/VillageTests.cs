@@ -97,6 +97,40 @@ public class VillageTests : IDisposable
 		return ObjectManager.Instance.tileObjects.First(t => t.type == type);
 	}
 
+	// Job 24's boost: a level-5 gold mine (the level collectors boost from) offers Boost; boosted for its 6 gems it glows,
+	// hands over what it holds and then produces twice its 1,000 an hour: 21 gold in the 38 seconds until it is tapped
+	// again (a tap puts it down, the next collects).
+	[Fact]
+	public void LevelFiveMineBoostedForGemsProducesTwiceAsFast()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["tile1"]["ti"][3] = 5;
+		load["gameState"]["Objects"]["tile1"]["sd"][0] = "null";
+		game.Reply("user_service.80.json", load);
+		TileObject mine = Running(TileObject.Type.GOLD_MINE);
+		GameRun.Touch(GameRun.ScreenPoint(mine));
+		EngineHost.RunFrames(10);
+		GameRun.Touch(GameRun.ScreenPoint(mine));
+		EngineHost.RunFrames(10);
+		Assert.Contains(Bar + "BOOST/Label", Launcher.Screen());
+		GameRun.Tap("BOOST");
+		EngineHost.RunFrames(10);
+		string popup = UI + "PanelPopup/Popup/UIPopup/PopupNotEnough/Camera/";
+		Assert.Contains(popup + "Title \"Boost now?\"", Launcher.Screen());
+		Assert.Contains(popup + "FinishNow/Label \"Make the production work 2 times faster for 6h?\"", Launcher.Screen());
+		GameRun.Tap("FinishBtn");
+		EngineHost.RunFrames(30);
+		int gold = HUDUser.Instance.GetGold();
+
+		EngineHost.RunFrames(36 * 30);
+		string screen = Tap(mine) + Tap(mine);
+
+		Assert.Equal(gold + 21, HUDUser.Instance.GetGold());
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"244\"", screen);
+		Assert.Contains(Village + "GoldMine/BoostAnimation [BoostAnimation]", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// The running village with a gold mine bought from the shop and confirmed on its place; gives the new mine.
 	TileObject BuyGoldMine()
 	{
