@@ -303,6 +303,28 @@ public class VillageTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 32's graves: a grave of the save, tapped, pays its 300 elixir, which flies up from it, and fades away.
+	[Fact]
+	public void TappedGravePaysAndGoes()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["nTiles"] = 5;
+		load["gameState"]["Objects"]["tile4"] = JsonNode.Parse("{\"ty\": " + (int)TileObject.Type.TOMB_STONE + ", \"uId\": \"gr-1\", \"ti\": [30, 30, " + (int)BuildingReference.ListType.GRAVE + ", 1, false, \"null\"]}");
+		game.Reply("user_service.80.json", load);
+		TileObject grave = Running(TileObject.Type.TOMB_STONE);
+		Assert.Contains(Village + "Obstacle/Grave_Light/lvl1/Sprite [Grave_Light]", Launcher.Screen());
+
+		string screen = Tap(grave);
+		EngineHost.RunFrames(60);
+		screen += Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(HUD + "TopRight/Table/02_Water/LiquidLabel \"900\"", screen);
+		Assert.Contains("UILabel \"300\"", screen);
+		Assert.DoesNotContain("Grave_Light", Launcher.Screen());
+		Assert.DoesNotContain(grave, ObjectManager.Instance.tileObjects);
+	}
+
 	// Job 33, the town hall gate: the ruined clan castle (level 0) shows its upgrade button, but rebuilding it needs town
 	// hall 3: the player is told so, no gold is spent and the castle stays a ruin.
 	[Fact]
