@@ -137,8 +137,8 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 40: a shield from the shop's shield tab costs gems: the one-day shield asks for its 100 gems, and paying them
-	// starts the shield, shown on the HUD, and saves.
+	// Job 40: a shield from the shop's shield tab costs gems: the one-day shield asks for its 100 gems, saying what a
+	// shield does, and paying them starts the shield, shown on the HUD, and saves.
 	[Fact]
 	public void ShieldIsBoughtForGems()
 	{
@@ -151,6 +151,7 @@ public class ArmyShopEditTests : IDisposable
 
 		screen = Tap("0");
 		Assert.Contains(Popups + "PopupNotEnough/Camera/FinishNow/FinishBtn/Label \"100\"", screen);
+		Assert.Contains(Popups + "PopupNotEnough/Camera/FinishNow/Label \"No one can attack your village while the shield lasts. Its time is added to a shield still active.\"", screen);
 		screen = Tap("FinishBtn", 60);
 
 		Assert.Empty(EngineHost.Exceptions);
