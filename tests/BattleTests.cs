@@ -306,8 +306,32 @@ public class BattleTests : IDisposable
 		Assert.Equal("500", Label(Fight + "MainUI/SetFight/TopLeft/Table/03_Loot/Gold"));
 		Assert.Equal("x10", Label(Fight + "MainUI/SetFight/BottomBar/UnitGrid/01_1/Unit/Label"));
 	}
-	// Job 77's end: the campaign's town hall brought down and the battle ended: the victory is shown, and the
-	// campaign SAVE carries the level's star and the loot taken from it; the third level stays locked until the
+	// Job 77's loot: The Outpost, which shows 500 gold to loot, won to 100 % gives the player its 500 gold and no more;
+	// its loot label counts down to 0, not below, and the result shows the 500.
+	[Fact]
+	public void CampaignLevelWonLootsWhatItShows()
+	{
+		Army(game, "20, 10", 0);
+		OpenAttack(game);
+		Tap(Map + "Level_1/CampaignNode");
+		EngineHost.RunFrames(40);
+		Tap(Map + "Level_1/CampaignNode/Unlocked/Selected/Button");
+		for (int i = 0; i < 300 && !(Director.Instance.CurrentScreen is FightScreen); i++) EngineHost.Frame();
+		EngineHost.RunFrames(60);
+		Assert.Equal("500", Label(Fight + "MainUI/SetFight/TopLeft/Table/03_Loot/Gold"));
+		BattleMoreTests.TouchTile(41, 37, 60);
+		string damage = Fight + "MainUI/SetFight/OverallDamage/";
+		for (int i = 0; i < 3600 && Label(damage + "Percent") != "100%"; i++) EngineHost.Frame();
+
+		Assert.Equal("0", Label(Fight + "MainUI/SetFight/TopLeft/Table/03_Loot/Gold"));
+		EngineHost.RunFrames(120);
+		Assert.Equal("500", Label(Fight + "PopupResult/Rewards/01_Gold/Label"));
+		Assert.Equal(500, HUDUser.Instance.GetGold());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 77's end: the campaign's town hall, all its village, brought down, the battle ends: the victory is shown, and the
+	// campaign SAVE carries the level's three stars and the loot taken from it; the third level stays locked until the
 	// second is won.
 	[Fact]
 	public void CampaignLevelWonIsSaved()
@@ -324,16 +348,13 @@ public class BattleTests : IDisposable
 		for (int i = 0; i < 1800 && Label(damage + "Percent") == "0%"; i++) EngineHost.Frame();
 		EngineHost.RunFrames(60);
 
-		Tap(Fight + "MainUI/SetFight/BtnStop");
-		EngineHost.RunFrames(20);
-		Tap("MiscObjects/Director/Container/FightScreen/FightScreenUI/FightScreenUI/Camera/Anchor/PanelPopup/Popup/UIPopup/PopupConfirm/Camera/BtnConfirm");
-		EngineHost.RunFrames(90);
+		EngineHost.RunFrames(60);
 
 		Assert.Equal("Victory", Label(Fight + "PopupResult/Title"));
 		ISFSObject save = Sent(Command.SAVE);
 		Assert.Equal((int)SaveType.CAMPAIGN, save.GetInt("saveType"));
 		string campaigns = Encoding.UTF8.GetString(save.GetByteArray("campaigns").Bytes);
-		Assert.StartsWith("{\"campaignData\":[\"1,0,0,0,True,1\",\"2,", campaigns);
+		Assert.StartsWith("{\"campaignData\":[\"1,0,0,0,True,3\",\"2,", campaigns);
 		Assert.DoesNotContain("\"3,", campaigns);
 		Assert.Empty(EngineHost.Exceptions);
 	}
