@@ -37,6 +37,22 @@ public class GameRun : IDisposable
 		AccountManager.Self = null;
 	}
 
+	// The game built for development: a copy of the Resources folder whose settings file turns production off and the
+	// cheats on.
+	public void DevelopmentBuild()
+	{
+		string root = Path.Combine(data, "Resources");
+		foreach (string file in Directory.GetFiles(EngineHost.ResourcesRoot, "*", SearchOption.AllDirectories))
+		{
+			string copy = Path.Combine(root, Path.GetRelativePath(EngineHost.ResourcesRoot, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		File.WriteAllText(Path.Combine(root, "Config", "ProjectSettings.json"), "{\"isProduction\": false, \"enableCheating\": true}");
+		EngineHost.ResourcesRoot = root;
+		TestEngine.ReadBuildSettings();
+	}
+
 	// The player starts the game, waits, picks English when asked, and waits for the village; gives what the screen shows.
 	public string Play()
 	{

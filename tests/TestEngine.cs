@@ -44,7 +44,16 @@ public static class TestEngine
 		SFSConnector.serverTime = null;
 		TouchController.ResetInstance();
 		typeof(SFSConnector).GetField("lastGetServerTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+		ReadBuildSettings();
 		return data;
+	}
+
+	// The build's settings (Config/ProjectSettings of the Resources folder), read as a new start of the app reads them.
+	public static void ReadBuildSettings()
+	{
+		typeof(ProjectSettings).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Global.isCheat = ProjectSettings.Instance.enableCheating;
+		Global.isProd = ProjectSettings.Instance.isProduction;
 	}
 
 	// The folder above tests/, where this file was compiled; else the first folder holding Game.sln above the test's.

@@ -102,6 +102,27 @@ public class VillageMenusTests : IDisposable
 		Assert.Contains(Settings + "CreditPanel/Content \"Made by the game's team. Thanks for playing!\"", Launcher.Screen());
 	}
 
+	// Job 47 in a development build (its settings file): Settings show the cheat panels and the version marked ".dev";
+	// the gold cheat fills the gold to the storages' capacity, the gem cheat adds 99,999 gems.
+	[Fact]
+	public void DevelopmentBuildSettingsShowTheCheats()
+	{
+		game.DevelopmentBuild();
+		game.Play();
+		GameRun.Tap("BtnSetting");
+		EngineHost.RunFrames(20);
+		const string Cheats = Popups + "PopupSettings/ContentSetting/CheatPanel/";
+		Assert.Contains(Cheats + "AddGold/Label \"+ Gold\"", Launcher.Screen());
+
+		GameRun.TapPopup("PopupSettings/ContentSetting/CheatPanel/AddGold");
+		GameRun.TapPopup("PopupSettings/ContentSetting/CheatPanel/AddGem", 60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(HUDUser.Instance.GetMaxGoldCapacity(), HUDUser.Instance.GetGold());
+		Assert.Equal(250 + 99999, HUDUser.Instance.GetGem());
+		Assert.EndsWith(".dev\"", Launcher.Screen().Split('\n').Single(l => l.StartsWith(Popups + "PopupSettings/ContentSetting/CopyRight ")));
+	}
+
 	// Job 50: the village reminds the signed-out player of Google Play once; signing in from the reminder or from the
 	// settings stays signed out (the sign-in is not completed here), so nothing is tied to a Google account and the
 	// settings button still offers "Sign In".
