@@ -175,6 +175,36 @@ public class LinkDeviceTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 49 in a development build (its settings file): Settings' link-by-e-mail opens the e-mail screen; its password
+	// reset sends the e-mail typed (REQUEST_RESET_EMAIL_PASSWORD) and says where the mail went; its load sends e-mail
+	// and password (LOAD_ACCOUNT_BY_EMAIL), warns, and once confirmed restarts the game as the reply's player.
+	[Fact]
+	public void DevelopmentBuildLoadsAVillageByEmailAndResetsItsPassword()
+	{
+		game.DevelopmentBuild();
+		OpenSettings();
+		GameRun.TapPopup("PopupSettings/ContentSetting/Account/BtnLinkByEmail", 20);
+		GameRun.TapPopup("PopupLinkDevice/MainScene/BtnLoadProfile", 20);
+		GameRun.TapPopup("PopupLinkDevice/LoadProfile/Content/BtnResetPassword", 20);
+		Assert.True(UICamera.Type(GameObject.Find(Link + "LoadProfile/ResetPasswordPanel/EmailInput"), "chief@example.com"));
+		GameRun.TapPopup("PopupLinkDevice/LoadProfile/ResetPasswordPanel/BtnOk", 30);
+		Assert.Equal("chief@example.com", GameRun.Sent(Command.REQUEST_RESET_EMAIL_PASSWORD).Single().GetUtfString("email"));
+		Assert.Contains(Link + "LoadProfile/ResetPasswordPanel/ResetPasswordSucceededPopup/Email \"chief@example.com\"", Launcher.Screen());
+		GameRun.TapPopup("PopupLinkDevice/LoadProfile/ResetPasswordPanel/ResetPasswordSucceededPopup/BtnOk", 20);
+
+		Assert.True(UICamera.Type(GameObject.Find(Link + "LoadProfile/Content/EmailInput"), "Chief@Example.com"));
+		Assert.True(UICamera.Type(GameObject.Find(Link + "LoadProfile/Content/PasswordInput"), "secret"));
+		GameRun.TapPopup("PopupLinkDevice/LoadProfile/Content/BtnLoad", 60);
+		ISFSObject ask = GameRun.Sent(Command.LOAD_ACCOUNT_BY_EMAIL).Single();
+		Assert.Equal(("chief@example.com", "secret"), (ask.GetUtfString("email"), ask.GetUtfString("password")));
+		GameRun.TapPopup("PopupLinkDevice/LoadProfile/Warning/BtnOk", 20);
+		EngineHost.RunFrames(300);
+
+		Assert.Equal("other-9", GameRun.Sent(Command.LOAD).Last().GetUtfString("userId"));
+		Assert.DoesNotContain("PopupLinkDevice/", Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Signed out of Google Play, Settings' Account asks the player to sign in first and opens no screen.
 	[Fact]
 	public void AccountSignedOutAsksForGooglePlay()
