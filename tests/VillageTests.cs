@@ -97,6 +97,40 @@ public class VillageTests : IDisposable
 		return ObjectManager.Instance.tileObjects.First(t => t.type == type);
 	}
 
+	// Job 24's boost: a level-5 gold mine (the level collectors boost from) offers Boost; boosted for its 6 gems it glows,
+	// hands over what it holds and then produces twice its 1,000 an hour: 21 gold in the 38 seconds until it is tapped
+	// again (a tap puts it down, the next collects).
+	[Fact]
+	public void LevelFiveMineBoostedForGemsProducesTwiceAsFast()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["tile1"]["ti"][3] = 5;
+		load["gameState"]["Objects"]["tile1"]["sd"][0] = "null";
+		game.Reply("user_service.80.json", load);
+		TileObject mine = Running(TileObject.Type.GOLD_MINE);
+		GameRun.Touch(GameRun.ScreenPoint(mine));
+		EngineHost.RunFrames(10);
+		GameRun.Touch(GameRun.ScreenPoint(mine));
+		EngineHost.RunFrames(10);
+		Assert.Contains(Bar + "BOOST/Label", Launcher.Screen());
+		GameRun.Tap("BOOST");
+		EngineHost.RunFrames(10);
+		string popup = UI + "PanelPopup/Popup/UIPopup/PopupNotEnough/Camera/";
+		Assert.Contains(popup + "Title \"Boost now?\"", Launcher.Screen());
+		Assert.Contains(popup + "FinishNow/Label \"Make the production work 2 times faster for 6h?\"", Launcher.Screen());
+		GameRun.Tap("FinishBtn");
+		EngineHost.RunFrames(30);
+		int gold = HUDUser.Instance.GetGold();
+
+		EngineHost.RunFrames(36 * 30);
+		string screen = Tap(mine) + Tap(mine);
+
+		Assert.Equal(gold + 21, HUDUser.Instance.GetGold());
+		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"244\"", screen);
+		Assert.Contains(Village + "GoldMine/BoostAnimation [BoostAnimation]", screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// The running village with a gold mine bought from the shop and confirmed on its place; gives the new mine.
 	TileObject BuyGoldMine()
 	{
@@ -267,6 +301,28 @@ public class VillageTests : IDisposable
 		Assert.Contains(HUD + "TopRight/Table/04_Gem/GemLabel \"251\"", screen);
 		Assert.Contains("FlyText(Clone)/UILabel \"You found a gem in the Small Tree!\"", screen);
 		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 32's graves: a grave of the save, tapped, pays its 300 elixir, which flies up from it, and fades away.
+	[Fact]
+	public void TappedGravePaysAndGoes()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["nTiles"] = 5;
+		load["gameState"]["Objects"]["tile4"] = JsonNode.Parse("{\"ty\": " + (int)TileObject.Type.TOMB_STONE + ", \"uId\": \"gr-1\", \"ti\": [30, 30, " + (int)BuildingReference.ListType.GRAVE + ", 1, false, \"null\"]}");
+		game.Reply("user_service.80.json", load);
+		TileObject grave = Running(TileObject.Type.TOMB_STONE);
+		Assert.Contains(Village + "Obstacle/Grave_Light/lvl1/Sprite [Grave_Light]", Launcher.Screen());
+
+		string screen = Tap(grave);
+		EngineHost.RunFrames(60);
+		screen += Launcher.Screen();
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Contains(HUD + "TopRight/Table/02_Water/LiquidLabel \"900\"", screen);
+		Assert.Contains("UILabel \"300\"", screen);
+		Assert.DoesNotContain("Grave_Light", Launcher.Screen());
+		Assert.DoesNotContain(grave, ObjectManager.Instance.tileObjects);
 	}
 
 	// Job 33, the town hall gate: the ruined clan castle (level 0) shows its upgrade button, but rebuilding it needs town
