@@ -306,10 +306,11 @@ public class BattleTests : IDisposable
 		Assert.Equal("500", Label(Fight + "MainUI/SetFight/TopLeft/Table/03_Loot/Gold"));
 		Assert.Equal("x10", Label(Fight + "MainUI/SetFight/BottomBar/UnitGrid/01_1/Unit/Label"));
 	}
-	// Job 77's loot: The Outpost, which shows 500 gold to loot, won to 100 % gives the player its 500 gold and no more;
-	// its loot label counts down to 0, not below, and the result shows the 500.
+	// Job 77's end: the campaign's town hall, all its village, brought down, the battle ends: The Outpost, which shows 500
+	// gold to loot, gives the player its 500 and no more, its loot label counting down to 0, not below; the victory is
+	// shown, and the campaign SAVE carries the level's three stars; the third level stays locked until the second is won.
 	[Fact]
-	public void CampaignLevelWonLootsWhatItShows()
+	public void CampaignLevelWonLootsWhatItShowsAndIsSaved()
 	{
 		Army(game, "20, 10", 0);
 		OpenAttack(game);
@@ -322,35 +323,12 @@ public class BattleTests : IDisposable
 		BattleMoreTests.TouchTile(41, 37, 60);
 		string damage = Fight + "MainUI/SetFight/OverallDamage/";
 		for (int i = 0; i < 3600 && Label(damage + "Percent") != "100%"; i++) EngineHost.Frame();
-
 		Assert.Equal("0", Label(Fight + "MainUI/SetFight/TopLeft/Table/03_Loot/Gold"));
 		EngineHost.RunFrames(120);
-		Assert.Equal("500", Label(Fight + "PopupResult/Rewards/01_Gold/Label"));
-		Assert.Equal(500, HUDUser.Instance.GetGold());
-		Assert.Empty(EngineHost.Exceptions);
-	}
-
-	// Job 77's end: the campaign's town hall, all its village, brought down, the battle ends: the victory is shown, and the
-	// campaign SAVE carries the level's three stars and the loot taken from it; the third level stays locked until the
-	// second is won.
-	[Fact]
-	public void CampaignLevelWonIsSaved()
-	{
-		Army(game, "20, 10");
-		OpenAttack(game);
-		Tap(Map + "Level_1/CampaignNode");
-		EngineHost.RunFrames(40);
-		Tap(Map + "Level_1/CampaignNode/Unlocked/Selected/Button");
-		for (int i = 0; i < 300 && !(Director.Instance.CurrentScreen is FightScreen); i++) EngineHost.Frame();
-		EngineHost.RunFrames(60);
-		BattleMoreTests.TouchTile(41, 37, 60);
-		string damage = Fight + "MainUI/SetFight/OverallDamage/";
-		for (int i = 0; i < 1800 && Label(damage + "Percent") == "0%"; i++) EngineHost.Frame();
-		EngineHost.RunFrames(60);
-
-		EngineHost.RunFrames(60);
 
 		Assert.Equal("Victory", Label(Fight + "PopupResult/Title"));
+		Assert.Equal("500", Label(Fight + "PopupResult/Rewards/01_Gold/Label"));
+		Assert.Equal(500, HUDUser.Instance.GetGold());
 		ISFSObject save = Sent(Command.SAVE);
 		Assert.Equal((int)SaveType.CAMPAIGN, save.GetInt("saveType"));
 		string campaigns = Encoding.UTF8.GetString(save.GetByteArray("campaigns").Bytes);
