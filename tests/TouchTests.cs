@@ -128,6 +128,25 @@ public class TouchTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 103 after a popup: a building's Info popup, closed by its close button, gives the village back the finger; a drag
+	// moves the camera again.
+	[Fact]
+	public void AfterABuildingsPopupClosesADragPans()
+	{
+		TileObject townHall = Start(TileObject.Type.TOWN_HALL);
+		GameRun.Touch(GameRun.ScreenPoint(townHall));
+		EngineHost.RunFrames(10);
+		GameRun.Tap("INFO");
+		EngineHost.RunFrames(30);
+		GameRun.TapPopup("PopupInfo/BtnClose", 30);
+
+		Vector3 before = Camera().position;
+		GameRun.Drag(new Vector2(300, 600), new Vector2(100, 500), 10);
+		EngineHost.RunFrames(10);
+		Assert.NotEqual(before, Camera().position);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Job 103: two fingers moved apart zoom the village in, moved together zoom it out; pinched on and on, the zoom stops
 	// at the camera's limits (the closest give a little, up to 25).
 	[Fact]

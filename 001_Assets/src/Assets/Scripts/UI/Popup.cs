@@ -144,6 +144,11 @@ public class Popup : MonoBehaviour
 				}
 			}
 		}
+		else
+		{
+			// every popup closes: the village takes touches again
+			Global.openingPopup = false;
+		}
 		if (noAnimation)
 		{
 			LeanTween.cancel(gameObject);
