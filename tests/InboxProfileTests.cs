@@ -138,6 +138,7 @@ public class InboxProfileTests : IDisposable
 		GameRun.TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnAccept");
 		EngineHost.RunFrames(10);
 		Assert.Contains("FlyText(Clone)/UILabel \"Something went wrong. Please try again.\"", Launcher.Screen());
+		Assert.DoesNotContain(GameRun.Sent(Command.LOGIN_CLAN), login => login.GetUtfString("clanId") == "clan-7");
 
 		GameRun.TapPopup("PopupInbox/InboxContent/DragContent/02_MessageRow/Child/InviteMessage/BtnReject");
 		EngineHost.RunFrames(10);

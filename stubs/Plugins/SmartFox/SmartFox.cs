@@ -1,5 +1,5 @@
 // Stand-in for the SmartFox client: no server; connection and login are answered locally, room joins and public messages kept locally, extension requests recorded and answered only from the replies folder.
-// A reply's "rooms" puts the player into those rooms after the reply, as the server does; a public message reaches the room's users, the player included.
+// A reply's "rooms" puts the player into those rooms after the reply, as the server does when the command succeeds; a public message reaches the room's users, the player included.
 // It keeps the server's clock: a reply's ServerTime is the first login's time, run on by the engine's clock.
 // Push raises what the server would send on its own, as a file of the replies folder holds it.
 using System;
@@ -262,7 +262,7 @@ namespace Sfs2X
 			reply.PutInt("commandId", commandId);
 			StampTime(reply);
 			Raise(SFSEvent.EXTENSION_RESPONSE, "cmd", request.ExtCmd, "params", reply);
-			if (file.GetSFSArray("rooms") != null)
+			if (file.GetSFSArray("rooms") != null && reply.GetInt("errorCode") == 0)
 			{
 				JoinRooms(file.GetSFSArray("rooms"), request.Params, reply);
 			}
