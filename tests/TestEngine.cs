@@ -40,6 +40,7 @@ public static class TestEngine
 		UIInbox.ResetStatic();
 		UnitTrainingManager.ResetAllStaticVars();
 		UIPopupEditVillage.Reset();
+		UIShopResources.showNewBuilding = UIShopDecorations.showNewBuilding = UIShopArmy.showNewBuilding = UIShopDefenses.showNewBuilding = 0;
 		ClanCastle.ClearData();
 		ChapterManager.IsFirstStart = true;
 		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
