@@ -43,6 +43,7 @@ public static class TestEngine
 		UIShopResources.showNewBuilding = UIShopDecorations.showNewBuilding = UIShopArmy.showNewBuilding = UIShopDefenses.showNewBuilding = 0;
 		ClanCastle.ClearData();
 		ChapterManager.IsFirstStart = true;
+		ChapterManager.IsLevel01Played = false;
 		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
 		SFSConnector.serverTime = null;
 		TouchController.ResetInstance();
