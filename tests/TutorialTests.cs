@@ -77,7 +77,8 @@ public class TutorialTests : IDisposable
 	}
 
 	// Job 93: a new player named, the cannon bought and finished as the tutorial asks: the next tap starts the first
-	// battle; the raiders walk in, the cannon shoots each of them down, and the tutorial moves on to its victory words.
+	// battle; the raiders walk in, the cannon shoots each of them down, and the tutorial moves on to its victory words;
+	// the fallen raiders leave graves, which stand where they fell (nothing to confirm).
 	[Fact]
 	public void FirstBattleCannonShootsTheRaidersDown()
 	{
@@ -108,7 +109,10 @@ public class TutorialTests : IDisposable
 		EngineHost.RunFrames(30);
 
 		Assert.Equal(7, ChapterManager.Instance.CurrentAction);
-		Assert.Contains(Tutorial + "Left/Bubble/Label \"Victory! Now we need builders.\"", Launcher.Screen());
+		string screen = Launcher.Screen();
+		Assert.Contains(Tutorial + "Left/Bubble/Label \"Victory! Now we need builders.\"", screen);
+		Assert.Contains("ObjectManager/Obstacle/Grave_Dark/lvl1/Sprite [Grave_Dark]", screen);
+		Assert.DoesNotContain("Grave_Dark/BtnConfirm", screen);
 		Assert.Empty(EngineHost.Exceptions);
 	}
 

@@ -225,7 +225,8 @@ public class ObjectManager : MonoBehaviour
 		}
 	}
 
-	// A new object: a purchase from the shop (SELECTING, it becomes the object being placed) or one the game adds (a grave).
+	// A new object: a purchase from the shop (SELECTING, it becomes the object being placed, with its Confirm and Cancel)
+	// or one the game adds where it stands (a grave).
 	public TileObject Add(JSONObject json, TileObject.State state = TileObject.State.PLACED, GameObject handler = null)
 	{
 		if (handler == null)
@@ -233,7 +234,7 @@ public class ObjectManager : MonoBehaviour
 			handler = gameObject;
 		}
 		// an index past the loaded ones: only the last loaded object starts the screen's InitAfterLoadPrefab
-		TileObject tileObject = CreateObject(json, state, handler, true, totalObject + tileObjects.Count);
+		TileObject tileObject = CreateObject(json, state, handler, state == TileObject.State.SELECTING, totalObject + tileObjects.Count);
 		if (state == TileObject.State.SELECTING)
 		{
 			if (currentObject != null && currentObject != tileObject)
