@@ -273,7 +273,7 @@ public static class Launcher
 		{
 			foreach (UIWidget widget in root.GetComponentsInChildren<UIWidget>())
 			{
-				if (!widget.isVisible || widget.GetComponentInParent<Camera>() == null && !Seen(widget)) continue;
+				if (!widget.isVisible || widget.GetComponentInParent<Camera>() == null && !EngineHost.InView(Camera.allCameras, widget.gameObject.layer, widget.worldCorners)) continue;
 				UILabel label = widget as UILabel;
 				UISprite sprite = widget as UISprite;
 				string path = PathOf(widget.transform);
@@ -298,24 +298,6 @@ public static class Launcher
 		if (camera == null) return "";
 		Vector3 point = camera.WorldToScreenPoint(world);
 		return " at " + Mathf.RoundToInt(point.x) + "," + Mathf.RoundToInt(point.y);
-	}
-
-	// Whether a camera that draws the widget's layer has some of it in its screen rectangle.
-	static bool Seen(UIWidget widget)
-	{
-		foreach (Camera camera in Camera.allCameras)
-		{
-			if ((camera.cullingMask & (1 << widget.gameObject.layer)) == 0) continue;
-			Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = new Vector2(float.MinValue, float.MinValue);
-			foreach (Vector3 corner in widget.worldCorners)
-			{
-				Vector3 v = camera.WorldToViewportPoint(corner);
-				min = Vector2.Min(min, v);
-				max = Vector2.Max(max, v);
-			}
-			if (max.x >= 0f && min.x <= 1f && max.y >= 0f && min.y <= 1f) return true;
-		}
-		return false;
 	}
 
 	static string PathOf(Transform t)

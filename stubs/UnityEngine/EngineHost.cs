@@ -191,6 +191,25 @@ namespace UnityEngine
 		// still run.
 		static readonly HashSet<Renderer> visibleRenderers = new HashSet<Renderer>();
 
+		// Whether one of these cameras that draws that layer has some of the box around these world points in its screen
+		// rectangle (cameras here cut by neither depth nor occlusion).
+		public static bool InView(Camera[] cameras, int layer, Vector3[] points)
+		{
+			foreach (Camera c in cameras)
+			{
+				if ((c.cullingMask & (1 << layer)) == 0) continue;
+				Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = new Vector2(float.MinValue, float.MinValue);
+				foreach (Vector3 point in points)
+				{
+					Vector3 v = c.WorldToViewportPoint(point);
+					min = Vector2.Min(min, v);
+					max = Vector2.Max(max, v);
+				}
+				if (max.x >= 0f && min.x <= 1f && max.y >= 0f && min.y <= 1f) return true;
+			}
+			return false;
+		}
+
 		static void SendVisibility()
 		{
 			Renderer.renderers.RemoveAll(r => r.m_Destroyed || (r.m_GameObject != null && r.m_GameObject.m_IsAsset));

@@ -129,20 +129,12 @@ namespace UnityEngine
 		{
 			if (!enabled || !gameObject.activeInHierarchy) return false;
 			Bounds box = bounds;
-			foreach (Camera c in cameras)
+			Vector3[] corners = new Vector3[box.extents == Vector3.zero ? 1 : 8];
+			for (int i = 0; i < corners.Length; i++)
 			{
-				if ((c.cullingMask & (1 << gameObject.layer)) == 0) continue;
-				Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = new Vector2(float.MinValue, float.MinValue);
-				for (int i = 0; i < (box.extents == Vector3.zero ? 1 : 8); i++)
-				{
-					Vector3 corner = new Vector3((i & 1) == 0 ? box.min.x : box.max.x, (i & 2) == 0 ? box.min.y : box.max.y, (i & 4) == 0 ? box.min.z : box.max.z);
-					Vector3 v = c.WorldToViewportPoint(corner);
-					min = Vector2.Min(min, v);
-					max = Vector2.Max(max, v);
-				}
-				if (max.x >= 0f && min.x <= 1f && max.y >= 0f && min.y <= 1f) return true;
+				corners[i] = new Vector3((i & 1) == 0 ? box.min.x : box.max.x, (i & 2) == 0 ? box.min.y : box.max.y, (i & 4) == 0 ? box.min.z : box.max.z);
 			}
-			return false;
+			return EngineHost.InView(cameras, gameObject.layer, corners);
 		}
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
