@@ -314,23 +314,32 @@ public class ClanTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 83: the leader kicks a member out after the game's question; the server's answer closes the question and
-	// the clan, opened again, lists the member no more.
+	// Job 83: the leader kicks a member out after the game's question; a refused kick leaves the question open and
+	// Confirm sends again; the server's answer closes the question and the clan, opened again, lists the member no more.
 	[Fact]
 	public void LeaderKicksAMemberOut()
 	{
+		JsonNode kick = game.Reply("clan_service.30.json");
+		kick["errorCode"] = 5;
+		game.Reply("clan_service.30.json", kick);
 		Village();
 		OpenMyClan();
 		GameRun.Tap("03_ViewClanRow");
 		GameRun.Tap("07_BtnKickOut");
 		EngineHost.RunFrames(30);
 		Assert.Contains(Confirm + "ClanMsg/ClanName \"Kick Omar out of the clan?\"", Launcher.Screen());
+		UICamera.Click(GameObject.Find(Confirm + "BtnConfirm"));
+		EngineHost.RunFrames(30);
+		Assert.Contains(Confirm + "ClanMsg/ClanName \"Kick Omar out of the clan?\"", Launcher.Screen());
+		kick["errorCode"] = 0;
+		game.Reply("clan_service.30.json", kick);
 		JsonNode clan = game.Reply("clan_service.23.json");
 		clan["clan"]["users"].AsArray().RemoveAt(3);
 		game.Reply("clan_service.23.json", clan);
 		UICamera.Click(GameObject.Find(Confirm + "BtnConfirm"));
 		EngineHost.RunFrames(30);
 		Assert.Equal(("c-77", "u-3"), (Sent((int)Command.KICK_OUT_CLAN_MEMBER).GetUtfString("clanId"), Sent((int)Command.KICK_OUT_CLAN_MEMBER).GetUtfString("memberId")));
+		Assert.Equal(2, SmartFox.SentRequests.OfType<ExtensionRequest>().Count(r => r.Params.GetInt("commandId") == (int)Command.KICK_OUT_CLAN_MEMBER));
 		Assert.DoesNotContain("PopupConfirm", Launcher.Screen());
 
 		string screen = OpenMyClan();

@@ -175,15 +175,21 @@ public class LinkDeviceTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 49 in a development build (its settings file): Settings' link-by-e-mail opens the e-mail screen; its password
+	// Job 49 in a development build (its settings file): Settings' link-by-e-mail opens the e-mail screen on the
+	// player's account (name, e-mail); its password
 	// reset sends the e-mail typed (REQUEST_RESET_EMAIL_PASSWORD) and says where the mail went; its load sends e-mail
 	// and password (LOAD_ACCOUNT_BY_EMAIL), warns, and once confirmed restarts the game as the reply's player.
 	[Fact]
 	public void DevelopmentBuildLoadsAVillageByEmailAndResetsItsPassword()
 	{
 		game.DevelopmentBuild();
+		JsonNode load = game.Reply("user_service.80.json");
+		load["email"] = "chief@example.com";
+		game.Reply("user_service.80.json", load);
 		OpenSettings();
 		GameRun.TapPopup("PopupSettings/ContentSetting/Account/BtnLinkByEmail", 20);
+		Assert.Contains(Link + "MainScene/HadLinkInfo/Account \"Chief\"", Launcher.Screen());
+		Assert.Contains(Link + "MainScene/HadLinkInfo/Email \"Linked to chief@example.com\"", Launcher.Screen());
 		GameRun.TapPopup("PopupLinkDevice/MainScene/BtnLoadProfile", 20);
 		GameRun.TapPopup("PopupLinkDevice/LoadProfile/Content/BtnResetPassword", 20);
 		Assert.True(UICamera.Type(GameObject.Find(Link + "LoadProfile/ResetPasswordPanel/EmailInput"), "chief@example.com"));

@@ -58,9 +58,15 @@ public class SFSExtraCallbackHandler : MonoBehaviour
 		}
 	}
 
+	// The member stays: the confirm stays open and may send again.
 	private void KickOutClanMemberFailed(int error)
 	{
 		ShowError(error);
+		UIPopupKickOutClanMember popup = UIPopup.Instance != null ? UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.KICK_OUT_CLAN) as UIPopupKickOutClanMember : null;
+		if (popup != null)
+		{
+			popup.isSendingRequest = false;
+		}
 	}
 
 	private void LeaveClanSucceeded()
