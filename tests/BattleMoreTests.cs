@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Text.Json.Nodes;
 using Boomlagoon.JSON;
 using Sfs2X;
 using Sfs2X.Entities.Data;
@@ -201,10 +202,14 @@ public class BattleMoreTests : IDisposable
 
 	// Job 76: troops sent in and no star won: the end button asks to surrender; yes shows the defeat with the
 	// trophies lost and sends the fight SAVE (lost, the trophies, the troops used, the battle's record for the
-	// replay, after the last troops released); Return Home brings the player back to the village with the trophies.
+	// replay, after the last troops released); Return Home brings the player back to the village of the save's reply,
+	// with its trophies, and the next SAVE sends that village.
 	[Fact]
 	public void SurrenderShowsTheDefeatAndSavesTheFight()
 	{
+		JsonNode home = game.Reply("user_service.81.4.json");
+		home["gameState"]["HUD"]["trophies"] = 408;   // the server's answer to the fight's save: the player's village
+		game.Reply("user_service.81.4.json", home);
 		Fight();
 		TouchTile(24, 40);
 		TouchTile(24, 44);
@@ -230,10 +235,16 @@ public class BattleMoreTests : IDisposable
 		Assert.True(save.GetByteArray("battleReplayByte").Length > 0);
 		Assert.Equal(2, (int)Bytes(save, "battleData").GetArray("units")[0].Number);
 
+		int sent = SmartFox.SentRequests.Count;
 		BattleTests.Tap(BattleTests.Fight + "PopupResult/BtnReturn");
 		for (int i = 0; i < 300 && !Director.Instance.IsGameScreen(); i++) EngineHost.Frame();
 		EngineHost.RunFrames(60);
-		Assert.Contains("MainUI/TopLeft/Cup/CupLabel \"408\"", Launcher.Screen());
+		string screen = Launcher.Screen();
+		Assert.Contains("MainUI/TopLeft/Cup/CupLabel \"408\"", screen);
+		Assert.Contains("GameScreen/ObjectManager/GoldMine/GoldMine/lvl1/Sprite", screen);
+		Assert.DoesNotContain("GameScreen/ObjectManager/Cannon", screen);
+		ISFSObject next = SmartFox.SentRequests.Skip(sent).OfType<ExtensionRequest>().Select(r => r.Params).First(p => p.GetInt("commandId") == (int)Command.SAVE);
+		Assert.Equal("gm-1", Bytes(next, "gameState").GetObject("Objects").GetObject("tile1").GetString("uId"));
 		Assert.Empty(EngineHost.Exceptions);
 	}
 }

@@ -18,7 +18,8 @@ namespace Sfs2X
 	public class SmartFox
 	{
 		// The folder that answers for the server: login.json is the LOGIN event's "data"; <extension command>.<commandId>.json
-		// (for example user_service.1.json) the EXTENSION_RESPONSE's "params". Set by whoever runs the game.
+		// (for example user_service.1.json) the EXTENSION_RESPONSE's "params", or for a request with a saveType
+		// <extension command>.<commandId>.<saveType>.json where there is one. Set by whoever runs the game.
 		// A new folder is a new server, whose clock starts at its next login.
 		public static string RepliesFolder
 		{
@@ -245,7 +246,9 @@ namespace Sfs2X
 				return;
 			}
 			int commandId = request.Params.GetInt("commandId");
-			string text = ReadReply(request.ExtCmd + "." + commandId + ".json");
+			// A save is answered for its kind: <extension command>.<commandId>.<saveType>.json where the folder has one.
+			string text = (request.Params.ContainsKey("saveType") ? ReadReply(request.ExtCmd + "." + commandId + "." + request.Params.GetInt("saveType") + ".json") : null)
+				?? ReadReply(request.ExtCmd + "." + commandId + ".json");
 			if (text == null)
 			{
 				return;
