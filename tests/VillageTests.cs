@@ -131,6 +131,37 @@ public class VillageTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// Job 24's boost with no gems: the boost popup's button shows the treasure offer instead; closed, it gives the
+	// village back the finger (a drag pans).
+	[Fact]
+	public void BoostWithTooFewGemsOffersTheTreasureShop()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["HUD"]["hInfo"][5] = 0;
+		load["gameState"]["Objects"]["tile2"]["ti"][3] = 5;
+		load["gameState"]["Objects"]["tile2"]["sd"][0] = "null";
+		game.Reply("user_service.80.json", load);
+		TileObject collector = Running(TileObject.Type.ELIXIR_COLLECTOR);
+		GameRun.Touch(GameRun.ScreenPoint(collector));
+		EngineHost.RunFrames(10);
+		GameRun.Touch(GameRun.ScreenPoint(collector));
+		EngineHost.RunFrames(10);
+		GameRun.Tap("BOOST");
+		EngineHost.RunFrames(10);
+		GameRun.Tap("FinishBtn");
+		EngineHost.RunFrames(30);
+		string popup = UI + "PanelPopup/Popup/UIPopup/PopupNotEnough/Camera/";
+		Assert.Contains(popup + "Title \"Not enough gems! Get more in the treasure shop?\"", Launcher.Screen());
+
+		GameRun.TapPopup("PopupNotEnough/Camera/BtnClose", 30);
+		Vector3 before = Camera.main.transform.position;
+		GameRun.Drag(new Vector2(300, 600), new Vector2(100, 500), 10);
+		EngineHost.RunFrames(10);
+		Assert.NotEqual(before, Camera.main.transform.position);
+		Assert.DoesNotContain(popup, Launcher.Screen());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// The running village with a gold mine bought from the shop and confirmed on its place; gives the new mine.
 	TileObject BuyGoldMine()
 	{

@@ -101,7 +101,8 @@ public class Popup : MonoBehaviour
 
 	public virtual void ClosePopup()
 	{
-		if (!UIPopup.listOpeningPopup.Remove(this) && !gameObject.activeSelf)
+		// A popup no longer open leaves its view alone: it is shut already, or another popup now uses it.
+		if (!UIPopup.listOpeningPopup.Remove(this) && (!gameObject.activeSelf || UIPopup.listOpeningPopup.Exists(p => p.gameObject == gameObject)))
 		{
 			return;
 		}
