@@ -230,6 +230,28 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Contains(factory + "StatusImage/StatusImageButton(Clone)/Label \"Full\"", screen);
 	}
 
+	// Job 75: the jump and freeze spells need spell factory levels 4 and 5; a level-5 factory at town hall 9, whose four
+	// storages and town hall hold 25,000 elixir, offers both, and brews the freeze spell, the dearest.
+	[Fact]
+	public void LevelFiveSpellFactoryBrewsTheFreezeSpell()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["tile0"]["ti"][3] = 9;
+		game.Reply("user_service.80.json", load);
+		string screen = Start(25000, 1000, new[] { Factory.Replace("2, 1, false", "2, 5, false") }.Concat(Storages(4)).ToArray());
+		string popup = Popups + "PopupCreateSpells/CreateSpellPanel/";
+		Assert.Contains(Village + "SpellFactory/SpellFactory/lvl5/Sprite [SpellFactory_lvl5]", screen);
+
+		screen = Click(Village + "SpellFactory/SpellFactory/StatusImage/StatusImageButton(Clone)");
+		Assert.Contains(popup + "Table/02_SpellReadyNum \"0/5\"", screen);
+		Assert.Contains(popup + "SpellList/03_19/Info/Bottom/GoldLabel \"23000\"", screen);
+		screen = Tap("04_20");
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(1000, HUDUser.Instance.GetWater());
+		Assert.Contains(popup + "SpellList/04_20/Info/Num \"1x\"", screen);
+	}
+
 	// Job 39: the shop's army, defences and decorations tabs list their buildings with time, count and price; a cannon
 	// chosen from the defences closes the shop and stands to be placed; confirmed, it costs its 250 gold and is built by
 	// the builder over its minute.
@@ -271,6 +293,31 @@ public class ArmyShopEditTests : IDisposable
 		Assert.Equal(1, cannon.level);
 		Assert.DoesNotContain(Village + "Cannon/Construction_Lanrerix", Launcher.Screen());
 		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Jobs 39 and 28: a town hall 5 and its two elixir storages hold 13,000 elixir; the shop's spell factory asks 8,000
+	// of it, and placed and confirmed it is built.
+	[Fact]
+	public void SpellFactoryIsBoughtAtTownHallFive()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["tile0"]["ti"][3] = 5;
+		game.Reply("user_service.80.json", load);
+		string screen = Start(13000, 250, Storages(2));
+		Assert.Contains(HUD + "TopRight/Table/02_Water/MaxLiquidLabel \"Max: 13,000\"", screen);
+		Tap("BtnShop");
+		screen = Tap("01_BtnArmy");
+		Assert.Contains(UI + "Panel/UIShopArmy/Anchor/Container/Panel/03_SPELL_FACTORY/Display/FrontDisplay/PriceTag/PriceLabel \"8,000\"", screen);
+
+		Tap("03_SPELL_FACTORY", 5);
+		TileObject factory = ObjectManager.Instance.currentObject;
+		UICamera.Click(factory.btnConfirm.buttonMessage.gameObject);
+		EngineHost.RunFrames(60);
+
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(TileObject.Type.SPELL_FACTORY, factory.type);
+		Assert.True(factory.isInConstruction);
+		Assert.Equal(5000, HUDUser.Instance.GetWater());
 	}
 
 	// Job 40: the builder's hut from the resources tab costs gems (500 for the second); bought and placed it is a second
