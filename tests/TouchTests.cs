@@ -1,7 +1,8 @@
-// Jobs 17, 103 and 104 on the running village: a player's finger on the world (the launcher's touch and drag) reaches
+// Jobs 17, 101, 103 and 104 on the running village: a player's finger on the world (the launcher's touch and drag) reaches
 // the buildings, the floor and the camera.
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -176,6 +177,49 @@ public class TouchTests : IDisposable
 			EngineHost.RunFrames(30);
 		}
 		Assert.Equal(limits.MaxZ, camera.orthographicSize, 1);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 101: a cannon turns now and then while it is seen (its turned frames show mirrored or not); zoomed in and panned
+	// off the screen it is not seen and stops turning, and panned back it is seen and turns again.
+	[Fact]
+	public void ACannonOffTheScreenStopsTurning()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["tile4"] = JsonNode.Parse("{\"ty\": " + (int)TileObject.Type.CANNON + ", \"uId\": \"cn-1\", \"ti\": [40, 46, " + (int)BuildingReference.ListType.DEFENSES + ", 1, false, \"null\"]}");
+		load["gameState"]["Objects"]["nTiles"] = 5;
+		game.Reply("user_service.80.json", load);
+		TileObject cannon = Start(TileObject.Type.CANNON);
+		BuildingSpriteVisibleCheck sprite = cannon.GetComponentInChildren<BuildingSpriteVisibleCheck>();
+		Transform mirror = sprite.transform.parent.Find("MirrorObject");
+		int Turns()
+		{
+			int turns = 0;
+			for (int i = 0; i < 900; i++)
+			{
+				float was = mirror.localScale.x;
+				EngineHost.Frame();
+				if (mirror.localScale.x != was) turns++;
+			}
+			return turns;
+		}
+		Assert.True(sprite.isVisible);
+		Assert.NotEqual(0, Turns());
+
+		for (int i = 0; i < 2; i++)
+		{
+			Launcher.Pinch(640, 360, 100, 600, 10);
+			EngineHost.RunFrames(30);
+		}
+		GameRun.Drag(new Vector2(1200, 100), new Vector2(100, 700));
+		EngineHost.RunFrames(30);
+		Assert.False(sprite.isVisible);
+		Assert.Equal(0, Turns());
+
+		GameRun.Drag(new Vector2(100, 700), new Vector2(1200, 100));
+		EngineHost.RunFrames(30);
+		Assert.True(sprite.isVisible);
+		Assert.NotEqual(0, Turns());
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
