@@ -29,12 +29,18 @@ public class SFSExtraCallbackHandler : MonoBehaviour
 		}
 	}
 
+	// The popup of that type that is open now, if any.
+	private static T Opening<T>(UIPopup.PopupType type) where T : Popup
+	{
+		return UIPopup.Instance != null ? UIPopup.Instance.GetOpeningPopup(type) as T : null;
+	}
+
 	// Link device: the code and how long it lasts ("code", "expireSeconds").
 	private void GetLinkDeviceCodeSuccess(ISFSObject data)
 	{
 		UIPopupLinkDevice_NEW.linkDeviceCode = data.GetUtfString("code");
 		UIPopupLinkDevice_NEW.codeExpireTime = SFSConnector.GetCurrentServerTime().AddSeconds(data.GetInt("expireSeconds"));
-		UIPopupLinkDevice_NEW popup = UIPopup.Instance != null ? UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.LINK_DEVICE) as UIPopupLinkDevice_NEW : null;
+		UIPopupLinkDevice_NEW popup = Opening<UIPopupLinkDevice_NEW>(UIPopup.PopupType.LINK_DEVICE);
 		if (popup != null)
 		{
 			popup.GetLinkDeviceCodeSuccess();
@@ -51,7 +57,7 @@ public class SFSExtraCallbackHandler : MonoBehaviour
 	{
 		AccountManager.lastKickMemberTime = SFSConnector.GetCurrentServerTime();
 		Clan.KickOutClanMember(data.GetUtfString("memberId"));
-		UIPopupKickOutClanMember popup = UIPopup.Instance != null ? UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.KICK_OUT_CLAN) as UIPopupKickOutClanMember : null;
+		UIPopupKickOutClanMember popup = Opening<UIPopupKickOutClanMember>(UIPopup.PopupType.KICK_OUT_CLAN);
 		if (popup != null)
 		{
 			popup.ClosePopup();
@@ -62,7 +68,7 @@ public class SFSExtraCallbackHandler : MonoBehaviour
 	private void KickOutClanMemberFailed(int error)
 	{
 		ShowError(error);
-		UIPopupKickOutClanMember popup = UIPopup.Instance != null ? UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.KICK_OUT_CLAN) as UIPopupKickOutClanMember : null;
+		UIPopupKickOutClanMember popup = Opening<UIPopupKickOutClanMember>(UIPopup.PopupType.KICK_OUT_CLAN);
 		if (popup != null)
 		{
 			popup.isSendingRequest = false;
