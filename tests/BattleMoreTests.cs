@@ -235,7 +235,7 @@ public class BattleMoreTests : IDisposable
 		Assert.True(save.GetByteArray("battleReplayByte").Length > 0);
 		Assert.Equal(2, (int)Bytes(save, "battleData").GetArray("units")[0].Number);
 
-		int sent = SmartFox.SentRequests.Count;
+		int saves = GameRun.Sent(Command.SAVE).Length;
 		BattleTests.Tap(BattleTests.Fight + "PopupResult/BtnReturn");
 		for (int i = 0; i < 300 && !Director.Instance.IsGameScreen(); i++) EngineHost.Frame();
 		EngineHost.RunFrames(60);
@@ -243,7 +243,7 @@ public class BattleMoreTests : IDisposable
 		Assert.Contains("MainUI/TopLeft/Cup/CupLabel \"408\"", screen);
 		Assert.Contains("GameScreen/ObjectManager/GoldMine/GoldMine/lvl1/Sprite", screen);
 		Assert.DoesNotContain("GameScreen/ObjectManager/Cannon", screen);
-		ISFSObject next = SmartFox.SentRequests.Skip(sent).OfType<ExtensionRequest>().Select(r => r.Params).First(p => p.GetInt("commandId") == (int)Command.SAVE);
+		ISFSObject next = GameRun.Sent(Command.SAVE)[saves];
 		Assert.Equal("gm-1", Bytes(next, "gameState").GetObject("Objects").GetObject("tile1").GetString("uId"));
 		Assert.Empty(EngineHost.Exceptions);
 	}

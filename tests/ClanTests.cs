@@ -339,7 +339,7 @@ public class ClanTests : IDisposable
 		UICamera.Click(GameObject.Find(Confirm + "BtnConfirm"));
 		EngineHost.RunFrames(30);
 		Assert.Equal(("c-77", "u-3"), (Sent((int)Command.KICK_OUT_CLAN_MEMBER).GetUtfString("clanId"), Sent((int)Command.KICK_OUT_CLAN_MEMBER).GetUtfString("memberId")));
-		Assert.Equal(2, SmartFox.SentRequests.OfType<ExtensionRequest>().Count(r => r.Params.GetInt("commandId") == (int)Command.KICK_OUT_CLAN_MEMBER));
+		Assert.Equal(2, GameRun.Sent(Command.KICK_OUT_CLAN_MEMBER).Length);
 		Assert.DoesNotContain("PopupConfirm", Launcher.Screen());
 
 		string screen = OpenMyClan();
@@ -382,7 +382,7 @@ public class ClanTests : IDisposable
 
 		GameRun.Tap("0");
 		EngineHost.RunFrames(30);
-		Assert.Equal(2, SmartFox.SentRequests.OfType<ExtensionRequest>().Count(r => r.Params.GetInt("commandId") == (int)Command.DONATE_CLAN_TROOPS));
+		Assert.Equal(2, GameRun.Sent(Command.DONATE_CLAN_TROOPS).Length);
 		Assert.Contains(donate + "DonateNum \"2/5\"", Launcher.Screen());
 		Assert.Equal(3, UnitTrainingManager.GetUnit(0));
 		Assert.Empty(EngineHost.Exceptions);

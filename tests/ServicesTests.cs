@@ -78,10 +78,10 @@ public class ServicesTests : IDisposable
 		Assert.Contains("FlyText(Clone)/UILabel \"Friend sent you Level 1 Barbarian\"", screen);
 		Assert.Contains("GameScreen/Builders/SoldierMer/Animator_lvl1 [SoldierMer_lvl1]", screen);
 
-		int saves = SmartFox.SentRequests.OfType<ExtensionRequest>().Count(r => r.Params.GetInt("commandId") == (int)Command.SAVE);
+		int saves = GameRun.Sent(Command.SAVE).Length;
 		screen = Push("push.maintenance.json");
 
-		Assert.Equal(saves + 1, SmartFox.SentRequests.OfType<ExtensionRequest>().Count(r => r.Params.GetInt("commandId") == (int)Command.SAVE));
+		Assert.Equal(saves + 1, GameRun.Sent(Command.SAVE).Length);
 		Assert.Contains("alert: Maintenance | The server is going down for maintenance. | OK", screen);
 		Assert.Empty(EngineHost.Exceptions);
 	}

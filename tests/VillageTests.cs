@@ -97,24 +97,33 @@ public class VillageTests : IDisposable
 		return ObjectManager.Instance.tileObjects.First(t => t.type == type);
 	}
 
+	// The running village with the collector of that tile of the example at level 5 (the level collectors boost from)
+	// and, if given, that many gems; the collector selected, its bar's Boost is tapped. Gives the collector.
+	TileObject OpenBoost(string tile, TileObject.Type type, int gems = -1)
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"][tile]["ti"][3] = 5;
+		load["gameState"]["Objects"][tile]["sd"][0] = "null";
+		if (gems >= 0) load["gameState"]["HUD"]["hInfo"][5] = gems;
+		game.Reply("user_service.80.json", load);
+		TileObject collector = Running(type);
+		GameRun.Touch(GameRun.ScreenPoint(collector));
+		EngineHost.RunFrames(10);
+		GameRun.Touch(GameRun.ScreenPoint(collector));
+		EngineHost.RunFrames(10);
+		Assert.Contains(Bar + "BOOST/Label", Launcher.Screen());
+		GameRun.Tap("BOOST");
+		EngineHost.RunFrames(10);
+		return collector;
+	}
+
 	// Job 24's boost: a level-5 gold mine (the level collectors boost from) offers Boost; boosted for its 6 gems it glows,
 	// hands over what it holds and then produces twice its 1,000 an hour: 21 gold in the 38 seconds until it is tapped
 	// again (a tap puts it down, the next collects).
 	[Fact]
 	public void LevelFiveMineBoostedForGemsProducesTwiceAsFast()
 	{
-		JsonNode load = game.Reply("user_service.80.json");
-		load["gameState"]["Objects"]["tile1"]["ti"][3] = 5;
-		load["gameState"]["Objects"]["tile1"]["sd"][0] = "null";
-		game.Reply("user_service.80.json", load);
-		TileObject mine = Running(TileObject.Type.GOLD_MINE);
-		GameRun.Touch(GameRun.ScreenPoint(mine));
-		EngineHost.RunFrames(10);
-		GameRun.Touch(GameRun.ScreenPoint(mine));
-		EngineHost.RunFrames(10);
-		Assert.Contains(Bar + "BOOST/Label", Launcher.Screen());
-		GameRun.Tap("BOOST");
-		EngineHost.RunFrames(10);
+		TileObject mine = OpenBoost("tile1", TileObject.Type.GOLD_MINE);
 		string popup = UI + "PanelPopup/Popup/UIPopup/PopupNotEnough/Camera/";
 		Assert.Contains(popup + "Title \"Boost now?\"", Launcher.Screen());
 		Assert.Contains(popup + "FinishNow/Label \"Make the production work 2 times faster for 6h?\"", Launcher.Screen());
@@ -136,18 +145,7 @@ public class VillageTests : IDisposable
 	[Fact]
 	public void BoostWithTooFewGemsOffersTheTreasureShop()
 	{
-		JsonNode load = game.Reply("user_service.80.json");
-		load["gameState"]["HUD"]["hInfo"][5] = 0;
-		load["gameState"]["Objects"]["tile2"]["ti"][3] = 5;
-		load["gameState"]["Objects"]["tile2"]["sd"][0] = "null";
-		game.Reply("user_service.80.json", load);
-		TileObject collector = Running(TileObject.Type.ELIXIR_COLLECTOR);
-		GameRun.Touch(GameRun.ScreenPoint(collector));
-		EngineHost.RunFrames(10);
-		GameRun.Touch(GameRun.ScreenPoint(collector));
-		EngineHost.RunFrames(10);
-		GameRun.Tap("BOOST");
-		EngineHost.RunFrames(10);
+		OpenBoost("tile2", TileObject.Type.ELIXIR_COLLECTOR, 0);
 		GameRun.Tap("FinishBtn");
 		EngineHost.RunFrames(30);
 		string popup = UI + "PanelPopup/Popup/UIPopup/PopupNotEnough/Camera/";
