@@ -53,10 +53,18 @@ public class ArmyShopEditTests : IDisposable
 		return Launcher.Screen();
 	}
 
-	// Elixir storages at level 3 (6,000 each), in a row from that tile, to hold the elixir a test needs.
-	static string[] Storages(int count)
+	// Elixir storages at that level (3 holds 6,000), in a row from that tile, to hold the elixir a test needs.
+	static string[] Storages(int count, int level = 3)
 	{
-		return Enumerable.Range(0, count).Select(i => "{\"ty\": 17, \"uId\": \"es-" + i + "\", \"ti\": [" + (22 + i * 4) + ", 56, 1, 3, false, \"null\"]}").ToArray();
+		return Enumerable.Range(0, count).Select(i => "{\"ty\": 17, \"uId\": \"es-" + i + "\", \"ti\": [" + (22 + i * 4) + ", 56, 1, " + level + ", false, \"null\"]}").ToArray();
+	}
+
+	// The example village's town hall at that level.
+	void TownHall(int level)
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["tile0"]["ti"][3] = level;
+		game.Reply("user_service.80.json", load);
 	}
 
 	// The player taps a building of that type on the village.
@@ -169,7 +177,8 @@ public class ArmyShopEditTests : IDisposable
 	[Fact]
 	public void LaboratoryResearchStartsAndFinishes()
 	{
-		Start(60000, 1000, new[] { Lab, Barrack }.Concat(Storages(9)).ToArray());
+		TownHall(3);
+		Start(55000, 1000, new[] { Lab, Barrack }.Concat(Storages(2, 6)).ToArray());
 		string lab = Village + "Laboratory/Laboratory/";
 		string popup = Popups + "PopupResearch/";
 
@@ -203,7 +212,8 @@ public class ArmyShopEditTests : IDisposable
 	[Fact]
 	public void SpellIsBrewedAndFinished()
 	{
-		Start(20000, 1000, new[] { Factory }.Concat(Storages(3)).ToArray());
+		TownHall(5);
+		Start(19000, 1000, new[] { Factory }.Concat(Storages(2, 4)).ToArray());
 		string factory = Village + "SpellFactory/SpellFactory/";
 		string popup = Popups + "PopupCreateSpells/CreateSpellPanel/";
 
@@ -213,7 +223,7 @@ public class ArmyShopEditTests : IDisposable
 		screen = Tap("00_16");
 
 		Assert.Empty(EngineHost.Exceptions);
-		// 19,000 held (the storages' and town hall's room), less the spell's 15,000
+		// 19,000 held, less the spell's 15,000
 		Assert.Equal(4000, HUDUser.Instance.GetWater());
 		Assert.Contains(popup + "SpellList/00_16/Info/Num \"1x\"", screen);
 		Assert.Contains(popup + "Top/TopRight/BtnFinishNow/Label \"20\"", screen);
@@ -235,9 +245,7 @@ public class ArmyShopEditTests : IDisposable
 	[Fact]
 	public void LevelFiveSpellFactoryBrewsTheFreezeSpell()
 	{
-		JsonNode load = game.Reply("user_service.80.json");
-		load["gameState"]["Objects"]["tile0"]["ti"][3] = 9;
-		game.Reply("user_service.80.json", load);
+		TownHall(9);
 		string screen = Start(25000, 1000, new[] { Factory.Replace("2, 1, false", "2, 5, false") }.Concat(Storages(4)).ToArray());
 		string popup = Popups + "PopupCreateSpells/CreateSpellPanel/";
 		Assert.Contains(Village + "SpellFactory/SpellFactory/lvl5/Sprite [SpellFactory_lvl5]", screen);
@@ -300,9 +308,7 @@ public class ArmyShopEditTests : IDisposable
 	[Fact]
 	public void SpellFactoryIsBoughtAtTownHallFive()
 	{
-		JsonNode load = game.Reply("user_service.80.json");
-		load["gameState"]["Objects"]["tile0"]["ti"][3] = 5;
-		game.Reply("user_service.80.json", load);
+		TownHall(5);
 		string screen = Start(13000, 250, Storages(2));
 		Assert.Contains(HUD + "TopRight/Table/02_Water/MaxLiquidLabel \"Max: 13,000\"", screen);
 		Tap("BtnShop");
@@ -346,9 +352,7 @@ public class ArmyShopEditTests : IDisposable
 	// The example village at town hall level 5, where two layouts are open, with an army camp, a spell factory and these.
 	string StartAtTownHallFive(params string[] more)
 	{
-		JsonNode load = game.Reply("user_service.80.json");
-		load["gameState"]["Objects"]["tile0"]["ti"][3] = 5;
-		game.Reply("user_service.80.json", load);
+		TownHall(5);
 		return Start(600, 250, new[] { Camp, Factory }.Concat(more).ToArray());
 	}
 
@@ -648,7 +652,8 @@ public class ArmyShopEditTests : IDisposable
 	[Fact]
 	public void FullSpellFactoryRefusesAndCancelGivesElixirBack()
 	{
-		Start(20000, 1000, new[] { Factory }.Concat(Storages(3)).ToArray());
+		TownHall(5);
+		Start(19000, 1000, new[] { Factory }.Concat(Storages(2, 4)).ToArray());
 		string popup = Popups + "PopupCreateSpells/CreateSpellPanel/";
 		Click(Village + "SpellFactory/SpellFactory/StatusImage/StatusImageButton(Clone)");
 		Tap("00_16");

@@ -102,4 +102,56 @@ public class GameTablesTests : IDisposable
 			Assert.Empty(built.Where(k => !keys.Contains(k)).Select(k => language + ": " + k));
 		}
 	}
+
+	// Issue 36, the rule that jobs 19-30 rest on: every price of the tables fits what a village holds where it is asked:
+	// the town hall's own level-1 capacity and, for each storage that TownHallLevel allows at that town hall, the largest
+	// level whose TownHallRequire it meets. A building's level is asked at its TownHallRequire (a town hall's at the level
+	// below), a spell at the town hall of the factory level it needs, a troop's research at town hall 10.
+	[Fact]
+	public void EveryPriceFitsWhatAVillageCanHold()
+	{
+		game.Play();
+		Func<TileObject.Type, int, int> holds = (storage, hall) => TownHallLevelReference.Get(storage).numBuilding[hall - 1]
+			* Enumerable.Range(1, BuildingReference.Get(storage).maxLevel).Select(level => BuildingReference.Get(storage, level))
+				.Where(row => row.townHallRequire <= hall).Max(row => row.capacity);
+		Func<int, int> gold = hall => ObjectManager.townHallCapacity + holds(TileObject.Type.GOLD_STORAGE, hall);
+		Func<int, int> elixir = hall => ObjectManager.townHallCapacity + holds(TileObject.Type.ELIXIR_STORAGE, hall);
+		int dark = holds(TileObject.Type.DARK_ELIXIR_STORAGE, 10);
+		List<string> beyond = new List<string>();
+		foreach (TileObject.Type type in BuildingReference.shopResourceBuildings.Concat(BuildingReference.shopArmyBuildings)
+			.Concat(BuildingReference.shopDefenseBuildings).Concat(BuildingReference.otherBuildings))
+		{
+			int first = Array.FindIndex(TownHallLevelReference.Get(type).numBuilding, n => n > 0) + 1;
+			for (int level = 1; level <= BuildingReference.Get(type).maxLevel; level++)
+			{
+				BuildingReference row = BuildingReference.Get(type, level);
+				int hall = type == TileObject.Type.TOWN_HALL ? Math.Max(1, level - 1) : Math.Max(first, row.townHallRequire);
+				if (row.buildCostGold > gold(hall) || row.buildCostElixir > elixir(hall) || row.buildCostDarkElixir > dark)
+				{
+					beyond.Add(type + " level " + level);
+				}
+			}
+		}
+		for (int level = 1; level <= 5; level++)
+		{
+			foreach (SoldierReference.UnitType unit in Enum.GetValues(typeof(SoldierReference.UnitType)))
+			{
+				SoldierLevelReference troop = SoldierLevelReference.Get((int)unit, level);
+				if (troop != null && (troop.upgradeCostElixir > elixir(10) || troop.upgradeCostDarkElixir > dark))
+				{
+					beyond.Add(unit + " research " + level);
+				}
+			}
+			for (int type = 16; type <= 20; type++)
+			{
+				SpellLevelReference spell = SpellLevelReference.Get(type, level);
+				int hall = BuildingReference.Get(TileObject.Type.SPELL_FACTORY, SpellReference.Get(type).spellFactoryReq).townHallRequire;
+				if (spell != null && Math.Max(spell.buildCostElixir, spell.upgradeCostElixir) > elixir(hall))
+				{
+					beyond.Add("spell " + type + " level " + level);
+				}
+			}
+		}
+		Assert.Empty(beyond);
+	}
 }

@@ -379,4 +379,38 @@ public class VillageTests : IDisposable
 		Assert.DoesNotContain(SmartFox.SentRequests.OfType<ExtensionRequest>(), r => r.Params.GetInt("commandId") == (int)Command.BUILD_CLAN_CASTLE);
 		Assert.Empty(EngineHost.Exceptions);
 	}
+
+	// Jobs 19 and 23: a town hall 3 village whose two gold storages stand at level 6, the last its town hall allows,
+	// holds the 25,000 gold that town hall level 4 asks. The upgrade box shows the 1,000 the town hall itself holds;
+	// upgraded, the gold is spent and the town hall goes under construction.
+	[Fact]
+	public void TownHallThreeUpgradesFromItsStorages()
+	{
+		JsonNode load = game.Reply("user_service.80.json");
+		JsonNode objects = load["gameState"]["Objects"];
+		objects["tile0"]["ti"][3] = 3;
+		objects["tile4"] = JsonNode.Parse("{\"ty\": 16, \"uId\": \"gs-1\", \"ti\": [34, 46, 1, 6, false, \"null\"]}");
+		objects["tile5"] = JsonNode.Parse("{\"ty\": 16, \"uId\": \"gs-2\", \"ti\": [46, 46, 1, 6, false, \"null\"]}");
+		objects["nTiles"] = 6;
+		game.Reply("user_service.80.json", load);
+		TileObject hall = Start(91000, TileObject.Type.TOWN_HALL);
+		GameRun.Tap("DimBg");
+		EngineHost.RunFrames(30);
+		Assert.Contains(HUD + "TopRight/Table/01_Gold/MaxCurrencyLabel \"Max: 91,000\"", Launcher.Screen());
+
+		GameRun.Touch(GameRun.ScreenPoint(hall));
+		EngineHost.RunFrames(10);
+		GameRun.Tap("UPGRADE_GOLD");
+		EngineHost.RunFrames(10);
+		string box = UI + "PanelPopup/Popup/UIPopup/PopupInfo/";
+		string screen = Launcher.Screen();
+		Assert.Contains(box + "CommonInfo/BarGroup/00_InfoBarRow/Label \"Storage capacity: 1000\"", screen);
+		Assert.Contains(box + "UpgradeInfo/UpgradeBtn/Label \"25,000\"", screen);
+
+		GameRun.Tap("UpgradeBtn");
+		EngineHost.RunFrames(60);
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.True(hall.isUpgrading);
+		Assert.Contains(HUD + "TopRight/Table/01_Gold/CurrencyLabel \"66,000\"", Launcher.Screen());
+	}
 }
