@@ -53,28 +53,30 @@ public class GameRun : IDisposable
 		TestEngine.ReadBuildSettings();
 	}
 
-	// The player starts the game, waits, picks English when asked, and waits for the village; gives what the screen shows.
-	public string Play()
+	// The player starts the game, waits, picks that language ("English" or "Arab") when asked, and waits for the village;
+	// gives what the screen shows.
+	public string Play(string language = "English")
 	{
 		Launcher.Start(EngineHost.ResourcesRoot, data, replies);
 		for (int i = 0; i < 40; i++)
 		{
 			EngineHost.RunFrames(30);
-			ReadComic();
-			Tap("English");
+			ReadComic(language);
+			Tap(language);
 		}
 		return Launcher.Screen();
 	}
 
-	// The first start's comic, while it plays: the player taps the right of the page shown to turn it.
-	public static void ReadComic()
+	// The first start's comic, while it plays: the player taps the right of the page shown to turn it (the left in Arabic,
+	// whose pages turn the other way).
+	public static void ReadComic(string language = "English")
 	{
 		Transform reader = ChapterManager.IsRunning && ChapterManager.Instance != null ? ChapterManager.Instance.transform.Find("Comic01/Reader/Text") : null;
 		if (reader == null) return;
 		Transform camera = reader.Find("Camera");
 		Transform page = reader.Find("Anchor/Container/Panel").Cast<Transform>().FirstOrDefault(p => Mathf.Abs(p.position.x - camera.position.x) < 1);
 		if (page == null) return;
-		UICamera.Click(page.Find("Background").gameObject, new Vector2(1100, 360));
+		UICamera.Click(page.Find("Background").gameObject, new Vector2(language == "Arab" ? 180 : 1100, 360));
 	}
 
 	// The player taps the object at that path of the village's popups' panel, and the game runs that many frames.

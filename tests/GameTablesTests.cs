@@ -102,4 +102,24 @@ public class GameTablesTests : IDisposable
 			Assert.Empty(built.Where(k => !keys.Contains(k)).Select(k => language + ": " + k));
 		}
 	}
+
+	// Issue 37: in Arabic, the leaderboard's title, tabs, league name and bonus, and the top clans' and top players' tabs,
+	// show their Arabic texts: no label of it shows a key of the texts.
+	[Fact]
+	public void ArabicLeaderboardShowsNoKey()
+	{
+		game.Play("Arab");
+		GameRun.Tap("BtnLeaderboard");
+		EngineHost.RunFrames(30);
+		string screen = Launcher.Screen();
+		GameRun.TapPopup("PopupLeaderboard/Tabs/1", 30);
+		screen += Launcher.Screen();
+		GameRun.TapPopup("PopupLeaderboard/Tabs/2", 30);
+		screen += Launcher.Screen();
+
+		HashSet<string> keys = Keys("English");
+		string[] texts = screen.Split('\n').Where(l => l.StartsWith(Popups + "PopupLeaderboard/") && l.Contains(" \"")).Select(l => l.Substring(l.IndexOf(" \"") + 2)).ToArray();
+		Assert.DoesNotContain(texts, t => keys.Any(k => t.StartsWith(k + "\"") || t.StartsWith(k + " ")));
+		Assert.Contains(Popups + "PopupLeaderboard/MyLeague/ListPlayers/DragRoot/LeagueBoxRow/LeagueBox/Left/LblLeagueName \"الدوري البرونزي III\"", screen);
+	}
 }
