@@ -4,6 +4,7 @@ using System.Collections.Generic;
 public class UnitManager : MonoBehaviour
 {
 	protected List<SoldierBaseObject> listSoldiers = new List<SoldierBaseObject>();
+	private HashSet<SoldierBaseObject> manualSoldiers = new HashSet<SoldierBaseObject>();
 	protected int iVar;
 
 	protected int soldierType = 0;
@@ -82,6 +83,7 @@ public class UnitManager : MonoBehaviour
 		}
 		s.Init(new Vector3(deltaX,0f,deltaZ), unitType, unitLevel, characterControl);	
 		listSoldiers.Add(s);
+		manualSoldiers.Add(s);
 		numSoldierInList++;
 	}
 
@@ -106,9 +108,10 @@ public class UnitManager : MonoBehaviour
 		for(iVar=0; iVar < numSoldierInList; iVar++)
 		{
 			if(!listSoldiers[iVar].DoUpdate()){
+				if(!manualSoldiers.Remove(listSoldiers[iVar]))
+					numRealSoldier--;
 				listSoldiers.RemoveAt(iVar);
 				numSoldierInList--;
-				numRealSoldier--;
 				iVar--;
 			}
 		}
