@@ -211,6 +211,28 @@ public class LinkDeviceTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// The mailed code's form takes the e-mail as the player types it, capitals and a trailing space too, and sends the
+	// new password for it (UPDATE_EMAIL_PASSWORD).
+	[Fact]
+	public void ResetCodeFormTakesAnEmailWithCapitals()
+	{
+		game.DevelopmentBuild();
+		OpenSettings();
+		GameRun.TapPopup("PopupSettings/ContentSetting/Account/BtnLinkByEmail", 20);
+		GameRun.TapPopup("PopupLinkDevice/MainScene/BtnLoadProfile", 20);
+		GameRun.TapPopup("PopupLinkDevice/LoadProfile/Content/BtnResetPassword", 20);
+		GameRun.TapPopup("PopupLinkDevice/LoadProfile/ResetPasswordPanel/BtnEnterResetPassword", 20);
+		string form = Link + "LoadProfile/EnterResetPasswordPanel/";
+		Assert.True(UICamera.Type(GameObject.Find(form + "EmailInput"), "Chief@Example.com "));
+		Assert.True(UICamera.Type(GameObject.Find(form + "CodeInput"), "5521"));
+		Assert.True(UICamera.Type(GameObject.Find(form + "PasswordInput"), "secret2"));
+		Assert.True(UICamera.Type(GameObject.Find(form + "ConfirmPasswordInput"), "secret2"));
+		GameRun.TapPopup("PopupLinkDevice/LoadProfile/EnterResetPasswordPanel/BtnOk", 30);
+		ISFSObject reset = GameRun.Sent(Command.UPDATE_EMAIL_PASSWORD).Single();
+		Assert.Equal(("chief@example.com", "5521"), (reset.GetUtfString("email"), reset.GetUtfString("code")));
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// Signed out of Google Play, Settings' Account asks the player to sign in first and opens no screen.
 	[Fact]
 	public void AccountSignedOutAsksForGooglePlay()

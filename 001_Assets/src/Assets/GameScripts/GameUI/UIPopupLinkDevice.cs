@@ -561,7 +561,7 @@ public class UIPopupLinkDevice : Popup {
 		string code = resetCode.value;
 		string newPassword = resetPassword.value;
 		string confirmNewPassword = resetConfirmPassword.value;
-		string email = resetEmailWithCode.value;
+		string email = resetEmailWithCode.value.Trim().ToLower();
 		if (string.IsNullOrEmpty(email))
 		{
 			HUDRoot.Instance.AddFlyText(Vector3.zero, Localization.instance.Get("Settings_EmailEmptyPopup_Text"), Color.red, 0f, 2f, false, 1f, 0f, 0.5f, 0f, true);
