@@ -50,17 +50,17 @@ public class BackgroundPrefab : BuildingPrefab
                 break;
         }
 
-        buildingName = buildingName + "/" + level2Host;
+        string assetPath = buildingName + "/" + level2Host;
 
         //Load Prefabs
         if (reUseObject)
         {
-            this.buildingAssets = MyPoolManager.SpawnPrefab(prefabName, level2Host, buildingName , objectPreload, objectCullAbove).gameObject;
+            this.buildingAssets = MyPoolManager.SpawnPrefab(prefabName, level2Host, assetPath , objectPreload, objectCullAbove).gameObject;
         }
         else
         {
 
-            buildingAssets = Instantiate(Resources.Load(buildingName)) as GameObject;
+            buildingAssets = Instantiate(Resources.Load(assetPath)) as GameObject;
         }
 
 
