@@ -281,8 +281,8 @@ public class SpellReference
 		
 		for (int i = 0; i < rows; i++)
 		{
-			listSpells.Add(new SpellReference(item[i,0].Trim(), int.Parse("0"+item[i,1]), float.Parse(item[i,2]), float.Parse("0"+item[i,3]), 
-			                                  int.Parse("0"+item[i,4]), float.Parse(item[i,5]), int.Parse("0"+item[i,6]), 
+			listSpells.Add(new SpellReference(item[i,0].Trim(), int.Parse("0"+item[i,1]), float.Parse(item[i,2], System.Globalization.CultureInfo.InvariantCulture), float.Parse("0"+item[i,3], System.Globalization.CultureInfo.InvariantCulture), 
+			                                  int.Parse("0"+item[i,4]), float.Parse(item[i,5], System.Globalization.CultureInfo.InvariantCulture), int.Parse("0"+item[i,6]), 
 			                                  int.Parse("0"+item[i,7]), int.Parse("0"+item[i,8]), int.Parse("0"+item[i,9])));
 		}
 	}

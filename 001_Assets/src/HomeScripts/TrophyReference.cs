@@ -23,7 +23,7 @@ public class TrophyReference
 		String[,] GameData = CSVReader.GetDataReference("Trophy", data, out rows);
 		for(int i = 0; i < rows; i++)
 		{
-			list.Add(new TrophyReference(int.Parse(GameData[i, 0]),(float)Math.Round(float.Parse(GameData[i,1]), 2), (float)Math.Round(float.Parse(GameData[i,2]), 2)));
+			list.Add(new TrophyReference(int.Parse(GameData[i, 0]),(float)Math.Round(float.Parse(GameData[i,1], System.Globalization.CultureInfo.InvariantCulture), 2), (float)Math.Round(float.Parse(GameData[i,2], System.Globalization.CultureInfo.InvariantCulture), 2)));
 		}
 	}
 

@@ -242,8 +242,8 @@ public class SoldierLevelReference
             listSoldiers.Add(new SoldierLevelReference(
                 int.Parse("0" + grid[i, 14]),           //type
                 int.Parse(grid[i, 1]),           //level
-                float.Parse(grid[i, 2]),           //DamagePerSec
-                float.Parse(grid[i, 3]),           //DamagePerHit
+                float.Parse(grid[i, 2], System.Globalization.CultureInfo.InvariantCulture),           //DamagePerSec
+                float.Parse(grid[i, 3], System.Globalization.CultureInfo.InvariantCulture),           //DamagePerHit
                 int.Parse(grid[i, 4]),           //HitPoints
                 int.Parse("0" + grid[i, 5]),           //TrainingCostElixir
                 int.Parse("0" + grid[i, 6]),           //UpgradeCostElixir

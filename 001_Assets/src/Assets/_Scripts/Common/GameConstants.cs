@@ -201,11 +201,11 @@ public class GameConstants
 						break;
 					case "PING_INTERVAL_SECONDS":
 						if (values [row, 1] != string.Empty) {
-							PING_INTERVAL_SECONDS = float.Parse (values [row, 1]);
+							PING_INTERVAL_SECONDS = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
 						}
 						break;
 					case "TIME_TO_PEARL_RATE":
-						TIME_TO_PEARL_RATE = float.Parse (values [row, 1]);
+						TIME_TO_PEARL_RATE = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
 						break;
 					case "ENABLE_LOG":
 						ENABLE_LOG = int.Parse (values [row, 1]) == 1;
@@ -241,7 +241,7 @@ public class GameConstants
 						IAP_RATIO = float.Parse (values [row, 1]);
 						break;
 					case "CHAT_INTERVAL":
-						CHAT_INTERVAL = float.Parse (values [row, 1]);
+						CHAT_INTERVAL = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
 						break;
 					case "COME_BACK_NOTIFICATION_DURATION":
 						COME_BACK_NOTIFICATION_DURATION = int.Parse (values [row, 1]);
@@ -327,19 +327,19 @@ public class GameConstants
 					case "Gold_Water_Range":
 						collect = values [row, 1].Split (new char[] { ',' });
 						for (int g = 0; g < resourceRange.Length; g++) {
-							resourceRange [g] = float.Parse (collect [g]);
+							resourceRange [g] = float.Parse (collect [g], System.Globalization.CultureInfo.InvariantCulture);
 						}
 						break;
 					case "Oil_Range":
 						collect = values [row, 1].Split (new char[] { ',' });
 						for (int g = 0; g < darkWaterRange.Length; g++) {
-							darkWaterRange [g] = float.Parse (collect [g]);
+							darkWaterRange [g] = float.Parse (collect [g], System.Globalization.CultureInfo.InvariantCulture);
 						}
 						break;
 					case "Gem_Range_For_Calculate_Resource":
 						collect = values [row, 1].Split (new char[] { ',' });
 						for (int g = 0; g < resourceGemRange.Length; g++) {
-							resourceGemRange [g] = float.Parse (collect [g]);
+							resourceGemRange [g] = float.Parse (collect [g], System.Globalization.CultureInfo.InvariantCulture);
 						}
 						break;
 					case "WEBSERVICE_IP":
@@ -387,10 +387,10 @@ public class GameConstants
 						ENABLE_NO_ONEWEEKSHIELD_TOP_LEAGUE = int.Parse (values [row, 1]) == 1;
 						break;
 					case "SEND_BATLLE_STATUS_FIRST_TIME_SECONDS":
-						SEND_BATLLE_STATUS_FIRST_TIME_SECONDS = float.Parse (values [row, 1]);
+						SEND_BATLLE_STATUS_FIRST_TIME_SECONDS = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
 						break;
 					case "SECONDS_TO_RELOAD_IDLE":
-						SECONDS_TO_RELOAD_IDLE = float.Parse (values [row, 1]);
+						SECONDS_TO_RELOAD_IDLE = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
 						break;
 					case "LINK_DEVICE_CODE_LENGTH":
 						LINK_DEVICE_CODE_LENGTH = int.Parse (values [row, 1]);
@@ -438,13 +438,13 @@ public class GameConstants
 						AUTO_TAP_MAX_CLICK_NUMB = int.Parse (values [row, 1]) ^ BuildingReference.random;
 						break;
 					case "RECONNECT_RESENT_REQUEST_DELAY":
-						RECONNECT_RESENT_REQUEST_DELAY = float.Parse (values [row, 1]);
+						RECONNECT_RESENT_REQUEST_DELAY = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
 						break;
 					case "SEND_LOAD_COMMAND_DELAY_SECONDS":
-						SEND_LOAD_COMMAND_DELAY_SECONDS = float.Parse (values [row, 1]);
+						SEND_LOAD_COMMAND_DELAY_SECONDS = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
 						break;
 					case "MAX_RECONNECT_WAIT_SECONDS":
-						MAX_RECONNECT_WAIT_SECONDS = float.Parse (values [row, 1]);
+						MAX_RECONNECT_WAIT_SECONDS = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
 						break;
 					case "IAP_PROMO_LIMIT_PACKAGES":
 						IAP_PROMO_LIMIT_PACKAGES = values [row, 1].Trim ().Split (new char[] { ',' });

@@ -139,8 +139,8 @@ public class DefensiveBuildingLevelReference : BuildingReference
 								int.Parse (csvLines [i, 0]),
 								int.Parse ("0" + csvLines [i, 1]),
 								int.Parse ("0" + csvLines [i, 2]),
-								float.Parse ("0" + csvLines[i, 3]),
-								float.Parse ("0" + csvLines[i, 4]),
+								float.Parse ("0" + csvLines[i, 3], System.Globalization.CultureInfo.InvariantCulture),
+								float.Parse ("0" + csvLines[i, 4], System.Globalization.CultureInfo.InvariantCulture),
 								int.Parse ("0" + csvLines [i, 5]),
 								int.Parse ("0" + csvLines [i, 6]),
 								int.Parse ("0" + csvLines [i, 7]),
@@ -157,9 +157,9 @@ public class DefensiveBuildingLevelReference : BuildingReference
 								int.Parse (string.Empty + csvLines [i, 18]),
 								int.Parse (string.Empty + csvLines [i, 19]),
 								int.Parse (string.Empty + csvLines [i, 20]),
-								float.Parse (string.Empty + csvLines [i, 21]),
+								float.Parse (string.Empty + csvLines [i, 21], System.Globalization.CultureInfo.InvariantCulture),
 								int.Parse (string.Empty + csvLines [i, 22]),
-								float.Parse (string.Empty + csvLines [i, 23]),
+								float.Parse (string.Empty + csvLines [i, 23], System.Globalization.CultureInfo.InvariantCulture),
 								int.Parse (string.Empty + csvLines [i, 24]),
 								int.Parse (string.Empty + csvLines [i, 25])
 								));

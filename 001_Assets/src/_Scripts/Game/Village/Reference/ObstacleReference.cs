@@ -124,7 +124,7 @@ public class ObstacleReference : BuildingReference
 			int.Parse ("0" + csvLines [i, 3]),
 			int.Parse ("0" + csvLines [i, 4]), 
 			int.Parse ("0" + csvLines [i, 5]),
-			float.Parse ("0" + csvLines [i, 6]),
+			float.Parse ("0" + csvLines [i, 6], System.Globalization.CultureInfo.InvariantCulture),
 			int.Parse ("0" + csvLines [i, 7]),
 			int.Parse ("0" + csvLines [i, 8]),
 			string.Empty + csvLines [i, 9].Trim (),
