@@ -620,7 +620,7 @@ public class BattleUnit : UnitBaseObject
 		
 
 		CancelInvoke("CheckFreezeEffect");
-		InvokeRepeating("CheckFreezeEffect", skillTime - 0.2f, 0.2f);
+		InvokeRepeating("CheckFreezeEffect", skillTime / BattleReplay.playSpeed - 0.2f, 0.2f);
 		this.freezeEffectTime = Time.time + skillTime / BattleReplay.playSpeed - 1f;
 	}
 	
