@@ -118,7 +118,7 @@ public class BuildingPrefab : MonoBehaviour {
 		}
 
 		if (Global.loadPrefabInBackground && isFirstInit) {
-			StartCoroutine(LoadPrefabInBackground(Global.delayBetweenInitPrefab));
+			StartCoroutine("LoadPrefabInBackground", Global.delayBetweenInitPrefab);
 			Global.delayBetweenInitPrefab += 0.008f;
 		}
 		else {
