@@ -5,7 +5,7 @@ public class ChildSpriteAnimator : MonoBehaviour {
 	private SpriteAnimator[] childrenWithAnimator;
 	
 	void Awake(){
-		if (childrenWithAnimator == null) {
+		if (childrenWithAnimator == null || childrenWithAnimator.Length == 0) {
 			childrenWithAnimator = GetComponentsInChildren<SpriteAnimator>();
 		}
 	}
