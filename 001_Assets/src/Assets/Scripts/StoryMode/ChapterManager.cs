@@ -488,13 +488,13 @@ public sealed partial class ChapterManager : MonoBehaviour
                 listObject[0].ShowBuildingHintArrow(false);
                 listObject[0].ShowBuildingHintArrow(true);
             }
-            if (CurrentActionParams.ContainsKey("player-action") && sAction == "finish-training-barbarian" && !o.IsSelected())
+            if (CurrentActionParams.ContainsKey("player-action") && sAction == "finish-training-barbarian" && o != null && !o.IsSelected())
             {
                 listObject = GetTileObjectByType(TileObject.Type.BARRACK);
                 listObject[0].ShowBuildingHintArrow(false);
                 listObject[0].ShowBuildingHintArrow(true);
             }
-            if (CurrentActionParams.ContainsKey("player-action") && sAction == "upgrade-diwan" && !o.IsSelected())
+            if (CurrentActionParams.ContainsKey("player-action") && sAction == "upgrade-diwan" && o != null && !o.IsSelected())
             {
                 listObject = GetTileObjectByType(TileObject.Type.TOWN_HALL);
                 listObject[0].ShowBuildingHintArrow(false);

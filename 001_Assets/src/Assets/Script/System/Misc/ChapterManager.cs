@@ -501,6 +501,7 @@ public sealed partial class ChapterManager : MonoBehaviour
 			bool foundCharacter = false;
 			foreach (var key in keys.Keys) 
 			{
+				character = null;
 				if (key.Contains ("Left"))
 				{
 					if (key.Contains ("Character4"))
