@@ -110,7 +110,7 @@ public class GoldMine : BaseResourceBuilding
 	public override void SetButtonCollect()
 	{
 		base.SetButtonsInfo();
-		uiObjectInfo.Add(UIObjectInfo.ButtonType.UPGRADE_GOLD);
+		uiObjectInfo.Add(UIObjectInfo.ButtonType.UPGRADE_ELIXIR);
 		uiObjectInfo.Add(UIObjectInfo.ButtonType.COLLECT_GOLD);
 	}
 

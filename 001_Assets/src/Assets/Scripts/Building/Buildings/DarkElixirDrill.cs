@@ -127,7 +127,7 @@ public class DarkElixirDrill : BaseResourceBuilding
 	public override void SetButtonCollect()
 	{
 		base.SetButtonsInfo();
-		this.uiObjectInfo.Add(UIObjectInfo.ButtonType.UPGRADE_GOLD);
+		this.uiObjectInfo.Add(UIObjectInfo.ButtonType.UPGRADE_ELIXIR);
 		this.uiObjectInfo.Add(UIObjectInfo.ButtonType.COLLECT_DARK_ELIXIR);
 	}
 
