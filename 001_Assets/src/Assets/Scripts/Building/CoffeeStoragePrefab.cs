@@ -4,7 +4,7 @@ public class CoffeeStoragePrefab : BuildingPrefab
 {
     private int resourceLevel;
     SpriteAnimator resourceSprite;
-    public virtual void LoadPrefab()
+    public override void LoadPrefab()
     {
         base.LoadPrefab();
         SetResource(resourceLevel);
