@@ -160,6 +160,26 @@ public class VillageTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// A level-5 mine collected during a boost that has since ended makes twice its rate only until the boost's end.
+	[Fact]
+	public void MineCollectedInABoostThatHasEndedProducesTwiceAsFastOnlyUntilItsEnd()
+	{
+		// Collected 12 minutes before the tap (which comes at about 12:00:35), boosted for 6 hours until 6 minutes before it.
+		JsonNode load = game.Reply("user_service.80.json");
+		load["gameState"]["Objects"]["tile1"]["ti"][3] = 5;
+		load["gameState"]["Objects"]["tile1"]["sd"] = new JsonArray("2026/01/01 11:48:35", "2026/01/01 05:54:35", "2026/01/01 11:54:35");
+		game.Reply("user_service.80.json", load);
+		TileObject mine = Start(0, TileObject.Type.GOLD_MINE);
+
+		string screen = Tap(mine);
+
+		int rate = 1000; // gold an hour at level 5 (ResourceBuildings.txt)
+		string gold = "\"" + (6 * 60 * 2 * rate / 3600 + 6 * 60 * rate / 3600) + "\"";
+		Assert.Contains(HUD + "TopRight/Table/01_Gold/CurrencyLabel " + gold, screen);
+		Assert.Contains("FlyTextHoler/LevelLabel/UILabel " + gold, screen);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	// The running village with a gold mine bought from the shop and confirmed on its place; gives the new mine.
 	TileObject BuyGoldMine()
 	{

@@ -788,16 +788,17 @@ public class BaseResourceBuilding: BuildingAnimation
 					tempBoostSeconds = (float)serverTime.Subtract(aStartProcedureTime.Value).TotalSeconds;
 				}
 				
-				if (tempBoostSeconds <= GameConstants.RESOUCE_BUILDING_BOOST_SECONDS)
+				if (serverTime <= endBoostTime.Value)
 				{
 					tempCrtResource += Mathf.Floor(tempBoostSeconds / GetBoostRate());
 					leftOverResourceSeconds = checkLeftOver ? tempBoostSeconds % GetBoostRate() : 0f;
 				}
 				else
 				{
-					tempCrtResource += GameConstants.RESOUCE_BUILDING_BOOST_SECONDS / GetBoostRate();
-					leftOverResourceSeconds = checkLeftOver ? GameConstants.RESOUCE_BUILDING_BOOST_SECONDS % GetBoostRate() : 0f;
-					secondsPass = (float)serverTime.Subtract(endBoostTime.Value).TotalSeconds;
+					secondsPass = Mathf.Min((float)serverTime.Subtract(endBoostTime.Value).TotalSeconds, tempBoostSeconds);
+					tempBoostSeconds -= secondsPass;
+					tempCrtResource += tempBoostSeconds / GetBoostRate();
+					leftOverResourceSeconds = checkLeftOver ? tempBoostSeconds % GetBoostRate() : 0f;
 					tempCrtResource += Mathf.Floor(secondsPass / GetNormalRate());
 					leftOverResourceSeconds += checkLeftOver ? secondsPass % GetNormalRate() : 0f;
 				}
