@@ -685,7 +685,7 @@ public sealed partial class ChapterManager : MonoBehaviour
 	
 	public static bool ExistKeyString (string key)
 	{
-		return string.IsNullOrEmpty(MyAndroidPlugins.SharedPreferencesGetString(key));
+		return !string.IsNullOrEmpty(MyAndroidPlugins.SharedPreferencesGetString(key));
 	}
 	
 	public static void RemoveKeyString (string key)
