@@ -74,7 +74,7 @@ public class GameData : MonoBehaviour
 
     public static bool ShouldSaveHistory()
     {
-        bool ret = (!forceSaveHistory && SFSConnector.GetCurrentServerTime().Subtract(lastSavedHistory.Value).TotalMinutes > GameConstants.SAVE_HISTORY_MINUTES) || forceSaveHistory;
+        bool ret = (!forceSaveHistory && (!lastSavedHistory.HasValue || SFSConnector.GetCurrentServerTime().Subtract(lastSavedHistory.Value).TotalMinutes > GameConstants.SAVE_HISTORY_MINUTES)) || forceSaveHistory;
         if (ret)
         {
             lastSavedHistory = SFSConnector.GetCurrentServerTime();
@@ -220,21 +220,22 @@ public class GameData : MonoBehaviour
         }
         else
         {
-            for (int i = 0; i < units2.Length; i++) // Units we need to remove
+            for (int j = 0; j < clanUnits.Length; j++)
             {
-                JSONObject unit2 = units2[i].Obj;
-                for (int j = 0; j < clanUnits.Length; j++)
+                JSONObject cUnit = clanUnits[j].Obj;
+                int num = cUnit.GetInt("num");
+                for (int i = 0; i < units2.Length; i++) // Units we need to remove
                 {
-                    JSONObject cUnit = clanUnits[j].Obj;
+                    JSONObject unit2 = units2[i].Obj;
                     if (cUnit.GetInt("type") == unit2.GetInt("type") && cUnit.GetInt("level") == unit2.GetInt("level"))
                     {
-                        int num = cUnit.GetInt("num");
-                        if (num > unit2.GetInt("num"))
-                        {
-                            cUnit.Add("num", (double)(num - unit2.GetInt("num")));
-                            newClanUnits.Add(cUnit);
-                        }
+                        num -= unit2.GetInt("num");
                     }
+                }
+                if (num > 0)
+                {
+                    cUnit.Add("num", (double)num);
+                    newClanUnits.Add(cUnit);
                 }
             }
         }
