@@ -195,6 +195,7 @@ public class SoldierManager : UnitManager {
 	
 	void SendBattleRequestError(int errorCode) {
 		Utils.Log(ServerError.ToString(errorCode));
+		canSendBattleRequest = true;
 	}
 	
 	void StartAttackOpponentCallBack() {
@@ -426,7 +427,7 @@ public class SoldierManager : UnitManager {
 	
 	public void JumpSpellEffectToBuilding(int tileX, int tileY)
 	{
-		int effectTime = SpellLevelReference.GetSpellDuration(20, UnitTrainingManager.GetUnitLevel(20));
+		int effectTime = SpellLevelReference.GetSpellDuration(19, UnitTrainingManager.GetUnitLevel(19));
 		
 		spellIndex = 3;
 		
