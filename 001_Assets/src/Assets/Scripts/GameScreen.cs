@@ -375,7 +375,8 @@ public class GameScreen : BaseScreen
         StartFadeInGameScreen();
         SetState((int)State.STATE_READY);
 
-        StartFadeInGameScreen();
+        if (!fadedIn)
+            StartFadeInGameScreen();
 	}
 		
 	private void ImpulseCamera()
