@@ -170,7 +170,7 @@ public class LayoutScreenShotScrip : MonoBehaviour {
 		} else {
 			if (!isEmpty) {
 				var tempLayout = UIPopupEditVillage.GetLayoutByIndex (index);
-				var allThere = AllBuildingExist (tempLayout);
+				var allThere = tempLayout != null && AllBuildingExist (tempLayout);
 				if ((tempLayout == null) || numbMoveableBuilding > tempLayout.Count || !allThere) {
 					NGUITools.SetActive (allBuildingNotPlacedIcon, true);
 					notAllBuildingPlaced = true;
