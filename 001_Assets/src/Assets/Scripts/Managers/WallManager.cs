@@ -433,7 +433,7 @@ public class WallManager
 
 	public static bool IsOutsideMap(Tile tile)
 	{
-		return Floor.Instance.IsValidTile(tile);
+		return !Floor.Instance.IsValidTile(tile);
 	}
 
 	public static int FindMostLeftWallTileXIndex(Wall wall)
