@@ -136,6 +136,13 @@ public class SFSConnector : MonoBehaviour
 		string ret = StringCompressor.Decompress(response);
 		
 		JSONObject json = JSONObject.Parse(ret);
+		if (json == null)
+		{
+            CancelInvoke("HandleConnectionFailed");
+            Invoke("HandleConnectionFailed", 5f);
+            WaitForRestart();
+			return;
+		}
         
         ServerConfig.Instance.SetAppStoreUrl(json.GetString("appUrl"));
 		
