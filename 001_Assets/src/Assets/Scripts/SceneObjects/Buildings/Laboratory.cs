@@ -75,6 +75,8 @@ public class Laboratory : BuildingAnimation
 	
 	public void AnimateActive()
     {
+		if(!isActiveLight)
+			return;
 		switch(floor.GetCurrentBackgroundType())
 		{
 		case Floor.BG_Type.LEVEL1 : SpriteManager.ColorTo(buildingPrefab.buildingAssets, 
