@@ -97,7 +97,7 @@ public class SpriteAnimationManager : MonoBehaviour
             }
         }
 
-        return info;
+        return new SpriteAnimationInfo();
     }
 
     public void UnloadUnitMaterial(Material mat, bool unloadTexture = true)
