@@ -13,7 +13,7 @@ public class SpriteManager : MonoBehaviour
     public static void Play(GameObject obj)
     {
         if (obj == null) return;
-        if (obj.GetComponent<tk2dSprite>() != null)
+        if (obj.GetComponent<tk2dSpriteAnimator>() != null)
         {
             obj.GetComponent<tk2dSpriteAnimator>().Play();
         }
@@ -22,7 +22,7 @@ public class SpriteManager : MonoBehaviour
     public static void PlayClip(GameObject obj, tk2dSpriteAnimationClip clip)
     {
         if (obj == null) return;
-        if (obj.GetComponent<tk2dSprite>() != null)
+        if (obj.GetComponent<tk2dSpriteAnimator>() != null)
         {
             obj.GetComponent<tk2dSpriteAnimator>().Play(clip);
         }
@@ -31,7 +31,7 @@ public class SpriteManager : MonoBehaviour
     public static void Pause(GameObject obj)
     {
         if (obj == null) return;
-        if (obj.GetComponent<tk2dSprite>() != null)
+        if (obj.GetComponent<tk2dSpriteAnimator>() != null)
         {
             obj.GetComponent<tk2dSpriteAnimator>().Pause();
         }
@@ -40,7 +40,7 @@ public class SpriteManager : MonoBehaviour
     public static void Resume(GameObject obj)
     {
         if (obj == null) return;
-        if (obj.GetComponent<tk2dSprite>() != null)
+        if (obj.GetComponent<tk2dSpriteAnimator>() != null)
         {
             obj.GetComponent<tk2dSpriteAnimator>().Resume();
         }
