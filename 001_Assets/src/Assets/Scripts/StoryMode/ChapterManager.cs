@@ -482,7 +482,7 @@ public sealed partial class ChapterManager : MonoBehaviour
             }
 
             List<TileObject> listObject = null;
-            if (CurrentActionParams.ContainsKey("player-action") && sAction == "train-barbarian" && !o.IsSelected())
+            if (CurrentActionParams.ContainsKey("player-action") && sAction == "train-barbarian" && o != null && !o.IsSelected())
             {
                 listObject = GetTileObjectByType(TileObject.Type.BARRACK);
                 listObject[0].ShowBuildingHintArrow(false);
