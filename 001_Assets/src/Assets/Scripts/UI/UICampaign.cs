@@ -246,6 +246,8 @@ public class UICampaign : MonoBehaviour{
 		JSONObject opponentMapInfo = CampaignReference.GetMap(crtLoadingCampaign);
 		
 		if (opponentMapInfo == null) {
+			Global.loadingOpponent = false;
+			isLoadingCampaign = false;
 			LoadingTransition.Instance.FadeIn();
 			return;
 		}
