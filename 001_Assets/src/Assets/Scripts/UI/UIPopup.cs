@@ -1805,7 +1805,7 @@ public class UIPopup : MonoBehaviour
 			{
 				if (aData.Length > 2)
 				{
-					popupClan.Open(UIClan.TabType.CLAN_CASTLE_VIEW_CLAN, (bool) aData[2], (bool) aData[3]);	
+					popupClan.Open(UIClan.TabType.CLAN_CASTLE_VIEW_CLAN, (bool) aData[2], aData.Length > 3 ? (bool) aData[3] : true);	
 				}
 				else
 				{
