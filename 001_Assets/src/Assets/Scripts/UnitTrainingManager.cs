@@ -27,7 +27,7 @@ public class UnitTrainingManager : MonoBehaviour
 
 	// troops of the clan castle: the stacks, and for each (type, level) the stack's position + 1 (0: none)
 	public static List<ClanUnitData> clanUnits = new List<ClanUnitData>();
-	public static int[] existClanUnits = new int[MAX_UNIT_TYPES * MAX_UNIT_LEVEL];
+	public static int[] existClanUnits = new int[MAX_UNIT_TYPES * MAX_UNIT_LEVEL + 1];
 	private static List<ClanUnitData> usedClanUnits = new List<ClanUnitData>();
 
 	public static List<BaseBarrack> listBarracks = new List<BaseBarrack>();
@@ -613,7 +613,7 @@ public class UnitTrainingManager : MonoBehaviour
 		ClearData();
 		clanUnits.Clear();
 		usedClanUnits.Clear();
-		existClanUnits = new int[MAX_UNIT_TYPES * MAX_UNIT_LEVEL];
+		existClanUnits = new int[MAX_UNIT_TYPES * MAX_UNIT_LEVEL + 1];
 		originalUnitLevels = new int[MAX_UNIT_TYPES];
 	}
 	#endregion

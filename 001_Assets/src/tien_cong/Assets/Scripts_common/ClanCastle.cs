@@ -14,8 +14,8 @@ public class ClanCastle : DefensiveBuilding {
 	}
 	public static List<ClanUnitData> units = new List<ClanUnitData>();
 	private static int maxUnit = 24, maxUnitLevel=6;
-	private static int[] existUnits = new int[maxUnit * maxUnitLevel];
-	private static int[] inBattleUnits = new int[maxUnit * maxUnitLevel];
+	private static int[] existUnits = new int[maxUnit * maxUnitLevel + 1];
+	private static int[] inBattleUnits = new int[maxUnit * maxUnitLevel + 1];
 	private static int mOccupiedCapacity;
 	private static int mClanCapacity;
 	public static bool shouldUpdateClanCastleBuilt = false;
@@ -217,8 +217,8 @@ public class ClanCastle : DefensiveBuilding {
 	
 	public static void ResetStaticVars() {
 		units.Clear();
-		existUnits = new int[maxUnit * maxUnitLevel];
-		inBattleUnits = new int[maxUnit * maxUnitLevel];
+		existUnits = new int[maxUnit * maxUnitLevel + 1];
+		inBattleUnits = new int[maxUnit * maxUnitLevel + 1];
 		occupiedCapacity = 0;
 
 		try {
