@@ -845,7 +845,7 @@ public class SpellFactory : BuildingAnimation
 		
 		for(int i = 0; i < creatingSpellQueue.Count; i++)
 		{
-			for(int j = 0; j < GetNumCreatingSpell(GetSpellIndex(creatingSpellQueue[i].type)); j++)
+			for(int j = 0, n = GetNumCreatingSpell(GetSpellIndex(creatingSpellQueue[i].type)); j < n; j++)
 			{
 				tempCreateTime = creatingSpellQueue[i].spellRef.createTimeMin * 60;
 				if(remaining >= tempCreateTime)
