@@ -453,19 +453,19 @@ public class HUDUser : MonoBehaviour {
 	private void InitRandomNumbers(){
 		random = new System.Random();
 		
-		goldRandom = random.Next();
-		gemRandom = random.Next();
-		waterRandom = random.Next();
-		darkWaterRandom = random.Next();
-		trophiesRandom = random.Next();
-		levelRandom = random.Next();
-		expRandom = random.Next();
+		goldRandom = random.Next(); gold ^= goldRandom;
+		gemRandom = random.Next(); gem ^= gemRandom;
+		waterRandom = random.Next(); water ^= waterRandom;
+		darkWaterRandom = random.Next(); darkWater ^= darkWaterRandom;
+		trophiesRandom = random.Next(); trophies ^= trophiesRandom;
+		levelRandom = random.Next(); level ^= levelRandom;
+		expRandom = random.Next(); exp ^= expRandom;
 		
-		maxGoldCapacityRandom = random.Next();
-		maxWaterCapacityRandom = random.Next();
-		maxDarkWaterCapacityRandom = random.Next();
+		maxGoldCapacityRandom = random.Next(); maxGoldCapacity ^= maxGoldCapacityRandom;
+		maxWaterCapacityRandom = random.Next(); maxWaterCapacity ^= maxWaterCapacityRandom;
+		maxDarkWaterCapacityRandom = random.Next(); maxDarkWaterCapacity ^= maxDarkWaterCapacityRandom;
 		
-		townHallLevelRandom = random.Next();
+		townHallLevelRandom = random.Next(); townHallLevel ^= townHallLevelRandom;
 	}
 	
 	public JSONObject Save() {
@@ -1346,7 +1346,7 @@ public class HUDUser : MonoBehaviour {
 			AddResource(UseResource.DARK_WATER, (int)(buildingInfo.buildCostDarkElixir*percentage));
 			break;
 		case UseResource.GEM:
-			AddGem(buildingInfo.buildCostGem);
+			AddResource(UseResource.GEM, (int)(buildingInfo.buildCostGem*percentage));
 			break;
 		}
 	}
