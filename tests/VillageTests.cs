@@ -341,7 +341,9 @@ public class VillageTests : IDisposable
 		Assert.Contains(HUD + "TopMiddle/Builder/NumBuilderLabel \"0/1\"", screen);
 		Assert.Contains(Village + "Obstacle/TreeSmall/BuildTimeLabel/UILabel \"9s\"", screen);
 
-		EngineHost.RunFrames(300);
+		EngineHost.RunFrames(200);
+		UnityEngine.Random.InitState(3);   // the gems are drawn at random as the work ends: from a known seed, one
+		EngineHost.RunFrames(100);
 		screen = Launcher.Screen();
 		Assert.DoesNotContain("TreeSmall", screen);
 		Assert.DoesNotContain(tree, ObjectManager.Instance.tileObjects);

@@ -195,6 +195,7 @@ public class SoldierBaseObject : UnitBaseObject
 
     public void Init(Vector3 positionOffset,int sType,int sLevel,DortefenCharacter dortefenCharacter)
     {
+        randomOffset = new Vector3(0f, UnityEngine.Random.Range(0.1f, 0.9f), 0f);
         testName = "Mercenary"+ UnityEngine.Random.Range(0,1000);
         lastAttackTime = Time.time;
         lastHitTime = Time.time;

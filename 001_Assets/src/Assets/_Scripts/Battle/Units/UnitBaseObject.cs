@@ -57,7 +57,7 @@ public class UnitBaseObject : MonoBehaviour
 	public List<Vector3> movePath;
 	public List<Vector3> wallPath;
 	protected float lastAttackTime;
-	protected Vector3 randomOffset = new Vector3(0f, Random.Range(0.1f, 0.9f), 0f);
+	protected Vector3 randomOffset;
 	private float dirX;
 	private float dirY;
 	protected Vector3 tmpVector3;
