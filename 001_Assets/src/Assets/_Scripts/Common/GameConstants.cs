@@ -238,7 +238,7 @@ public class GameConstants
 						MAX_LOG_STRING_LENGTH = int.Parse (values [row, 1]);
 						break;
 					case "IAP_RATIO":
-						IAP_RATIO = float.Parse (values [row, 1]);
+						IAP_RATIO = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
 						break;
 					case "CHAT_INTERVAL":
 						CHAT_INTERVAL = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
@@ -414,13 +414,13 @@ public class GameConstants
 						SEND_ATTACK_REQUEST_INTERVAL = int.Parse (values [row, 1]);
 						break;
 					case "MAX_IDLE_TIME_AUTO_TAP_CHECK":
-						MAX_IDLE_TIME_AUTO_TAP_CHECK = int.Parse (values [row, 1]) ^ BuildingReference.random;
+						MAX_IDLE_TIME_AUTO_TAP_CHECK = int.Parse (values [row, 1]);
 						break;
 					case "PEARL_REWARD_AUTOTAP_CHECK":
-						PEARL_REWARD_AUTOTAP_CHECK = int.Parse (values [row, 1]) ^ BuildingReference.random;
+						PEARL_REWARD_AUTOTAP_CHECK = int.Parse (values [row, 1]);
 						break;
 					case "MIN_SECONDS_TO_RESET_CHECK_ONLINE":
-						MIN_SECONDS_TO_RESET_CHECK_ONLINE = int.Parse (values [row, 1]) ^ BuildingReference.random;
+						MIN_SECONDS_TO_RESET_CHECK_ONLINE = int.Parse (values [row, 1]);
 						break;
 					case "ENABLE_AUTOTAP_CHECK":
 						ENABLE_AUTOTAP_CHECK = int.Parse (values [row, 1]) == 1;
@@ -432,10 +432,10 @@ public class GameConstants
 						}
 						break;
 					case "AUTO_TAP_CLICK_PASS_NUMB":
-						AUTO_TAP_CLICK_PASS_NUMB = int.Parse (values [row, 1]) ^ BuildingReference.random;
+						AUTO_TAP_CLICK_PASS_NUMB = int.Parse (values [row, 1]);
 						break;
 					case "AUTO_TAP_MAX_CLICK_NUMB":
-						AUTO_TAP_MAX_CLICK_NUMB = int.Parse (values [row, 1]) ^ BuildingReference.random;
+						AUTO_TAP_MAX_CLICK_NUMB = int.Parse (values [row, 1]);
 						break;
 					case "RECONNECT_RESENT_REQUEST_DELAY":
 						RECONNECT_RESENT_REQUEST_DELAY = float.Parse (values [row, 1], System.Globalization.CultureInfo.InvariantCulture);
