@@ -1032,11 +1032,11 @@ public class EditingWallManager : TouchableObject {
     }
     
     private void UpdateWallsScale(float value, object obj) {
-        tmpListSurroundTiles = obj as List<WallShapeInfo>;
-        int count = tmpListSurroundTiles.Count;
+        List<WallShapeInfo> tiles = obj as List<WallShapeInfo>;
+        int count = tiles.Count;
         for (int i = 0; i < count; i++) {
             v3 = oldScale * value;
-            tmpListSurroundTiles[i].prefabData.spriteImage.scale = v3;
+            tiles[i].prefabData.spriteImage.scale = v3;
         }
     }
     
