@@ -249,7 +249,8 @@ public class BattleReplay : MonoBehaviour {
 				} else if(buildingEvents[iVar].actionType == 3) {
 					tileObjects[buildingEvents[iVar].objectIndex].DisplayReplay();
 				} else if(buildingEvents[iVar].actionType == 1) {
-					tileObjects[buildingEvents[iVar].objectIndex].StopAttackReplay();
+					if(buildingEvents[iVar].objectIndex >= 0)
+						tileObjects[buildingEvents[iVar].objectIndex].StopAttackReplay();
 				} else if(buildingEvents[iVar].actionType == 0) {
 					
 					if(buildingEvents[iVar].unitIndex >= 0 && buildingEvents[iVar].unitIndex < listBattleUnits.Count) {
