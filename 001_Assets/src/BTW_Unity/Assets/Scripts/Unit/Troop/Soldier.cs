@@ -577,7 +577,7 @@ public class Soldier : SoldierBaseObject
                 this.pointPos = this.attackPos;
             }
 
-            if (this.shouldObservedUnit && wallDestroy && objectIndex == targetObj.GetIndex())
+            if (this.shouldObservedUnit && wallDestroy && null != this.targetObj && objectIndex == targetObj.GetIndex())
             {
                 this.isAttackUnit = true;
                 this.CancelObserveDenfendUnit();
