@@ -77,14 +77,15 @@ public class TileRect
     {
         List<TileRect> rects = new List<TileRect>();
         int size = endTile.yPos - startTile.yPos + 1;
+        int width = endTile.xPos - startTile.xPos + 1;
         rects.Add(Down());
         rects.Add(Up());
         rects.Add(Right());
         rects.Add(Left());
-        rects.Add(Translate(-size, -size));
-        rects.Add(Translate(size, -size));
-        rects.Add(Translate(-size, size));
-        rects.Add(Translate(size, size));
+        rects.Add(Translate(-width, -size));
+        rects.Add(Translate(width, -size));
+        rects.Add(Translate(-width, size));
+        rects.Add(Translate(width, size));
         return rects;
     }
 
@@ -125,7 +126,7 @@ public class TileRect
 
     public TileRect Left()
     {
-        int size = endTile.yPos - startTile.yPos + 1;
+        int size = endTile.xPos - startTile.xPos + 1;
         int newIndex = startTile.xPos - size;
         if (newIndex < 0)
         {
@@ -137,7 +138,7 @@ public class TileRect
 
     public TileRect Right()
     {
-        int size = endTile.yPos - startTile.yPos + 1;
+        int size = endTile.xPos - startTile.xPos + 1;
         int newIndex = startTile.xPos + size;
         if (newIndex > 90)
         {
