@@ -79,7 +79,7 @@ public class MonkeyAlterPrefab : BuildingPrefab
 		}
 		else
 		{
-			guardStateAsset = Instantiate(Resources.Load(buildingName + "/lvl" + level)) as GameObject;
+			guardStateAsset = Instantiate(Resources.Load(buildingName + "/lvl0")) as GameObject;
 		}
 		
 		guardStateAsset.transform.parent = thisTransform;
