@@ -207,6 +207,7 @@ public class BuildingAnimation : TileObject
 		{
 			Manager.materialManager.Remove(underConstructionObj.buildingSprite.GetComponent<Renderer>().sharedMaterial, true);
 			Destroy(underConstruction.gameObject);
+			underConstruction = null;
 			underConstructionObj = null;
 		}
 		
