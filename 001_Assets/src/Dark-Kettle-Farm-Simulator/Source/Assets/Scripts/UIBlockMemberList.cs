@@ -66,7 +66,7 @@ public class UIBlockMemberList : MonoBehaviour {
 		jsonRow1.Add("userName", "con co trang");
 
 		JSONArray results = new JSONArray ();
-		results.Add(jsonRow1.ToString());
+		results.Add(new JSONValue(jsonRow1));
 
 		DisplayBlockMembers(results);
 
