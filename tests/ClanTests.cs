@@ -548,7 +548,8 @@ public class ClanTests : IDisposable
 	}
 
 	// Job 80: the castle's Create Clan form refuses an empty name; with a name and the gold it creates the clan: CREATE_CLAN
-	// goes out, 40,000 gold is spent, the game says so, the popup shows the new clan and its name goes over the castle.
+	// goes out once, though tapped twice, 40,000 gold is spent, the game says so, the popup shows the new clan and its
+	// name goes over the castle.
 	[Fact]
 	public void ClanIsCreatedWithAName()
 	{
@@ -577,8 +578,9 @@ public class ClanTests : IDisposable
 
 		UICamera.Type(GameObject.Find("InputName"), "oasis riders");
 		GameRun.Tap("BtnConfirm");
+		GameRun.Tap("BtnConfirm");   // a second tap before the answer asks for no second clan
 		EngineHost.RunFrames(60);
-		Assert.Equal("oasis riders", Sent((int)Command.CREATE_CLAN).GetUtfString("name"));
+		Assert.Equal("oasis riders", GameRun.Sent(Command.CREATE_CLAN).Single().GetUtfString("name"));
 		Assert.Equal(1000, HUDUser.Instance.GetGold());
 		string screen = Launcher.Screen();
 		Assert.Contains("FlyText(Clone)/UILabel \"Your clan has been created!\"", screen);

@@ -2222,6 +2222,7 @@ public class UIManager : MonoBehaviour
 		
 		HUDRoot.Instance.AddFlyText(Vector3.zero, Localization.instance.Get("FlyText_CreateClanSucceeded"), Color.white, 2f, 1.5f, false);
 		isSendingRequest = false;
+		if (UIClanContent.Instance != null) UIClanContent.Instance.isSendingRequest = false;
 		Manager.gameData.Save(true);
 	}
 	
@@ -2229,6 +2230,7 @@ public class UIManager : MonoBehaviour
 	{
 		HUDRoot.Instance.AddFlyText(Vector3.zero, ServerError.ToString(error), Color.red, 0f, 2f, false, 1f, 0f, 0.5f, 0f);
 		isSendingRequest = false;
+		if (UIClanContent.Instance != null) UIClanContent.Instance.isSendingRequest = false;
 	}
 	
 	public IEnumerator JoinClanSucceeded(ISFSObject joinData)

@@ -26,7 +26,7 @@ public class UIClanContent : MonoBehaviour
 	public int symbol;
 	public int policy = ClanPolicy.PUBLIC;
 	public int requiredTrophies;
-	private bool isSendingRequest;
+	public bool isSendingRequest;
 
 	private static int[] MakeFlagIndex()
 	{
@@ -139,7 +139,6 @@ public class UIClanContent : MonoBehaviour
 			}
 			isSendingRequest = true;
 			SFSConnector.Self.CreateClan(clanName, description, requiredTrophies, symbol, policy, UIManager.Instance.gameObject, "CreateClanSucceeded", "CreateClanFailed");
-			isSendingRequest = false;
 		}
 		else
 		{
