@@ -20,7 +20,7 @@ public class UnitCurveBulletPrefab : UnitBulletPrefab
 		}
 		this.isAttackUnit = (this.targetObj != null);
 	}
-	public void StartShoot()
+	public override void StartShoot()
 	{
 		this.startPos = this.thisTransform.position;
 		this.bulletPos = this.startPos;
