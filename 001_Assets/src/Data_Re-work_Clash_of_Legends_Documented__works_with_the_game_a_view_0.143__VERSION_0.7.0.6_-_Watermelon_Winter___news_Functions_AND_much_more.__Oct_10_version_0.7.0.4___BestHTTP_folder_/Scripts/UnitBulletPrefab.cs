@@ -155,7 +155,7 @@ public class UnitBulletPrefab : BulletPrefab
 		}
 		if (this.isAttackUnit && ((this.targetObj != null && Utils.VectorDistance(this.targetObj.GetTargetUnitPos(), this.targetPos) > 5f) || (this.replayUnit != null && Utils.VectorDistance(this.replayUnit.GetTargetUnitPos(), this.targetPos) > 5f)))
 		{
-			this.targetPos = (FightScreen.isReplay ? this.replayUnit.GetTargetUnitPos() : this.targetObj.GetTargetUnitPos());
+			this.targetPos = ((FightScreen.isReplay && this.replayUnit != null) ? this.replayUnit.GetTargetUnitPos() : this.targetObj.GetTargetUnitPos());
 			if (!this.isMortalBullet)
 			{
 				this.targetPos = new UnityEngine.Vector3(this.targetPos.x, this.targetPos.y, this.targetPos.z + 3f);

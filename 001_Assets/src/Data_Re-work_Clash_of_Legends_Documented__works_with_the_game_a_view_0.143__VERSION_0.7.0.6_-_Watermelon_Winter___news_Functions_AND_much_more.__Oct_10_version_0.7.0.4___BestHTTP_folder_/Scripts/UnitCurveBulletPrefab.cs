@@ -48,7 +48,7 @@ public class UnitCurveBulletPrefab : UnitBulletPrefab
 		}
 		if ((this.targetObj != null && Utils.VectorDistance(this.targetObj.GetTargetUnitPos(), this.targetPos) > 5f) || (FightScreen.isReplay && this.replayUnit != null && Utils.VectorDistance(this.replayUnit.GetTargetUnitPos(), this.targetPos) > 5f))
 		{
-			this.targetPos = (FightScreen.isReplay ? this.replayUnit.GetTargetUnitPos() : this.targetObj.GetTargetUnitPos());
+			this.targetPos = ((FightScreen.isReplay && this.replayUnit != null) ? this.replayUnit.GetTargetUnitPos() : this.targetObj.GetTargetUnitPos());
 			this.bulletDistanceX = this.targetPos.x - this.startPos.x;
 			this.bulletDistanceY = this.targetPos.z - this.startPos.z;
 			this.distanceDivider = Utils.VectorDistance(this.targetPos, this.startPos) / (this.multiplySpeed * 100f);

@@ -142,7 +142,7 @@ public class CurveBulletPrefab : BulletPrefab
         }
         if (targetObj != null && Utils.VectorDistance(targetObj.GetTargetUnitPos(), targetPos) > 5f || (FightScreen.isReplay == true && replayUnit != null && Utils.VectorDistance(replayUnit.GetTargetUnitPos(), targetPos) > 5f))
         {
-            targetPos = (FightScreen.isReplay ? replayUnit.GetTargetUnitPos() : targetObj.GetTargetUnitPos());
+            targetPos = ((FightScreen.isReplay == true && replayUnit != null) ? replayUnit.GetTargetUnitPos() : targetObj.GetTargetUnitPos());
 
             if (defensiveType == DefensiveType.JAVELINE_LAUNCHER)
             {
