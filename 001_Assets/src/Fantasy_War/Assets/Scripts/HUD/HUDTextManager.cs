@@ -62,6 +62,9 @@ public class HUDTextManager : MonoBehaviour
 		}
 		listTexts.RemoveAt(0);
 		listCount--;
+		labelGet.width = width;
+		labelGet.height = height;
+		labelGet.color = color;
 		return labelGet;
 	}
 	
