@@ -169,6 +169,7 @@ public class UITopPlayersContent : MonoBehaviour
                 tabGlobalBg.spriteName = "Global_Btn_MetalActive";
                 tabLocalBg.spriteName = "Global_Btn_MetalInactive";
 
+                playerType = Type.GLOBAL;
                 DisplayTopPlayersGlobal();
             }
         }
@@ -176,6 +177,7 @@ public class UITopPlayersContent : MonoBehaviour
         {
             tabGlobalBg.spriteName = "Global_Btn_MetalActive";
             tabLocalBg.spriteName = "Global_Btn_MetalInactive";
+            playerType = Type.GLOBAL;
             StartCoroutine(SendRequestToServer(Type.GLOBAL));
         }
     }
