@@ -35,7 +35,7 @@ public class FloorMap
 		{
 			for (int j = 0; j < numColumns; j++)
 			{
-				tiles[i * numRows + j] = new TileNode(i, j, i * numRows + j);
+				tiles[i * numColumns + j] = new TileNode(i, j, i * numColumns + j);
 			}
 		}
 	}
@@ -50,7 +50,7 @@ public class FloorMap
 		{
 			for (int j = 0; j < numColumns; j++)
 			{
-				tiles[i * numRows + j] = nodes[i * numRows + j].Clone();
+				tiles[i * numColumns + j] = nodes[i * numColumns + j].Clone();
 			}
 		}
 	}
@@ -66,7 +66,7 @@ public class FloorMap
 		{
 			return null;
 		}
-		return tiles[x * numRows + y];
+		return tiles[x * numColumns + y];
 	}
 
 	public bool IsValid(int x, int y)
@@ -84,7 +84,7 @@ public class FloorMap
 		{
 			return false;
 		}
-		return !tiles[x * numRows + y].blocked && !tiles[startX * numRows + startY].IsBlock(x, y) && !tiles[x * numRows + y].IsBlock(startX, startY);
+		return !tiles[x * numColumns + y].blocked && !tiles[startX * numColumns + startY].IsBlock(x, y) && !tiles[x * numColumns + y].IsBlock(startX, startY);
 	}
 
 	public bool IsPointWalkable(int x, int y)
@@ -93,7 +93,7 @@ public class FloorMap
 		{
 			return false;
 		}
-		return !tiles[x * numRows + y].blocked && !tiles[x * numRows + y].IsWall();
+		return !tiles[x * numColumns + y].blocked && !tiles[x * numColumns + y].IsWall();
 	}
 
 	public void SetWallArea(int startX, int startY, int numTiles, float weight, bool isUpdate = false)
@@ -102,7 +102,7 @@ public class FloorMap
 		{
 			for (int j = startY; j < startY + numTiles; j++)
 			{
-				tiles[i * numRows + j].SetEdge(weight, isUpdate);
+				tiles[i * numColumns + j].SetEdge(weight, isUpdate);
 			}
 		}
 	}
@@ -113,7 +113,7 @@ public class FloorMap
 		{
 			for (int j = startY; j < startY + numTiles; j++)
 			{
-				tiles[i * numRows + j].SetEdge(0f, false);
+				tiles[i * numColumns + j].SetEdge(0f, false);
 			}
 		}
 	}
@@ -126,7 +126,7 @@ public class FloorMap
 			{
 				if (IsValid(i, j))
 				{
-					tiles[i * numRows + j].blocked = true;
+					tiles[i * numColumns + j].blocked = true;
 				}
 			}
 		}
@@ -140,7 +140,7 @@ public class FloorMap
 			{
 				if (IsValid(i, j))
 				{
-					tiles[i * numRows + j].blocked = false;
+					tiles[i * numColumns + j].blocked = false;
 				}
 			}
 		}
@@ -148,19 +148,19 @@ public class FloorMap
 
 	public void MarkTileAsBlocked(int x, int y)
 	{
-		tiles[x * numRows + y].blocked = true;
+		tiles[x * numColumns + y].blocked = true;
 	}
 
 	public void MarkPathBlock(int x, int y, int blockedX, int blockedY)
 	{
-		tiles[x * numRows + y].blockedTile = new TileNode(blockedX, blockedY, x * numRows + y);
+		tiles[x * numColumns + y].blockedTile = new TileNode(blockedX, blockedY, x * numColumns + y);
 	}
 
 	public void MarkPathUnblock(int x, int y)
 	{
 		if (IsValid(x, y))
 		{
-			tiles[x * numRows + y].blockedTile = null;
+			tiles[x * numColumns + y].blockedTile = null;
 		}
 	}
 }
