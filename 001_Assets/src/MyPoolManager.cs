@@ -78,7 +78,7 @@ public class MyPoolManager : MonoBehaviour {
 		CreatePrefab("Deploy", "Prefabs/Effects/Particle System/Deploy", 1, 10);
 		CreatePrefab("WaterParticleSystem", "Prefabs/Effects/Particle System/WaterParticleSystem", 1, 10);
 		CreatePrefab("TNT_BigExplosion", "Prefabs/Effects/Particle System/TNT_BigExplosion", 1, 3);
-		CreatePrefab("TNT_BigExplosion", "Prefabs/Effects/Particle System/TNT_SmallExplosion", 1, 3);
+		CreatePrefab("TNT_SmallExplosion", "Prefabs/Effects/Particle System/TNT_SmallExplosion", 1, 3);
 		CreatePrefab("FlashSmoke", "Prefabs/Effects/Particle System/FlashSmoke", 1, 10);
 		CreatePrefab("GhostEffect", "Prefabs/Effects/Particle System/GhostEffect", 1, 10);
 		CreatePrefab("GoldParticleSystem", "Prefabs/Effects/Particle System/GoldParticleSystem", 1, 10);
