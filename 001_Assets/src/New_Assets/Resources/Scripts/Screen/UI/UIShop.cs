@@ -357,7 +357,7 @@ public class UIShop : MonoBehaviour
 						gem = (int) Mathf.Round(
 							(resourceValue - GameConstants.resourceRange[GameConstants.resourceRange.Length-2]) / 
 							((GameConstants.resourceRange[GameConstants.resourceRange.Length-1] - GameConstants.resourceRange[GameConstants.resourceRange.Length-2]) / (GameConstants.resourceGemRange[GameConstants.resourceGemRange.Length-1] - GameConstants.resourceGemRange[GameConstants.resourceGemRange.Length-2])) +
-							GameConstants.resourceRange[GameConstants.resourceRange.Length-2]
+							GameConstants.resourceGemRange[GameConstants.resourceGemRange.Length-2]
 							);
 					} else {
 						gem = (int) (CalcResourceToGem(type, resourceValue % goldStoragemax) + Math.Floor((double)(resourceValue / goldStoragemax)) * CalcResourceToGem(type, goldStoragemax));
