@@ -483,21 +483,24 @@ public class TownHallLevelReference
 				}
 				break;
 			case BuildingReference.ListType.DECORATIONS:
-				if (System.Array.IndexOf(BuildingReference.shopDecorations, listBuildings[i].type) >= 0)
+				if (System.Array.IndexOf(BuildingReference.shopDecorations, listBuildings[i].type) >= 0 &&
+				    UIShopDecorations.showNewBuilding > 0)
 				{
 					result += listBuildings[i].numBuilding[curTownHallLevel - 1] - 
 						listBuildings[i].numBuilding[UIShopDecorations.showNewBuilding-1];
 				}
 				break;
 			case BuildingReference.ListType.ARMY:
-				if (System.Array.IndexOf(BuildingReference.shopArmyBuildings, listBuildings[i].type) >= 0)
+				if (System.Array.IndexOf(BuildingReference.shopArmyBuildings, listBuildings[i].type) >= 0 &&
+				    UIShopArmy.showNewBuilding > 0)
 				{
 					result += listBuildings[i].numBuilding[curTownHallLevel - 1] - 
 						listBuildings[i].numBuilding[UIShopArmy.showNewBuilding-1];
 				}
 				break;
 			case BuildingReference.ListType.DEFENSES:
-				if (System.Array.IndexOf(BuildingReference.shopDefenseBuildings, listBuildings[i].type) >= 0)
+				if (System.Array.IndexOf(BuildingReference.shopDefenseBuildings, listBuildings[i].type) >= 0 &&
+				    UIShopDefenses.showNewBuilding > 0)
 				{
 					result += listBuildings[i].numBuilding[curTownHallLevel - 1] - 
 						listBuildings[i].numBuilding[UIShopDefenses.showNewBuilding-1];
