@@ -281,7 +281,7 @@ public class UIAchievements : Popup {
 		            tempAchievement.state = (int)AchievementState.CLAIM_ACHIEVEMENT;
 	        }
 			else {
-				if (IsUnlocked((int)unlockUnits[tempAchievement.level])) {
+				if (IsUnlocked((int)unlockUnits[tempAchievement.level - 1])) {
 					if (tempAchievement.state != (int)AchievementState.FINISH_ACHIEVEMENT) {
 						tempAchievement.state = (int)AchievementState.CLAIM_ACHIEVEMENT;
 					}
@@ -719,7 +719,7 @@ public struct AchievementData {
     /// <summary>
     /// AchievementData with full info use for default achievement data
     /// </summary> 
-    public AchievementData(int uType, int uQuantity, int uLevel, int uState, string uName, string uDes, int uExp, int uGem, int uReqQuantity) {
+    public AchievementData(int uType, int uQuantity, int uLevel, int uState, string uName, string uDes, int uExp, int uGem, int uReqQuantity) : this() {
         type = uType;
         quantity = uQuantity;
         level = uLevel;
@@ -734,7 +734,7 @@ public struct AchievementData {
     /// <summary>
     /// AchievementData with limited info use for user achievement data
     /// </summary> 
-    public AchievementData(int uType, int uQuantity, int uLevel, int uState) {
+    public AchievementData(int uType, int uQuantity, int uLevel, int uState) : this() {
         type = uType;
         quantity = uQuantity;
         level = uLevel;
