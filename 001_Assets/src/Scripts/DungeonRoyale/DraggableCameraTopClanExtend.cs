@@ -31,6 +31,10 @@ public class DraggableCameraTopClanExtend : DraggableCameraExtend
                 removeRow = true;
             }
         }
+        else
+        {
+            isNew = true;
+        }
 
         if (isNew)
         {
@@ -128,6 +132,12 @@ public class DraggableCameraTopClanExtend : DraggableCameraExtend
                     GameObject.Destroy(listRowScripts[listRowScripts.Length - i].transform.parent.gameObject);
                     listRowScripts[listRowScripts.Length - i] = null;
                 }
+                Array.Resize(ref listRowScripts, numRow);
+            }
+
+            if (numRow > 0)
+            {
+                draggableCamera.widgetsToCalculate[1] = listRowScripts[numRow - 1].GetComponent<UIWidget>();
             }
         }
 
