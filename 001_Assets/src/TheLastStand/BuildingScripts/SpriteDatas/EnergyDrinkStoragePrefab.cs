@@ -19,6 +19,7 @@ public class EnergyDrinkStoragePrefab : BuildingPrefab
 
 		public override void SetResource (int resourceValue, bool playAnimation = true)
 		{
+				resourceLevel = resourceValue;
 				resourceSprite = GetComponentsInChildren<SpriteAnimator> ();
 				for (int i = 0; i < resourceSprite.Length; i++) {
 						if (resourceSprite [i] != null) {
