@@ -108,9 +108,9 @@ public class ShadowReceiver : MonoBehaviour {
 		triangleList = null;
 		uvList = null;
 		colors = null;
-		verticeList = new Vector3[total * 4];
-		triangleList = new int[total * 6];
-		uvList = new Vector2[total * 4];
+		verticeList = new Vector3[(total + ObstacleClients.Count) * 4];
+		triangleList = new int[(total + ObstacleClients.Count) * 6];
+		uvList = new Vector2[(total + ObstacleClients.Count) * 4];
 		colors = new Color[verticeList.Length];
 		
 		for (int i = 0; i < total; i++) {
@@ -135,10 +135,10 @@ public class ShadowReceiver : MonoBehaviour {
 			}
 		}
 		
-		total = ObstacleClients.Count;
-		index = 0;
-		for (int i = 0; i < total; i++) {
-			obstacle = ObstacleClients[i];
+		total = shadowReceivers.Count + ObstacleClients.Count;
+		index = shadowReceivers.Count;
+		for (int i = index; i < total; i++) {
+			obstacle = ObstacleClients[i - index];
 			tmpVerticeList = obstacle.verticeList;
 			for (int j = 0; j < 4; j++) {
 				verticeList[i * 4 + j] = tmpVerticeList[j];
