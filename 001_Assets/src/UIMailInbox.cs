@@ -518,6 +518,10 @@ public class UIMailInbox : MonoBehaviour
 	
 	public void AcceptTournamentRewardError(int error)
 	{
+		if (rewardRows.Count > 0)
+		{
+			rewardRows.RemoveAt(rewardRows.Count - 1);
+		}
 		UIInbox.Instance.isSendingRequest = false;
 		HUDRoot.Instance.AddFlyText(Vector3.zero, ServerError.ToString(error),
 		                            Color.red, 0f, 2f, false);
