@@ -444,7 +444,7 @@ public class TownHall : BuildingAnimation
 			num = FightScreen.opponentGold;
 			num2 = FightScreen.opponentWater;
 		}
-		if (FightScreen.opponentGold < reference.capacity || FightScreen.campLootableGold < reference.capacity)
+		if (num < reference.capacity)
 		{
 			currentGoldCap = num;
 		}
@@ -453,7 +453,7 @@ public class TownHall : BuildingAnimation
 			currentGoldCap = reference.capacity;
 		}
 		lootableGold = currentGoldCap;
-		if (FightScreen.opponentWater < reference.capacity)
+		if (num2 < reference.capacity)
 		{
 			currentWaterCap = num2;
 		}
