@@ -545,7 +545,7 @@ public class GameCamera : MonoBehaviour
     {
         Global.isDraggingCamera = false;
         tmpVector3.Set(aDirection.x, cameraTransform.position.y, aDirection.z);
-        if (Mathf.Approximately(cameraTransform.position.sqrMagnitude, tmpVector3.sqrMagnitude) == false)
+        if (cameraTransform.position != tmpVector3)
         {
             cameraTransform.position = new Vector3(aDirection.x, cameraTransform.position.y, aDirection.z);
             Global.isDraggingCamera = true;
@@ -631,7 +631,7 @@ public class GameCamera : MonoBehaviour
     {
         x = 0;
         y = 0;
-        z = cameraTransform.position.z;
+        z = camera.orthographicSize;
         
         vx = 0;
         vy = 0;
