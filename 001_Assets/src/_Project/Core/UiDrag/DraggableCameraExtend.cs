@@ -150,6 +150,11 @@ public class DraggableCameraExtend : MonoBehaviour
 				}
 				Array.Resize(ref listRowScripts, numRow);
 			}
+
+			if (numRow > 0 && draggableCamera != null)
+			{
+				draggableCamera.widgetsToCalculate[1] = listRowScripts[numRow - 1].GetComponent<UIWidget>();
+			}
 		}
 
 		boundTop = 0;
