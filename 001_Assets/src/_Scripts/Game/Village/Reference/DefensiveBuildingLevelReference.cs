@@ -156,12 +156,12 @@ public class DefensiveBuildingLevelReference : BuildingReference
 								string.Empty + csvLines [i, 17].Trim (),
 								int.Parse (string.Empty + csvLines [i, 18]),
 								int.Parse (string.Empty + csvLines [i, 19]),
-								int.Parse (string.Empty + csvLines [i, 20]),
-								float.Parse (string.Empty + csvLines [i, 21], System.Globalization.CultureInfo.InvariantCulture),
-								int.Parse (string.Empty + csvLines [i, 22]),
-								float.Parse (string.Empty + csvLines [i, 23], System.Globalization.CultureInfo.InvariantCulture),
-								int.Parse (string.Empty + csvLines [i, 24]),
-								int.Parse (string.Empty + csvLines [i, 25])
+								int.Parse ("0" + csvLines [i, 20]),
+								float.Parse ("0" + csvLines [i, 21], System.Globalization.CultureInfo.InvariantCulture),
+								int.Parse ("0" + csvLines [i, 22]),
+								float.Parse ("0" + csvLines [i, 23], System.Globalization.CultureInfo.InvariantCulture),
+								int.Parse ("0" + csvLines [i, 24]),
+								int.Parse ("0" + csvLines [i, 25])
 								));
 		}
 	}
