@@ -147,7 +147,7 @@ public class ObstacleReference : BuildingReference
 	{
 		for (int i = listObstacle.Count, j = 0; j < i; j++)
 		{
-			if ((int)listObstacle[j].type == type && listObstacle[j].level == level)
+			if ((int)listObstacle[j].type == type && (level == 0 || listObstacle[j].level == level))
 			{
 				return listObstacle[j];
 			}
