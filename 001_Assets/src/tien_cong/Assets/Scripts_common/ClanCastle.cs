@@ -671,6 +671,12 @@ public class ClanCastle : DefensiveBuilding {
 			}
 		}
 		
+		Array.Clear(existUnits, 0, existUnits.Length);
+		for(int i = 0; i < units.Count; i++)
+		{
+			existUnits[(units[i].unitType * maxUnitLevel) + units[i].unitLevel] = i + 1;
+		}
+		
 		UnitTrainingManager.RefineDataAfterFight();
 	}
 	
