@@ -42,6 +42,7 @@ public static class TestEngine
 		UIPopupEditVillage.Reset();
 		UIShopResources.showNewBuilding = UIShopDecorations.showNewBuilding = UIShopArmy.showNewBuilding = UIShopDefenses.showNewBuilding = 0;
 		ClanCastle.ClearData();
+		Clan.Reset();
 		ChapterManager.IsFirstStart = true;
 		ChapterManager.IsLevel01Played = false;
 		ChapterManager.ChapterManagerData = ChapterManager.ChapterManagerTemp = null;
