@@ -707,7 +707,7 @@ public class BattleUnit : UnitBaseObject
 	{
 		pathCount = 0;
 
-		base.thisTransform.localPosition += aal;
+		base.thisTransform.localPosition += arrivalOffset;
 
 		SetState(State.IDLE, spriteDirection);
 

@@ -19,7 +19,7 @@ public class UnitBuilder : UnitBasic
         targetObj = targetTile;
         homeObject.CharacterStart();
         animationDelay = 0.7f;
-        aal = new Vector3(0f, 0.8f, 0f);
+        arrivalOffset = new Vector3(0f, 0.8f, 0f);
         snapOffset.z += 0.2f;
         buildingCenterPos = targetObj.GetCenterTilePos();
 
@@ -74,7 +74,7 @@ public class UnitBuilder : UnitBasic
         {
             if (targetObj != null)
             {
-                transform.localPosition += aal;
+                transform.localPosition += arrivalOffset;
                 StartWork();
             }
         }

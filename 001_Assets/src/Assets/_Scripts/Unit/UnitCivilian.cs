@@ -60,7 +60,7 @@ public class UnitCivilian : UnitBasic
         lastAttackTime = Time.time + animationDelay;
         SetState(State.WORK, spriteDirection);
         isFaceLeft = Random.Range(0, 2) == 0 ? true : false;
-        transform.localPosition += aal;
+        transform.localPosition += arrivalOffset;
         characterControl.UpdateSubstate(DortefenCharacter.Substate.DOWN, isFaceLeft, true);
     }
 

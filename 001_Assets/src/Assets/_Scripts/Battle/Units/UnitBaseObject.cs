@@ -90,7 +90,7 @@ public class UnitBaseObject : MonoBehaviour
 	private float standAngle;
 	protected Transform effectTrans;
 	protected Vector3 tileOffset = Vector3.zero;
-	protected Vector3 aal = Vector3.zero;
+	protected Vector3 arrivalOffset = Vector3.zero;
 	private Vector3 skeletonJumpPos = Vector3.zero;
 	private Vector3 skeletonSpawnPos = Vector3.zero;
 	private int skeletonParentId = -1;

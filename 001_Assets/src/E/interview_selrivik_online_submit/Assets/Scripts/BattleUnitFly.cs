@@ -89,7 +89,7 @@ public class BattleUnitFly : BattleUnit
 
     public override void ReachDestination()
     {
-        base.transform.localPosition += aal;
+        base.transform.localPosition += arrivalOffset;
         if (isAttackUnit && opponentUnit != null && !opponentUnit.IsDie())
         {
             pointPos = opponentUnit.GetTargetUnitPos();

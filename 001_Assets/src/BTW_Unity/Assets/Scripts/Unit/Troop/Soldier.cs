@@ -254,7 +254,7 @@ public class Soldier : SoldierBaseObject
     public override void ReachDestination()
     {
         this.isReachDestination = true;
-        base.transform.localPosition += this.aal;
+        base.transform.localPosition += this.arrivalOffset;
         if (!this.IsFlyUnit())
         {
             this.UnitUpdateMoveEvent(this.hasAttackCircle, (this.isAttackUnit && null != this.opponentUnit) ? this.opponentUnit.GetUnitEventId() : -1);
