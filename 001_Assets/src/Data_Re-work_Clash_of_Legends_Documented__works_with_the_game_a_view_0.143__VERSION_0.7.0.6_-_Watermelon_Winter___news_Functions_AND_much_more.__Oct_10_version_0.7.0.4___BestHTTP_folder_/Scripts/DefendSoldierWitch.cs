@@ -20,7 +20,7 @@ public class DefendSoldierWitch : DefendUnitShooting
 	}
 	private void SpwanEvent()
 	{
-		if (UnityEngine.Time.time <= this.lastSpawntime || this.aam)
+		if (UnityEngine.Time.time <= this.lastSpawntime || this.isActionStopped)
 		{
 			return;
 		}
@@ -54,7 +54,7 @@ public class DefendSoldierWitch : DefendUnitShooting
 	private void BackAfterSpawn()
 	{
 		this.isSpawnUnit = false;
-		if (this.aam)
+		if (this.isActionStopped)
 		{
 			return;
 		}

@@ -25,7 +25,7 @@ public class DefendUnit : SoldierBaseObject {
     /// Look for an attacking troop in range; go for it, or fight it at once when it is close enough
     /// </summary>
     public virtual void SearchTarget() {
-        if (isAttackUnit || isSearching || aam || IsDie()) {
+        if (isAttackUnit || isSearching || isActionStopped || IsDie()) {
             return;
         }
         if (opponentUnit == null || opponentUnit.IsDie()) {
@@ -218,7 +218,7 @@ public class DefendUnit : SoldierBaseObject {
 
     // the battle is over: no more searching
     public override void StopAction() {
-        aam = true;
+        isActionStopped = true;
         CancelInvoke();
         base.StopAction();
     }

@@ -24,7 +24,7 @@ public class DefendUnitHealer : DefendUnit {
     }
 
     public void CheckForHeal() {
-        if (isRealHealing || aam) {
+        if (isRealHealing || isActionStopped) {
             return;
         }
         previousUnit = opponentUnit;

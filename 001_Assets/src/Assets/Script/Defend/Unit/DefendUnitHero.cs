@@ -68,7 +68,7 @@ public class DefendUnitHero : DefendUnit {
     /// Search unit, assign opponentUnit. Hero works if don't see unit
     /// </summary>
     public override void SearchTarget() {
-        if(!isAttackUnit & !isSearching &&!aam) {				//khong searching enenmy
+        if(!isAttackUnit & !isSearching &&!isActionStopped) {				//khong searching enenmy
 
             //Can attack unit
             if(isAttackMode) {

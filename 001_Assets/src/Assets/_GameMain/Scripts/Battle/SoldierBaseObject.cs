@@ -80,7 +80,7 @@ public class SoldierBaseObject : UnitBaseObject
     private float fireTowerEffectTime;
 
     protected bool isSkeletonJumping;
-    protected bool aam;
+    protected bool isActionStopped;
     protected UnitBaseObject.State oldState;
 
     public DortefenCharacter CharacterControl
@@ -210,7 +210,7 @@ public class SoldierBaseObject : UnitBaseObject
         isShowAttackCircle = true;
         isGetHitByFireTower = false;
         isSpawnUnit = false;
-        aam = false;
+        isActionStopped = false;
         
         pathCount = 0;
         maxScale = new Vector3(thisTransform.localScale.x, thisTransform.localScale.y, thisTransform.localScale.z * 1.5f);
