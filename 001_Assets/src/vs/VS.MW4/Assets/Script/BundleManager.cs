@@ -19,7 +19,6 @@ public class BundleManager : MonoBehaviour
 
     private static List<string> downloadList;
     private static List<string> downloadedList;
-    private static Dictionary<string, int> aan;
 	private const int NUM_THREADS = 2;
 
 	public static bool downloadingBundles = false;
