@@ -32,7 +32,7 @@ public sealed partial class ChapterManager : MonoBehaviour
         this.CurrentComic = 0;
         this.CurrentText = 0;
 
-        this.IsTranstion = false;
+        this.IsTransition = false;
 
         this.LastPressed = -1;
         this.BeginTouchX = 0;

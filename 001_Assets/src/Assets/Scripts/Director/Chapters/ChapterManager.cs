@@ -15,7 +15,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 	#region Touch
 	private void OnPress(bool pressed) {
 		this.lastDelta = Vector2.zero;
-		if (IsTranstion) {
+		if (IsTransition) {
 			IsDragging = false;
 			this.DraggableTextCamera.scale = Vector2.zero;
 		}
@@ -78,7 +78,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 				
 				if (cancelTransit) {
 					if (CurrentTextPage != null) {
-						IsTranstion = true;
+						IsTransition = true;
 						Invoke("OnTextTransitionComplete", ComicTimes + ComicDelay);
 						LeanTween.moveX(TextCamera.gameObject, CurrentTextPage.position.x, ComicTimes, new Hashtable { { "ease", LeanTweenType.easeOutQuad } });
 					}
@@ -96,7 +96,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 						}
 						
 						if (NextTextPage != null) {
-							IsTranstion = true;
+							IsTransition = true;
 							OverallTextIndex++;
 							if (OverallTextIndex > TextCount)
 								OverallTextIndex = TextCount;
@@ -120,7 +120,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 						}
 					}
 					else {
-						IsTranstion = true;
+						IsTransition = true;
 
 						if (Director.Instance.IsGameScreen())
 							AtlasManager.Instance.LoadUI();
@@ -192,7 +192,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 				}
 			}
 			else {
-				IsTranstion = false;
+				IsTransition = false;
 				LastPressed = 0f;
 				BeginTouchX = -1;
 				BeginTextCameraX = 0;
@@ -258,7 +258,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 			//swipe to next
 			hasDraggedToNextComic = true;
 			this.lastDelta = delta;
-			if (this.IsTranstion) {
+			if (this.IsTransition) {
 				this.IsDragging = false;
 			}
 			else {
@@ -335,7 +335,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 				Transform trans = ComicPanel.Find(name + "/Background");
 				if (trans != null) UnloadTexture(trans.GetComponent<Renderer>().material);
 			}
-			IsTranstion = false;
+			IsTransition = false;
 		}
 	}
 
@@ -359,7 +359,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 				}
 			}
 
-			IsTranstion = false;
+			IsTransition = false;
 		}
 	}
 
@@ -379,7 +379,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 				ComicProgressBar.fillAmount = (float)OverallTextIndex / (float)TextCount;
 			}
 
-			IsTranstion = false;
+			IsTransition = false;
 			IsDragging = false;
 			LastPressed = 0f;
 			BeginTouchX = -1;
@@ -433,7 +433,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 			}
 
 			buttonFilter = null;
-			FuntionTable = TUTORIAL_FUNCTIONS;
+			FunctionTable = TUTORIAL_FUNCTIONS;
 			if(ResumeChapter>=CurrentChapter.Actions.Count){
 				CurrentChapter = null;
 				IsRunning = false;

@@ -87,7 +87,7 @@ public sealed partial class ChapterManager : MonoBehaviour
 	public int ResumeChapter = -1;
 	public bool IsResuming;
 	public float NextActionInvoked = 0.1f;
-	private Dictionary<string, Action<ChapterManager>> FuntionTable;
+	private Dictionary<string, Action<ChapterManager>> FunctionTable;
 	private Dictionary<string, string> Environments = new Dictionary<string, string>();
 	private bool actionFinished;
 
@@ -123,7 +123,7 @@ public sealed partial class ChapterManager : MonoBehaviour
 	private bool IsCharacter;
 	private float BeginComicCameraX, BeginTextCameraX, BeginTouchX, LastTouchX, LastDeltaX, LastPressed;
 	private Vector2 lastDelta;
-	private bool IsDragging, IsTapping, IsTranstion, IsComicCameraChanged, hasDraggedToNextComic, hasMoved;
+	private bool IsDragging, IsTapping, IsTransition, IsComicCameraChanged, hasDraggedToNextComic, hasMoved;
 	private float minSwipe, maxTouch;
 	private int CameraWidth, CameraHeight, ImageWidth, ImageHeight, HeadSize;
 	private int CurrentMusic;
@@ -196,7 +196,7 @@ public sealed partial class ChapterManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs the current action: its handler is the method of the action's name in FuntionTable.
+	/// Runs the current action: its handler is the method of the action's name in FunctionTable.
 	/// While resuming, the actions before the saved one only replay the states they leave behind.
 	/// </summary>
 	public void NextAction()
@@ -222,7 +222,7 @@ public sealed partial class ChapterManager : MonoBehaviour
 				}
 
 				Action<ChapterManager> function;
-				if (FuntionTable != null && FuntionTable.TryGetValue(action.Name, out function)) function(this);
+				if (FunctionTable != null && FunctionTable.TryGetValue(action.Name, out function)) function(this);
 				else FinishedAction();
 				return;
 			}
@@ -367,9 +367,9 @@ public sealed partial class ChapterManager : MonoBehaviour
 	/// </summary>
 	private void CloseComic()
 	{
-		if (!IsRunning || IsTranstion) return;
+		if (!IsRunning || IsTransition) return;
 
-		IsTranstion = true;
+		IsTransition = true;
 		FadeOutMusic();
 		if (MainCamera != null && MainCamera.GetComponent<Camera>() != null) MainCamera.GetComponent<Camera>().enabled = true;
 		OnFadeOutComplete();
