@@ -148,7 +148,7 @@ public class SupportTests
 		Assert.Equal((0, -1), (unit, castle));
 		List<TroopEventData> troops = BattleEvent.troopEvents;
 		Assert.Equal(new[] { 0, 0, 2, 5 }, troops.Select(e => e.action).ToArray());
-		Assert.Equal((1, 3, new Vector3(10f, 0f, 20f), new Vector3(0f, 0f, 1f)), (troops[0].soldierType, troops[0].soliderLevel, troops[0].startLocation, troops[0].snapOffset));
+		Assert.Equal((1, 3, new Vector3(10f, 0f, 20f), new Vector3(0f, 0f, 1f)), (troops[0].soldierType, troops[0].soldierLevel, troops[0].startLocation, troops[0].snapOffset));
 		Assert.Equal(13, troops[1].soldierType);
 		Assert.Equal(Points(10, 20, 12, 22), troops[2].movePath);
 		Assert.Empty(troops[2].wallPath);

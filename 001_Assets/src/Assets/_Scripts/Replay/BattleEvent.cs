@@ -56,7 +56,7 @@ public static class BattleEvent {
 		}
 		TroopEventData e = new TroopEventData(0, unitIndex);
 		e.soldierType = soldierType;
-		e.soliderLevel = soldierLevel;
+		e.soldierLevel = soldierLevel;
 		e.spriteDirection = sDirection;
 		e.isAttackMode = isDefend;
 		e.startLocation = addPos;
@@ -72,7 +72,7 @@ public static class BattleEvent {
 		unitIndex = numUnits++;
 		TroopEventData e = new TroopEventData(11, unitIndex);
 		e.soldierType = soldierType;
-		e.soliderLevel = soldierLevel;
+		e.soldierLevel = soldierLevel;
 		e.spriteDirection = sDirection;
 		e.isAttackMode = true;
 		e.targetPos = targetPos;

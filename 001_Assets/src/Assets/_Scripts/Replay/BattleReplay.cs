@@ -157,7 +157,7 @@ public class BattleReplay : MonoBehaviour {
 	public void ShowHeroFirst() {
 		for(int i=0; i<troopEvents.Count; i++) {
 			if(troopEvents[i].action == 11) {
-				AddUnit(troopEvents[i].snapOffset, troopEvents[i].soldierType, troopEvents[i].soliderLevel, troopEvents[i].startLocation, troopEvents[i].spriteDirection, true, Vector3.zero);
+				AddUnit(troopEvents[i].snapOffset, troopEvents[i].soldierType, troopEvents[i].soldierLevel, troopEvents[i].startLocation, troopEvents[i].spriteDirection, true, Vector3.zero);
 				listBattleUnits[troopEvents[i].unitIndex].StartFirstMove(troopEvents[i].targetPos, troopEvents[i].movePath, troopEvents[i].wallPath);
 				troopEvents.RemoveAt(i);
 				i--;
@@ -187,7 +187,7 @@ public class BattleReplay : MonoBehaviour {
 					}
 				}
 				if(troopEvents[iVar].action == 0) {
-					AddUnit(troopEvents[iVar].snapOffset, troopEvents[iVar].soldierType, troopEvents[iVar].soliderLevel, troopEvents[iVar].startLocation, troopEvents[iVar].spriteDirection, troopEvents[iVar].isAttackMode, troopEvents[iVar].targetPos);
+					AddUnit(troopEvents[iVar].snapOffset, troopEvents[iVar].soldierType, troopEvents[iVar].soldierLevel, troopEvents[iVar].startLocation, troopEvents[iVar].spriteDirection, troopEvents[iVar].isAttackMode, troopEvents[iVar].targetPos);
 				} else if(troopEvents[iVar].action == 5) {
 					if(troopEvents[iVar].getHitType == 4) {
 						listBattleUnits[troopEvents[iVar].unitIndex].SetQuicksandPos(troopEvents[iVar].targetPos);

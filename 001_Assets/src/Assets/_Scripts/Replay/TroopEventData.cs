@@ -9,7 +9,7 @@ public class TroopEventData {
 	public int action;
 	public int unitIndex;
 	public int soldierType;
-	public int soliderLevel;
+	public int soldierLevel;
 	public Vector3 startLocation;
 	public Vector3 targetPos;
 	public int targetUnitIndex = -1;
@@ -39,7 +39,7 @@ public class TroopEventData {
 		action = (int)tmpArray[i++].Number;
 		unitIndex = (int)tmpArray[i++].Number;
 		soldierType = (int)tmpArray[i++].Number;
-		soliderLevel = (int)tmpArray[i++].Number;
+		soldierLevel = (int)tmpArray[i++].Number;
 		startLocation = ReadVector(tmpArray, ref i, scale);
 		targetPos = ReadVector(tmpArray, ref i, scale);
 		targetUnitIndex = (int)tmpArray[i++].Number;
@@ -78,7 +78,7 @@ public class TroopEventData {
 		tmpArray.Add(action);
 		tmpArray.Add(unitIndex);
 		tmpArray.Add(soldierType);
-		tmpArray.Add(soliderLevel);
+		tmpArray.Add(soldierLevel);
 		AddVector(tmpArray, startLocation);
 		AddVector(tmpArray, targetPos);
 		tmpArray.Add(targetUnitIndex);
