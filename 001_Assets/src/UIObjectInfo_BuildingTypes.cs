@@ -261,7 +261,7 @@ public class TownHall : BuildingAnimation
 	public override void Awake()
 	{
 		spriteScale = new Vector3(1f, 1f, 1f);
-		if ((bool)FightScreen.isCampaign)
+		if (FightScreen.isCampaign)
 		{
 			switch (CampaignReference.Get(FightScreen.campType).townHallType)
 			{
@@ -392,14 +392,14 @@ public class TownHall : BuildingAnimation
 
 	private void StealResourceCampaign(int damage)
 	{
-		int num = Mathf.Min((int)Mathf.Ceil((float)damage / strength * (float)currentGoldCap), lootableGold);
-		int num2 = Mathf.Min((int)Mathf.Ceil((float)damage / strength * (float)currentWaterCap), lootableWater);
-		lootableGold -= num;
-		lootableWater -= num2;
-		HUDUser.Instance.AddResource(HUDUser.UseResource.GOLD, num, false);
-		HUDUser.Instance.AddResource(HUDUser.UseResource.WATER, num2, false);
-		Director.Instance.CurrentScreen.ChangeLootableGold(num);
-		Director.Instance.CurrentScreen.ChangeLootableWater(num2);
+		int stolenGold = Mathf.Min((int)Mathf.Ceil((float)damage / strength * (float)currentGoldCap), lootableGold);
+		int stolenWater = Mathf.Min((int)Mathf.Ceil((float)damage / strength * (float)currentWaterCap), lootableWater);
+		lootableGold -= stolenGold;
+		lootableWater -= stolenWater;
+		HUDUser.Instance.AddResource(HUDUser.UseResource.GOLD, stolenGold, false);
+		HUDUser.Instance.AddResource(HUDUser.UseResource.WATER, stolenWater, false);
+		Director.Instance.CurrentScreen.ChangeLootableGold(stolenGold);
+		Director.Instance.CurrentScreen.ChangeLootableWater(stolenWater);
 	}
 
 	public override void SetButtonsInfo()
@@ -432,30 +432,30 @@ public class TownHall : BuildingAnimation
 
 	public void UpdateStorageForFight()
 	{
-		int num;
-		int num2;
-		if ((bool)FightScreen.isCampaign)
+		int availableGold;
+		int availableWater;
+		if (FightScreen.isCampaign)
 		{
-			num = ((FightScreen.campType != 2) ? FightScreen.campLootableGold : 0);
-			num2 = FightScreen.campLootableWater;
+			availableGold = ((FightScreen.campType != 2) ? FightScreen.campLootableGold : 0);
+			availableWater = FightScreen.campLootableWater;
 		}
 		else
 		{
-			num = FightScreen.opponentGold;
-			num2 = FightScreen.opponentWater;
+			availableGold = FightScreen.opponentGold;
+			availableWater = FightScreen.opponentWater;
 		}
-		if (num < reference.capacity)
+		if (availableGold < reference.capacity)
 		{
-			currentGoldCap = num;
+			currentGoldCap = availableGold;
 		}
 		else
 		{
 			currentGoldCap = reference.capacity;
 		}
 		lootableGold = currentGoldCap;
-		if (num2 < reference.capacity)
+		if (availableWater < reference.capacity)
 		{
-			currentWaterCap = num2;
+			currentWaterCap = availableWater;
 		}
 		else
 		{
