@@ -1618,10 +1618,10 @@ public class SFSConnector : MonoBehaviour
     {
         switch (errorCode)
         {
-            case (int)ServerError.UserNotLogin:
+            case ServerError.UserNotLogin:
                 UIPopup.Instance.SetContent(UIPopup.PopupType.UPDATE_GAME, null, UIPopupUpdateGame.Type.NOT_UPDATE_GAME);
                 break;
-            case (int)ServerError.UnverifiedUser:
+            case ServerError.UnverifiedUser:
                 UIPopup.Instance.SetContent(UIPopup.PopupType.UPDATE_GAME, null, UIPopupUpdateGame.Type.UPDATE_GAME);
                 break;
             default:

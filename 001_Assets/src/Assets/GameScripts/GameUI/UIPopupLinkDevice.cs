@@ -367,12 +367,12 @@ public class UIPopupLinkDevice : Popup {
 
     public void EmailExistsInDatabase(int error)
     {
-        if (error == (int)ServerError.INVALID_EMAIL_CHARACTERS)
+        if (error == ServerError.INVALID_EMAIL_CHARACTERS)
         {
             // Email not valid
             HUDRoot.Instance.AddFlyText(Vector3.zero, Localization.instance.Get("Settings_InvalidEmailPopup_Text"), Color.red, 0f, 2f, false, 1f, 0f, 0.5f, 0f, true);
         }
-        else if (error == (int)ServerError.USER_ALREADY_EXISTS)
+        else if (error == ServerError.USER_ALREADY_EXISTS)
         {
             // Account exists
             HUDRoot.Instance.AddFlyText(Vector3.zero, Localization.instance.Get("Settings_AccountExistPopup_Text"), Color.red, 0f, 2f, false, 1f, 0f, 0.5f, 0f, true);
@@ -541,7 +541,7 @@ public class UIPopupLinkDevice : Popup {
 	
 	public void ResetPasswordFailed(int error)
 	{
-        if (error == (int)ServerError.EMAIL_NOT_FOUND_IN_SYSTEM)
+        if (error == ServerError.EMAIL_NOT_FOUND_IN_SYSTEM)
         {
             HUDRoot.Instance.AddFlyText(Vector3.zero, Localization.instance.Get("Settings_InvalidEmailPopup_Text"), Color.red, 0f, 2f, false, 1f, 0f, 0.5f, 0f, true);
 		}

@@ -214,9 +214,9 @@ public class UIViewClanContent : MonoBehaviour
 
 	public void LoadClanErrorCallback(int error)
 	{
-		if (error == (int)ServerError.FileNotFound)
+		if (error == ServerError.FileNotFound)
 		{
-			error = (int)ServerError.ClanNotExisted;
+			error = ServerError.ClanNotExisted;
 		}
 		HUDRoot.Instance.AddFlyText(Vector3.zero, ServerError.ToString(error), Color.red, 0, 2, false, 1f);
 	}
