@@ -191,13 +191,13 @@ public class SpellLevelReference
 	//set strike properties for Battle. Strike will keep strike all the time, its strike properties is based on current selecting type & level spells - passed parameters
 	//battle update will change strike level only when user upgrade spell. Current strike properties is not affected by total of current created spell in current battle
 	//Btw, current strike properties are set when first strike appear during battle and keep strike properties until user changes the spell's type or level 
-    public static void SetProperties(int spellTyle, int spellLevel, out int hitDamage, out int damageBoost, out int speedBoost, out int sizeLimit)
+    public static void SetProperties(int spellType, int spellLevel, out int hitDamage, out int damageBoost, out int speedBoost, out int sizeLimit)
 	{
         hitDamage = damageBoost = speedBoost = sizeLimit = 0;
 		int numb = listSpells.Count;
 		for (int i = 0; i < numb; i++)
 		{
-			if (listSpells[i].type == spellTyle && listSpells[i].level == spellLevel)
+			if (listSpells[i].type == spellType && listSpells[i].level == spellLevel)
 			{
                 hitDamage = listSpells[i].effectPerPulse;
 				damageBoost = listSpells[i].damageBoost;
@@ -207,12 +207,12 @@ public class SpellLevelReference
 		}
 	}
 
-	public static int GetSpellDuration(int spellTyle, int spellLevel)
+	public static int GetSpellDuration(int spellType, int spellLevel)
 	{
 		int numb = listSpells.Count;
 		for (int i = 0; i < numb; i++)
 		{
-			if (listSpells[i].type == spellTyle && listSpells[i].level == spellLevel)
+			if (listSpells[i].type == spellType && listSpells[i].level == spellLevel)
 			{
 				return listSpells[i].duration;
 			}
@@ -301,14 +301,14 @@ public class SpellReference
 		return null;
 	}
 	
-    public static void SetProperties(int spellTyle, int spellLevel, out int strikeArea, out float strikeInterval, out int numStrike, out int effectTime, out float damageRadius, out int hitDamage, out int damageBoost, out int speedBoost, out int sizeLimit)
+    public static void SetProperties(int spellType, int spellLevel, out int strikeArea, out float strikeInterval, out int numStrike, out int effectTime, out float damageRadius, out int hitDamage, out int damageBoost, out int speedBoost, out int sizeLimit)
 	{
 		strikeInterval = damageRadius = 0;
 		strikeArea = numStrike = effectTime = hitDamage = damageBoost = speedBoost = sizeLimit = 0;
 		
 		foreach (SpellReference obj in listSpells)
 		{
-			if (obj.type == spellTyle)
+			if (obj.type == spellType)
 			{
                 strikeArea = (int)Mathf.Ceil(obj.strikeArea);
                 strikeInterval = obj.timeBetweenPulse;
@@ -316,7 +316,7 @@ public class SpellReference
                 effectTime = obj.boostTimeSec;
                 damageRadius = obj.radius;
 				
-				SpellLevelReference.SetProperties(spellTyle, spellLevel, out hitDamage, out damageBoost, out speedBoost, out sizeLimit);
+				SpellLevelReference.SetProperties(spellType, spellLevel, out hitDamage, out damageBoost, out speedBoost, out sizeLimit);
 			}
 		}
 	}
@@ -342,7 +342,7 @@ public class SpellReference
 
 	public static bool IsSpell(int utype)
 	{
-		return utype >= 16 && utype < 21;
+		return utype >= (int)SpellReference.Type.LIGHTNING && utype < (int)SpellReference.Type.TOTAL;
 	}
 }
 

@@ -412,7 +412,7 @@ public class BuildingAnimation : TileObject
 	
 	public override void AddDirectionArrows(bool forceAdd = false)
 	{
-		if (Director.Instance.currentScreenId != 1)
+		if (Director.Instance.currentScreenId != (int)Director.ScreenType.GAME)
 		{
 			return;
 		}

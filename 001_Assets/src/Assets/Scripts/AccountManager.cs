@@ -127,7 +127,7 @@ public class AccountManager : MonoBehaviour
 
 	public static void SetLastLoginTime(DateTime time)
 	{
-		PlayerPrefs.SetString(KEY_LAST_LOGIN, time.ToString("yyyy/MM/dd HH:mm:ss"));
+		PlayerPrefs.SetString(KEY_LAST_LOGIN, time.ToString(Utils.TIME_FORMAT));
 		PlayerPrefs.Save();
 	}
 
@@ -196,7 +196,7 @@ public class AccountManager : MonoBehaviour
 
 	public static string GetOnlineCheckPoint()
 	{
-		return checkOnlinePointTime.HasValue ? checkOnlinePointTime.Value.ToString("yyyy/MM/dd HH:mm:ss") : string.Empty;
+		return checkOnlinePointTime.HasValue ? checkOnlinePointTime.Value.ToString(Utils.TIME_FORMAT) : string.Empty;
 	}
 
 	public static void SetLastRewardOnlineTime(DateTime? time)
@@ -206,12 +206,12 @@ public class AccountManager : MonoBehaviour
 
 	public static string GetLastRewardOnlineTime()
 	{
-		return lastRewardOnlineTime.HasValue ? lastRewardOnlineTime.Value.ToString("yyyy/MM/dd HH:mm:ss") : string.Empty;
+		return lastRewardOnlineTime.HasValue ? lastRewardOnlineTime.Value.ToString(Utils.TIME_FORMAT) : string.Empty;
 	}
 
 	public static string GetKickTime()
 	{
-		return lastKickTime.HasValue ? lastKickTime.Value.ToString("yyyy/MM/dd HH:mm:ss") : string.Empty;
+		return lastKickTime.HasValue ? lastKickTime.Value.ToString(Utils.TIME_FORMAT) : string.Empty;
 	}
 	#endregion
 

@@ -64,7 +64,7 @@ public class LogManager : Singleton<LogManager>
 
 		JSONObject entry = new JSONObject();
 		entry.Add("type", type);
-		entry.Add("time", time.ToString("yyyy/MM/dd HH:mm:ss"));
+		entry.Add("time", time.ToString(Utils.TIME_FORMAT));
 		entry.Add("userId", AccountManager.userId);
 		// an error may come before the server settings are read: the entry is kept without the build number then
 		entry.Add("version", ServerConfig.Instance != null ? ServerConfig.Instance.GetBuildNumber() : string.Empty);

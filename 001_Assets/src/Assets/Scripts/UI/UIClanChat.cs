@@ -669,7 +669,7 @@ public class UIClanChat : MonoBehaviour
 
     public void LoadClanErrorCallback(int error)
     {
-        if (error == 1)
+        if (error == ServerError.FileNotFound)
         {
             error = ServerError.CLAN_MISSING;
         }

@@ -51,7 +51,7 @@ public static class BattleEvent {
 			return;
 		}
 		// the clan castle drop is shown by the replay but takes no unit index
-		if (soldierType != 13) {
+		if (soldierType != SoldierReference.RALLY_POINT_INDEX) {
 			unitIndex = numUnits++;
 		}
 		TroopEventData e = new TroopEventData(0, unitIndex);

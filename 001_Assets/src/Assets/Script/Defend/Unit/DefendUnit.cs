@@ -205,10 +205,10 @@ public class DefendUnit : SoldierBaseObject {
             } else {
                 opponentUnit.GetHit(GetHitDamage());
             }
-            if (damageType == 1) {
+            if (damageType == (int)SoldierReference.DamageType.SPLASH) {
                 unitManager.AreaDamage(GetHitDamage(), thisTransform.position, (int)Mathf.Ceil(damageRadius), opponentUnit.GetUnitGroup(), opponentUnit, false);
                 if (unitType == (int)SoldierReference.UnitType.WALL_BREAKER) {
-                    getHitType = 5;
+                    getHitType = (int)UnitBaseObject.unitHitType.HIT_SELF_BY_GERBIL;
                     isJumpOff = true;
                     GetHit(hitPoints);
                 }

@@ -8,11 +8,11 @@ public class DefendUnitFLy : DefendUnit {
         standDistance = Mathf.Max(standDistance, 1f);
         healthBarPos = new Vector3(-13f, 0f, 60f);
         switch (unitType) {
-            case 5:
+            case (int)SoldierReference.UnitType.BALLOON:
                 healthBarPos = new Vector3(-13f, 0f, 53f);
                 flyUnitZ = 53f;
                 break;
-            case 10:
+            case (int)SoldierReference.UnitType.MINION:
                 healthBarPos = new Vector3(-13f, 0f, 68f);
                 flyUnitZ = 55f;
                 break;

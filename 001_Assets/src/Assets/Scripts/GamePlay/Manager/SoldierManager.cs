@@ -427,7 +427,7 @@ public class SoldierManager : UnitManager {
 	
 	public void JumpSpellEffectToBuilding(int tileX, int tileY)
 	{
-		int effectTime = SpellLevelReference.GetSpellDuration(19, UnitTrainingManager.GetUnitLevel(19));
+		int effectTime = SpellLevelReference.GetSpellDuration((int)SpellReference.Type.JUMP, UnitTrainingManager.GetUnitLevel((int)SpellReference.Type.JUMP));
 		
 		spellIndex = 3;
 		
@@ -460,7 +460,7 @@ public class SoldierManager : UnitManager {
 	
 	public void FreezeSpellEffect(int tileX, int tileY) // Freeze
 	{
-		int effectTime = SpellLevelReference.GetSpellDuration(20, UnitTrainingManager.GetUnitLevel(20));
+		int effectTime = SpellLevelReference.GetSpellDuration((int)SpellReference.Type.FREEZE, UnitTrainingManager.GetUnitLevel((int)SpellReference.Type.FREEZE));
 		
 		spellIndex = 4;
 		

@@ -1696,7 +1696,7 @@ public class UIManager : MonoBehaviour
 		{
 			yield return null;
 		}
-		Director.Instance.SetScreen(2);
+		Director.Instance.SetScreen((int)Director.ScreenType.FIGHT);
 		Global.isMovingToFightScreen = false;
 		Global.loadingOpponent = false;
 	}
@@ -2155,7 +2155,7 @@ public class UIManager : MonoBehaviour
 								response.GetObject("clanUnits"),
 								response.GetIntArray("battleTrophies"));
 		
-		Director.Instance.SetScreen(2);
+		Director.Instance.SetScreen((int)Director.ScreenType.FIGHT);
 	}
 	
 	private void LoadDataCallback(JSONObject gameData)
@@ -2178,7 +2178,7 @@ public class UIManager : MonoBehaviour
 		{
 			yield return null;
 		}
-		Director.Instance.SetScreen(3);		
+		Director.Instance.SetScreen((int)Director.ScreenType.VIEW_OTHER);		
 	}
 	
 	private void LoadErrorCallback(int error)

@@ -1449,7 +1449,7 @@ public class FightUIManager : MonoBehaviour {
 		} else {
         	FightScreen.SetReplayData(FightScreen.battleData.GetObject("bBuilding"), FightScreen.battleData.GetObject("bEvent"));
 		}
-		Director.Instance.SetScreen(2);
+		Director.Instance.SetScreen((int)Director.ScreenType.FIGHT);
 	}
 	
 	IEnumerator DoBackToMain(){
