@@ -7,7 +7,7 @@ using Sfs2X.Requests;
 using UnityEngine;
 using Xunit;
 
-// Issue 20, jobs 4, 99 and 106: the settings, tables and texts that ship with the game in Resources/Datafiles.
+// Jobs 4, 99 and 106: the settings, tables and texts that ship with the game in Resources/Datafiles.
 public class GameTablesTests : IDisposable
 {
 	const string UI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/";
@@ -103,7 +103,7 @@ public class GameTablesTests : IDisposable
 		}
 	}
 
-	// Issue 36, the rule that jobs 19-30 rest on: every price of the tables fits what a village holds where it is asked:
+	// The rule that jobs 19-30 rest on: every price of the tables fits what a village holds where it is asked:
 	// the town hall's own level-1 capacity and, for each storage that TownHallLevel allows at that town hall, the largest
 	// level whose TownHallRequire it meets. A building's level is asked at its TownHallRequire (a town hall's at the level
 	// below), a spell at the town hall of the factory level it needs, a troop's research at town hall 10.
@@ -155,7 +155,7 @@ public class GameTablesTests : IDisposable
 		Assert.Empty(beyond);
 	}
 
-	// Issue 37: in Arabic, the leaderboard's title, tabs, league name and bonus, and the top clans' and top players' tabs,
+	// In Arabic, the leaderboard's title, tabs, league name and bonus, and the top clans' and top players' tabs,
 	// show their Arabic texts: no label of it shows a key of the texts.
 	[Fact]
 	public void ArabicLeaderboardShowsNoKey()

@@ -23,7 +23,7 @@ public class StartTests : IDisposable
 		game.Dispose();
 	}
 
-	// Issue 11, jobs 1-2, 6-9 (and the builders, walls and device id that the start hands on): a returning player's village.
+	// Jobs 1-2, 6-9 (and the builders, walls and device id that the start hands on): a returning player's village.
 	[Fact]
 	public void ReturningPlayerSeesTheVillageOfTheLoadReply()
 	{
@@ -61,7 +61,7 @@ public class StartTests : IDisposable
 		Assert.Equal(SystemInfo.deviceUniqueIdentifier, deviceId.GetUtfString("deviceId"));
 	}
 
-	// Issue 11: the LOAD reply carries an error code: the player is told the connection failed and no village is shown.
+	// The LOAD reply carries an error code: the player is told the connection failed and no village is shown.
 	[Fact]
 	public void LoadErrorShowsConnectionError()
 	{

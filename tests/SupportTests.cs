@@ -89,7 +89,7 @@ public class SupportTests
 		return wall.GetComponentInChildren<tk2dSprite>(true).spriteName;
 	}
 
-	// Issue 10: each wall draws its joins towards its upper and right neighbours ("left", "right", "both", else "pillar"),
+	// Each wall draws its joins towards its upper and right neighbours ("left", "right", "both", else "pillar"),
 	// and its neighbours redraw as walls are placed and taken away.
 	[Fact]
 	public void WallSpritesFollowTheirNeighbours()
@@ -123,7 +123,7 @@ public class SupportTests
 		return list;
 	}
 
-	// Issue 10: a battle's events as the fight SAVE sends them (battleReplayByte), read back as the replay reads them.
+	// A battle's events as the fight SAVE sends them (battleReplayByte), read back as the replay reads them.
 	[Fact]
 	public void BattleEventsSavedAreReadBackForTheReplay()
 	{
@@ -195,7 +195,7 @@ public class SupportTests
 		return path;
 	}
 
-	// Job 97 and issue 10: the path goes around occupied tiles, and through one wall tile where a wall closes the way.
+	// Job 97: the path goes around occupied tiles, and through one wall tile where a wall closes the way.
 	[Fact]
 	public void PathGoesAroundOccupiedTilesAndThroughAClosedWall()
 	{
