@@ -374,9 +374,6 @@ public class GameScreen : BaseScreen
 		MyHelpshift.Instance.SetLanguage(Localization.instance.currentLanguage == "English" ? "en" : "ar");
         StartFadeInGameScreen();
         SetState((int)State.STATE_READY);
-
-        if (!fadedIn)
-            StartFadeInGameScreen();
 	}
 		
 	private void ImpulseCamera()
