@@ -60,6 +60,13 @@ public class SupportTests
 		}
 		string table = ResourceText("Datafiles/Achievements");
 		Assert.True(LZWCompression.Compress(table).Length < table.Length * 3 / 4);
+		// Letters above 255 (an Arabic line) and more codes than a char holds (a long table of mixed rows).
+		string arabic = "0\t1\tخزائن أكبر\r\n0\t2\tخزائن أكبر\r\n";
+		Assert.Equal(arabic, LZWCompression.Decompress(LZWCompression.Compress(arabic)));
+		System.Random random = new System.Random(1);
+		StringBuilder rows = new StringBuilder();
+		for (int i = 0; i < 130000; i++) rows.Append((char)random.Next(32, 127));
+		Assert.Equal(rows.ToString(), LZWCompression.Decompress(LZWCompression.Compress(rows.ToString())));
 
 		StringBuilder long_ = new StringBuilder();
 		for (int i = 0; i < 20000; i++) long_.Append("row ").Append(i * 7919 % 10007).Append(" é\n");

@@ -1,9 +1,11 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Text;
 
 public class LZWCompression {
 
 	public static string Compress(string input) {
+		input = Encoding.GetEncoding(28591).GetString(Encoding.UTF8.GetBytes(input)); // one char a byte, so no char is taken for a code
 		Dictionary<string, int> encoder = new Dictionary<string, int>();
 		
 		string inputString = string.Empty;
@@ -20,8 +22,8 @@ public class LZWCompression {
 				minString += charCode.ToString();
 			else {
 				inputString += minString.Length > 1 ? ((char)encoder[minString]).ToString() : minString[0].ToString();
-				encoder.Add(minString+charCode.ToString(),zipIndex);
-				zipIndex++;
+				if (zipIndex <= char.MaxValue)
+					encoder.Add(minString+charCode.ToString(),zipIndex++);
 				minString = charCode.ToString();
 			}
 		}
@@ -55,13 +57,13 @@ public class LZWCompression {
             
            outputString += minString;
             charCode = minString[0];
-            decoder.Add(zipIndex, charStr + charCode.ToString());
-            zipIndex++;
+            if (zipIndex <= char.MaxValue)
+                decoder.Add(zipIndex++, charStr + charCode.ToString());
             
             charStr = minString;
         }
 		
 		decoder.Clear(); decoder = null;
-		return outputString;
+		return Encoding.UTF8.GetString(Encoding.GetEncoding(28591).GetBytes(outputString));
 	}
 }
