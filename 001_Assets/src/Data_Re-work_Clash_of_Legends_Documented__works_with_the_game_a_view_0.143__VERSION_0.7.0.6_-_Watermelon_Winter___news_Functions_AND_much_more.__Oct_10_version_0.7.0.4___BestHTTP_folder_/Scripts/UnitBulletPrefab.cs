@@ -225,7 +225,7 @@ public class UnitBulletPrefab : BulletPrefab
 				}
 				else if (this.damageType == 1)
 				{
-					this.unitManager.AreaDamage(this.damage, hitPos, (int)UnityEngine.Mathf.Ceil((float)this.damageRadius), this.targetObj.GetUnitGroup(), this.targetObj, false, false, false);
+					this.unitManager.AreaDamage(this.damage, hitPos, (int)UnityEngine.Mathf.Ceil((float)this.damageRadius), this.unitGroup, this.targetObj, false, false, false);
 					if (this.parentUnitType == 5 && this.isDefendUnit)
 					{
 						TileMap.AreaDamageBuildingFromUnit(hitPos, this.damage, -1, 0f);
