@@ -187,7 +187,7 @@ public class SoldierWallBreaker : SoldierGround{
 		if (isAttackUnit) {
 			if(opponentUnit==null || opponentUnit.IsDie()){
 				isAttackUnit = false;
-				ResearchTarget();
+				StartCoroutine(DelaySearch());
 				return null;
 			}
 		}

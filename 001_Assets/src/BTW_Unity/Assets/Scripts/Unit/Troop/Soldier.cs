@@ -57,7 +57,7 @@ public class Soldier : SoldierBaseObject
         else if (this.isAttackUnit && (null == this.opponentUnit || this.opponentUnit.IsDie()))
         {
             this.isAttackUnit = false;
-            this.ResearchTarget();
+            base.StartCoroutine(this.DelaySearch());
             return null;
         }
 

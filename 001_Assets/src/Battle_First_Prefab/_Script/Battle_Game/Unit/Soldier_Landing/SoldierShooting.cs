@@ -133,7 +133,7 @@ public class SoldierShooting : Soldier
 			if (opponentUnit == null || opponentUnit.IsDie())
 			{
 				isAttackUnit = false;
-				ResearchTarget();
+				StartCoroutine(DelaySearch());
 				return null;
 			}
 		}
