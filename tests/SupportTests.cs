@@ -49,24 +49,22 @@ public class SupportTests
 		Assert.Equal(new[] { 100, 150, 250 }, BuildingReference.listShields.Select(s => s.priceGem).ToArray());
 	}
 
-	// Job 95's rules: LZW's repeated-pattern case (a code used in the step that makes it) and the shrinking it is for,
-	// and a GZip text longer than one read of the stream.
+	// Job 95's rules: LZW's repeated-pattern case (a code used in the step that makes it), letters above 255, more codes
+	// than a char holds, and the shrinking it is for; and a GZip text longer than one read of the stream.
 	[Fact]
 	public void CodecsKeepRepeatsAndLongText()
 	{
-		foreach (string text in new[] { "abababababababab", "TOBEORNOTTOBEORTOBEORNOT", "x", "0\t1\tBigger Coffers\r\n0\t2\tBigger Coffers\r\n" })
+		foreach (string text in new[] { "abababababababab", "TOBEORNOTTOBEORTOBEORNOT", "x", "0\t1\tBigger Coffers\r\n0\t2\tBigger Coffers\r\n", "0\t1\tخزائن أكبر\r\n0\t2\tخزائن أكبر\r\n" })
 		{
 			Assert.Equal(text, LZWCompression.Decompress(LZWCompression.Compress(text)));
 		}
 		string table = ResourceText("Datafiles/Achievements");
 		Assert.True(LZWCompression.Compress(table).Length < table.Length * 3 / 4);
-		// Letters above 255 (an Arabic line) and more codes than a char holds (a long table of mixed rows).
-		string arabic = "0\t1\tخزائن أكبر\r\n0\t2\tخزائن أكبر\r\n";
-		Assert.Equal(arabic, LZWCompression.Decompress(LZWCompression.Compress(arabic)));
+		// More codes than a char holds: a long text of mixed letters.
 		System.Random random = new System.Random(1);
-		StringBuilder rows = new StringBuilder();
-		for (int i = 0; i < 130000; i++) rows.Append((char)random.Next(32, 127));
-		Assert.Equal(rows.ToString(), LZWCompression.Decompress(LZWCompression.Compress(rows.ToString())));
+		StringBuilder letters = new StringBuilder();
+		for (int i = 0; i < 130000; i++) letters.Append((char)random.Next(32, 127));
+		Assert.Equal(letters.ToString(), LZWCompression.Decompress(LZWCompression.Compress(letters.ToString())));
 
 		StringBuilder long_ = new StringBuilder();
 		for (int i = 0; i < 20000; i++) long_.Append("row ").Append(i * 7919 % 10007).Append(" é\n");
